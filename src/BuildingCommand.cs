@@ -1,0 +1,8 @@
+using UnityEngine;
+
+	public class BuildingCommand : MonoBehaviour
+	{
+		public virtual void Init()
+		{
+		}
+	}

@@ -1,0 +1,1 @@
+using System.Collections;using System.Collections.Generic;using UnityEngine;public partial class DisableSelf:MonoBehaviour{public void DisableThis(){GUIManager.instance.ChangeTo(GUIManager.PreviousPanel);}public void DeactivateThis(){DisableTarget.gameObject.SetActive(false);}}

@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class Downforce : NGNetworkBehaviour
+{
+    [SyncVar]
+    public float DownforceGravity;
+
+    internal Rigidbody Rigidbody { get; set; }
+
+    void Awake()
+    {
+        Rigidbody = this.GetComponent<Rigidbody>();
+    }
+
+    void FixedUpdate()
+    {
+        if (Rigidbody == null)
+        {
+            return;
+        }
+        // Applied each physics step as a continuous upward-axis force.
+        Rigidbody.AddForce(Vector3.up * DownforceGravity);
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Drag handler tagged with an identifier string.
+/// </summary>
+public class DragItem : DragHandler
+{
+	public string MyID;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DummyShootEvent : MonoBehaviour
+{
+    /// <summary>
+    /// Invoking this has no effect.
+    /// </summary>
+    public void ShootEvent()
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Tab button that shows its selected state by swapping the image sprite.
+/// </summary>
+public class InboxButton : MonoBehaviour
+{
+    public Button button;
+    public Sprite selectedLabel;
+    public Sprite unselectedLabel;
+
+    internal void Deactivate()
+    {
+        button.image.sprite = unselectedLabel;
+    }
+
+    internal void Activate()
+    {
+        button.image.sprite = selectedLabel;
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class LobbyTopPanel : MonoBehaviour
+{
+	void Start ()
+	{
+	}
+	
+	void Update ()
+	{
+	}
+}

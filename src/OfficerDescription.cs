@@ -1,0 +1,48 @@
+/*
+ * Fills a label with the localized description of one officer each time it is enabled, inserting
+ * the officer's perk as a percentage. Officer types other than the three handled here leave the
+ * label unchanged.
+ */
+using I2.Loc;
+using Officer;
+using TMPro;
+using UnityEngine;
+
+public class OfficerDescription : MonoBehaviour
+{
+	private void OnEnable()
+	{
+		string text = string.Empty;
+		switch (this.type)
+		{
+		case OfficerType.JACK_MAVERICK:
+		{
+			// Example: a factor of 1.25 gives (1.25 - 1) * 100 = 25, formatted with the current
+			// culture.
+			double num = (OfficerManager.OfficerBattlePerks[this.type].InfantryDamageInrcease - 1.0) * 100.0;
+			text = num.ToString();
+			if (LocalizationManager.IsRight2Left)
+			{
+				text = LocalizationManager.ReverseText(text);
+			}
+			this.Label.text = string.Format(ScriptLocalization.Get("MoW/MAVERICK_DESC"), text);
+			break;
+		}
+		case OfficerType.TINCAN:
+			text = ((OfficerManager.OfficerBattlePerks[this.type].VehicleHealthIncrease - 1.0) * 100.0).ToString();
+			if (LocalizationManager.IsRight2Left)
+			{
+				text = LocalizationManager.ReverseText(text);
+			}
+			this.Label.text = string.Format(ScriptLocalization.Get("MoW/TINCAN_DESC"), text);
+			break;
+		case OfficerType.KRUGER:
+			this.Label.text = string.Format(ScriptLocalization.Get("MoW/KRUGER_DESC"), new object[0]);
+			break;
+		}
+	}
+
+	public OfficerType type;
+
+	public TextMeshProUGUI Label;
+}

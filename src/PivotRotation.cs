@@ -1,0 +1,15 @@
+/*
+ * Spins the object about rotationAxis at rotationSpeed degrees per second.
+ */
+using UnityEngine;
+
+public partial class PivotRotation : MonoBehaviour
+{
+
+    public float rotationSpeed = 1f;
+
+    void Update()
+    {
+        transform.Rotate(rotationAxis * rotationSpeed * Time.deltaTime);
+    }
+}

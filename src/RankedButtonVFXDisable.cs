@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public partial class RankedButtonVFXDisable : MonoBehaviour 
+{
+	private void Update () 
+	{
+		if (RankedButtonVFX && GUIManager.instance != null) 
+		{
+			ToolKit.SetActive(RankedButtonVFX, GUIManager.instance.currentPanel == GUIManager.instance.mainMenuPanel);
+		}
+	}
+}

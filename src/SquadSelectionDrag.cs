@@ -1,0 +1,106 @@
+/*
+ * Pages a ScrollRect of squad cards. When a drag ends, the content is aimed at the current,
+ * previous or next page, and Update glides it there each frame until it arrives or a new touch
+ * stops it. The optional pageCount label shows the page number counting from 1.
+ */
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public partial class SquadSelectionDrag : MonoBehaviour, IEndDragHandler, IPointerDownHandler
+{
+	public Text pageCount;
+	public int maxPage
+	{
+		get
+		{
+			if (!this.ScrollView)
+			{
+				return 0;
+			}
+			// Last valid page index counting from 0: 20 cards at 16 per page give (20 + 15) / 16 -
+			// 1 = 1, and an empty grid gives -1.
+			return (this.ScrollView.content.childCount + this.cardsPerPage - 1) / this.cardsPerPage - 1;
+		}
+	}
+
+	private void Awake()
+	{
+		if (!this.ScrollView)
+		{
+			this.ScrollView = base.GetComponent<ScrollRect>();
+		}
+	}
+
+	private void Update()
+	{
+		if (!this.isMoving)
+		{
+			return;
+		}
+		if (this.ScrollView)
+		{
+            // Uses unscaled time, so paging still moves while the game is paused; each frame
+            // covers a fixed share of the remaining distance.
+            Vector3 pos = Vector3.Lerp(this.ScrollView.content.anchoredPosition, this.finalPos, Time.unscaledDeltaTime * this.Speed);
+			this.ScrollView.content.anchoredPosition = pos;
+			float num = Vector3.Distance(pos, this.finalPos);
+			if (Mathf.Approximately(num, 0f))
+			{
+				this.isMoving = false;
+			}
+		}
+	}
+
+	public void OnEndDrag(PointerEventData eventData)
+	{
+        Vector3 vector = this.ScrollView.content.anchoredPosition;
+		float num2 = -this.pageWidth;
+		float num3 = (float)this.currentPage * num2;
+		float num4 = (float)(this.currentPage + 1) * num2;
+		float num5 = (float)(this.currentPage - 1) * num2;
+		this.finalPos = vector;
+		// Positive when the content sits left of the current page. Example: on page 0 at x = -100
+		// this gives 100, which is past snapDistance 50, so page 1 at -635 becomes the target.
+		float num6 = num3 - vector.x;
+		bool flag = Mathf.Abs(num6) > this.snapDistance;
+		if (flag && this.currentPage > 0 && num6 < 0f)
+		{
+			this.currentPage--;
+			this.finalPos.x = num5;
+		}
+		else if (flag && this.currentPage < this.maxPage && num6 > 0f)
+		{
+			this.currentPage++;
+			this.finalPos.x = num4;
+		}
+		else
+		{
+			this.finalPos.x = num3;
+		}
+		this.isMoving = true;
+		if (this.pageCount)
+		{
+			this.pageCount.text = "PAGE: " + (this.currentPage + 1);
+		}
+	}
+
+	public void OnPointerDown(PointerEventData eventData)
+	{
+		this.isMoving = false;
+	}
+
+	public float Speed = 20f;
+
+	public float snapDistance = 50f;
+
+	public int cardsPerPage = 16;
+
+	public float pageWidth = 635f;
+
+	public ScrollRect ScrollView;
+
+	private bool isMoving;
+
+	private int currentPage;
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Adds no synced state of its own; serialization passes straight through to Building.
+/// </summary>
+public class SuperCannon_Building : Building
+{
+    private bool testBuilding = false;
+
+    private void UNetVersion()
+    {
+    }
+
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        bool flag1 = false;
+        bool flag2 = base.OnSerialize(writer, forceAll);
+        return (flag1 || flag2);
+    }
+
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        base.OnDeserialize(reader, initialState);
+    }
+}
