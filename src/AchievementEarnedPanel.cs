@@ -20,6 +20,8 @@ public class AchievementEarnedPanel : BaseWindow {
 
     bool _animationDone = false;
     bool _canContinue = false;
+    public GameObject tapToContinueButton;
+    private GameObject returnToPanel;
 
     public void SetAchievement(ProfileManager.Achievement ach, int iTargetStep) {
         targetAchievement = ach;

@@ -19,6 +19,7 @@ public partial class AchievementInfo : MonoBehaviour {
     public TextMeshProUGUI showOffLabel;
     string[] stepValueText = new string[] { "Bronze", "Silver", "Gold" };
     public List<GameObject> medalObjects = new List<GameObject>();
+    public GameObject leftArrowButton, rightArrowButton, listItemPrefab;
 
     public void SetAchievement(ProfileManager.Achievement ach) {
 

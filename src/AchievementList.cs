@@ -8,6 +8,7 @@ public class AchievementList : BaseWindow {
     public RectTransform grid;
     public AchievementListItem SelectedItem = null;
     public TextMeshProUGUI DescPopUp;
+    public GameObject DescPopObj, listItemPrefab;
 
     private void OnEnable() {
 

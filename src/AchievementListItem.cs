@@ -35,6 +35,7 @@ public partial class AchievementListItem : MonoBehaviour{
     /// The _ach.
     /// </summary>
     public ProfileManager.Achievement _ach;
+    public GameObject selectionMark;
     #endregion
 
     /// <summary>
@@ -130,10 +131,9 @@ public partial class AchievementListItem : MonoBehaviour{
         }
 
         SpriteManager.AchievementSprite _aSprite = SpriteManager.Instance.GetAchievementMedal(id, _step);
-        var _achievedAchievementID = ProfileManager.ShowOffAchievement;
         // The selection mark appears only when this exact medal level is the one the player chose
         // to show off.
-        if (_achievedAchievementID.ID == id && _achievedAchievementID.step == _step)
+        if (ProfileManager.ShowOffAchievement.ID == id && ProfileManager.ShowOffAchievement.step == _step)
         {
             if (selectionMark != null)
                 selectionMark.SetActive(true);

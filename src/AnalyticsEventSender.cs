@@ -8,6 +8,16 @@ using UnityEngine;
 public class AnalyticsEventSender
 {
 	/// <summary>
+	/// The tutorial step numbers that SendTutorialStepEvent reports, one per tutorial part.
+	/// </summary>
+	public static class AnalyticsGroup
+	{
+		public const int FTUE = 0, FirstCampaignBattle = 1, MainMenu = 2, MainMenuChestIndicator = 3, MainMenuHighlightChestUnlock = 4, MainMenuShowChest = 5;
+	}
+
+	public static class Step { public const int VisitCardCollectionMenu = 4; }
+
+	/// <summary>
 	/// Fields shared by every event. Each Send method copies only the subset its event needs, so
 	/// setting a field here does not mean it gets sent.
 	/// </summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime.Tasks.BrameVan;
 
 [TaskIcon("Assets/Behavior Designer Movement/Editor/Icons/{SkinColor}Action.png")]
 [TaskCategory("NG")]

@@ -20,6 +20,7 @@ public partial class BattleEventAnimActivator : MonoBehaviour
 	private readonly string m_battleObjectiveNormal = "Destroy Enemy HQ or hold the No Man's Land to win.";
 
 	private EBattleEventPriorityType m_currentBattleEventPriority = EBattleEventPriorityType.NONE;
+	private GameObject m_battleEventObject;
 	#endregion
 
 	#region MONOBEHAOUR CALLBACKS
@@ -29,6 +30,7 @@ public partial class BattleEventAnimActivator : MonoBehaviour
 		{
 			FindBattleEventObject();
 		}
+		BattleEventAnnouncer.onBattleEvent += OnBattleEvent;
 	}
 	#endregion
 
@@ -151,5 +153,6 @@ public partial class BattleEventAnimActivator : MonoBehaviour
 	#endregion
 
 	void OnDestroy(){
+		BattleEventAnnouncer.onBattleEvent -= OnBattleEvent;
 	}
 }

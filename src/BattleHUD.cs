@@ -6,11 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public partial class BattleHUD : MonoBehaviour {
-    /// <summary>
-    /// Partial class: fields used here such as RallyPrompt, CommandPoints, CommandPointGained,
-    /// TimeLeftContent, TimerHeaderContent and the NML section owner indicators are declared
-    /// elsewhere in BattleHUD.
-    /// </summary>
     [Header("Content")]
     public Animator RevealAnimator;
 
@@ -46,6 +41,8 @@ public partial class BattleHUD : MonoBehaviour {
 
     [Header("Officer")]
     public Image OfficerPortrait;
+    public GameObject RallyPrompt, CommandPointGained, TimeLeftContent, TimerHeaderContent, FirstNMLSectionOwnerIndicator, SecondNMLSectionOwnerIndicator, BattleHUDContent;
+    public List<GameObject> CommandPoints = new List<GameObject>();
 
     internal bool Deployed {
         get;

@@ -26,6 +26,7 @@ public partial class BattleMenu : MonoBehaviour
 	/// Resource folder prefix for company badge sprites.
 	/// </summary>
 	private const string _spriteResourcePath = "CompanyBadges/";
+	public GameObject FuelPromptWindow, ConnectScreenServerLogObject;
 
 	private void OnEnable()
 	{

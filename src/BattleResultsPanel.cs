@@ -182,6 +182,7 @@ public partial class BattleResultsPanel : MonoBehaviour, IPointerDownHandler
 	private bool _canContinue;
 
 	private bool _isQuitting;
+	public GameObject MedalRankContent, GainedMedalsContent, GainedGoldContent, GainedSilverKeysContent, GainedGoldKeysContent, OperationsContent, ResultsContinueButton, VictoryResultContent, DefeatResultContent, DrawResultContent;
 
 	/// <summary>
 	/// Chest costs and the last medal rank are read once here; if the config is not loaded they
@@ -269,7 +270,7 @@ public partial class BattleResultsPanel : MonoBehaviour, IPointerDownHandler
 			{
 				if (base.gameObject.activeInHierarchy && AudioManager.instance.musicSource != null && AudioManager.instance.defeatMusic != null)
 				{
-					StartCoroutine(AudioFadeOut.FadeOutMusic(AudioManager.instance.musicSource, 1.5f, AudioManager.instance.defeatMusic, doPlay: true));
+					StartCoroutine(AudioFadeOut.FadeOutMusic(AudioManager.instance.musicSource, 1.5f, AudioManager.instance.defeatMusic, playOnce: true));
 				}
 				AudioManager.instance.PlayOneShot(AudioManager.instance.GetDefeatSoundClip());
 			}
@@ -277,7 +278,7 @@ public partial class BattleResultsPanel : MonoBehaviour, IPointerDownHandler
 			{
 				if (base.gameObject.activeInHierarchy && AudioManager.instance.musicSource != null && AudioManager.instance.victoryMusic != null)
 				{
-					StartCoroutine(AudioFadeOut.FadeOutMusic(AudioManager.instance.musicSource, 1.5f, AudioManager.instance.victoryMusic, doPlay: true));
+					StartCoroutine(AudioFadeOut.FadeOutMusic(AudioManager.instance.musicSource, 1.5f, AudioManager.instance.victoryMusic, playOnce: true));
 				}
 				AudioManager.instance.PlayOneShot(AudioManager.instance.GetVictorySoundClip());
 			}

@@ -17,6 +17,9 @@ public partial class Bomb : NGNetworkBehaviour
 	public bool shakeCamera = true;
 
 	private bool hasExploded;
+	public GameObject VisualObjects, explosionPrefab;
+	private Vector3 originalScale;
+	public System.Action<Vector3> exploded;
 
 	public Bomb()
 	{

@@ -7,6 +7,7 @@ public partial class BottomMenuItem : MonoBehaviour
     public GUIManager.Panel m_MenuPanel;
 
     public GUIManager.Panel m_ErrorPanel;
+    public GameObject SelectedGameObject, UnselectedGameObject;
 
     internal void Deactivate()
     {

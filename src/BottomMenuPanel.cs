@@ -23,6 +23,7 @@ public partial class BottomMenuPanel : MonoBehaviour
     static string LASTRECEIVEDID = "LASTRECEIVEDID";
 
     float _refreshInterval = 5f;
+    public GameObject offerNotification, offerVFX, MenuGrid, MultiSell;
 
 
     void Start ()

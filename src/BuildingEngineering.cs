@@ -47,6 +47,38 @@ public class BuildingEngineering : NGNetworkBehaviour {
         Initialize(id, level, team);
     }
 
+    private static int kRpcRpcInit;
+
+    static BuildingEngineering() {
+        kRpcRpcInit = -1656575709;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(BuildingEngineering), kRpcRpcInit, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcInit));
+        NetworkCRC.RegisterBehaviour("BuildingEngineering", 0);
+    }
+
+    protected static void InvokeRpcRpcInit(NetworkBehaviour obj, NetworkReader reader) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcInit called on server.");
+            return;
+        }
+        ((BuildingEngineering)obj).RpcInit((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+    }
+
+    public void CallRpcInit(int id, int level, int team) {
+        if (!NetworkServer.active) {
+            Debug.LogError("RPC Function RpcInit called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)kRpcRpcInit);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.WritePackedUInt32((uint)id);
+        networkWriter.WritePackedUInt32((uint)level);
+        networkWriter.WritePackedUInt32((uint)team);
+        SendRPCInternal(networkWriter, 0, "RpcInit");
+    }
+
    public void Init(int id, int level, int team) {
         Initialize(id, level, team);
     }

@@ -66,6 +66,7 @@ public partial class CampaignItem : MonoBehaviour
 
 	[System.NonSerialized]
 	public static Coroutine MoveRoutine;
+	public GameObject m_LockedItemDot, m_CompletedDot;
 
 	internal bool IsLocked() {
 		return m_Locked;

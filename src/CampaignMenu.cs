@@ -78,6 +78,7 @@ public class CampaignMenu : BaseWindow
 	private StringBuilder sb = new StringBuilder();
 
 	private bool _battleStarting;
+	public GameObject CampaignItemPrefab, FuelPromptWindow, Gold, SilverKeys, GoldenKeys, NoReward, InvalidBattleDeckIndicator;
 
 	private void Start()
 	{

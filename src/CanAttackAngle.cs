@@ -9,6 +9,8 @@ public class CanAttackAngle : Conditional
     public SharedBool turnable;
 
     public SharedFloat maxAngle;
+    public SharedGameObject target;
+    private GameObject character;
 
     public override void OnStart()
     {

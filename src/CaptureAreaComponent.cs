@@ -793,6 +793,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
 	protected List<CapturerTeam> m_capturerTeams;
 	protected Collider m_captureAreaCollider;
 	public List<Material> m_borderMaterials;
+	public List<GameObject> m_borderLines;
 
 	protected float m_elapsedTime = 0f;
 	protected float m_captureAmountUpdateInterval = 0.5f;

@@ -68,6 +68,8 @@ public partial class CardCollectionItem : MonoBehaviour
     private string _cardName = string.Empty;
     private int _cardRank;
     private bool _isUnowned;
+    public GameObject NewCardIndicator, SpawnCostContent, LegendaryStarStatus, OfficersInsigniaContent, ProgressBarContent, UpgradeAvailableBackground;
+    public List<GameObject> UpgradeIndicatorObjects = new List<GameObject>();
 
     /// <summary>
     /// Only an active-in-hierarchy indicator counts, so a marker under a hidden parent is not

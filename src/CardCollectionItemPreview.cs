@@ -18,6 +18,7 @@ public partial class CardCollectionItemPreview : MonoBehaviour
     private string unlockLevelString = string.Empty;
 
     private bool notFound = true;
+    public GameObject LegendaryStarStatus, UnlockLabel, NotFoundLabel, OfficersInsigniaContent;
     #endregion Member variables
 
     #region Properties

@@ -68,6 +68,9 @@ public class CardCollectionMenu : BaseWindow, IPointerDownHandler
 
 	public Action OnSlotAssignmentCompleted;
 	public Action OnNextFrame;
+	public GameObject UnitCardPrefab, CommandCardPrefab, SelectedUnitCardPrefab, SelectedCommandCardPrefab, UnownedUnitCardPrefab, UnownedCommandCardPrefab, CardDeckSection, SelectSlotSection, SelectUnitLabel, SelectCommandLabel, SelectedCardStagingPoint, MaverickContent, KrugerContent, TincanContent;
+	public List<GameObject> UnitSlotOverlays = new List<GameObject>(), CommandSlotOverlays = new List<GameObject>();
+	private GameObject _currentContent;
 
 	private void Awake()
 	{

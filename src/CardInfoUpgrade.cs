@@ -74,6 +74,7 @@ public partial class CardInfoUpgrade : MonoBehaviour, UnityEngine.EventSystems.I
 
     UpgradeData currentLevel = null, nextLevel = null;
     bool _doneUpgrade = false;
+    public GameObject VFXContent, UpgradeRays, UnitCard, CommandCard;
 
     private void OnEnable()
     {

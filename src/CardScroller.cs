@@ -14,6 +14,7 @@ public partial class CardScroller : MonoBehaviour, ISelectPageTarget
     public int maxPerPage = 8;
     public int maxRows = 2;
     private Coroutine initScrollCoroutine;
+    protected List<GameObject> _gridChildren = new List<GameObject>();
 
     /// <summary>
     /// Only starts a build if none has been started. InitScroll will not start a second one either.

@@ -7,6 +7,7 @@ public partial class CardSelection : UnityEngine.MonoBehaviour {
     private System.Collections.Generic.List<CardSelectionButton> _buttons;
     private System.Collections.Generic.List<Card> _playerBattleDeck;
     private System.Collections.Generic.List<Card> _playerHand;
+    public UnityEngine.GameObject CommandPointSection;
 
     private Card GetRandomCardFromDeck() {
         if (_playerBattleDeck.Count == 0) {
@@ -613,7 +614,7 @@ public partial class CardSelection : UnityEngine.MonoBehaviour {
 
         NGHaptics.Notification(NGHaptics.NotificationType.Success);
 
-        AnalyticsEventSender.CardSpawned();
+        AnalyticsEventSender.CardSpawned(true);
 
         return true;
     }

@@ -106,6 +106,7 @@ public class CardSelectionButton : CardSelectionDragDrop, IPointerDownHandler, I
     /// Seconds the pointer must stay down without dragging before the unit details open.
     /// </summary>
     private float _showInformationTreshhold = 1f;
+    public GameObject UnitInformation, InformationSquare;
     
     public override void OnBeginDrag(PointerEventData eventData)
     {

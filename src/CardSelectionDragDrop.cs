@@ -33,6 +33,8 @@ public partial class CardSelectionDragDrop : MonoBehaviour, IBeginDragHandler, I
     protected bool _isCharacterPreview = false;
 
     protected bool _isCommandPreview = false;
+    public GameObject RangeIndicatorPrefab;
+    private GameObject SpawnIndicatorModel, SpawnIndicatorParticle, RangeIndicator;
 
     /// <summary>
     /// Read from GameConfig on every access, so config changes apply mid-drag. With the defaults
@@ -195,7 +197,7 @@ public partial class CardSelectionDragDrop : MonoBehaviour, IBeginDragHandler, I
             SpawnIndicatorParticle = InstantiateSpawnIndicatorParticle();
             // For linkable unit cards, highlights living player characters whose squad is not
             // linked yet and whose level stat has a LinkParent.
-            if (CharacterManager.GetCharacterStats(_draggedCardCharacterType).CanBeLinked)
+            if (CharacterManager.GetCharacterStats(_draggedCardCharacterType, _draggedCardSelectionButton._card.Level).CanBeLinked)
             {
                 //Setar em todos que podem linkar um highlight (verde)
                 Color32 canLinkColor = (Color32)Loader.instance.characterHighlightColorLink;

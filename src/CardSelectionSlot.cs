@@ -47,6 +47,7 @@ public partial class CardSelectionSlot : MonoBehaviour
 
     private CardCollectionItem _currentSlotItem;
     private CardCollectionMenu _parentMenu;
+    public GameObject UnitCardPrefab, CommandCardPrefab;
 
     #endregion
 

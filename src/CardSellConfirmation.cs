@@ -15,6 +15,7 @@ public partial class CardSellConfirmation : MonoBehaviour
 	public Button ConfirmationYesButton;
 
     public SellDuplicates DuplicateCalculation;
+    public GameObject confirmLayer, loadingIndicator, MultipleDuplicates;
 
     private PlayerCard CurrentPlayerCard { get; set; }
     private PlayerCommand CurrentPlayerCommand { get; set; }

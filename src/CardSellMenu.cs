@@ -59,6 +59,8 @@ public partial class CardSellMenu : MonoBehaviour, IPointerDownHandler
     /// </summary>
     public List<string> UnitIds = new List<string>();
     public List<string> CommandIds = new List<string>();
+    public GameObject LoadingIndicator, ToTopButton, ConfirmPanel, ConfirmLayer;
+    private GameObject GlobalBottomMenuBar, GlobalTopMenuBar;
 
     /// <summary>
     /// Never less than the canvas height, so a short list still fills the viewport.

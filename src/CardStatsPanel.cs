@@ -98,6 +98,8 @@ public class CardStatsPanel : BaseWindow {
     };
 
     internal static GUIManager.Panel previousPanel = GUIManager.Panel.ArmyPanel;
+    public GameObject UnitCardPrefab, CommandCardPrefab, UpgradeButton, UpgradeArrow, NextLabelObject, loadinIndicator, modelCanvas, modelViewer, statsLabelPrefab;
+    private GameObject _objToRender;
 
     private PreviewConfig GetPreviewConfig(CharacterManager.SquadTypes type) {
         for (int i = 0; i < previewConfig.Length; i++) {
@@ -241,11 +243,11 @@ public class CardStatsPanel : BaseWindow {
             }
             Dictionary<string, string> stats = _currentUnitStat.GetStatNameList();
             foreach (KeyValuePair<string, string> kvp in stats) {
-                float currentStat = _currentUnitStat.GetFloat(kvp.Key);
+                float currentStat = _currentUnitStat.GetFloat(kvp.Key, 0);
                 // Stats that are zero or negative at the current level get no label at all, even
                 // if the next level would raise them.
                 if (currentStat > 0) {
-                    float nextStat = (_nextUnitStat == null ? 0 : _nextUnitStat.GetFloat(kvp.Key));
+                    float nextStat = (_nextUnitStat == null ? 0 : _nextUnitStat.GetFloat(kvp.Key, 0));
 
                     GameObject clone = Instantiate(statsLabelPrefab, statsGrid.transform);
                     StatsLabel statLabel = clone.GetComponent<StatsLabel>();
@@ -281,9 +283,9 @@ public class CardStatsPanel : BaseWindow {
         } else if (_currentCommandStat.IsBuilding && _currentBuildingStats != null) {
             Dictionary<string, string> stats = _currentBuildingStats.GetStatsNameList();
             foreach (KeyValuePair<string, string> kvp in stats) {
-                float currentStat = _currentBuildingStats.GetFloat(kvp.Key);
+                float currentStat = _currentBuildingStats.GetFloat(kvp.Key, 0);
                 if (currentStat > 0) {
-                    float nextStat = _nextBuildingStats.GetFloat(kvp.Key);
+                    float nextStat = _nextBuildingStats.GetFloat(kvp.Key, 0);
 
                     GameObject clone = Instantiate(statsLabelPrefab, statsGrid.transform);
                     clone.transform.localScale = Vector3.one;
@@ -324,11 +326,11 @@ public class CardStatsPanel : BaseWindow {
         } else {
             Dictionary<string, string> stats = _currentCommandStat.GetStatNameList();
             foreach (KeyValuePair<string, string> kvp in stats) {
-                float currentStat = _currentCommandStat.GetFloat(kvp.Key);
+                float currentStat = _currentCommandStat.GetFloat(kvp.Key, 0);
 
                 if (currentStat > 0) {
                     Debug.Log("Key " + kvp.Key);
-                    float nextStat = (_nextCommandStat == null ? 0 : _nextCommandStat.GetFloat(kvp.Key));
+                    float nextStat = (_nextCommandStat == null ? 0 : _nextCommandStat.GetFloat(kvp.Key, 0));
 
                     GameObject clone = Instantiate(statsLabelPrefab, statsGrid.transform);
                     clone.transform.localScale = Vector3.one;

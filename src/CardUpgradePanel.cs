@@ -81,6 +81,7 @@ public partial class CardUpgradePanel : MonoBehaviour
     public Text upgradeMovementSpeed;
     public Text upgradeAttackRange;
     public Text upgradeDamage;
+    public GameObject upgradeButtonContainer, cardContainer, statsContainer, upgradeStatsContainer, commandItemPrefab, cardItemPrefab;
 
     /// <summary>
     /// True only when the card is a PlayerCommand with a type set. A null card, or a command whose
@@ -480,7 +481,7 @@ public partial class CardUpgradePanel : MonoBehaviour
         }
 
         // The rank is shown out of 7 stars.
-        cardStars.SetStars(GetRank(), 7, animateAdditionalStars: true);
+        cardStars.SetStars(GetRank(), 7);
 
         RefreshXPBarsAndLabels();
 

@@ -14,6 +14,7 @@ public partial class ChangeOfficer : MonoBehaviour
 	public CardCollectionMenu CardCollection;
 
 	public static Officer CurrentOfficer = Officer.Maverick;
+	private List<OfficerData> Officers;
 
 	public enum Officer
 	{

@@ -17,6 +17,7 @@ public partial class CharacterCleanup : MonoBehaviour
     private static float sinkingSpeed = 0.002f;
     private float sinkingDistance = 0f;
     private static float sinkingTarget = 0.2f;
+    private Vector3 originalPosition;
     #endregion
 
     #region MonoBehaviour

@@ -20,6 +20,8 @@ public partial class ChestItem : MonoBehaviour
 	public int m_Cost;
 
 	internal static ChestItem m_SelectedItem;
+	public GameObject freeChestAmountIndicator;
+	internal Vector3 BasePosition;
 
 	void Awake ()
 	{

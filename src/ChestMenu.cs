@@ -76,6 +76,8 @@ public partial class ChestMenu : BaseWindow
     private int _playerCurrentWins;
     private List<int> _chestWinRequirements;
     private int _wins;
+    public GameObject TutorialLockButton, LeftArrow, RightArrow, m_FreeLockedChestButton, m_DailyLockedChestBUtton, m_CurrentFreeChestAmountObject;
+    public Button m_LockedChestButton;
 
 
     void Start()

@@ -17,6 +17,7 @@ public partial class ChestMenuCompanyChestPanel : MonoBehaviour
     /// </summary>
     private bool _hasClaimed = true;
     private List<string> contributorsIds = new List<string>();
+    public GameObject _loadingIcon, _waitingNextContainer, _onGoingContainer;
 
     private string playerId
     {

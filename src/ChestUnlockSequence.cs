@@ -34,6 +34,9 @@ public partial class ChestUnlockSequence : MonoBehaviour
     internal bool IsUnlocking = false;
 
     JSONObject chestRewardInfo;
+    public GameObject ResourceCollect, CardCollect, m_SummaryPanel, m_EmptyPrefab, m_ResourceCardSummaryItem, RewardPanelGrid, m_UnitCardSummaryItem, m_CommandCardSummaryItem, m_SkipAnimationButton, m_dailyProgressPanel;
+    public List<GameObject> UIToDisable = new List<GameObject>();
+    private List<GameObject> SummaryCards;
 
     enum UnlockState : int
     {
@@ -418,7 +421,7 @@ public partial class ChestUnlockSequence : MonoBehaviour
         {
             ShowUnitCard(reward, true);
         }
-        else if (reward.CommandType != CommandType.NONE)
+        else if (reward.CommandType != CommandModule.CommandManager.CommandTypes.NONE)
         {
             ShowCommandCard(reward, true);
         }
@@ -660,7 +663,7 @@ public partial class ChestUnlockSequence : MonoBehaviour
                 // count from before this chest.
                 card.OldAmount = PlayerUnitsModule.PlayerUnitsManager.GetUnitAmount(card.SquadType);
             }
-            else if (card.CommandType != CommandType.NONE)
+            else if (card.CommandType != CommandModule.CommandManager.CommandTypes.NONE)
             {
                 cardId = card.CommandType.ToString();
                 cardType = "COMMAND";

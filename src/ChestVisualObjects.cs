@@ -24,6 +24,9 @@ public partial class ChestVisualObjects : MonoBehaviour
 	public int Rank;
 	public int Amount = 1;
 	public Coroutine CurrentlyRunningCoroutine;
+	public GameObject SpawnPosition, UnusedChestPosition, DustParticle;
+	public List<GameObject> ExplosionParticles = new List<GameObject>(), IdleParticles = new List<GameObject>();
+	private GameObject RewardObject;
 
 	/// <summary>
 	/// Only the chest at SelectedChestId is placed at the base slot; every other chest is parked at

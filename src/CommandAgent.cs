@@ -158,4 +158,69 @@ public class CommandAgent : NGNetworkBehaviour, ITeam
 		_commandLevelStat = CommandManager.GetCommandStats(commandType, commandLevel);
     }
     #endregion
+
+	#region SyncVar setters
+	public string NetworkcommandAgentName
+	{
+		get { return commandAgentName; }
+		set
+		{
+			if (NetworkServer.localClientActive && !syncVarHookGuard)
+			{
+				syncVarHookGuard = true;
+				OnSetAgentName(value);
+				syncVarHookGuard = false;
+			}
+			SetSyncVar(value, ref commandAgentName, 1u);
+		}
+	}
+
+	public CommandModule.CommandManager.CommandTypes NetworkcommandType
+	{
+		get { return commandType; }
+		set { SetSyncVar(value, ref commandType, 2u); }
+	}
+
+	public int NetworkcommandLevel
+	{
+		get { return commandLevel; }
+		set { SetSyncVar(value, ref commandLevel, 4u); }
+	}
+
+	public int NetworkcommandRank
+	{
+		get { return commandRank; }
+		set { SetSyncVar(value, ref commandRank, 8u); }
+	}
+
+	public NetworkInstanceId NetworksquadId
+	{
+		get { return squadId; }
+		set
+		{
+			if (NetworkServer.localClientActive && !syncVarHookGuard)
+			{
+				syncVarHookGuard = true;
+				OnSetSquad(value);
+				syncVarHookGuard = false;
+			}
+			SetSyncVar(value, ref squadId, 16u);
+		}
+	}
+
+	public int NetworksquadSlot
+	{
+		get { return squadSlot; }
+		set
+		{
+			if (NetworkServer.localClientActive && !syncVarHookGuard)
+			{
+				syncVarHookGuard = true;
+				OnSquadSlotChanged(value);
+				syncVarHookGuard = false;
+			}
+			SetSyncVar(value, ref squadSlot, 32u);
+		}
+	}
+	#endregion
 }

@@ -19,6 +19,8 @@ public partial class CommandVisual : MonoBehaviour
     private int ProjectileCounter;
     private float DelayCounter;
     private float ParticleDelay;
+    public GameObject ExplosionParticle, SpawnPosition, ProjectileObject;
+    public System.Collections.Generic.List<GameObject> spawnedObjects = new System.Collections.Generic.List<GameObject>();
 	
 
 	private void Start()

@@ -5,6 +5,7 @@ public partial class CompanyChatFilterButton : MonoBehaviour
     bool _challenges;
     bool _donationRequests;
     bool _all = true;
+    public GameObject All, Challenges, DonationRequests;
 
     public void OnFilterButtonClick()
     {

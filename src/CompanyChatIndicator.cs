@@ -6,6 +6,7 @@ using ChatModule;
 public partial class CompanyChatIndicator : MonoBehaviour
 {
     private static CompanyChatIndicator _instance;
+    public GameObject Indicator;
     public static CompanyChatIndicator Instance
     {
         get { return _instance; }

@@ -35,6 +35,8 @@ public partial class ConfirmPurchaseDialog : MonoBehaviour
     string currency = "gold";
     string product_name = string.Empty;
     System.Action OnAccept = null;
+    public GameObject ConfirmLayer, ActionLayer, SuccessLayer, FailedLayer;
+    private GameObject _layer;
 
     internal void ChangeState(DialogState state)
     {

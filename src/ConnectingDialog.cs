@@ -10,6 +10,7 @@ public partial class ConnectingDialog : MonoBehaviour
 	public Text m_BattleNameLabel;
 
 	public Text m_BattleDescriptionLabel;
+	public GameObject MatchMakingContent, LoadingContent;
 
 	private void OnEnable()
 	{

@@ -3,6 +3,7 @@ using UnityEngine;
 public partial class ControlDailyOperations : MonoBehaviour
 {
     public Transform Grid;
+    public GameObject DailyOperationItem;
 
     private void OnEnable()
     {

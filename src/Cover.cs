@@ -10,6 +10,7 @@ public partial class Cover : NGBehaviour
 	Indicator removeButton = null;
 
 	List<Renderer> renderers = new List<Renderer>();
+	public GameObject indicatorPrefab;
 
 	/// <summary>
 	/// Asks the server to remove this cover for its squad; does nothing when there is no local

@@ -9,6 +9,8 @@ public partial class CursorOscillation : MonoBehaviour
     public float speed = 1f;
     public float amplitude = 1f;
     public float offset = 1f;
+    private Vector3 initialLocalPos;
+    public Vector3 axis;
 
     void Awake()
     {

@@ -16,6 +16,9 @@ public enum RequirementType {
     SENT,
     SEND,
     DEBUGREQ,
+	USE_UNITS,
+	USE_COMMANDS,
+	PLAY_BATTLE,
 	kill_type
 }
 	
@@ -248,7 +251,7 @@ public class DailyOperation {
 
             JSONObject operationBundle = new JSONObject();
             operationBundle.AddField("bundle", updateProgressObject);
-            NetworkRequestManager.Instance.Request("/player/updateDailyOperation/" + ProfileManager.m_PlayerId, operationBundle);
+            NetworkRequestManager.Instance.Request("/player/updateDailyOperation/" + ProfileManager.m_PlayerId, operationBundle, null, null);
             WasUpdated = true;
             if (progress >= targetProgress)
             {

@@ -14,6 +14,7 @@ public partial class DailyOperationCompleted : MonoBehaviour
     public TextMeshProUGUI operationDescLabel;
     
     protected DailyOperation completedOperation;
+    public GameObject progressBarLayer, rewardLayer, tapToContinue;
 
     public void SetCompletedOperation(DailyOperation op)
     {

@@ -9,6 +9,7 @@ public partial class DailyOperationList : BaseWindow
     public new DailyOperationListItem[] operationItems;
 
     public TextMeshProUGUI swapCounterLabel;
+    public GameObject loadingOverlay;
 
     private void OnEnable()
     {

@@ -21,6 +21,7 @@ public partial class DailyOperationListItem : MonoBehaviour
 	DailyOperation targetOperatin;
 
     public Coroutine tweenSwap;
+    public GameObject Active, Inactive;
 
 	/// <summary>
 	/// A null operation means the slot is empty, so the "not available" state with a refresh

@@ -12,6 +12,8 @@ public partial class DailyRewardCreator : MonoBehaviour {
 	internal JSONObject dailyRewards;
 
 	List<RewardPlate> _plates = new List<RewardPlate>();
+	public GameObject ContentPanel, RewardPlateTemplate;
+	private GameObject CurrentRewardPlate;
 	
 	/// <summary>
 	/// OnEnable is called by hand because dailyRewards is only assigned here, after the first

@@ -7,6 +7,7 @@ using CompanyModule;
 public partial class DonationTimer : MonoBehaviour
 {
     private static DonationTimer _instance;
+    public GameObject TimerText, ButtonLabel;
     public static DonationTimer Instance
     {
         get { return _instance; }

@@ -6,6 +6,12 @@ public class Downforce : NGNetworkBehaviour
     [SyncVar]
     public float DownforceGravity;
 
+    public float NetworkDownforceGravity
+    {
+        get { return DownforceGravity; }
+        set { SetSyncVar(value, ref DownforceGravity, 1u); }
+    }
+
     internal Rigidbody Rigidbody { get; set; }
 
     void Awake()

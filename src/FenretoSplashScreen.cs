@@ -23,6 +23,7 @@ public partial class FenretoSplashScreen : MonoBehaviour
     private bool logoFinished;
 
     private bool isSoundMuted;
+    public GameObject loadingScreen;
 
     /// <summary>
     /// Turns off all Unity logging, then shows the logo sprites under a fully black overlay so they

@@ -25,6 +25,7 @@ public partial class FindAttackTarget : Conditional
 	private Animator _animator;
 
     private bool _ignoreInfantryUnits;
+    public SharedGameObject target;
 
 	/// <summary>
 	/// Resolves the owner, its animator and a target validator. Only a Building or a Character
@@ -139,7 +140,7 @@ public partial class FindAttackTarget : Conditional
             if (targetPreference == TargetType.AllAvailable)
             {
                 // check if new one exists, only then immidiately switch target
-                if (_targetValidator.IsValidTargetInDistance(_currentTarget as NGNetworkBehaviour, true, false, weaponRange))
+                if (_targetValidator.IsValidTargetInDistance(_currentTarget as NGNetworkBehaviour, true, false, weaponRange, TargetType.AllAvailable))
                 {
                     return TaskStatus.Success;
                 }

@@ -26,6 +26,7 @@ public partial class FindAttackTargetFriend : Action
 	private Animator _animator;
 
     private bool _ignoreInfantryUnits;
+    public SharedGameObject target;
 
 	/// <summary>
 	/// The same owner setup as FindAttackTarget. The validator comes only from a Building or
@@ -82,7 +83,7 @@ public partial class FindAttackTargetFriend : Action
         {
             // Any valid current target in weapon range is kept, whatever its type; there are no
             // squad preferences here.
-            if (_targetValidator.IsValidTargetInDistance(_currentTarget as NGNetworkBehaviour, true, false, weaponRange))
+            if (_targetValidator.IsValidTargetInDistance(_currentTarget as NGNetworkBehaviour, true, false, weaponRange, TargetType.AllAvailable))
             {
                 return TaskStatus.Success;
             }

@@ -15,6 +15,10 @@ public partial class FindTargetsInRange : Conditional
 	private SharedHealthList targets;
 
 	private int team = -1;
+	public SharedGameObject closestTargetInRange;
+	public SharedGameObjectList targetsInRange;
+	public Action<bool, GameObject> OnNewTarget;
+	private GameObject previousNotified;
 
 	public override void OnStart()
 	{

@@ -34,6 +34,7 @@ public partial class GenericDialog : MonoBehaviour
     public TextMeshProUGUI cancelButtonTextLabel;
     private Action _onOkButton;
     private Action _onCancelButton;
+    public GameObject loading;
     public void Loading(bool loading)
     {
         gameObject.SetActive(true);

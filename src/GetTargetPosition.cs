@@ -11,6 +11,10 @@ using JetBrains.Annotations;
 [TaskCategory("NG")]
 public partial class GetTargetPosition : Conditional
 {
+    public SharedGameObject target;
+    public SharedVector3 targetPosition;
+    private Vector3 currentOffset;
+    private GameObject currentTarget;
     public GetTargetPosition()
     {
         currentOffset = Vector3.zero;

@@ -17,6 +17,7 @@ public partial class GoliathSelfDestruction : NGNetworkBehaviour
 	bool isDestructing;
 
 	public AudioClip[] explosionSounds;
+	public GameObject HullToHide;
 	#endregion
 
 	#region MonoBehaviour

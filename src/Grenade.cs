@@ -17,6 +17,9 @@ public class Grenade: NGNetworkBehaviour {
 	
 	[Header("Misc")]
 	public bool shakeCamera = true;
+	public GameObject VisualObjects;
+	public GameObject explosionPrefab;
+	public System.Action<Vector3> exploded;
 
 	bool hasExploded = false;
 	Vector3 originalScale = Vector3.one;

@@ -14,6 +14,9 @@ public class HQArtilleryPlatform : NGNetworkBehaviour
     public float ArcHeight = 75f;
 
     private float _artilleryFlightTime = 1f;
+    public GameObject AmmoPrefab;
+    private GameObject _missileTarget;
+    private System.Action<Vector3> _explosionCallback;
 
     private void OnDestroy()
     {

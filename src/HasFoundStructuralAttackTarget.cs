@@ -20,6 +20,7 @@ public partial class HasFoundStructuralAttackTarget : Conditional
     private IHealth _currentTarget;
 
     private Transform _cachedTransform;
+    public SharedGameObject target;
 
     /// <summary>
     /// Actions to execute on start.

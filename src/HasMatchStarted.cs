@@ -12,6 +12,8 @@ public partial class HasMatchStarted : Conditional
 
 	private Animator _prevAnimationController;
 	private Animator _animator;
+	public SharedVector3 VelocityVector;
+	private Vector3 _velocityVector;
 	
 	public HasMatchStarted()
 	{

@@ -46,6 +46,7 @@ public class HealthBar : NGBehaviour
     public bool rankEnabledAtAllTime;
 
     RectTransform _cachedRectTransform;
+    public GameObject NmlIndic;
 
     /// <summary>
     /// Turning auto-hide off shows the bar at once, since LateUpdate no longer counts down to hide
@@ -388,7 +389,7 @@ public class HealthBar : NGBehaviour
             return;
 
         stars.gameObject.SetActive(true);
-        stars.SetStars(count, starCountInGame: 7, enableOutlines: false);
+        stars.SetStars(count, 7, false);
     }
 
     public void ShowNmlIndic(bool val)

@@ -5,6 +5,7 @@ using System.Collections; using System.Collections.Generic; using UnityEngine; u
 
 
 	public ScrollRect scrollArea;
+	public GameObject goldPanel, silverKeyPanel, goldKeyPanel, energyPanel, loadingOverlay;
 
 	 
 

@@ -406,7 +406,7 @@ public class IapOfferManager : MonoBehaviour {
                         CommandModule.CommandManager.CommandTypes command_type = CommandModule.CommandManager.CommandTypes.NONE;
 
                         if (ToolKit.TryParseEnum<CommandModule.CommandManager.CommandTypes>(ref command_type, card_id)) {
-                            var rank = CommandModule.CommandManager.GetRank(command_type);
+                            rank = CommandModule.CommandManager.GetRank(command_type);
 
                             ProfileManager.m_PlayerGold -= howMany * GameConfig.GetCardSellPriceByRank(rank);
                         }
@@ -415,7 +415,7 @@ public class IapOfferManager : MonoBehaviour {
                         CharacterModule.CharacterManager.SquadTypes squad_type = CharacterModule.CharacterManager.SquadTypes.NONE;
 
                         if (ToolKit.TryParseEnum<CharacterModule.CharacterManager.SquadTypes>(ref squad_type, card_id)) {
-                            var rank = CharacterModule.CharacterManager.GetRank(squad_type);
+                            rank = CharacterModule.CharacterManager.GetRank(squad_type);
 
                             ProfileManager.m_PlayerGold -= howMany * GameConfig.GetCardSellPriceByRank(rank);
                         }

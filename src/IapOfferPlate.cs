@@ -13,6 +13,7 @@ public partial class IapOfferPlate : MonoBehaviour {
     internal CharacterManager.SquadTypes squad_type;
     internal int price_amount;
     internal int stack_size;
+    public GameObject UnitTemplate, CommandTemplate, PurchaseButton;
 
     public void AddUnit(Sprite unit_sprite, int rarity) {
         // The sprite and rarity arguments are ignored. The tile is built from squad_type alone, so

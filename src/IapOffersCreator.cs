@@ -20,6 +20,8 @@ public partial class IapOffersCreator : MonoBehaviour {
 
     [HeaderAttribute("Special Offers")]
     public IapSpecialOfferPanel SpecialOfferItem;
+    public GameObject DiscountItemTemplate, LoadScreen, DiscountsPanel;
+    private List<GameObject> listOffers, listSpecialOffers;
 
     internal JSONObject promotion_offers
     {
@@ -147,7 +149,7 @@ public partial class IapOffersCreator : MonoBehaviour {
             if (!ack && !ack_seen)
             {
                 NetworkRequestManager.Instance.Request(
-                "/iap/offers_seen/" + ProfileManager.m_PlayerId
+                "/iap/offers_seen/" + ProfileManager.m_PlayerId, null
                 );
                 BottomMenuPanel.Instance.ShowOfferNotification(false);
                 ack = true;

@@ -188,7 +188,7 @@ using UnityEngine; using UnityEngine.UI; using System; using I2.Loc; using TMPro
 		Debug.Log("Purchase of Special offer started ");
 		if (currency == InGameCurrency.CASH)
 		{
-			PurchaseManager.Purchase(productId);
+			PurchaseManager.Purchase(productId, currency, 1);
 		}
 		else
 		{

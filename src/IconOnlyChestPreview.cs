@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Frames, MainImage and Background, used by ShowCommandRewardObject, live in another part of this
-/// class.
-/// </summary>
 public class IconOnlyChestPreview : MonoBehaviour
 {
+    public GameObject[] Frames;
+    public GameObject MainImage, Background;
 }

@@ -6,6 +6,7 @@ public partial class InfoPanelTutorial : MonoBehaviour
 {
     private int _step;
     public List<Image> Balls;
+    public List<GameObject> Panels;
 
     public InfoPanelTutorial()
     {

@@ -9,6 +9,8 @@ using UnityEngine;
 public partial class Knot
 {
     public float distanceFromStart;
+    public CatmullRomSpline.SubKnot[] subKnots;
+    public Vector3 position;
 
     public Knot(Vector3 position)
     {

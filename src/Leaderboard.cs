@@ -92,6 +92,7 @@ public class Leaderboard : BaseWindow
     /// ActivateButton changes it.
     /// </summary>
     private RequestType _lastRequestType = RequestType.PLAYER;
+    public GameObject LeaderboardItemPrefab;
 
     public bool IsLoadingToplist { get; private set; }
 

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 
 public partial class LeaderboardButton : MonoBehaviour
 {
+    public GameObject UnderlineSprite, SelectedLabel, UnselectedLabel;
     internal void Deactivate()
     {
         if(UnderlineSprite && UnderlineSprite.activeSelf)

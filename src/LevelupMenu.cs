@@ -18,6 +18,7 @@ public class LevelupMenu : BaseWindow
     public List<LevelupStatHolder> m_StatHolderList;
 
     private int _level;
+    public GameObject m_NewCardsUnlocked, m_NewCardsGrid, m_UnitItem, m_CommandItem;
     public int m_Level
     {
         // Reads never go below 2, so level - 1 in SetStats is at least 1, and a stored rank of 0

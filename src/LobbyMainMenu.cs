@@ -55,6 +55,8 @@ public class LobbyMainMenu : BaseWindow, IPointerDownHandler
     public TMP_InputField TutorialInputField;
 
     private int _sessionTooltipsShown;
+    public GameObject menuCamera, mainButtonsHolder, LockedButtons, LiveEventButtonAvailable, LiveEventButtonUnavailable, VFX_Sparkles, TooltipPrefab, DailyNotification, AchievementNotification, Tutorial, Android, iOS, NewsIndicatorAndroid, NameYourselfLayer, RankedLocked, MenuOverlay;
+    private GameObject _currentTooltipObject;
 
     #endregion
 

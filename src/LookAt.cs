@@ -11,6 +11,9 @@ public class LookAt : Action
 
     // cache the transform 
     private Transform ownTransform;
+    public BehaviorDesigner.Runtime.SharedGameObject ownGameObject, targetGameObject;
+    public Vector3 worldUp;
+    private GameObject prevGameObject;
 
     public LookAt()
     {

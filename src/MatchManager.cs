@@ -220,6 +220,20 @@ public partial class MatchManager : NGNetworkBehaviour
 
     private static int kRpcRpcDoAfterBattle;
 
+    public enum MatchTeam { TEAM0, TEAM1 }
+
+    public GameObject CaptureAreaGameObject;
+
+    internal List<GameObject> NMLOwnerIndicators;
+
+    internal GameObject Team0UnitSpawnPoint;
+
+    internal GameObject Team1UnitSpawnPoint;
+
+    [NonSerialized] public GameObject LeftNMLSpawnPoint;
+
+    [NonSerialized] public GameObject RightNMLSpawnPoint;
+
 
     public MatchManager()
     {
@@ -3985,6 +3999,22 @@ public partial class MatchManager : NGNetworkBehaviour
         networkWriter.WritePackedUInt32((uint)MatchManager.kRpcRpcOpponentDisconnected);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         base.SendRPCInternal(networkWriter, 3, "RpcOpponentDisconnected");
+    }
+
+    public void CallRpcSetAssassinationTarget(GameObject obj)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcSetAssassinationTarget called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)MatchManager.kRpcRpcSetAssassinationTarget);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(obj);
+        base.SendRPCInternal(networkWriter, 0, "RpcSetAssassinationTarget");
     }
 
     public void CallRpcDoAfterBattle(NetworkInstanceId winnerInstanceId, string json, MatchAnalyticsData requiredData)

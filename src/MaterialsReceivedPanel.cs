@@ -12,6 +12,7 @@ public partial class MaterialsReceivedPanel : MonoBehaviour {
 
     private string _messageId = null;
     private CharacterManager.UpgradeMaterial _material = CharacterManager.UpgradeMaterial.NONE;
+    public GameObject SoldLabel;
 
     public static MaterialsReceivedPanel Instance
     {

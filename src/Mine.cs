@@ -43,6 +43,10 @@ public class Mine : NGNetworkBehaviour
     private bool initialized;
     private bool _hasExploded;
 
+    public GameObject glowParticles;
+    public GameObject explosionPrefab;
+    public System.Action<Vector3> exploded;
+
     #endregion
 
     #region MonoBehaviour events
@@ -229,6 +233,40 @@ public class Mine : NGNetworkBehaviour
     public void RpcShowExplosion()
     {
         Explode();
+    }
+
+    private static int kRpcRpcShowExplosion;
+
+    static Mine()
+    {
+        kRpcRpcShowExplosion = 460146499;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(Mine), kRpcRpcShowExplosion, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcShowExplosion));
+        NetworkCRC.RegisterBehaviour("Mine", 0);
+    }
+
+    protected static void InvokeRpcRpcShowExplosion(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcShowExplosion called on server.");
+            return;
+        }
+        ((Mine)obj).RpcShowExplosion();
+    }
+
+    public void CallRpcShowExplosion()
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcShowExplosion called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)kRpcRpcShowExplosion);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        SendRPCInternal(networkWriter, 0, "RpcShowExplosion");
     }
 
     [Client]

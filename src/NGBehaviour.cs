@@ -31,4 +31,5 @@ public partial class NGBehaviour : MonoBehaviour
 	}
 
 	private Transform mTrans;
+	private GameObject mGO;
 }

@@ -64,4 +64,6 @@ public partial class NGNetworkBehaviour : UnityEngine.Networking.NetworkBehaviou
 	private BehaviorTree mBehaviourTree;
 
 	private Transform mTrans;
+
+	private GameObject mGO;
 }

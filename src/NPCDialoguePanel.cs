@@ -35,6 +35,8 @@ public partial class NPCDialoguePanel : MonoBehaviour, IPointerDownHandler
     /// Holds the full text given to TypeText, set before typing starts.
     /// </summary>
     string _promptText = string.Empty;
+    public GameObject SilverKeysContainer, GoldKeysContainer, GoldContainer, StaminaContainer;
+    private GameObject _currentHighlightObject;
 
     #region Methods
 

@@ -10,7 +10,7 @@ using System.Text;
 public class NetworkRequestManager : MonoBehaviour
 {
     private static string API_VERSION = string.Empty;
-    private static string BASE_URL = "https://api.game.example";
+    private static string BASE_URL = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://api.game.example";
     private static NetworkRequestManager _instance;
     private static string SERVER_URL;
 

@@ -30,6 +30,7 @@ public class News : BaseWindow
 	/// entries whose id left the feed.
 	/// </summary>
 	private Dictionary<string, NewsItem> itemsInGrid = new Dictionary<string, NewsItem>();
+	public GameObject LoadingBackground, LoadingIndicator, FeaturedArticleContainer, watchButton, NewsItemPrefab, MessagesContainer, NewsContainer;
 
 	private void OnEnable ()
 	{

@@ -27,6 +27,7 @@ public partial class OfficerDragSnap : MonoBehaviour, IEndDragHandler, IDragHand
     int _currentlySelectedOfficerIndex;
 
     public static Coroutine SnapRoutine;
+    private Vector3 dragStartPosition;
 
     void OnEnable()
     {

@@ -19,6 +19,7 @@ public partial class OfficerInfoPanel : MonoBehaviour
 
     [Header("Buttons")]
     private Button BackButton;
+    public GameObject UnitCardPrefab, CommandCardPrefab, UseButtonDisabled;
 
     #region STATIC
 

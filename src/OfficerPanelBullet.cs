@@ -2,6 +2,7 @@ using UnityEngine;
 
 public partial class OfficerPanelBullet : MonoBehaviour 
 {
+	public GameObject Selected, UnSelected;
 	/// <summary>
 	/// Shows exactly one of the two visual states, depending on selected.
 	/// </summary>

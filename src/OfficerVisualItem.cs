@@ -21,6 +21,8 @@ public partial class OfficerVisualItem : MonoBehaviour
     public Officer.OfficerType OfficerType = Officer.OfficerType.NONE;
 
     internal static OfficerVisualItem CurrentlySelectedOfficer;
+    public List<GameObject> GridSlots = new List<GameObject>();
+    public GameObject UnitCardPrefab, CommandCardPrefab, UseButton, SelectedButton;
 
     public void ShowOfficer()
     {

@@ -3,6 +3,7 @@ using UnityEngine;
 public partial class OrderInfoButton : MonoBehaviour
 {
 	private float saveTimeScale;
+	public GameObject Panel;
 
 	/// <summary>
 	/// The info panel always starts closed and is closed again on disable, so it never stays open

@@ -29,6 +29,7 @@ public partial class OrderSelectionButton : MonoBehaviour
 	private bool m_hasCooldownBeenForwarded;
 
 	private BattleHUD m_refToBattleHUD;
+	public GameObject m_cooldownObject;
 
 	/// <summary>
 	/// Starts with the button disabled; ToggleCollider flips this state, so enable and disable

@@ -7,6 +7,7 @@ public partial class PageBullets : MonoBehaviour
 {
     public Transform selected;   // current selected transform
     public int currentIndex = -1;
+    public GameObject bulletPrefab;
 
     public void InitBullets(int count, int pageIndex = 0)
     {

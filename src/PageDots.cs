@@ -16,6 +16,8 @@ public partial class PageDots: MonoBehaviour
   private int _page_count = 0;
 
   private int _page = 0;
+  public GameObject DotTemplate;
+  private List<GameObject> Dots;
 
   public PageDots()
   {

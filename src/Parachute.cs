@@ -22,6 +22,7 @@ public partial class Parachute : NGNetworkBehaviour {
     internal Character parent;
 
     private float step;
+    private Vector3 endPos, startPos;
     /// <summary>
     /// Falls in fallTime seconds, e.g. fallTime 2 gives 0.5 of the path per second.
     /// </summary>

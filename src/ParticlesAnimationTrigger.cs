@@ -2,6 +2,8 @@ using UnityEngine;
 
 public partial class ParticlesAnimationTrigger : MonoBehaviour 
 {
+    public GameObject[] particles = new GameObject[0];
+    public System.Collections.Generic.List<GameObject> gameObjectToEnable = new System.Collections.Generic.List<GameObject>();
     public void PlayParticles(int index)
     {
         // Out-of-range or empty slots are ignored, so bad indexes from animation events do

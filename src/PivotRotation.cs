@@ -7,6 +7,7 @@ public partial class PivotRotation : MonoBehaviour
 {
 
     public float rotationSpeed = 1f;
+    public Vector3 rotationAxis;
 
     void Update()
     {

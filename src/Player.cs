@@ -12,6 +12,7 @@ public partial class Player : MonoBehaviour
     public SplineTrailRenderer trailReference;
     public Animation anim;
     float distance;
+    private Vector3 lastPosition;
 
     void Start()
     {

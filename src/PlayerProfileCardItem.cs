@@ -6,6 +6,8 @@ public partial class PlayerProfileCardItem : MonoBehaviour
     [Header("Visuals")]
     public Image CardPortrait;
     public Image OfficerInsignia;
+    public System.Collections.Generic.List<GameObject> CardEdgeList = new System.Collections.Generic.List<GameObject>();
+    public GameObject OfficerContent, LegendaryStar, LegendaryBackground;
 
     /// <summary>
     /// Set the card portrait.

@@ -43,6 +43,7 @@ public partial class PlayerProfilePanel : BaseWindow
 
 
     public BackButton PlayerProfileBackButtonScript;
+    public GameObject PlayerChangeNameButton, PlayerChangeNameNotAvailable;
 
     private void OnEnable()
     {

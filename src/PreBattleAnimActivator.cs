@@ -9,6 +9,7 @@ public partial class PreBattleAnimActivator : MonoBehaviour
     public Image playerShowOffAchievement =null;
     public Image opponentRankSprite;
     public Image opponentShowOffAchievement = null;
+    private GameObject battleStart;
 
     /// <summary>
     /// If battleStart was not assigned, fall back to a child named "BattleStart".

@@ -18,6 +18,7 @@ public class RaidEntryPanel : BaseWindow
     public Sprite insufficientFundsSprite;
     public Sprite sufficientFundsSprite;
     static Action cvv;
+    public GameObject completedButton;
     private void OnEnable()
     {
         // With no live event manager the panel cannot be filled, so the player is sent back to the

@@ -22,6 +22,7 @@ public class RaidProgressPanel : BaseWindow
     public Button collectPrizeButton;
     public Animator battleRewardsAnim;
     bool PrizeCollectable = true;
+    public GameObject CampaignItemPrefab, raidActiveLayer, raidActNotActiveLayer, raidCompletedLayer, claimChestButton, blackVeil;
     /// <summary>
     /// Rebuilds one grid item per mission across all acts, in act order, 190 units wide each.
     /// </summary>

@@ -16,6 +16,7 @@ public class RangeIndicator : NGBehaviour
 
     bool selected;
     bool bHidden = true;
+    public Vector3 targetOffset;
 
     void Start()
     {

@@ -8,8 +8,8 @@ public class RangeIndicator3D : NGBehaviour {
 
     internal Transform target;
     internal Transform targetWidget;
-    internal CharacterModule.Character targetCharacter;
-    internal CharacterModule.Squad targetSquad;
+    internal Character targetCharacter;
+    internal Squad targetSquad;
 
     public MeshRenderer rangeRenderer;
     internal Material rangeMaterial;
@@ -22,6 +22,7 @@ public class RangeIndicator3D : NGBehaviour {
     //Static
 
     private static Transform indicatorContainer = null;
+    public Vector3 targetOffset;
 
     // Use this for initialization
     void Start() {

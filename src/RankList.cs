@@ -25,6 +25,8 @@ public class RankList : BaseWindow {
     /// Stops OnEnable starting a second build while one is still running.
     /// </summary>
     private bool isOnStartRunning = false;
+    public GameObject dividerPrefab;
+    private Dictionary<string, GameObject> dividerPool;
 
     #endregion
 

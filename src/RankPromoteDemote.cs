@@ -12,6 +12,7 @@ public class RankPromoteDemote : BaseWindow {
     public Image Banner;
     public TextMeshProUGUI descriptionLabel;
     public TextMeshProUGUI rewardLabel;
+    public GameObject Promotion, Demotion, rewardGroup;
 
     #region public methods
 

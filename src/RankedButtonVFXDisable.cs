@@ -2,6 +2,7 @@ using UnityEngine;
 
 public partial class RankedButtonVFXDisable : MonoBehaviour 
 {
+	public GameObject RankedButtonVFX;
 	private void Update () 
 	{
 		if (RankedButtonVFX && GUIManager.instance != null) 

@@ -15,6 +15,7 @@ public partial class RateMePanel : MonoBehaviour
     public TextMeshProUGUI text;
 
     Coroutine m_timeout;
+    public GameObject RateGoogleButtons, YouLikeButtons, LeaveFeedbackButtons, FeedbackForm;
 
     /// <summary>
     /// Every time the panel opens it resets to the first "do you enjoy it" question with empty

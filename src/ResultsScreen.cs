@@ -48,6 +48,7 @@ public partial class ResultsScreen : MonoBehaviour {
     //Method :At the end of the game this gets set to true to notify the country select screen to show pop-ups
     //NOTE: the reason this not in busyanimation is because enable is being invoked before animation is finished
     internal static bool playedGame = false;
+    public GameObject m_PlayerMedals, m_PlayerGold, m_PlayerSilverKeys, m_PlayerGoldenKeys, m_ChestsAvailable, OfficerBenefit;
 	
 	//==========================================================================================
 

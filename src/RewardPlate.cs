@@ -14,6 +14,7 @@ public partial class RewardPlate : MonoBehaviour
     private bool _claimed = false;
     private int _day;
     internal int index;
+    public GameObject DisabledMask, OpenedMask, CommandTemplate, UnitTemplate, UnitPanel;
 
     public bool Highlight
     {

@@ -4,6 +4,8 @@ using BehaviorDesigner.Runtime.Tasks;
 [TaskCategory("NG")]
 public class Rush : Action
 {
+    public BehaviorDesigner.Runtime.SharedGameObject ownGameObject, target;
+    private GameObject prevGameObject;
 
     /// <summary>
     /// Only the owner reference is cached here; the character itself is fetched fresh on each

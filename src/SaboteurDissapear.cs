@@ -13,6 +13,8 @@ public class SaboteurDissapear : Action
     private NavMeshAgent _ownerNavAgent;
 
     private bool _hasSuicided = false;
+    public BehaviorDesigner.Runtime.SharedGameObject OwnGameObject, TargetGameObject;
+    private GameObject _prevGameObject;
 
     /// <summary>
     /// The character and its nav agent are cached together, and only when the resolved owner

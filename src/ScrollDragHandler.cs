@@ -58,6 +58,7 @@ public partial class ScrollDragHandler : MonoBehaviour, IEndDragHandler, IBeginD
 	private List<float> _contentPositionValues;
 
 	private Coroutine _currentlyRunningCoroutine;
+	private Vector3 _startDragPosition, _lastDragPosition, _finalDragDirection, _currentDragPosition;
 
 	public ScrollDragHandler()
 	{

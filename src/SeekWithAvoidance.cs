@@ -4,6 +4,7 @@ using CharacterModule;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime.Tasks.Movement;
+using BehaviorDesigner.Runtime.Tasks.BrameVan;
 using UnityEngine.AI;
 
 [TaskCategory("NG")]
@@ -19,6 +20,8 @@ public class SeekWithAvoidance : NGMovement
     public SharedFloat aimingTime = (SharedFloat)0.5f;
     public SharedBool canOverlap = (SharedBool)true;
     public SharedFloat overlapAmount = (SharedFloat)0f;
+    public SharedGameObject targetGameObject, turretGameObject;
+    public SharedVector3 targetPosition;
 
     private float _turretRotationSpeed;
     private float overlappingTime;

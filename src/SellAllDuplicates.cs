@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using MaterialNamespace;
 using CharacterModule;
+using CompanyModule.Particle;
 
 public partial class SellAllDuplicates : MonoBehaviour
 {
@@ -26,6 +27,7 @@ public partial class SellAllDuplicates : MonoBehaviour
     private List<CommandModule.CommandManager.CommandTypes> CheckedCommands = new List<CommandModule.CommandManager.CommandTypes>();
 
     private Dictionary<CharacterManager.UpgradeMaterial, int> _rewards = new Dictionary<CharacterManager.UpgradeMaterial, int>();
+    public GameObject IntelVFX, MunitionVFX, BluePrintsVFX, ConfirmPanel, ConfirmLayer, LoadingIndicator;
 
     private void Awake()
     {

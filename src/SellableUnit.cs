@@ -24,6 +24,7 @@ public partial class SellableUnit : MonoBehaviour
 
     public bool isCommand;
     public CardSellMenu ParentMenu;
+    public GameObject SellIcon;
 
     /// <summary>
     /// An id with no matching card leaves this view unchanged.

@@ -23,6 +23,7 @@ public partial class SelleTroHelper : MonoBehaviour
     public TMP_Text eMailLabel;
     public TMP_Text loginFailedLabel;
     private bool registering = false;
+    public GameObject loginButton, emailField, settingsWindows, selleTroWindow, loading;
 
     public void Login()
     {

@@ -20,6 +20,8 @@ public class SetAim : Action
     private bool firstTime;
 
     private Transform _currentTargetTransform;
+    public SharedGameObject TargetGameObject;
+    private GameObject _currentTargetGameObject;
 
     /// <summary>
     /// The timer and animator are captured once per run, so a change to waitTime only takes effect

@@ -8,6 +8,8 @@ public class SetRangeIndicator : Action
     public bool fadeOut = false;
 
     private Squad squad;
+    public BehaviorDesigner.Runtime.SharedGameObject ownGameObject;
+    private GameObject prevGameObject;
 
     /// <summary>
     /// The squad is cached only when the resolved owner changes.

@@ -35,6 +35,7 @@ using Prime31;
 	public TextMeshProUGUI playerIdText;
 
     public TextMeshProUGUI CopyrightText;
+    public GameObject MuteSound, UnMuteSound, MuteSfx, UnMuteSfx, buttonGooglePlayGames, buttonGoogle, buttonFacebook;
 
 	/// <summary>
 	/// Sets the fixed set of visible login buttons and the player ID once, before the first

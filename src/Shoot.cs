@@ -17,6 +17,8 @@ public class Shoot : Action
     private NetworkAnimator _netAnimatorShooter;
     private ShootAI _shootAI;
     private Character _character;
+    public SharedGameObject ownGameObject;
+    private GameObject prevGameObject;
 
     /// <summary>
     /// The owner's components are cached per owner, but the animators are resolved again on every

@@ -12,6 +12,8 @@ public class ShouldSpawnReinforcements : Action
     private CommandAgent ownAgent;
 
     public SharedInt ExtraReinforcementsSpawned = 0; 
+    public SharedGameObject ownGameObject;
+    private GameObject prevGameObject;
 
     /// <summary>
     /// The owner is cached from prevGameObject, which means the first start has to resolve an owner

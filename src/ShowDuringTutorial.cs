@@ -1,6 +1,7 @@
 using UnityEngine;
 
 public partial class ShowDuringTutorial : MonoBehaviour {
+	public GameObject ShowContent;
 
 	void OnEnable() 
 	{

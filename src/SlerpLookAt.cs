@@ -18,6 +18,10 @@ public class SlerpLookAt : Action
 
     private float _rotationSpeed;
     private float _rotationStep;
+    public SharedGameObject ownGameObject, targetGameObject;
+    public Vector3 worldUp;
+    private GameObject prevGameObject, _currentTargetObject;
+    private Quaternion _originalRotation;
 
     public SlerpLookAt()
     {

@@ -12,6 +12,7 @@ public partial class SocialEvent : MonoBehaviour
 {
     public TextMeshProUGUI PositiveText;
     public TextMeshProUGUI NegativeText;
+    public GameObject Positive, Negative;
 
     public void SetPositive(string msg)
     {

@@ -83,7 +83,7 @@ public class SocialManager : MonoBehaviour
 
 	private bool PlayerLoggingInToSelleTro = false;
 
-	private const string SelleTroAuthenticationUrl = "https://www.selletro.com/Authentication/Authenticate";
+	private static readonly string SelleTroAuthenticationUrl = Environment.GetEnvironmentVariable("SELLETRO_URL") ?? "https://www.selletro.com/Authentication/Authenticate";
 	private const string SelleTroApplicationId = "YOUR_SELLETRO_APPLICATION_ID";
 
 	public SelleTroUser SelleTroUserProfile;

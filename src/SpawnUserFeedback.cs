@@ -9,6 +9,7 @@ public partial class SpawnUserFeedback : MonoBehaviour {
     /// size when the drag ends.
     /// </summary>
     public List<CardSelectionButton> CardButtons;
+    private Vector3 smallScale, bigScale;
 
     // Use this for initialization
     void Start () {

@@ -34,6 +34,8 @@ public partial class Squad : NGNetworkBehaviour, ITeam, IHealth {
 
 	[SyncVar] internal int PlayerRank = 0;
 	[SyncVar] public bool HasSquadLinked = false;
+	[NonSerialized] public GameObject LinkedParent;
+	[NonSerialized] GameObject InCoverObject;
 
 	internal int PlayerMedalRank = 0;
 

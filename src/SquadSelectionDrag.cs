@@ -10,6 +10,7 @@ using UnityEngine.UI;
 public partial class SquadSelectionDrag : MonoBehaviour, IEndDragHandler, IPointerDownHandler
 {
 	public Text pageCount;
+	private Vector3 finalPos;
 	public int maxPage
 	{
 		get

@@ -40,6 +40,7 @@ public partial class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
     private int pageCount;
 
     private bool mRefreshPageCount;
+    public GameObject previousButton, nextButton, cardPrefab, _noCardsLabel;
 
     /// <summary>
     /// Unsubscribes before the clear so a unit or command update arriving later cannot call

@@ -22,6 +22,7 @@ public partial class StatContainer : MonoBehaviour
     /// type is never refreshed on its own.
     /// </summary>
     private readonly List<Stat> _allInfoStats = new List<Stat>();
+    public GameObject StatInfoPrefab;
 
     /// <summary>
     /// The stat's from value is its starting current value. Upgrade steps interpolate from there

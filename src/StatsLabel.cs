@@ -11,4 +11,5 @@ public class StatsLabel : MonoBehaviour
     public TextMeshProUGUI statNow;
     public TextMeshProUGUI statNext;
     public TextMeshProUGUI statName;
+    public GameObject Highlight;
 }

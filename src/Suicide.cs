@@ -13,6 +13,8 @@ public class Suicide : Action
     private Character _character;
 
     private bool _hasSuicided = false;
+    public BehaviorDesigner.Runtime.SharedGameObject OwnGameObject;
+    private GameObject _prevGameObject;
 
     public override void OnStart()
     {

@@ -23,6 +23,7 @@ public class TopMenu : MonoBehaviour
 
     public TextMeshProUGUI m_StaminaLabel;
     public TextMeshProUGUI m_StaminaTimer;
+    public GameObject GoldContainer;
 
     public Animator FuelGainAnimator;
 

@@ -14,6 +14,7 @@ public partial class TutorialElement : MonoBehaviour
 
 	private bool higlightAdded;
 	private bool registered;
+	private GameObject cachedGameObject;
 
 	public TutorialElement()
 	{

@@ -9,6 +9,7 @@ public partial class TutorialElementDescriptor
 	public int clickAmount;
 	public int requiredAmount;
 	public string extraSpriteName = string.Empty;
+	public GameObject objectRef;
 
 	public TutorialElementDescriptor()
 	{

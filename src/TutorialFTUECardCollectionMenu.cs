@@ -277,7 +277,7 @@ public class TutorialFTUECardCollectionMenu : BaseTutorial
 
             // The last argument is the step index reported to analytics; steps 2 and 3 report 2
             // and 3, while steps 6 and 7 report 6 and 7.
-            AnalyticsEventSender.SendTutorialStepEvent("Army menu indicator", TutorialManager.TutorialType.FTUECardCollectionMenu, 1);
+            AnalyticsEventSender.SendTutorialStepEvent("Army menu indicator", (int)TutorialManager.TutorialType.FTUECardCollectionMenu, 1);
 
             TutorialHelper.ShowBottomMenuButtonIndicator(GUIManager.Panel.ArmyPanel);
         }
@@ -335,7 +335,7 @@ public class TutorialFTUECardCollectionMenu : BaseTutorial
                 return;
             }
 
-            AnalyticsEventSender.SendTutorialStepEvent("Card tapped", TutorialManager.TutorialType.FTUECardCollectionMenu, 2);
+            AnalyticsEventSender.SendTutorialStepEvent("Card tapped", (int)TutorialManager.TutorialType.FTUECardCollectionMenu, 2);
 
             var upgradeButton = CardCollectionSelectedItem.CurrentActiveSelectItem.GetUpgradeButtonRectTransform();
 
@@ -353,7 +353,7 @@ public class TutorialFTUECardCollectionMenu : BaseTutorial
 
             TutorialManager.Instance.IsWaitingForCardCollectionMenu = true;
 
-            AnalyticsEventSender.SendTutorialStepEvent("Upgrade tapped", TutorialManager.TutorialType.FTUECardCollectionMenu, 3);
+            AnalyticsEventSender.SendTutorialStepEvent("Upgrade tapped", (int)TutorialManager.TutorialType.FTUECardCollectionMenu, 3);
 
             CardStatsMenuPanel.TutorialSetBackButtonInteractibilityState(false);
 
@@ -378,7 +378,7 @@ public class TutorialFTUECardCollectionMenu : BaseTutorial
             // the collection stays locked while the explanation is shown.
             CardCollectionMenuPanel.TutorialDisableNonTutorialCards();
 
-            AnalyticsEventSender.SendTutorialStepEvent("Upgrading explained", TutorialManager.TutorialType.FTUECardCollectionMenu, 6);
+            AnalyticsEventSender.SendTutorialStepEvent("Upgrading explained", (int)TutorialManager.TutorialType.FTUECardCollectionMenu, 6);
 
             GUIManager.instance.ShowNPCDialogue(true, I2.Loc.ScriptLocalization.Get("Tutorial/FTUECARDCOLLECTION_UPGRADING"));
         }
@@ -390,7 +390,7 @@ public class TutorialFTUECardCollectionMenu : BaseTutorial
         {
             CurrentDisplayedStep = CurrentTutorialStep;
 
-            AnalyticsEventSender.SendTutorialStepEvent("Earning gold explained", TutorialManager.TutorialType.FTUECardCollectionMenu, 7);
+            AnalyticsEventSender.SendTutorialStepEvent("Earning gold explained", (int)TutorialManager.TutorialType.FTUECardCollectionMenu, 7);
 
             GUIManager.instance.ShowNPCDialogue(true, I2.Loc.ScriptLocalization.Get("Tutorial/FTUECARDCOLLECTION_UPGRADING_COSTS"));
             // Gold is highlighted in the dialogue because this step explains the gold cost of

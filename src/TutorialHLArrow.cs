@@ -15,6 +15,7 @@ public partial class TutorialHLArrow : MonoBehaviour
 	public Text HighlightLabel;
 
 	public eHighlightType hlType;
+	private GameObject toHighlight, fromHighlight;
 
 	public void SetHighlight(GameObject to, GameObject from = null)
 	{

@@ -14,6 +14,10 @@ public partial class TutorialUI : MonoBehaviour
     public  CardSelection   CardSelectionReference;
     public  float           DeployTweenTime  = 1.0f;
     public  float           CommandTweenTime = 2.0f;
+    public GameObject TutorialHelperObject, TutorialEventObject, SpeechBubble, CommandTutorialIndicator, TargetHQIndicator;
+    internal GameObject CurrentTutorialHelperObject;
+    private GameObject CurrentTutorialIndicator;
+    private System.Collections.Generic.Dictionary<TutorialUIElement, GameObject> _guiElements;
 
     /// <summary>
     /// True only while a pointer made by one of the Show methods exists;

@@ -3,6 +3,8 @@ using UnityEngine;
 public partial class TutorialUIChestMenu : MonoBehaviour
 {
     public  RectTransform   ChestIndicatorSpawn;
+    public GameObject ChestMenuIndicator;
+    private GameObject CurrentIndicator;
 
     /// <summary>
     /// Replaces any earlier indicator, so at most one chest pointer exists.

@@ -13,6 +13,7 @@ public class TweenToPosition : MonoBehaviour
     public  float           TimeBetweenPositions    = 1.0f;
     public  bool            Loop                    = true;
     public  bool            BackAndForth            = true;
+    public  GameObject      FromGameObject, ToGameObject;
     private State           _currentState           = State.Waiting;
 
     private enum State

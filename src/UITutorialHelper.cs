@@ -5,6 +5,9 @@ public partial class UITutorialHelper : MonoBehaviour
 {
     private RectTransform   _tutorialIndicatorsTargetTransform;
     private Vector3         _indicatorOffset                        = Vector3.zero;
+    public GameObject CardCollectionMenuIndicator, TutorialHelperObject;
+    internal GameObject CurrentTutorialIndicator;
+    private GameObject CurrentTutorialHelperObject, ExtraTutorialHelperObject, ExtraTutorialIndicator;
 
     /// <summary>
     /// Waits frame by frame until the manager exists, so scene load order does not matter.

@@ -18,6 +18,7 @@ public partial class Weapon : NGBehaviour
 
     [System.NonSerialized]  
     public      NGNetworkBehaviour  owner;
+    public GameObject ammoPrefab;
 
     /// <summary>
     /// Resolves through the owner's shoot AI. It returns null when the owner does not implement

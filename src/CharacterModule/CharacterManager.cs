@@ -179,6 +179,8 @@ namespace CharacterModule
         public enum SquadTypes
         {
             NONE = 0,
+            CARD_NONE = NONE,
+            SQUAD_NONE = NONE,
             CARD_FIRETEAM = 1,
             CARD_SQUAD = 2,
             CARD_PLATOON = 3,

@@ -79,6 +79,7 @@ namespace ChatModule
         public CompanyChatPanel CompanyPanel;
 
         private static ChatView _instance;
+        public GameObject SocialEventPrefab, FriendlyBattleRequestPrefab, _chatItemPrefab;
 
         public static ChatView Instance
         {

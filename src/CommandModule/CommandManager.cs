@@ -16,6 +16,7 @@ public class CommandManager
 public enum CommandTypes
 {
     NONE,
+    COMMAND_NONE = NONE,
     COMMAND_DIG_IN,
     COMMAND_MISSILE_STRIKE,
     COMMAND_RALLY,

@@ -8,6 +8,7 @@ namespace CompanyModule
         public Text _label;
         public Font _boldFont;
         public Font _normalFont;
+        public GameObject _highlightLine;
 
         /// <summary>
         /// A font is swapped only when both the label and that font are set.
@@ -19,7 +20,6 @@ namespace CompanyModule
                 _label.font = _boldFont;
             }
 
-            // The highlight line is declared in another part of this partial class.
             if (_highlightLine)
             {
                 _highlightLine.SetActive(true);

@@ -9,10 +9,6 @@ namespace CompanyModule
 {
     public partial class CompanyInfoPanel : MonoBehaviour
     {
-        /// <summary>
-        /// Partial class: the list, buttons, loading icon and saved positions used here (_list,
-        /// _joinButton, Originalpos and so on) are declared in another part of CompanyInfoPanel.
-        /// </summary>
         public Image				_companyIcon;
         public TMPro.TextMeshProUGUI		_companyName;
         public TMPro.TextMeshProUGUI		_companyDescription;
@@ -50,6 +46,8 @@ namespace CompanyModule
         private Vector2 OriginalsizePP;
         private Vector2 OriginalsizeP;
         private Vector2 Originalsize;
+        public GameObject _loadingIcon, _list, _joinButton, _leaveButton, _filterButtons, _settingsButton, _memberItemRes;
+        private Vector3 Originalpos, OriginalposP, OriginalposPP;
 
         public enum LeaderboardFilter
         {

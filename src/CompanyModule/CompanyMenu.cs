@@ -51,6 +51,7 @@ namespace CompanyModule
         public CompanyChatPanel CompanyChatPanel;
 
         public CompanyInfoPanel CompanyInfoPanel;
+        public GameObject Content;
         public void ToggleMenuBar(bool open)
         {
             if (MenuBar != null)

@@ -20,6 +20,7 @@ namespace CompanyModule
         public GridLayoutGroup _grid;
         public Scrollbar _scrollView;
         public TextMeshProUGUI _topLabel;
+        public GameObject _searchItemRes;
 
         /// <summary>
         /// Players without a company go back to the create screen, members go back to their company

@@ -35,6 +35,7 @@ namespace CompanyModule
         /// </summary>
         private int _requiredMedals = CompanyManager._defaultMedalReq;
         private bool _openCompany = true;
+        public GameObject _createButton, _updateButton, _backButton, _leaveButton, _badgeSelectionPanel;
 
         /// <summary>
         /// Members get the settings layout with update and leave; others get the create layout with

@@ -17,6 +17,7 @@ namespace CompanyModule
         /// Start value only; OnEnable overwrites it every time the panel opens.
         /// </summary>
         public int RequestAmount = 10;
+        public GameObject CompanyMenuBar;
         private void OnEnable()
         {
             CompanyMenuBar.SetActive(false);

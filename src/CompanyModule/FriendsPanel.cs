@@ -14,6 +14,7 @@ namespace CompanyModule
 
         private readonly List<FriendListItem> m_items = new List<FriendListItem>();
         private readonly Dictionary<string, Texture2D> m_avatars = new Dictionary<string, Texture2D>();
+        public GameObject facebookLogin, listItemPrefab;
 
         /// <summary>
         /// Template rows already under the parent are registered and hidden, so PopulateFriends

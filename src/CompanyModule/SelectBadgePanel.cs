@@ -15,6 +15,7 @@ namespace CompanyModule
         public List<BadgeListItem> _itemList;
 
         private BadgeListItem _selectedBadge;
+        public GameObject _badgeListItemRes;
 
         /// <summary>
         /// Builds one row per badge sprite; a null sprite still leaves an empty row in the grid but

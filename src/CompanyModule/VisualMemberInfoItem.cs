@@ -20,6 +20,7 @@ namespace CompanyModule
         #region Private vars
         private bool _selected;
         private bool _divider;
+        public GameObject _memberScoreIcon, _memberInfoContainer;
         #endregion
 
         #region Properties

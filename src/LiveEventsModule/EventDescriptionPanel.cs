@@ -26,6 +26,7 @@ namespace LiveEventsModule
         bool timerInitialized;
 
         private List<LiveOperationProgressItem> _progressItems = new List<LiveOperationProgressItem>();
+        public GameObject EventImage, OpsProgressPrefab;
 
         /// <summary>
         /// Recomputes the countdown every RefreshTimeInSeconds rather than every frame.

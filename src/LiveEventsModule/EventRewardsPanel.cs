@@ -12,6 +12,7 @@ namespace LiveEventsModule
 
         private List<LiveOperationProgressItem> _progressItems = new List<LiveOperationProgressItem>();
         private List<OperationRewardItem> _rewardItems = new List<OperationRewardItem>();
+        public GameObject OpsProgressPrefab, LiveEventRewardItem, RewardReceiveLabel;
 
         /// <summary>
         /// Clears previous progress items only when ops is non-null, then adds one item per

@@ -22,6 +22,7 @@ namespace LiveEventsModule
 
         internal bool isClaiming = false;
         private bool _exitIsAllowed = false;
+        public GameObject progressBarLayer, rewardLayer, tapToContinue;
 
         /// <summary>
         /// Each enable resets the layers to progress view and replays the fill animation;

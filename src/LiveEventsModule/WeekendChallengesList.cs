@@ -24,6 +24,7 @@ namespace LiveEventsModule
         string locHours;
         string locMinutes;
         string locSeconds;
+        public GameObject loadingOverlay;
 
         private void OnEnable()
         {

@@ -16,6 +16,11 @@ namespace CompanyModule.Particle
         public float attractionPower = 0.02f;
 
 
+        public void OnStartAttractorInTime()
+        {
+            gameObject.SetActive(true);
+        }
+
         private void OnEnable()
         {
             PS = GetComponent<ParticleSystem>();

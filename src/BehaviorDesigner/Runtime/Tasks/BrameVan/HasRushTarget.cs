@@ -15,6 +15,7 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
         private float _rushMinDistance = 0f;
 
         private int team = -1;
+        public SharedGameObject targetGameObject;
 
         public HasRushTarget() { }
 

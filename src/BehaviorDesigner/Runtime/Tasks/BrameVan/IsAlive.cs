@@ -7,6 +7,8 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
     public class IsAlive : Conditional
     {
         private IHealth health;
+        public SharedGameObject target;
+        private GameObject prevGameObject;
 
         public IsAlive() { }
 

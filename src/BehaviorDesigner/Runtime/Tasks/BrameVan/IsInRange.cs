@@ -8,6 +8,8 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
     {
         public SharedFloat range;
         private Character ownCharacter;
+        public SharedGameObject target;
+        public SharedVector3 targetPosition;
 
         public IsInRange() { }
 

@@ -17,6 +17,8 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
 
         private Animator _prevAnimationController = null;
         private Animator _animator = null;
+        public SharedVector3 VelocityVector;
+        private Vector3 _velocityVector;
         public IsMatchOver()
         {
             _velocityVector = Vector3.zero;

@@ -12,6 +12,7 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
         private Character ownCharacter;
 
         private int team = -1;
+        public SharedGameObject targetGameObject;
 
         public IsWithoutTargets() { }
 

@@ -12,6 +12,7 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
         public SharedFloat separationWeight = 1f;
         [Tooltip("Field of View to search for characters to calculate separation")]
         public SharedFloat separationFOV = 180f;
+        public SharedVector3 velocity;
 
         protected Character ownCharacter;
 
@@ -22,6 +23,7 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
         protected float smoothTime;
         protected float smoothElapsed;
         protected bool smoothSteering;
+        protected Vector3 currentTarget, currentSeek, currentSeparation, currentSteer, latestSteeringDirection, acceleration;
 
         protected NGMovement()
         {

@@ -14,6 +14,7 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
         private Transform _ownerTransform = null;
 
         private float _waitStartTime;
+        public SharedGameObject ownGameObject, targetGameObject;
 
         public override void OnStart()
         {

@@ -1,0 +1,7 @@
+/*
+ * A downloadable asset bundle, named by id.
+ */
+public class AssetObject
+{
+	public string Id;
+}

@@ -1,0 +1,8 @@
+/*
+ * Which top list the leaderboard shows.
+ */
+public enum RequestType
+{
+	PLAYER,
+	COMPANIES
+}
