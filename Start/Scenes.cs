@@ -1,45 +1,239 @@
 // The scenes' contents: what each scene and each Resources.Load path holds, as the engine stand-in builds them.
+// Unassigned inspector fields are filled by the stand-in (placeholders, or the scene's object of that type);
+// only what the code reads through a given object is set here.
+using System;
+using System.Linq;
+using CompanyModule;
+using LiveEventsModule;
 using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
 
 namespace Start
 {
-    public static class Scenes
-    {
-        public const string First = "Loader";
+	public static partial class Scenes
+	{
+		public const string Splash = "Splash", First = "Loader", Lobby = "Lobby";
 
-        public static void Register()
-        {
-            FrameLoop.Scenes["Loader"] = Loader;
-            FrameLoop.Scenes["Lobby"] = Lobby;
-        }
+		/// <summary>Registers the scenes in build order (the splash 0, Loader 1, Lobby 2, battles from 3: AudioManager
+		/// reads build indices above 2 as battles) and the lobby's prefabs. The start skips the splash (it turns the
+		/// log off). The scenes that RegisterBattle adds to FrameLoop.Scenes become NGNetworkManager's play scenes.</summary>
+		public static void Register()
+		{
+			FrameLoop.Scenes[Splash] = () => Add(null, "Splash", typeof(FenretoSplashScreen));
+			FrameLoop.Scenes[First] = BuildLoader;
+			FrameLoop.Scenes[Lobby] = BuildLobby;
+			FrameLoop.Assets["LobbyPlayer"] = () => Add(null, "LobbyPlayer", typeof(LobbyPlayer));
+			RegisterBattle();
+		}
 
-        /// <summary>Adds a root object holding the given components (in that order).</summary>
-        public static GameObject Add(string name, params System.Type[] components)
-        {
-            var go = new GameObject(name);
-            foreach (var c in components)
-                go.AddComponent(c);
-            return go;
-        }
+		/// <summary>Battle scenes and prefabs (another file of Start/).</summary>
+		static partial void RegisterBattle();
 
-        static void Loader()
-        {
-            Add("Loader", typeof(DontDestroyOnLoad), typeof(global::Loader));
-            Add("Managers", typeof(DontDestroyOnLoad), typeof(NetworkRequestManager), typeof(global::Managers),
-                typeof(NG.MatchMaker), typeof(NG.GameServer), typeof(SpriteManager), typeof(StaminaManager), typeof(LiveEventManager),
-                typeof(EventManager), typeof(CompanyChestManager), typeof(SupportManager), typeof(WeaponModule.WeaponManager));
-            Add("ProfileManager", typeof(ProfileManager));
-            Add("TutorialManager", typeof(TutorialManager));
-            Add("PurchaseManager", typeof(PurchaseManager));
-            Add("NotificationManager", typeof(NotificationManager));
-            Add("SocialManager", typeof(SocialManager));
-            Add("AudioManager", typeof(DontDestroyOnLoad), typeof(AudioManager));
-        }
+		/// <summary>Adds an object holding the given components (in that order) under the parent (null: a root);
+		/// objects under a parent are UI objects (RectTransform).</summary>
+		public static GameObject Add(Transform parent, string name, params Type[] components)
+		{
+			var go = parent == null ? new GameObject(name) : new GameObject(name, typeof(RectTransform));
+			if (parent != null)
+				go.transform.SetParent(parent, false);
+			foreach (var c in components)
+				go.AddComponent(c);
+			return go;
+		}
 
-        static void Lobby()
-        {
-            Add("NetworkManager", typeof(NGNetworkManager));
-            Add("GUIManager", typeof(GUIManager));
-        }
-    }
+		/// <summary>Adds a child of the owner holding T (and the other components); returns its T.</summary>
+		public static T Child<T>(Component owner, string name, params Type[] more) where T : Component
+		{
+			return (T)Add(owner.transform, name, more.Prepend(typeof(T)).ToArray()).GetComponent(typeof(T));
+		}
+
+		/// <summary>Adds an inactive object (a panel, popup or dialog shown later).</summary>
+		public static GameObject Off(Transform parent, string name, params Type[] components)
+		{
+			var go = Add(parent, name, components);
+			go.SetActive(false);
+			return go;
+		}
+
+		/// <summary>A prefab (outside every scene) that the code instantiates: kept in FrameLoop.Assets under "Lobby/name".</summary>
+		public static GameObject Prefab(string name, params Type[] components)
+		{
+			FrameLoop.Assets["Lobby/" + name] = () => Add(null, name, components.Prepend(typeof(RectTransform)).ToArray());
+			return Resources.Load<GameObject>("Lobby/" + name);
+		}
+
+		/// <summary>The army panel's battle deck slots (a slot's index is its place among its siblings).</summary>
+		static System.Collections.Generic.List<CardSelectionSlot> DeckSlots(CardCollectionMenu army, string name, int count)
+		{
+			var parent = Add(army.transform, name).transform;
+			return Enumerable.Range(0, count).Select(i =>
+			{
+				var slot = Child<CardSelectionSlot>(parent, "Slot" + i);
+				slot.UnitCardPrefab = army.UnitCardPrefab;
+				slot.CommandCardPrefab = army.CommandCardPrefab;
+				return slot;
+			}).ToList();
+		}
+
+		static void BuildLoader()
+		{
+			Add(null, "Loader", typeof(DontDestroyOnLoad), typeof(global::Loader));
+			Add(null, "Managers", typeof(DontDestroyOnLoad), typeof(NetworkRequestManager), typeof(global::Managers),
+				typeof(NG.MatchMaker), typeof(NG.GameServer), typeof(SpriteManager), typeof(StaminaManager), typeof(LiveEventManager),
+				typeof(EventManager), typeof(CompanyChestManager), typeof(SupportManager), typeof(WeaponModule.WeaponManager));
+			Add(null, "ProfileManager", typeof(ProfileManager));
+			Add(null, "TutorialManager", typeof(TutorialManager));
+			Add(null, "PurchaseManager", typeof(PurchaseManager));
+			Add(null, "NotificationManager", typeof(NotificationManager));
+			Add(null, "SocialManager", typeof(SocialManager));
+			Add(null, "AudioManager", typeof(DontDestroyOnLoad), typeof(AudioManager));
+		}
+
+		static void BuildLobby()
+		{
+			var nm = Add(null, "NetworkManager", typeof(NGNetworkManager), typeof(NetworkLobbyHook)).GetComponent<NGNetworkManager>();
+			nm.lobbyScene = Lobby;
+			nm.scenes = FrameLoop.Scenes.Keys.Where(s => s != Splash && s != First && s != Lobby).ToList();
+			nm.lobbyPlayerPrefab = Resources.Load<GameObject>("LobbyPlayer").GetComponent<LobbyPlayer>();
+			if (FrameLoop.Assets.ContainsKey("Squad"))
+				nm.playerPrefab = Resources.Load<GameObject>("Squad");
+
+			// The UI lives on across the battle scenes (MatchManager and BattleHUD use GUIManager.instance),
+			// so a Lobby reloaded after a match keeps the first one.
+			if (GUIManager.instance != null)
+				return;
+			var ui = Add(null, "UI", typeof(DontDestroyOnLoad), typeof(Canvas), typeof(GUIManager)).transform;
+			var gm = ui.GetComponent<GUIManager>();
+			gm.UICanvas = ui.GetComponent<Canvas>();
+			gm.lobbyCamera = Child<Camera>(ui, "LobbyCamera");
+			Add(ui, "LobbyManagers", typeof(IapOfferManager), typeof(DailyRewardManager), typeof(FreeChestManager), typeof(BucketManager));
+			Add(ui, "ColorManager", typeof(ColorManager));
+			var chests = Child<ChestVisualObjects>(ui, "ChestVisuals", typeof(ChestUnlockSequence));
+			chests.Chests = new[] { "Free", "Normal", "Premium", "Daily" }.Select(n => Child<ChestItem>(chests, n, typeof(Animator))).ToList();
+
+			// Panels: GUIManager shows one root at a time (its Start opens the main menu).
+			gm.mainMenuPanel = Off(ui, "MainMenu", typeof(LobbyMainMenu));
+			var mainMenu = gm.mainMenuPanel.GetComponent<LobbyMainMenu>();
+			Add(mainMenu.transform, "Insignia", typeof(InsigniaSprite), typeof(Button));
+			mainMenu.TooltipPrefab = Prefab("Tooltip", typeof(InformationTooltip));
+			Off(mainMenu.transform, "Settings", typeof(SettingsPanel));
+			gm.armyPanel = Off(ui, "Army", typeof(CardCollectionMenu));
+			var scroll = Child<ScrollRect>(gm.armyPanel.transform, "Scroll");
+			scroll.content = (RectTransform)Add(scroll.transform, "Content").transform;
+			var army = gm.armyPanel.GetComponent<CardCollectionMenu>();
+			army.MenuScrollRect = scroll;
+			army.UnitCardPrefab = Prefab("UnitCard", typeof(CardCollectionItem));
+			army.CommandCardPrefab = Prefab("CommandCard", typeof(CardCollectionItem));
+			army.UnownedUnitCardPrefab = Prefab("UnownedUnitCard", typeof(CardCollectionItemPreview));
+			army.UnownedCommandCardPrefab = Prefab("UnownedCommandCard", typeof(CardCollectionItemPreview));
+			army.SelectedUnitCardPrefab = Prefab("SelectedUnitCard", typeof(CardCollectionSelectedItem));
+			army.SelectedCommandCardPrefab = Prefab("SelectedCommandCard", typeof(CardCollectionSelectedItem));
+			army.UnitCardSelectionSlots = DeckSlots(army, "UnitSlots", GameConfig.CardAmountNeeded);
+			army.CommandCardSelectionSlots = DeckSlots(army, "CommandSlots", GameConfig.CommandAmountNeeded);
+			Add(gm.armyPanel.transform, "DragDropRoot", typeof(DragDropRoot));
+			Add(gm.armyPanel.transform, "SellAllDuplicates", typeof(SellAllDuplicates));
+			Add(gm.armyPanel.transform, "MaterialsReceived", typeof(MaterialsReceivedPanel));
+			gm.shopPanel = Off(ui, "Shop", typeof(IAPPanel));
+			var offers = Child<IapOffersCreator>(gm.shopPanel.transform, "Offers");
+			offers.PromotionItem = Child<IapSpecialOfferPanel>(offers, "Promotion", typeof(IapSpecialOfferTimer));
+			offers.SpecialOfferItem = Child<IapSpecialOfferPanel>(offers, "SpecialOffer", typeof(IapSpecialOfferTimer));
+			gm.chestPanel = Off(ui, "Chests", typeof(ChestMenu));
+			Add(gm.chestPanel.transform, "AvailableChests", typeof(FreeChestIndicator));
+			gm.leaderboardPanel = Off(ui, "Leaderboard", typeof(Leaderboard));
+			var leaderboard = gm.leaderboardPanel.GetComponent<Leaderboard>();
+			leaderboard._playersListButton = Child<LeaderboardButton>(leaderboard, "Players");
+			leaderboard._companiesListButton = Child<LeaderboardButton>(leaderboard, "Companies");
+			gm.campaignMenuPanel = Off(ui, "Campaign", typeof(CampaignMenu));
+			gm.rankedMenuPanel = Off(ui, "Ranked");
+			gm.lobbyPanel = Off(ui, "MatchLobby");
+			gm.victoryScreen = Off(ui, "Victory", typeof(ResultsScreen));
+			gm.defeatScreen = Off(ui, "Defeat", typeof(ResultsScreen));
+			gm.drawScreen = Off(ui, "Draw", typeof(ResultsScreen));
+			gm._errorPanel = Off(ui, "Error");
+			Add(gm._errorPanel.transform, "Text", typeof(TextMeshProUGUI));
+			gm.cardInfoUpgradePanel = Off(ui, "CardInfoUpgrade", typeof(CardInfoUpgrade));
+			gm.cardStatsPanel = Off(ui, "CardStats", typeof(CardStatsPanel));
+			gm.hqPanel = Off(ui, "HQ");
+			gm.officerInfoPanel = Off(ui, "OfficerInfo", typeof(OfficerInfoPanel));
+			gm.insigniaPanel = Off(ui, "Insignia", typeof(SelectBadgePanel));
+			gm.PlayerProfilePanel = Off(ui, "PlayerProfile", typeof(PlayerProfilePanel));
+			Add(gm.PlayerProfilePanel.transform, "Back", typeof(BackButton));
+			gm.levelUpPanel = Off(ui, "LevelUp", typeof(LevelupMenu));
+			gm.promotionDemotionPanel = Off(ui, "PromotionDemotion", typeof(RankPromoteDemote));
+			gm.achievementListPanel = Off(ui, "Achievements");
+			gm.achievementReceivedPanel = Off(ui, "AchievementEarned", typeof(AchievementEarnedPanel));
+			gm.OperationsPanel = Off(ui, "Operations", typeof(DailyOperationList));
+			gm.dailyOperationCompleted = Off(ui, "OperationCompleted", typeof(DailyOperationCompleted));
+			gm.newsPanel = Off(ui, "News");
+			gm.rateGamePanel = Off(ui, "RateGame", typeof(RateMePanel));
+			gm.OutOfFuelPanel = Off(ui, "OutOfFuel", typeof(OutOfFuelPanel));
+			var company = Add(ui, "Company", typeof(CompanyMenu)).transform;
+			gm._companyInfoPanel = Off(company, "CompanyInfo", typeof(CompanyInfoPanel));
+			var filter = Child<CompanyInfoPanelFilter>(gm._companyInfoPanel.transform, "Filter");
+			filter._rankFilterButton = Child<FilterButton>(filter, "Rank");
+			filter._chestFilterButton = Child<FilterButton>(filter, "Chest");
+			filter._donationFilterButton = Child<FilterButton>(filter, "Donation");
+			gm._companySearchPanel = Off(company, "CompanySearch", typeof(CompanySearchPanel));
+			gm._companyCreatePanel = Off(company, "CompanyCreate", typeof(CreateCompanyPanel));
+			var create = gm._companyCreatePanel.GetComponent<CreateCompanyPanel>();
+			create._createButton = Add(create.transform, "Create", typeof(Button));
+			create._updateButton = Add(create.transform, "Update", typeof(Button));
+			gm._companyChatPanel = Off(company, "CompanyChat", typeof(CompanyChatPanel), typeof(ChatModule.ChatView));
+			var donation = Child<DonationTimer>(gm._companyChatPanel.transform, "DonationTimer");
+			donation.ButtonLabel = Add(donation.transform, "Label", typeof(Image));
+			Off(gm._companyChatPanel.transform, "RequestCard", typeof(RequestCardPanel));
+			gm._companyFriendsPanel = Off(company, "CompanyFriends", typeof(FriendsPanel));
+			gm.companySubMenu = Off(company, "CompanyMenuBar", typeof(CompanyMenuBar));
+			gm.raidEntryPanel = Off(ui, "RaidEntry", typeof(RaidEntryPanel));
+			gm.raidProgressPanel = Off(ui, "RaidProgress", typeof(RaidProgressPanel));
+			gm.raidBoughtPanel = Off(ui, "RaidBought", typeof(RaidBoughtPanel));
+			gm.liveEventReceivedPanel = Off(ui, "LiveEventComplete", typeof(LiveEventCompletePanel));
+			gm.BattleResultsPanel = Off(ui, "BattleResults", typeof(BattleResultsPanel));
+
+			// Menus: the bottom menu's items open the panels.
+			gm.topMenu = Add(ui, "TopMenu", typeof(TopMenu));
+			gm.bottomMenu = Add(ui, "BottomMenu", typeof(BottomMenuPanel));
+			var bottom = gm.bottomMenu.GetComponent<BottomMenuPanel>();
+			bottom.MenuGrid = Add(gm.bottomMenu.transform, "MenuGrid");
+			var panels = new[] { GUIManager.Panel.ShopPanel, GUIManager.Panel.ArmyPanel, GUIManager.Panel.MainMenu, GUIManager.Panel.ChestMenu, GUIManager.Panel.CompanyInfoPanel };
+			bottom._menuItems = panels.Select(p =>
+			{
+				var item = (BottomMenuItem)Add(bottom.MenuGrid.transform, p.ToString(), typeof(Button), typeof(Animator))
+					.AddComponent(p == GUIManager.Panel.CompanyInfoPanel ? typeof(CompanyBottomMenuItem) : typeof(BottomMenuItem));
+				item._bottomPanel = bottom;
+				item.m_MenuPanel = p;
+				item.m_ErrorPanel = GUIManager.Panel.ErrorPanel;
+				return item;
+			}).ToArray();
+			var companyItem = (CompanyBottomMenuItem)bottom._menuItems[4];
+			companyItem.m_CreatePanel = GUIManager.Panel.CompanySearchPanel;
+			companyItem.m_InfoPanel = GUIManager.Panel.CompanyInfoPanel;
+			var chatIndicator = Child<CompanyChatIndicator>(companyItem, "ChatIndicator");
+			chatIndicator.Indicator = Add(chatIndicator.transform, "Indicator");
+			Add(chatIndicator.Indicator.transform, "Icon");
+			Add(chatIndicator.Indicator.transform, "Count", typeof(TextMeshProUGUI));
+
+			// Dialogs over the panels.
+			gm.dialog = Off(ui, "Dialog", typeof(GenericDialog)).GetComponent<GenericDialog>();
+			gm.loadingScreen = Off(ui, "Loading");
+			gm.connectingScreen = Off(ui, "Connecting", typeof(ConnectingDialog));
+			gm.CardBuyDialog = Off(ui, "BuyCard", typeof(BuyCardPopup));
+			gm.collectDialog = Off(ui, "Collect");
+			gm.eagerDialog = Off(ui, "Eager");
+			gm.friendInviteDialog = Off(ui, "FriendInvite");
+			gm.IAPDialog = Off(ui, "IAP");
+			gm.purchaseConnectingDialog = Off(ui, "PurchaseConnecting");
+			gm.purchaseResultDialog = Off(ui, "PurchaseResult");
+			gm.raidRewardDialog = Off(ui, "RaidReward");
+			gm.raidRewardTopDialog = Off(ui, "RaidRewardTop");
+			gm.serverMessageDialog = Off(ui, "ServerMessage", typeof(ServerMessageDialog));
+			gm.storyCompleteDialog = Off(ui, "StoryComplete", typeof(StoryCompleteDialog));
+			gm.SwapConfirmationDialog = Off(ui, "SwapConfirmation", typeof(SwapMissionConfirmation));
+			gm.bannedScreen = Off(ui, "Banned", typeof(BannedScreenScript));
+			gm.newsArticle = Off(ui, "NewsArticle", typeof(NewsArticle));
+			gm.npcDialogue = Off(ui, "NPCDialogue", typeof(NPCDialoguePanel));
+			gm.tutorialHighlightPrefab = Off(ui, "TutorialHighlight", typeof(TutorialHLArrow));
+		}
+	}
 }

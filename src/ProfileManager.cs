@@ -425,9 +425,7 @@ public class ProfileManager : MonoBehaviour
         UnitCardsPlayed.Clear();
         for (int i = 0; i < squad_type.Length; ++i)
         {
-            if (i == 0 || i >= 24)
-                continue;
-            if (ToolKit.TryParseEnum(ref squad_tmp, squad_type[i]))
+            if (ToolKit.TryParseEnum(ref squad_tmp, squad_type[i]) && squad_tmp != CharacterManager.SquadTypes.NONE && squad_tmp < CharacterManager.SquadTypes.LAST_ITEM_UNIT)
             {
                 UnitCardsPlayed.Add(squad_tmp, 0);
             }
@@ -439,9 +437,7 @@ public class ProfileManager : MonoBehaviour
         CommandCardsPlayed.Clear();
         for (int i = 0; i < command_type.Length; ++i)
         {
-            if (i == 0 || i >= 19)
-                continue;
-            if (ToolKit.TryParseEnum(ref command_tmp, command_type[i]))
+            if (ToolKit.TryParseEnum(ref command_tmp, command_type[i]) && command_tmp != CommandManager.CommandTypes.NONE && command_tmp < CommandManager.CommandTypes.LAST_ITEM)
             {
                 CommandCardsPlayed.Add(command_tmp, 0);
             }

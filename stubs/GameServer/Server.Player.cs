@@ -177,7 +177,7 @@ namespace GameServer
                 var ops = d["operations"].AsArray();
                 int slot = ops.Select(o => Int(o["operationId"])).ToList().IndexOf(Int(r.Bundle["missionId"]));
                 var free = Config["game"]["DAILY_OPERATIONS"].AsArray().Select(o => Int(o["operationId"])).Except(ops.Select(o => Int(o["operationId"]))).ToList();
-                if (slot < 0 || free.Count == 0 || Int(d["operations_refreshed"]) >= 1) return new JsonObject { ["msg"] = "no swap available" };
+                if (slot < 0 || free.Count == 0 || Int(d["operations_refreshed"]) >= 2) return new JsonObject { ["msg"] = "no swap available" };
                 int id = free[Rng.Next(free.Count)];
                 ops[slot] = new JsonObject { ["operationId"] = id, ["progress"] = 0, ["claimed"] = 0 };
                 d["operations_refreshed"] = Int(d["operations_refreshed"]) + 1;

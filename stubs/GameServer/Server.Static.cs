@@ -110,14 +110,15 @@ namespace GameServer
             }).ToArray()),
         }).ToArray());
 
-        static JsonNode OfficerStats() => new JsonArray(new[] { "JACK_MAVERICK", "TINCAN", "KRUGER" }.Select((o, i) =>
+        // NONE (a team without officer) has its entry too: the battle reads the perks of both teams' officers
+        static JsonNode OfficerStats() => new JsonArray(new[] { "NONE", "JACK_MAVERICK", "TINCAN", "KRUGER" }.Select((o, i) =>
         {
             var cards = new JsonObject();
             int n = 0;
             foreach (var c in Rows("squads").Where(r => r[5] == o).Select(r => r[0]).Concat(Rows("commands").Where(r => r[7] == o).Select(r => r[0])))
                 cards["card_" + n++] = c;
             var perk = new JsonObject { ["condition_damage_interval"] = 1 };
-            perk[new[] { "infantry_damage_increase", "vehicle_health_increase", "building_damage_increase" }[i]] = 0.1;
+            if (i > 0) perk[new[] { "infantry_damage_increase", "vehicle_health_increase", "building_damage_increase" }[i - 1]] = 0.1;
             return (JsonNode)new JsonObject { ["officer_type"] = o, ["specific_cards"] = cards, ["passive_abilities"] = new JsonObject(), ["battle_perks"] = new JsonArray(perk) };
         }).ToArray());
 

@@ -96,7 +96,7 @@ namespace UnityEngine
 
 		static Component Placeholder(string fieldName, Component owner, Type type)
 		{
-			GameObject go = new GameObject(fieldName);
+			GameObject go = owner.transform is RectTransform ? new GameObject(fieldName, typeof(RectTransform)) : new GameObject(fieldName);
 			go.transform.SetParent(owner.transform, false);
 			if (type == null || type == typeof(Transform)) return go.transform;
 			return go.AddComponent(type);

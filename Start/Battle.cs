@@ -1,0 +1,109 @@
+// The battle's scenes and prefabs: what each battle scene holds (ground, the players' cameras, the two HQs, the
+// squad spawn points and No-Man's-Land spawn points, the HUD objects) and the Resources.Load paths the battle loads
+// (MatchManager, LobbyPlayer's game player "Squad", the characters and command agents by enum name, ...).
+// The first scene registered is the tutorial's (NGNetworkManager.scenes[0]); the campaign names its scenes
+// through CampaignItem.GetSceneName ("01_Summer_HQ", "02_Winter_HQ"); ranked picks the "..._HQ" ones.
+using System;
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using CharacterModule;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.Networking;
+using static Start.Scenes;
+
+namespace Start
+{
+	public static class Battle
+	{
+		public static readonly string[] SceneNames = { "01_Summer_HQ", "02_Winter_HQ" };
+
+		public static void Register()
+		{
+			foreach (var name in SceneNames)
+				FrameLoop.Scenes[name] = BuildBattle;
+			FrameLoop.Assets["Squad"] = () => Networked("Squad", true, typeof(Squad));
+			FrameLoop.Assets["MatchManager"] = () =>
+			{
+				var mm = Networked("MatchManager", false, typeof(MatchManager)).GetComponent<MatchManager>();
+				mm.CaptureAreaGameObject = Resources.Load<GameObject>("CaptureArea");
+				return mm.gameObject;
+			};
+			FrameLoop.Assets["CaptureArea"] = () =>
+			{
+				var go = Networked("CaptureArea", false, typeof(BoxCollider));
+				var box = go.GetComponent<BoxCollider>();
+				box.isTrigger = true;
+				box.size = new Vector3(30, 10, 30);
+				var area = go.AddComponent<CaptureAreaComponent>();
+				area.m_borderLines = new List<GameObject> { Add(go.transform, "Border", typeof(MeshRenderer)) };
+				return go;
+			};
+			foreach (CharacterManager.CharacterTypes type in Enum.GetValues(typeof(CharacterManager.CharacterTypes)))
+				FrameLoop.Assets["Characters/" + type] = () => Unit(type.ToString());
+			foreach (CommandModule.CommandManager.CommandTypes type in Enum.GetValues(typeof(CommandModule.CommandManager.CommandTypes)))
+				FrameLoop.Assets["CommandAgents/" + type] = () => Networked(type.ToString(), false, typeof(Rigidbody), typeof(CommandAgent));
+			FrameLoop.Assets["BackgroundCamera"] = () => Add(null, "BackgroundCamera", typeof(Camera));
+		}
+
+		/// <summary>A networked prefab: NetworkIdentity first, then the components.</summary>
+		static GameObject Networked(string name, bool localPlayerAuthority, params Type[] components)
+		{
+			var go = Add(null, name, typeof(NetworkIdentity));
+			go.GetComponent<NetworkIdentity>().localPlayerAuthority = localPlayerAuthority;
+			foreach (var c in components)
+				go.AddComponent(c);
+			return go;
+		}
+
+		/// <summary>A character: it walks (NavMeshAgent), is hit and felt by triggers (collider, kinematic body),
+		/// shoots (ShootAI at its tree's "target", a Weapon in a child).</summary>
+		static GameObject Unit(string name)
+		{
+			var go = Networked(name, true, typeof(CapsuleCollider), typeof(Rigidbody), typeof(NavMeshAgent), typeof(BehaviorTree), typeof(Character), typeof(ShootAI));
+			go.GetComponent<Rigidbody>().isKinematic = true;
+			go.GetComponent<BehaviorTree>().SetVariable("target", new SharedGameObject());   // ShootAI's current target
+			Add(go.transform, "Weapon", typeof(Weapon));
+			return go;
+		}
+
+		static void BuildBattle()
+		{
+			var ground = Add(null, "Ground", typeof(BoxCollider));
+			ground.layer = LayerMask.NameToLayer("Ground");
+			var box = ground.GetComponent<BoxCollider>();
+			box.center = new Vector3(0, -0.5f, 0);
+			box.size = new Vector3(2000, 1, 2000);
+
+			// Team 0 holds the south end (z < 0), team 1 the north end; each player looks through its own camera.
+			for (int team = 0; team < 2; team++)
+			{
+				float side = team == 0 ? -1 : 1;
+				var cam = Add(null, "Main Camera (Player0" + (team + 1) + ")", typeof(Camera), typeof(AudioListener));
+				cam.tag = "MainCamera";
+				cam.transform.position = new Vector3(0, 40, side * 60);
+				var hq = Networked("HQ" + team, false, typeof(BoxCollider), typeof(Building_HQ)).GetComponent<Building_HQ>();
+				hq.team = team;
+				hq.health = 1000;
+				hq.transform.position = new Vector3(0, 0, side * 50);
+				var spawn = Networked("SquadSpawnPoint" + team, false, typeof(SquadSpawnPointRegisterer));
+				spawn.GetComponent<SquadSpawnPointRegisterer>().TeamIndex = team;
+				spawn.transform.position = new Vector3(0, 0, side * 40);
+				var nml = Add(null, "NMLSpawnPoint" + team, typeof(NML_SpawnPoint));
+				nml.GetComponent<NML_SpawnPoint>().side = team == 0 ? NML_SpawnPoint.Side.LEFT : NML_SpawnPoint.Side.RIGHT;
+				nml.transform.position = new Vector3(side * 20, 0, 0);
+			}
+			Add(null, "SquadCamera", typeof(SquadCamera));
+			Add(null, "OrderSelection", typeof(OrderSelection));
+
+			// The battle's UI: the HUD is GUIManager's in-game panel (shown at the match start); the tutorial's UI
+			// registers itself with TutorialManager when the scene wakes.
+			var ui = Add(null, "BattleUI", typeof(Canvas)).transform;
+			Add(ui, "DragDropRoot", typeof(DragDropRoot));
+			var hud = Off(ui, "BattleHUD", typeof(BattleHUD), typeof(CardSelection));
+			if (GUIManager.instance != null)
+				GUIManager.instance.ingamePanel = hud;
+			Add(ui, "TutorialUI", typeof(TutorialUI)).GetComponent<TutorialUI>().CardSelectionReference = hud.GetComponent<CardSelection>();
+		}
+	}
+}
