@@ -1,6 +1,7 @@
 // The battle's scenes and prefabs: what each battle scene holds (ground, the players' cameras, the two HQs, the
 // squad spawn points and No-Man's-Land spawn points, the HUD objects) and the Resources.Load paths the battle loads
 // (MatchManager, LobbyPlayer's game player "Squad", the characters and command agents by enum name, ...).
+// Scenes.Register calls Battle.Register through RegisterBattle.
 // The first scene registered is the tutorial's (NGNetworkManager.scenes[0]); the campaign names its scenes
 // through CampaignItem.GetSceneName ("01_Summer_HQ", "02_Winter_HQ"); ranked picks the "..._HQ" ones.
 using System;
@@ -14,6 +15,11 @@ using static Start.Scenes;
 
 namespace Start
 {
+	public static partial class Scenes
+	{
+		static partial void RegisterBattle() => Battle.Register();
+	}
+
 	public static class Battle
 	{
 		public static readonly string[] SceneNames = { "01_Summer_HQ", "02_Winter_HQ" };
@@ -43,7 +49,6 @@ namespace Start
 				FrameLoop.Assets["Characters/" + type] = () => Unit(type.ToString());
 			foreach (CommandModule.CommandManager.CommandTypes type in Enum.GetValues(typeof(CommandModule.CommandManager.CommandTypes)))
 				FrameLoop.Assets["CommandAgents/" + type] = () => Networked(type.ToString(), false, typeof(Rigidbody), typeof(CommandAgent));
-			FrameLoop.Assets["BackgroundCamera"] = () => Add(null, "BackgroundCamera", typeof(Camera));
 		}
 
 		/// <summary>A networked prefab: NetworkIdentity first, then the components.</summary>
@@ -57,12 +62,11 @@ namespace Start
 		}
 
 		/// <summary>A character: it walks (NavMeshAgent), is hit and felt by triggers (collider, kinematic body),
-		/// shoots (ShootAI at its tree's "target", a Weapon in a child).</summary>
+		/// shoots (ShootAI at its behaviour tree's "target", a Weapon in a child).</summary>
 		static GameObject Unit(string name)
 		{
 			var go = Networked(name, true, typeof(CapsuleCollider), typeof(Rigidbody), typeof(NavMeshAgent), typeof(BehaviorTree), typeof(Character), typeof(ShootAI));
 			go.GetComponent<Rigidbody>().isKinematic = true;
-			go.GetComponent<BehaviorTree>().SetVariable("target", new SharedGameObject());   // ShootAI's current target
 			Add(go.transform, "Weapon", typeof(Weapon));
 			return go;
 		}

@@ -6,7 +6,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -61,8 +60,7 @@ namespace Start
         }
 
         /// <summary>Has the in-process server stand-in create this device's player (DEVICE_ID), as the game's first
-        /// /player call would, marks every tutorial step of it done and completes its deck (the starting deck holds
-        /// 2 commands, under the 3 that the menus require).</summary>
+        /// /player call would, and marks every tutorial step of it done.</summary>
         public static void FinishTutorial()
         {
             string device = SystemInfo.deviceUniqueIdentifier;
@@ -73,12 +71,8 @@ namespace Start
                 http.Send(get).EnsureSuccessStatusCode();
             }
             foreach (var player in GameServer.Server.Players.Values.Where(pl => (string)pl["_device"] == device))
-            {
                 foreach (var key in player.Select(kv => kv.Key).Where(k => k.StartsWith("tutorial_")).ToList())
                     player[key] = true;
-                player["_cards"].AsArray().Add(new JsonObject { ["_id"] = GameServer.Server.NewId(), ["card"] = "COMMAND_DIG_IN",
-                    ["level"] = 1, ["amount"] = 1, ["battle_deck_position"] = 2, ["is_new"] = false });
-            }
         }
     }
 }

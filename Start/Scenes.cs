@@ -3,6 +3,7 @@
 // only what the code reads through a given object is set here.
 using System;
 using System.Linq;
+using System.Reflection;
 using CompanyModule;
 using LiveEventsModule;
 using UnityEngine;
@@ -24,6 +25,15 @@ namespace Start
 			FrameLoop.Scenes[First] = BuildLoader;
 			FrameLoop.Scenes[Lobby] = BuildLobby;
 			FrameLoop.Assets["LobbyPlayer"] = () => Add(null, "LobbyPlayer", typeof(LobbyPlayer));
+			FrameLoop.Assets["BackgroundCamera"] = () => Add(null, "BackgroundCamera", typeof(DontDestroyOnLoad), typeof(Camera));
+			FrameLoop.Assets["Lobby/IapOfferPlate"] = () =>
+			{
+				var plate = Add(null, "IapOfferPlate", typeof(RectTransform), typeof(IapOfferPlate)).GetComponent<IapOfferPlate>();
+				plate.UnitTemplate = Add(plate.transform, "Unit", typeof(CardCollectionItem));
+				plate.CommandTemplate = Add(plate.transform, "Command", typeof(CardCollectionItem));
+				return plate.gameObject;
+			};
+			FrameLoop.Assets["Lobby/TutorialHLArrow"] = () => Add(null, "TutorialHLArrow", typeof(RectTransform), typeof(TutorialHLArrow), typeof(TweenToPosition));
 			RegisterBattle();
 		}
 
@@ -56,10 +66,47 @@ namespace Start
 			return go;
 		}
 
+		/// <summary>Prefab fields of the lobby's components: (owner, GameObject field, the component that the code takes
+		/// from each copy). Each gets a prefab holding that component.</summary>
+		static readonly (Type owner, string field, Type part)[] PrefabFields =
+		{
+			(typeof(LobbyMainMenu), "TooltipPrefab", typeof(InformationTooltip)), (typeof(GUIManager), "tutorialHighlightPrefab", typeof(TutorialHLArrow)),
+			(typeof(CardCollectionMenu), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(CardCollectionMenu), "CommandCardPrefab", typeof(CardCollectionItem)),
+			(typeof(CardCollectionMenu), "UnownedUnitCardPrefab", typeof(CardCollectionItemPreview)), (typeof(CardCollectionMenu), "UnownedCommandCardPrefab", typeof(CardCollectionItemPreview)),
+			(typeof(CardCollectionMenu), "SelectedUnitCardPrefab", typeof(CardCollectionSelectedItem)), (typeof(CardCollectionMenu), "SelectedCommandCardPrefab", typeof(CardCollectionSelectedItem)),
+			(typeof(CardSelectionSlot), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(CardSelectionSlot), "CommandCardPrefab", typeof(CardCollectionItem)),
+			(typeof(CardInfoUpgrade), "UnitCard", typeof(CardCollectionItem)), (typeof(CardInfoUpgrade), "CommandCard", typeof(CardCollectionItem)),
+			(typeof(CardStatsPanel), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(CardStatsPanel), "CommandCardPrefab", typeof(CardCollectionItem)),
+			(typeof(CardStatsPanel), "statsLabelPrefab", typeof(StatsLabel)),
+			(typeof(OfficerInfoPanel), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(OfficerInfoPanel), "CommandCardPrefab", typeof(CardCollectionItem)),
+			(typeof(OfficerVisualItem), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(OfficerVisualItem), "CommandCardPrefab", typeof(CardCollectionItem)),
+			(typeof(LevelupMenu), "m_UnitItem", typeof(CardCollectionItem)), (typeof(LevelupMenu), "m_CommandItem", typeof(CardCollectionItem)),
+			(typeof(ChestUnlockSequence), "m_UnitCardSummaryItem", typeof(CardCollectionItem)), (typeof(ChestUnlockSequence), "m_CommandCardSummaryItem", typeof(CardCollectionItem)),
+			(typeof(ChestUnlockSequence), "m_ResourceCardSummaryItem", typeof(CardCollectionItem)),
+			(typeof(AchievementInfo), "listItemPrefab", typeof(AchievementMedal)), (typeof(AchievementList), "listItemPrefab", typeof(AchievementListItem)),
+			(typeof(ChatModule.ChatView), "_chatItemPrefab", typeof(ChatItem)), (typeof(ChatModule.ChatView), "SocialEventPrefab", typeof(ChatSocialEventItem)),
+			(typeof(ChatModule.ChatView), "FriendlyBattleRequestPrefab", typeof(ChatFriendlyBattleRequestItem)),
+			(typeof(CompanyInfoPanel), "_memberItemRes", typeof(VisualMemberInfoItem)), (typeof(CompanySearchPanel), "_searchItemRes", typeof(CompanySearchItem)),
+			(typeof(SelectBadgePanel), "_badgeListItemRes", typeof(BadgeListItem)), (typeof(ControlDailyOperations), "DailyOperationItem", typeof(DOProgress)),
+			(typeof(DailyRewardCreator), "RewardPlateTemplate", typeof(RewardPlate)), (typeof(IapOffersCreator), "DiscountItemTemplate", typeof(IapOfferPlate)),
+			(typeof(EventDescriptionPanel), "OpsProgressPrefab", typeof(LiveOperationProgressItem)), (typeof(EventRewardsPanel), "OpsProgressPrefab", typeof(LiveOperationProgressItem)),
+			(typeof(EventRewardsPanel), "LiveEventRewardItem", typeof(OperationRewardItem)), (typeof(Leaderboard), "LeaderboardItemPrefab", typeof(LeaderboardItem)),
+			(typeof(News), "NewsItemPrefab", typeof(NewsItem)), (typeof(CampaignMenu), "CampaignItemPrefab", typeof(CampaignItem)),
+			(typeof(RaidProgressPanel), "CampaignItemPrefab", typeof(CampaignItem)), (typeof(StatContainer), "StatInfoPrefab", typeof(CardInfoStatComponent)),
+		};
+
+		static void WirePrefabs(Transform ui)
+		{
+			foreach (var c in ui.GetComponentsInChildren<MonoBehaviour>(true))
+				foreach (var (owner, field, part) in PrefabFields.Where(f => f.owner.IsInstanceOfType(c)))
+					owner.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(c, Prefab(part.Name, part));
+		}
+
 		/// <summary>A prefab (outside every scene) that the code instantiates: kept in FrameLoop.Assets under "Lobby/name".</summary>
 		public static GameObject Prefab(string name, params Type[] components)
 		{
-			FrameLoop.Assets["Lobby/" + name] = () => Add(null, name, components.Prepend(typeof(RectTransform)).ToArray());
+			if (!FrameLoop.Assets.ContainsKey("Lobby/" + name))
+				FrameLoop.Assets["Lobby/" + name] = () => Add(null, name, components.Prepend(typeof(RectTransform)).ToArray());
 			return Resources.Load<GameObject>("Lobby/" + name);
 		}
 
@@ -67,13 +114,7 @@ namespace Start
 		static System.Collections.Generic.List<CardSelectionSlot> DeckSlots(CardCollectionMenu army, string name, int count)
 		{
 			var parent = Add(army.transform, name).transform;
-			return Enumerable.Range(0, count).Select(i =>
-			{
-				var slot = Child<CardSelectionSlot>(parent, "Slot" + i);
-				slot.UnitCardPrefab = army.UnitCardPrefab;
-				slot.CommandCardPrefab = army.CommandCardPrefab;
-				return slot;
-			}).ToList();
+			return Enumerable.Range(0, count).Select(i => Child<CardSelectionSlot>(parent, "Slot" + i)).ToList();
 		}
 
 		static void BuildLoader()
@@ -92,7 +133,7 @@ namespace Start
 
 		static void BuildLobby()
 		{
-			var nm = Add(null, "NetworkManager", typeof(NGNetworkManager), typeof(NetworkLobbyHook)).GetComponent<NGNetworkManager>();
+			var nm = Add(null, "NetworkManager", typeof(DontDestroyOnLoad), typeof(NGNetworkManager), typeof(NetworkLobbyHook)).GetComponent<NGNetworkManager>();
 			nm.lobbyScene = Lobby;
 			nm.scenes = FrameLoop.Scenes.Keys.Where(s => s != Splash && s != First && s != Lobby).ToList();
 			nm.lobbyPlayerPrefab = Resources.Load<GameObject>("LobbyPlayer").GetComponent<LobbyPlayer>();
@@ -107,32 +148,33 @@ namespace Start
 			var gm = ui.GetComponent<GUIManager>();
 			gm.UICanvas = ui.GetComponent<Canvas>();
 			gm.lobbyCamera = Child<Camera>(ui, "LobbyCamera");
-			Add(ui, "LobbyManagers", typeof(IapOfferManager), typeof(DailyRewardManager), typeof(FreeChestManager), typeof(BucketManager));
+			var managers = Add(ui, "LobbyManagers", typeof(IapOfferManager), typeof(DailyRewardManager), typeof(FreeChestManager), typeof(BucketManager));
+			Add(managers.transform, "DailyRewards", typeof(DailyRewardCreator));
+			Off(managers.transform, "ConfirmPurchase", typeof(ConfirmPurchaseDialog));
 			Add(ui, "ColorManager", typeof(ColorManager));
 			var chests = Child<ChestVisualObjects>(ui, "ChestVisuals", typeof(ChestUnlockSequence));
 			chests.Chests = new[] { "Free", "Normal", "Premium", "Daily" }.Select(n => Child<ChestItem>(chests, n, typeof(Animator))).ToList();
+			var unlock = chests.GetComponent<ChestUnlockSequence>();
+			unlock.UnitCollectItem = Child<CardCollectionItem>(unlock, "UnitCollect");
+			unlock.CommandCollectItem = Child<CardCollectionItem>(unlock, "CommandCollect");
+			unlock.ResourceItem = Child<CardCollectionItem>(unlock, "ResourceCollect");
 
 			// Panels: GUIManager shows one root at a time (its Start opens the main menu).
 			gm.mainMenuPanel = Off(ui, "MainMenu", typeof(LobbyMainMenu));
 			var mainMenu = gm.mainMenuPanel.GetComponent<LobbyMainMenu>();
 			Add(mainMenu.transform, "Insignia", typeof(InsigniaSprite), typeof(Button));
-			mainMenu.TooltipPrefab = Prefab("Tooltip", typeof(InformationTooltip));
 			Off(mainMenu.transform, "Settings", typeof(SettingsPanel));
 			gm.armyPanel = Off(ui, "Army", typeof(CardCollectionMenu));
 			var scroll = Child<ScrollRect>(gm.armyPanel.transform, "Scroll");
 			scroll.content = (RectTransform)Add(scroll.transform, "Content").transform;
 			var army = gm.armyPanel.GetComponent<CardCollectionMenu>();
 			army.MenuScrollRect = scroll;
-			army.UnitCardPrefab = Prefab("UnitCard", typeof(CardCollectionItem));
-			army.CommandCardPrefab = Prefab("CommandCard", typeof(CardCollectionItem));
-			army.UnownedUnitCardPrefab = Prefab("UnownedUnitCard", typeof(CardCollectionItemPreview));
-			army.UnownedCommandCardPrefab = Prefab("UnownedCommandCard", typeof(CardCollectionItemPreview));
-			army.SelectedUnitCardPrefab = Prefab("SelectedUnitCard", typeof(CardCollectionSelectedItem));
-			army.SelectedCommandCardPrefab = Prefab("SelectedCommandCard", typeof(CardCollectionSelectedItem));
 			army.UnitCardSelectionSlots = DeckSlots(army, "UnitSlots", GameConfig.CardAmountNeeded);
 			army.CommandCardSelectionSlots = DeckSlots(army, "CommandSlots", GameConfig.CommandAmountNeeded);
 			Add(gm.armyPanel.transform, "DragDropRoot", typeof(DragDropRoot));
-			Add(gm.armyPanel.transform, "SellAllDuplicates", typeof(SellAllDuplicates));
+			var sell = Child<SellAllDuplicates>(gm.armyPanel.transform, "SellAllDuplicates");
+			Add(sell.transform, "Earnings", typeof(DuplicateEarnings));
+			Off(sell.transform, "Vfx", typeof(ParticleSystem), typeof(CompanyModule.Particle.ParticleAttractor));
 			Add(gm.armyPanel.transform, "MaterialsReceived", typeof(MaterialsReceivedPanel));
 			gm.shopPanel = Off(ui, "Shop", typeof(IAPPanel));
 			var offers = Child<IapOffersCreator>(gm.shopPanel.transform, "Offers");
@@ -140,6 +182,8 @@ namespace Start
 			offers.SpecialOfferItem = Child<IapSpecialOfferPanel>(offers, "SpecialOffer", typeof(IapSpecialOfferTimer));
 			gm.chestPanel = Off(ui, "Chests", typeof(ChestMenu));
 			Add(gm.chestPanel.transform, "AvailableChests", typeof(FreeChestIndicator));
+			Add(gm.chestPanel.transform, "Scroll", typeof(ChestScroll), typeof(ScrollDragHandler));
+			Add(gm.chestPanel.transform, "Tutorial", typeof(TutorialUIChestMenu));
 			gm.leaderboardPanel = Off(ui, "Leaderboard", typeof(Leaderboard));
 			var leaderboard = gm.leaderboardPanel.GetComponent<Leaderboard>();
 			leaderboard._playersListButton = Child<LeaderboardButton>(leaderboard, "Players");
@@ -154,15 +198,21 @@ namespace Start
 			Add(gm._errorPanel.transform, "Text", typeof(TextMeshProUGUI));
 			gm.cardInfoUpgradePanel = Off(ui, "CardInfoUpgrade", typeof(CardInfoUpgrade));
 			gm.cardStatsPanel = Off(ui, "CardStats", typeof(CardStatsPanel));
+			var stats = gm.cardStatsPanel.GetComponent<CardStatsPanel>();
+			stats.enabledUpgrade = Child<UpgradeCardButton>(stats, "Upgrade");
+			stats.disabledUpgrade = Child<UpgradeCardButton>(stats, "UpgradeDisabled");
 			gm.hqPanel = Off(ui, "HQ");
 			gm.officerInfoPanel = Off(ui, "OfficerInfo", typeof(OfficerInfoPanel));
 			gm.insigniaPanel = Off(ui, "Insignia", typeof(SelectBadgePanel));
 			gm.PlayerProfilePanel = Off(ui, "PlayerProfile", typeof(PlayerProfilePanel));
 			Add(gm.PlayerProfilePanel.transform, "Back", typeof(BackButton));
+			Add(gm.PlayerProfilePanel.transform, "Info", typeof(PlayerInfo), typeof(PlayerRank));
+			Add(gm.PlayerProfilePanel.transform, "Name", typeof(ChangeNameButton));
 			gm.levelUpPanel = Off(ui, "LevelUp", typeof(LevelupMenu));
 			gm.promotionDemotionPanel = Off(ui, "PromotionDemotion", typeof(RankPromoteDemote));
 			gm.achievementListPanel = Off(ui, "Achievements");
 			gm.achievementReceivedPanel = Off(ui, "AchievementEarned", typeof(AchievementEarnedPanel));
+			Add(gm.achievementReceivedPanel.transform, "Medal", typeof(AchievementMedal));
 			gm.OperationsPanel = Off(ui, "Operations", typeof(DailyOperationList));
 			gm.dailyOperationCompleted = Off(ui, "OperationCompleted", typeof(DailyOperationCompleted));
 			gm.newsPanel = Off(ui, "News");
@@ -170,6 +220,7 @@ namespace Start
 			gm.OutOfFuelPanel = Off(ui, "OutOfFuel", typeof(OutOfFuelPanel));
 			var company = Add(ui, "Company", typeof(CompanyMenu)).transform;
 			gm._companyInfoPanel = Off(company, "CompanyInfo", typeof(CompanyInfoPanel));
+			Add(gm._companyInfoPanel.transform, "ChestProgress", typeof(CompanyChestProgressPanel));
 			var filter = Child<CompanyInfoPanelFilter>(gm._companyInfoPanel.transform, "Filter");
 			filter._rankFilterButton = Child<FilterButton>(filter, "Rank");
 			filter._chestFilterButton = Child<FilterButton>(filter, "Chest");
@@ -180,6 +231,7 @@ namespace Start
 			create._createButton = Add(create.transform, "Create", typeof(Button));
 			create._updateButton = Add(create.transform, "Update", typeof(Button));
 			gm._companyChatPanel = Off(company, "CompanyChat", typeof(CompanyChatPanel), typeof(ChatModule.ChatView));
+			Add(gm._companyChatPanel.transform, "ChatInput", typeof(CompanyChatInput));
 			var donation = Child<DonationTimer>(gm._companyChatPanel.transform, "DonationTimer");
 			donation.ButtonLabel = Add(donation.transform, "Label", typeof(Image));
 			Off(gm._companyChatPanel.transform, "RequestCard", typeof(RequestCardPanel));
@@ -219,6 +271,11 @@ namespace Start
 			gm.loadingScreen = Off(ui, "Loading");
 			gm.connectingScreen = Off(ui, "Connecting", typeof(ConnectingDialog));
 			gm.CardBuyDialog = Off(ui, "BuyCard", typeof(BuyCardPopup));
+			var buy = gm.CardBuyDialog.GetComponent<BuyCardPopup>();
+			buy.unitCard = Child<CardCollectionItem>(buy, "UnitCard");
+			buy.commandCard = Child<CardCollectionItem>(buy, "CommandCard");
+			buy.buyOneCardButton = Child<BuyCardButton>(buy, "BuyOne");
+			buy.buyManyCardsButton = Child<BuyCardButton>(buy, "BuyMany");
 			gm.collectDialog = Off(ui, "Collect");
 			gm.eagerDialog = Off(ui, "Eager");
 			gm.friendInviteDialog = Off(ui, "FriendInvite");
@@ -233,7 +290,7 @@ namespace Start
 			gm.bannedScreen = Off(ui, "Banned", typeof(BannedScreenScript));
 			gm.newsArticle = Off(ui, "NewsArticle", typeof(NewsArticle));
 			gm.npcDialogue = Off(ui, "NPCDialogue", typeof(NPCDialoguePanel));
-			gm.tutorialHighlightPrefab = Off(ui, "TutorialHighlight", typeof(TutorialHLArrow));
+			WirePrefabs(ui);
 		}
 	}
 }

@@ -75,6 +75,17 @@ public static class GameConfig
 		}
 		_medalRanks.Sort((a, b) => a.Second.rankLevel.CompareTo(b.Second.rankLevel));
 
+		// Every achievement has the same steps; names and step texts come from the localization terms.
+		ProfileManager.achievements.Clear();
+		JSONObject steps = GetConfigValue("ACHIEVEMENT_STEPS", (JSONObject)null);
+		for (ProfileManager.ACHIEVEMENT_ID id = 0; steps != null && id < ProfileManager.ACHIEVEMENT_ID.NONE; id++)
+		{
+			ProfileManager.Achievement achievement = new ProfileManager.Achievement(I2.Loc.ScriptLocalization.Get("Achievements/" + id), id);
+			for (int i = 0; i < steps.Count; i++)
+				achievement.InitStep(new ProfileManager.AchievementStep((int)steps[i].n, I2.Loc.ScriptLocalization.Get("Achievements/" + id + "_STEP0")));
+			ProfileManager.achievements[id] = achievement;
+		}
+
 		JSONObject donations = GetConfigValue("DONATION_REWARDS", (JSONObject)null);
 		if (donations != null) CharacterModule.CharacterManager.LoadDonationRewards(donations);
 		JSONObject clanDonations = GetConfigValue("DONATION_CLAN_REWARDS", (JSONObject)null);

@@ -48,6 +48,7 @@ namespace NG
             CommandModule.SkillManager.LoadSkillStats();
             Officer.OfficerManager.LoadOfficerStats();
             BuildingModule.BuildingManager.LoadBuildingStats();
+            CompanyModule.CompanyManager.Init();
             yield return StartCoroutine(ConfigData.LoadConfigs());
         }
 

@@ -243,8 +243,8 @@ namespace GameServer
             });
         }
 
-        /// <summary>Progress needed for each step of every achievement.</summary>
-        static readonly int[] achievementSteps = { 1, 5, 25 };
+        /// <summary>Progress needed for each step of every achievement (the game reads the same table).</summary>
+        static int[] achievementSteps => Config["game"]["ACHIEVEMENT_STEPS"].AsArray().Select(n => Int(n)).ToArray();
 
         static IEnumerable<JsonNode> MedalRanks() => Config["game"]["MEDAL_RANKS"].AsArray();
 

@@ -89,6 +89,7 @@ namespace GameServer
                     {
                         ["level"] = l, ["rank"] = rank, ["unlock_level"] = rank * 2 - 1,
                         ["damage"] = Math.Round(Num(r[3]) * (1 + 0.1 * (l - 1))), ["radius"] = Num(r[4]), ["duration"] = Num(r[5]),
+                        ["number_of_agents"] = 1,   // one strike, mine, building... (0 would deploy nothing)
                     };
                     if (reinforcement) { s["reinforcements_squad_type"] = r[6]; s["reinforcements_level"] = l; }
                     return s;

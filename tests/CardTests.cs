@@ -1,0 +1,114 @@
+// Jobs of the card collection and army (gaps/jobs.md §4): cards and deck loaded with the profile, a new card marked
+// seen, a deck change from the army panel, an upgrade (and its refusal without gold), selling duplicates for materials.
+using System.Linq;
+using System.Text.Json.Nodes;
+using CharacterModule;
+using PlayerCommandsModule;
+using PlayerUnitsModule;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class CardTests : GameTest
+    {
+        JsonObject ServerCard(string type) => ServerPlayer["_cards"].AsArray().OfType<JsonObject>().First(c => (string)c["card"] == type);
+
+        static void Add(JsonObject player, string type, bool isNew = false) =>
+            player["_cards"].AsArray().Add(new JsonObject { ["_id"] = GameServer.Server.NewId(), ["card"] = type, ["level"] = 1,
+                ["amount"] = 1, ["battle_deck_position"] = -1, ["is_new"] = isNew });
+
+        /// <summary>Boots and opens the army panel as its bottom-menu button does.</summary>
+        void OpenArmy(System.Action<JsonObject> change = null)
+        {
+            Boot(change: change);
+            Object.FindObjectsOfType<BottomMenuItem>().First(b => b.m_MenuPanel == GUIManager.Panel.ArmyPanel).OnClick();
+            Frames(2);
+        }
+
+        static CardCollectionItem Item(CharacterManager.SquadTypes type) =>
+            Object.FindObjectsOfType<CardCollectionItem>().First(i => i.CurrentPlayerCard != null && i.CurrentPlayerCard.Type == type);
+
+        [Fact]
+        public void CardsAndDeckLoadWithTheProfile()
+        {
+            Boot();
+            var cards = ServerPlayer["_cards"].AsArray().OfType<JsonObject>().ToList();
+            Assert.Equal(cards.Where(c => ((string)c["card"]).StartsWith("CARD_")).Select(c => (string)c["_id"]).OrderBy(x => x),
+                PlayerUnitsManager._playerunits.Select(c => c.Id).OrderBy(x => x));
+            Assert.Equal(cards.Count(c => ((string)c["card"]).StartsWith("COMMAND_")), PlayerCommandsManager._playercommands.Count);
+            var deck = cards.Where(c => (int)c["battle_deck_position"] >= 0).ToList();
+            Assert.Equal(deck.Count(c => ((string)c["card"]).StartsWith("CARD_")), PlayerUnitsManager.GetBattleDeckAmount());
+            Assert.Equal(deck.Count(c => ((string)c["card"]).StartsWith("COMMAND_")), PlayerCommandsManager.GetBattleDeckAmount());
+        }
+
+        [Fact]
+        public void SelectingANewCardMarksItSeen()
+        {
+            OpenArmy(p => Add(p, "CARD_SHOTGUNNER", isNew: true));
+            Item(CharacterManager.SquadTypes.CARD_SHOTGUNNER).OnSelected();
+            Served("POST /player_cards/mark_viewed/");
+            Assert.False((bool)ServerCard("CARD_SHOTGUNNER")["is_new"]);
+            Assert.False(PlayerUnitsManager.GetPlayerCard(CharacterManager.SquadTypes.CARD_SHOTGUNNER)._new);
+        }
+
+        [Fact]
+        public void CardPutInTheDeckReplacesTheSlotsCard()
+        {
+            OpenArmy(p => Add(p, "CARD_SHOTGUNNER"));
+            Item(CharacterManager.SquadTypes.CARD_SHOTGUNNER).OnUseClicked();
+            var slot = Object.FindObjectsOfType<CardSelectionSlot>().First(s => s.CurrentCardId == PlayerUnitsManager.GetPlayerCard(CharacterManager.SquadTypes.CARD_FIRETEAM).Id);
+            slot.SetSlotCard();
+            Served("POST /update_deck/");
+            Assert.Equal(0, (int)ServerCard("CARD_SHOTGUNNER")["battle_deck_position"]);
+            Assert.Equal(-1, (int)ServerCard("CARD_FIRETEAM")["battle_deck_position"]);
+            Until(() => PlayerUnitsManager.playerBattleDeckLoaded, what: "the new deck");
+            Assert.Contains(PlayerUnitsManager.PlayerBattleDeckUnits, c => c.Type == CharacterManager.SquadTypes.CARD_SHOTGUNNER);
+        }
+
+        [Fact]
+        public void UpgradeSpendsCopiesAndGold()
+        {
+            OpenArmy(p => ((JsonObject)p["_cards"][0])["amount"] = 3);   // CARD_FIRETEAM, rank 1: level 2 costs 2 copies and 10 gold
+            Item(CharacterManager.SquadTypes.CARD_FIRETEAM).OnInfoClicked();
+            var stats = GUIManager.instance.cardStatsPanel.GetComponent<CardStatsPanel>();
+            Assert.True(stats.enabledUpgrade.gameObject.activeSelf);
+            stats.UpgradeClick();
+            Served("POST /player_cards/upgrade/");
+            Assert.Equal(2, (int)ServerCard("CARD_FIRETEAM")["level"]);
+            Assert.Equal(490, (int)ServerPlayer["gold"]);
+            Assert.Equal(490, ProfileManager.m_PlayerGold);
+            Assert.Equal(2, PlayerUnitsManager.GetPlayerCard(CharacterManager.SquadTypes.CARD_FIRETEAM).Level);
+            Assert.Equal(GUIManager.Panel.CardInfoUpgrade, GUIManager.CurrentPanel);
+        }
+
+        [Fact]
+        public void UpgradeIsRefusedWhenThePlayerCannotPay()
+        {
+            OpenArmy(p => { ((JsonObject)p["_cards"][0])["amount"] = 3; p["gold"] = 5; });
+            Item(CharacterManager.SquadTypes.CARD_FIRETEAM).OnInfoClicked();
+            var stats = GUIManager.instance.cardStatsPanel.GetComponent<CardStatsPanel>();
+            Assert.False(stats.enabledUpgrade.gameObject.activeSelf);
+            Assert.True(stats.disabledUpgrade.gameObject.activeSelf);
+            stats.UpgradeClick();   // pressed anyway: the server refuses
+            Served("POST /player_cards/upgrade/");
+            Assert.Equal(1, (int)ServerCard("CARD_FIRETEAM")["level"]);
+            Assert.Equal(5, ProfileManager.m_PlayerGold);
+            Assert.Equal(1, PlayerUnitsManager.GetPlayerCard(CharacterManager.SquadTypes.CARD_FIRETEAM).Level);
+        }
+
+        [Fact]
+        public void SellingDuplicatesEarnsMaterials()
+        {
+            OpenArmy(p => { Add(p, "CARD_SHOTGUNNER"); Add(p, "CARD_SHOTGUNNER"); });
+            var sell = Object.FindObjectOfType<SellAllDuplicates>();
+            sell.OnClick();             // asks for confirmation
+            sell.CheckForMultiSell();   // the confirm button
+            Served("POST /player_cards/destroy_units/");
+            Until(() => !sell.gameObject.activeSelf, what: "the end of the sale");
+            Assert.Single(ServerPlayer["_cards"].AsArray(), c => (string)c["card"] == "CARD_SHOTGUNNER");
+            Assert.Single(PlayerUnitsManager._playerunits, c => c.Type == CharacterManager.SquadTypes.CARD_SHOTGUNNER);
+            Assert.Equal(1, ProfileManager.Instance.GetMaterialAmount(CharacterManager.UpgradeMaterial.INFRANTRY));
+        }
+    }
+}

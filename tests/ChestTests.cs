@@ -1,0 +1,168 @@
+// Jobs of the chests (gaps/jobs.md §6): a chest bought with keys opened from the chest menu, the refusal
+// when the player can't pay, the free and daily chests and the company chest.
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>A fresh start for a test: FrameLoop.Reset drops the objects without OnDestroy, so the handlers they put on the
+    /// game's static events stay and throw in the next test (harness-requests.md); this drops those of dead objects.</summary>
+    static class Fresh
+    {
+        internal static void DropDeadHandlers()
+        {
+            foreach (var t in typeof(ProfileManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    if (!f.IsLiteral && f.GetValue(null) is System.Delegate d && d.GetInvocationList().Any(h => h.Target is Object o && o == null))
+                        f.SetValue(null, System.Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is Object o) || o != null).ToArray()));
+        }
+    }
+
+    public class ChestTests : GameTest
+    {
+        public ChestTests() => Fresh.DropDeadHandlers();
+
+        /// <summary>Pieces of the chest panel the lobby scene lacks so far (asked for in start-issues.md); nothing once it holds them.</summary>
+        static void CompleteScene()
+        {
+            var menu = GUIManager.instance.chestPanel.GetComponent<ChestMenu>();
+            T Part<T>(Transform parent) where T : Component =>
+                Object.Instantiate(Start.Scenes.Prefab("htb-" + typeof(T).Name, typeof(T)), parent).GetComponent<T>();
+            menu.m_availableChestAmount ??= Part<FreeChestIndicator>(menu.transform);
+            menu.ChestScroll ??= Part<ChestScroll>(menu.transform);
+            var visuals = ChestVisualObjects.instance ?? Object.FindObjectOfType<ChestVisualObjects>();
+            if (visuals.Chests.Count < 5) visuals.Chests.Add(Part<ChestItem>(visuals.transform));   // the company chest's place (ChestType 4)
+            var seq = Object.FindObjectOfType<ChestUnlockSequence>();
+            seq.UnitCollectItem ??= Part<CardCollectionItem>(seq.transform);
+            seq.CommandCollectItem ??= Part<CardCollectionItem>(seq.transform);
+            seq.ResourceItem ??= Part<CardCollectionItem>(seq.transform);
+            var daily = DailyRewardManager.Instance.DailyChestButton;
+            if (!daily.GetComponent<DailyChestButton>())
+                DailyRewardManager.Instance.DailyChestButton = Part<DailyChestButton>(daily.transform).gameObject;
+            if (!seq.m_ResourceCardSummaryItem.GetComponent<CardCollectionItem>())
+                seq.m_ResourceCardSummaryItem = seq.m_UnitCardSummaryItem = seq.m_CommandCardSummaryItem =
+                    Start.Scenes.Prefab("htb-SummaryCard", typeof(CardCollectionItem), typeof(Animator));
+        }
+
+        static ChestMenu OpenChests(ScrollDragHandler.ChestType type)
+        {
+            CompleteScene();
+            GUIManager.instance.ChangeTo(GUIManager.Panel.ChestMenu);
+            Frames(2);
+            ChestMenu.Instance.RefreshOnDrag(type);
+            return ChestMenu.Instance;
+        }
+
+        /// <summary>Plays the unlock sequence to its end, as the chest's animation events and the player's taps do.</summary>
+        static void PlayThrough()
+        {
+            var seq = ChestUnlockSequence.Instance;
+            Until(() => Harness.Get<object>(seq, "m_State").ToString() != "SERVER_REQUEST", what: "the chest's contents");
+            Until(() => { if (seq.IsUnlocking) seq.NextState(); return !seq.IsUnlocking; }, what: "the end of the unlock sequence");
+        }
+
+        [Fact]
+        public void KeyChestOpensAndGivesItsCards()
+        {
+            Boot(change: p => p["silver_keys"] = 3);
+            var menu = OpenChests(ScrollDragHandler.ChestType.NORMAL);
+            Assert.Equal("CHEST_BASIC", ChestItem.m_SelectedItem.m_Id);
+            Assert.True(menu.CanUnlockThisChest());
+            int cards = ServerPlayer["_cards"].AsArray().Sum(c => (int)c["amount"]);
+            ChestUnlockSequence.Instance.OnChestUnlockStartClicked();
+            var answer = Served("GET /chest/open_v2/");
+            PlayThrough();
+            Assert.Equal(2, (int)ServerPlayer["silver_keys"]);
+            Assert.Equal(2, ProfileManager.m_PlayerSilverKeys);
+            Assert.Equal(cards + 3, ServerPlayer["_cards"].AsArray().Sum(c => (int)c["amount"]));
+            Assert.Equal((int)answer["gold_balance"], ProfileManager.m_PlayerGold);
+        }
+
+        [Fact]
+        public void KeyChestIsRefusedWhenThePlayerCannotPay()
+        {
+            Boot(change: p => p["golden_keys"] = 0);
+            var menu = OpenChests(ScrollDragHandler.ChestType.PREMIUM);
+            Assert.False(menu.CanUnlockThisChest());
+            Assert.True(menu.m_LockedChestButton.gameObject.activeSelf);
+            Assert.False(menu.m_ChestUnlockButton.gameObject.activeSelf);
+            // sent anyway: the server refuses, the sequence ends with nothing given
+            int cards = ServerPlayer["_cards"].AsArray().Count;
+            ChestUnlockSequence.Instance.OnChestUnlockStartClicked();
+            Assert.NotNull(Served("GET /chest/open_v2/")["msg"]);
+            Until(() => !ChestUnlockSequence.Instance.IsUnlocking, what: "the end of the sequence");
+            Assert.Equal(0, (int)ServerPlayer["golden_keys"]);
+            Assert.Equal(cards, ServerPlayer["_cards"].AsArray().Count);
+            Assert.True(GUIManager.instance.AllowedToGoToDifferentMenu);
+        }
+
+        [Fact]
+        public void FreeChestOpensAndCountsDown()
+        {
+            Boot(change: p => p["free_chest"] = new JsonObject { ["stack"] = 2, ["timestamp"] = GameServer.Server.Unix().ToString() });
+            var menu = OpenChests(ScrollDragHandler.ChestType.FREE);
+            Until(() => FreeChestManager.currentChestAmount == 2, what: "the free chests from the profile");
+            Assert.True(menu.CanUnlockThisChest());
+            ChestUnlockSequence.Instance.OnChestUnlockStartClicked();
+            Served("GET /chest/open_v2/");
+            PlayThrough();
+            Assert.Equal(1, FreeChestManager.currentChestAmount);
+            Assert.Equal(1, (int)ServerPlayer["free_chest"]["stack"]);
+        }
+
+        [Fact]
+        public void DailyChestGivesTheDaysCardsOnce()
+        {
+            Boot(change: p => p["daily_chest"] = new JsonObject { ["stack"] = 1, ["timestamp"] = GameServer.Server.Unix().ToString() });
+            var menu = OpenChests(ScrollDragHandler.ChestType.DAILY);
+            Until(() => DailyRewardManager.Instance.currentRewardAmount == 1, what: "the daily chest from the profile");
+            Assert.True(menu.CanUnlockThisChest());
+            ChestUnlockSequence.Instance.OnChestUnlockStartClicked();
+            var answer = Served("GET /chest/open_v2/");
+            PlayThrough();
+            var day1 = DailyRewardManager.Instance.dailyChestList[0];
+            Assert.Equal(day1["units"].Count + day1["commands"].Count, answer["cardsBundle"].AsArray().Count);
+            Assert.Equal(0, DailyRewardManager.Instance.currentRewardAmount);
+            Assert.Equal(0, (int)ServerPlayer["daily_chest"]["stack"]);
+            Assert.False(menu.CanUnlockThisChest());
+        }
+
+        [Fact]
+        public void CompanyChestIsClaimedOnceTheWeekIsOver()
+        {
+            string clan = GameServer.Server.NewId();
+            JsonObject chest = null;
+            Boot(change: p =>
+            {
+                p["clan"] = clan;
+                GameServer.Server.Clans[clan] = new JsonObject
+                {
+                    ["_id"] = clan, ["name"] = "Open Ranks", ["type"] = "OPEN", ["badge"] = "badge_2", ["_chat"] = new JsonArray(), ["_applications"] = new JsonArray(),
+                    ["members"] = new JsonArray(new JsonObject { ["player_id"] = (string)p["playerId"], ["name"] = "Tester", ["rank"] = 0 }),
+                    ["_chest"] = chest = new JsonObject
+                    {
+                        ["wins"] = 6, ["end_time"] = System.DateTime.UtcNow.AddDays(-1).ToString("o"),
+                        ["contributors"] = new JsonArray(new JsonObject { ["contributorId"] = (string)p["playerId"], ["wins"] = 2, ["hasClaimed"] = false }),
+                        ["config"] = new JsonObject { ["tier1WinRequirement"] = 5, ["tier2WinRequirement"] = 15, ["tier3WinRequirement"] = 30, ["playerWinRequirement"] = 1 },
+                    },
+                };
+            });
+            var menu = OpenChests(ScrollDragHandler.ChestType.FREE);
+            menu.OnItemChanged(ChestVisualObjects.instance.Chests[4].gameObject);   // scrolled on to the company chest
+            Assert.Equal("CHEST_COMPANY", ChestItem.m_SelectedItem.m_Id);
+            Served("POST /companychest/getCompanyChest/");
+            Assert.True(menu.IsCompanyChestUnlockable);
+            Assert.True(menu.m_FreeChestUnlockButton.gameObject.activeSelf);
+            int cards = ServerPlayer["_cards"].AsArray().Sum(c => (int)c["amount"]);
+            ChestUnlockSequence.Instance.OnChestUnlockStartClicked();
+            Served("POST /companychest/claimCompanyChest");
+            PlayThrough();
+            Assert.True((bool)chest["contributors"][0]["hasClaimed"]);
+            Assert.Equal(cards + 4, ServerPlayer["_cards"].AsArray().Sum(c => (int)c["amount"]));
+            Served("POST /companychest/getCompanyChest/");
+            Assert.False(menu.IsCompanyChestUnlockable);
+        }
+    }
+}

@@ -1,0 +1,189 @@
+// Jobs of the campaign, raid, live events, news, settings and rate menus (gaps/jobs.md §15, menu parts): the campaign
+// menu and back, the raid entry paid from the lobby's live-event button, the entry the player cannot pay, a won raid
+// mission's reward claimed once, a raid battle without fuel, a finished weekend operation's reward claim, the unread
+// news and messages badge, the support mail, the rate answers and the feedback form with its address check.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class EventTests : GameTest
+    {
+        static LiveEventManager Events => LiveEventManager.Instance;
+
+        [Fact]
+        public void RaidEntryIsPaidAndTheLiveEventButtonThenLeadsToTheRaidProgress()
+        {
+            var p = PresetPlayer(p => p["golden_keys"] = 7);   // the raid's entry fee: 5 golden keys
+            Boot();
+            Until(() => Events.EventsLoaded && Events.activeEvent != null, what: "the raid");
+            LobbyMainMenu.instance.OnLiveEventButtonClicked();
+            Assert.Equal(GUIManager.Panel.RaidEntryPanel, GUIManager.CurrentPanel);
+            GUIManager.instance.raidEntryPanel.GetComponent<RaidEntryPanel>().EntryButtonClicked();
+            Served("POST /live_event/activate/");
+            Until(() => GUIManager.CurrentPanel == GUIManager.Panel.RaidBoughPanel, what: "the bought panel");
+            Assert.Equal(2, ProfileManager.m_PlayerGoldenKeys);
+            Assert.Equal(2, (int)p["golden_keys"]);
+            Assert.True((bool)p["_raid"]["isStarted"]);
+            GUIManager.instance.ChangeTo(GUIManager.Panel.MainMenu);
+            LobbyMainMenu.instance.OnLiveEventButtonClicked();
+            Assert.Equal(GUIManager.Panel.RaidProgressPanel, GUIManager.CurrentPanel);
+        }
+
+        [Fact]
+        public void RaidEntryThePlayerCannotPayIsNotSent()
+        {
+            var p = PresetPlayer(p => p["golden_keys"] = 4);
+            Boot();
+            Until(() => Events.EventsLoaded && Events.activeEvent != null, what: "the raid");
+            LobbyMainMenu.instance.OnLiveEventButtonClicked();
+            GUIManager.instance.raidEntryPanel.GetComponent<RaidEntryPanel>().EntryButtonClicked();
+            for (int i = 0; i < 30; i++) { System.Threading.Thread.Sleep(5); FrameLoop.Step(); }
+            lock (Harness.Served) Assert.DoesNotContain(Harness.Served, s => s.Request.StartsWith("POST /live_event/activate/"));
+            Assert.Equal(GUIManager.Panel.RaidEntryPanel, GUIManager.CurrentPanel);
+            Assert.Equal(4, (int)p["golden_keys"]);
+            Assert.False((bool)p["_raid"]["isStarted"]);
+        }
+
+        /// <summary>Boots a player whose raid is paid for; `change` edits the server's copy of the raid first.</summary>
+        JsonObject BootInTheRaid(Action<JsonObject> change = null)
+        {
+            JsonObject raid = null;
+            var p = PresetPlayer(p =>
+            {
+                raid = (JsonObject)Harness.Call(typeof(GameServer.Server), "ActiveRaid", p);
+                raid["isStarted"] = true;
+                change?.Invoke(p);
+            });
+            Boot();
+            Until(() => Events.EventsLoaded && Events.activeEvent != null && Events.activeEvent.IsStarted(), what: "the raid");
+            LobbyMainMenu.instance.OnLiveEventButtonClicked();
+            Assert.Equal(GUIManager.Panel.RaidProgressPanel, GUIManager.CurrentPanel);
+            return p;
+        }
+
+        [Fact]
+        public void WonRaidMissionsRewardIsClaimedOnce()
+        {
+            // the first mission ("The beach", 100 gold) won
+            var p = BootInTheRaid(p => p["_raid"]["content"]["acts"][0]["missions"][0]["isCompleted"] = true);
+            int gold = ProfileManager.m_PlayerGold;
+            var panel = GUIManager.instance.raidProgressPanel.GetComponent<RaidProgressPanel>();
+            panel.DoClaimRewards();
+            panel.DoClaimRewards();   // a second tap before the answer
+            Served("POST /live_event/claim_mission_reward/");
+            Until(() => ProfileManager.m_PlayerGold == gold + 100, what: "the reward");
+            Assert.Equal(gold + 100, (int)p["gold"]);
+            Assert.Equal(1, (int)p["_raid"]["progress"]);
+            lock (Harness.Served) Assert.Single(Harness.Served, s => s.Request.StartsWith("POST /live_event/claim_mission_reward/"));
+        }
+
+        [Fact]
+        public void RaidBattleWithoutFuelOpensTheOutOfFuelPanel()
+        {
+            BootInTheRaid(p => { p["energy"] = 1; p["_energy_ts"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); });   // a raid battle costs 2
+            Until(() => StaminaManager.instance.currentStaminaAmount == 1, what: "the energy");
+            GUIManager.instance.raidProgressPanel.GetComponent<RaidProgressPanel>().BattleButtonClicked();
+            Assert.Equal(GUIManager.Panel.OutOfFuelPanel, GUIManager.CurrentPanel);
+            Frames(10);
+            lock (Harness.Served) Assert.DoesNotContain(Harness.Served, s => s.Request.StartsWith("POST /player/useEnergy/"));
+        }
+
+        [Fact]
+        public void FinishedWeekendOperationShowsItsPanelAndTheClaimPaysTheReward()
+        {
+            // "Reinforcements": deploy 10 units, 50 gold
+            var p = PresetPlayer(p => p["_ops"] = new JsonObject { ["101"] = 10 });
+            Boot(settle: false);
+            Served("GET /player/checkLiveOps/");
+            Until(() => GUIManager.CurrentPanel == GUIManager.Panel.LiveEventRewardPanel, what: "the operation's reward panel");
+            int gold = ProfileManager.m_PlayerGold;
+            var panel = GUIManager.instance.liveEventReceivedPanel.GetComponent<LiveEventsModule.LiveEventCompletePanel>();
+            panel.AnimationEventAllowExit();
+            panel.TapToContinueClicked();
+            panel.AnimationEventExit();
+            Served("POST /live_event_operation/claimReward/");
+            Until(() => GUIManager.CurrentPanel != GUIManager.Panel.LiveEventRewardPanel, what: "the way back");
+            Assert.Equal(gold + 50, ProfileManager.m_PlayerGold);
+            Assert.Equal(gold + 50, (int)p["gold"]);
+            Assert.True((bool)p["_ops_claimed"]["101"]);
+        }
+    
+        [Fact]
+        public void CampaignButtonOpensTheCampaignMenuAndBackLeadsToTheMainMenu()
+        {
+            Fresh.DropDeadHandlers();   // a former test's dead card menu would break the deck load (tests/ChestTests.cs)
+            Boot();
+            Until(() => LobbyMainMenu.HasEnoughCards(false), what: "the full deck");   // Boot's deck flag may be a former test's
+            LobbyMainMenu.instance.OnClickCampaignMenu();
+            Assert.Equal(GUIManager.Panel.CampaignMenu, GUIManager.CurrentPanel);
+            Assert.True(GUIManager.instance.campaignMenuPanel.activeSelf);
+            GUIManager.instance.campaignMenuPanel.GetComponent<CampaignMenu>().BackToMainMenu();
+            Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
+        }
+
+        [Fact]
+        public void UnreadNewsAndMessagesAreCountedOnTheMainMenuBadge()
+        {
+            // the news item is dated 2026-12-01; the welcome gift message is unread
+            Boot(change: p => p["latest_news_recieved"] = "2026-11-01T00:00:00Z");
+            Until(() => SocialManager.Instance.NewsLoaded && SocialManager.Instance.MessagesLoaded, what: "the news and messages");
+            Frames(2);
+            Assert.True(LobbyMainMenu.instance.NewsIndicatorAndroid.activeSelf);
+            Assert.Equal("2", LobbyMainMenu.instance.NewsIndicatorAndroidLabel.text);
+        }
+
+        [Fact]
+        public void SupportMailCarriesThePlayersIdentity()
+        {
+            Boot();
+            LobbyMainMenu.instance.GetComponentInChildren<SettingsPanel>(true).AskForSupport();
+            string mail;
+            lock (Harness.Log) mail = Harness.Log.Last(l => l.Contains("OpenURL: "));
+            Assert.StartsWith("Log: OpenURL: mailto:support@studio.example?subject=Support%20request&body=", mail);
+            Assert.Contains(ProfileManager.m_PlayerId, Uri.UnescapeDataString(mail));
+        }
+
+        [Fact]
+        public void NotRatingIsSavedAndNotAskedAgain()
+        {
+            Boot();
+            ProfileManager.AskToRate = true;
+            GUIManager.instance.ChangeTo(GUIManager.Panel.RateGamePanel);
+            var rate = GUIManager.instance.rateGamePanel.GetComponent<RateMePanel>();
+            rate.EnjoyYes();
+            rate.RateNo();
+            Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
+            Assert.False(ProfileManager.AskToRate);
+            Until(() => (bool?)ServerPlayer["rate_me_completed"] == true, what: "the save");
+        }
+
+        [Fact]
+        public void FeedbackIsSentWithTheFormsTextAndALooksBadAddressIsNot()
+        {
+            JsonNode sent = null;
+            Harness.Answer("POST", "/feedback/{x}", r => { sent = r.Bundle.DeepClone(); return new JsonObject { ["msg"] = "thanks" }; });
+            Boot();
+            GUIManager.instance.ChangeTo(GUIManager.Panel.RateGamePanel);
+            var rate = GUIManager.instance.rateGamePanel.GetComponent<RateMePanel>();
+            rate.EnjoyNo();
+            rate.LeaveFeedBackYes();
+            rate.Email.text = "someone@@example..com";
+            rate.Feedback.text = "More tanks";
+            rate.SendFeedback();
+            for (int i = 0; i < 30; i++) { System.Threading.Thread.Sleep(5); FrameLoop.Step(); }
+            Assert.Null(sent);
+            Assert.Equal(GUIManager.Panel.RateGamePanel, GUIManager.CurrentPanel);
+            rate.Email.text = "someone@example.com";
+            rate.SendFeedback();
+            Served("POST /feedback/");
+            Assert.Equal("More tanks", (string)sent["message"]);
+            Assert.Equal("someone@example.com", (string)sent["email"]);
+            Assert.Equal(ProfileManager.m_PlayerId, (string)sent["playerId"]);
+            Until(() => GUIManager.CurrentPanel == GUIManager.Panel.MainMenu, what: "the way back");
+        }
+    }
+}

@@ -1,0 +1,50 @@
+// Jobs of the main menu and navigation (gaps/jobs.md §2): the main-menu sequence after the profile load,
+// panel switching through the bottom menu, and the deck guard that keeps a short deck in the army panel.
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class LobbyTests : GameTest
+    {
+        static void Click(GUIManager.Panel panel) =>
+            Object.FindObjectsOfType<BottomMenuItem>().First(b => b.m_MenuPanel == panel).OnClick();
+
+        [Fact]
+        public void MainMenuSequenceEndsWithTodaysDailyOperations()
+        {
+            Boot(settle: false);
+            Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
+            Served("GET /player/checkLiveOps/");
+            var answer = Served("GET /player/checkDailyOperations/");
+            Until(() => GUIManager.CurrentPanel == GUIManager.Panel.DailyOperationDaily, what: "the daily operations panel (a new day)");
+            var ids = answer["operationData"]["operations"].AsArray().Select(o => (int)o["operationId"]);
+            Assert.Equal(ids, ProfileManager.dailyOperations.operations.Select(o => o.id));
+        }
+
+        [Fact]
+        public void BottomMenuSwitchesPanels()
+        {
+            Boot();
+            Click(GUIManager.Panel.ShopPanel);
+            Assert.Equal(GUIManager.Panel.ShopPanel, GUIManager.CurrentPanel);
+            Assert.True(GUIManager.instance.shopPanel.activeSelf);
+            Click(GUIManager.Panel.MainMenu);
+            Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
+            Assert.True(GUIManager.instance.mainMenuPanel.activeSelf);
+            Assert.False(GUIManager.instance.shopPanel.activeSelf);
+        }
+
+        [Fact]
+        public void ShortDeckKeepsThePlayerOutOfOtherPanels()
+        {
+            // the last starting card out: 2 commands, under the 3 the config asks for
+            Boot(change: p => p["_cards"].AsArray().RemoveAt(p["_cards"].AsArray().Count - 1));
+            Click(GUIManager.Panel.ShopPanel);
+            Assert.Equal(GUIManager.Panel.ErrorPanel, GUIManager.CurrentPanel);
+            Assert.False(GUIManager.instance.shopPanel.activeSelf);
+        }
+    }
+}

@@ -1,0 +1,97 @@
+// Jobs of the player profile and name (gaps/jobs.md §3): paid name change through the profile panel's name
+// button, the free tutorial name, the bad-word filter on both ways, the refusal when the player can't pay,
+// copying the player id and the profile save.
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ProfileTests : GameTest
+    {
+        PlayerProfilePanel OpenProfile()
+        {
+            GUIManager.instance.ChangeTo(GUIManager.Panel.PlayerProfilePanel);
+            Frames(2);
+            return GUIManager.instance.PlayerProfilePanel.GetComponent<PlayerProfilePanel>();
+        }
+
+        /// <summary>What the player does with the name button: press it, type, leave the field.</summary>
+        static void Rename(string name)
+        {
+            var button = Object.FindObjectOfType<ChangeNameButton>();
+            button.EditName();
+            button.Input.text = name;
+            button.FinishEditingName();
+        }
+
+        [Fact]
+        public void PaidNameChangeStoresTheNameAndTakesTheKeys()
+        {
+            Boot(change: p => p["silver_keys"] = 80);
+            Assert.True(OpenProfile().PlayerChangeNameButton.activeSelf);
+            Rename("Sergeant Rock");
+            Served("POST /player/buy/name_change/");
+            Assert.Equal("Sergeant Rock", (string)ServerPlayer["name"]);
+            Assert.Equal(30, (int)ServerPlayer["silver_keys"]);
+            Assert.Equal(30, ProfileManager.m_PlayerSilverKeys);
+        }
+
+        [Fact]
+        public void NameTheFilterRejectsIsMaskedBeforeItIsSent()
+        {
+            Boot(change: p => p["silver_keys"] = 80);
+            OpenProfile();
+            Rename("  Big shit ");
+            Served("POST /player/buy/name_change/");
+            Assert.Equal("Big ****", (string)ServerPlayer["name"]);
+            Assert.Equal("Big ****", ProfileManager.m_PlayerName);
+        }
+
+        [Fact]
+        public void PaidNameChangeIsRefusedWhenThePlayerCannotPay()
+        {
+            Boot(change: p => { p["silver_keys"] = 10; p["name"] = "Old Name"; });
+            var panel = OpenProfile();
+            Assert.False(panel.PlayerChangeNameButton.activeSelf);
+            Assert.True(panel.PlayerChangeNameNotAvailable.activeSelf);
+            // sent anyway (the field stays editable), the server refuses it and keeps the keys
+            Rename("New Name");
+            Served("POST /player/buy/name_change/");
+            Assert.Equal("Old Name", (string)ServerPlayer["name"]);
+            Assert.Equal(10, (int)ServerPlayer["silver_keys"]);
+        }
+
+        [Fact]
+        public void TutorialNameIsFreeAndFiltered()
+        {
+            Boot(tutorialDone: false);
+            TutorialManager.Instance.IsWaitingForPlayerName = true;   // as the FTUE's name step sets it
+            LobbyMainMenu.instance.TutorialPlayerNameLabel.text = " Private shit ";
+            GUIManager.instance.campaignMenuPanel.GetComponent<CampaignMenu>().OnNameChange();
+            Served("POST /player/update/name/");
+            Assert.Equal("Private ****", (string)ServerPlayer["name"]);
+            Assert.Equal(500, (int)ServerPlayer["gold"]);
+            Assert.False(TutorialManager.Instance.IsWaitingForPlayerName);
+        }
+
+        [Fact]
+        public void SettingsCopyThePlayerId()
+        {
+            Boot();
+            GUIManager.instance.mainMenuPanel.GetComponentInChildren<SettingsPanel>(true).CopyToClipBoard();
+            Assert.Equal((string)ServerPlayer["playerId"], UniClipboard.GetText());
+        }
+
+        [Fact]
+        public void MutingMusicSavesTheProfile()
+        {
+            Boot();
+            ServerPlayer["favorite_card"] = "CARD_SNIPER";   // changed since the profile load
+            AudioManager.instance.StopMusic();
+            Served("POST /player/update/");
+            Assert.False((bool)ServerPlayer["music"]);
+            Served("GET /player/favoriteCard/");   // the save's follow-up
+            Assert.Equal("CARD_SNIPER", ProfileManager.FavoriteCard);
+        }
+    }
+}
