@@ -31,7 +31,16 @@ namespace Start
 				var plate = Add(null, "IapOfferPlate", typeof(RectTransform), typeof(IapOfferPlate)).GetComponent<IapOfferPlate>();
 				plate.UnitTemplate = Add(plate.transform, "Unit", typeof(CardCollectionItem));
 				plate.CommandTemplate = Add(plate.transform, "Command", typeof(CardCollectionItem));
+				plate.PurchaseButton = Add(plate.transform, "Buy", typeof(IapPurchaseButton));
 				return plate.gameObject;
+			};
+			FrameLoop.Assets["Lobby/CompanySearchItem"] = () => Add(null, "CompanySearchItem", typeof(RectTransform), typeof(CompanySearchItem), typeof(CheckCompanyInfoButton));
+			FrameLoop.Assets["Lobby/VisualMemberInfoItem"] = () =>   // a company member's row, with one action button per action
+			{
+				var actions = Child<CompanyMemberActions>(Add(null, "MemberRow", typeof(RectTransform), typeof(VisualMemberInfoItem)).transform, "Actions");
+				actions._buttons = Enum.GetValues(typeof(CompanyMemberInteractionButton.ActionType)).Cast<CompanyMemberInteractionButton.ActionType>()
+					.Select(a => { var b = Child<CompanyMemberInteractionButton>(actions, a.ToString()); b._action = a; return b; }).ToArray();
+				return actions.transform.parent.gameObject;
 			};
 			FrameLoop.Assets["Lobby/TutorialHLArrow"] = () => Add(null, "TutorialHLArrow", typeof(RectTransform), typeof(TutorialHLArrow), typeof(TweenToPosition));
 			RegisterBattle();
@@ -81,8 +90,6 @@ namespace Start
 			(typeof(OfficerInfoPanel), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(OfficerInfoPanel), "CommandCardPrefab", typeof(CardCollectionItem)),
 			(typeof(OfficerVisualItem), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(OfficerVisualItem), "CommandCardPrefab", typeof(CardCollectionItem)),
 			(typeof(LevelupMenu), "m_UnitItem", typeof(CardCollectionItem)), (typeof(LevelupMenu), "m_CommandItem", typeof(CardCollectionItem)),
-			(typeof(ChestUnlockSequence), "m_UnitCardSummaryItem", typeof(CardCollectionItem)), (typeof(ChestUnlockSequence), "m_CommandCardSummaryItem", typeof(CardCollectionItem)),
-			(typeof(ChestUnlockSequence), "m_ResourceCardSummaryItem", typeof(CardCollectionItem)),
 			(typeof(AchievementInfo), "listItemPrefab", typeof(AchievementMedal)), (typeof(AchievementList), "listItemPrefab", typeof(AchievementListItem)),
 			(typeof(ChatModule.ChatView), "_chatItemPrefab", typeof(ChatItem)), (typeof(ChatModule.ChatView), "SocialEventPrefab", typeof(ChatSocialEventItem)),
 			(typeof(ChatModule.ChatView), "FriendlyBattleRequestPrefab", typeof(ChatFriendlyBattleRequestItem)),
@@ -150,20 +157,28 @@ namespace Start
 			gm.lobbyCamera = Child<Camera>(ui, "LobbyCamera");
 			var managers = Add(ui, "LobbyManagers", typeof(IapOfferManager), typeof(DailyRewardManager), typeof(FreeChestManager), typeof(BucketManager));
 			Add(managers.transform, "DailyRewards", typeof(DailyRewardCreator));
+			var dailyChest = Child<DailyChestButton>(managers.transform, "DailyChestButton");
+			dailyChest.selectChest = 3;   // the daily chest's place in ChestVisualObjects.Chests
+			managers.GetComponent<DailyRewardManager>().DailyChestButton = dailyChest.gameObject;
 			Off(managers.transform, "ConfirmPurchase", typeof(ConfirmPurchaseDialog));
 			Add(ui, "ColorManager", typeof(ColorManager));
+			Add(ui, "TutorialHelper", typeof(UITutorialHelper));
 			var chests = Child<ChestVisualObjects>(ui, "ChestVisuals", typeof(ChestUnlockSequence));
-			chests.Chests = new[] { "Free", "Normal", "Premium", "Daily" }.Select(n => Child<ChestItem>(chests, n, typeof(Animator))).ToList();
+			chests.Chests = new[] { "Free", "Normal", "Premium", "Daily", "Company" }.Select(n => Child<ChestItem>(chests, n, typeof(Animator))).ToList();
 			var unlock = chests.GetComponent<ChestUnlockSequence>();
 			unlock.UnitCollectItem = Child<CardCollectionItem>(unlock, "UnitCollect");
 			unlock.CommandCollectItem = Child<CardCollectionItem>(unlock, "CommandCollect");
 			unlock.ResourceItem = Child<CardCollectionItem>(unlock, "ResourceCollect");
+			unlock.m_UnitCardSummaryItem = unlock.m_CommandCardSummaryItem = unlock.m_ResourceCardSummaryItem = Prefab("SummaryCard", typeof(CardCollectionItem), typeof(Animator));
 
 			// Panels: GUIManager shows one root at a time (its Start opens the main menu).
 			gm.mainMenuPanel = Off(ui, "MainMenu", typeof(LobbyMainMenu));
 			var mainMenu = gm.mainMenuPanel.GetComponent<LobbyMainMenu>();
 			Add(mainMenu.transform, "Insignia", typeof(InsigniaSprite), typeof(Button));
-			Off(mainMenu.transform, "Settings", typeof(SettingsPanel));
+			var settings = Child<SelleTroHelper>(mainMenu.transform, "_SettingsWindow");   // found by name (SocialManager)
+			settings.settingsWindows = Off(settings.transform, "Settings", typeof(SettingsPanel));
+			settings.settingsWindows.GetComponent<SettingsPanel>().buttonGooglePlayGames = Add(settings.settingsWindows.transform, "GooglePlayGames", typeof(GooglePlayGamesButton));
+			settings.loginFailedLabel = Off(settings.transform, "LoginFailed", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
 			gm.armyPanel = Off(ui, "Army", typeof(CardCollectionMenu));
 			var scroll = Child<ScrollRect>(gm.armyPanel.transform, "Scroll");
 			scroll.content = (RectTransform)Add(scroll.transform, "Content").transform;
@@ -209,18 +224,22 @@ namespace Start
 			Add(gm.PlayerProfilePanel.transform, "Info", typeof(PlayerInfo), typeof(PlayerRank));
 			Add(gm.PlayerProfilePanel.transform, "Name", typeof(ChangeNameButton));
 			gm.levelUpPanel = Off(ui, "LevelUp", typeof(LevelupMenu));
+			Add(gm.levelUpPanel.transform, "Continue", typeof(LevelUpMenuChangeMenuButton));
 			gm.promotionDemotionPanel = Off(ui, "PromotionDemotion", typeof(RankPromoteDemote));
 			gm.achievementListPanel = Off(ui, "Achievements");
 			gm.achievementReceivedPanel = Off(ui, "AchievementEarned", typeof(AchievementEarnedPanel));
 			Add(gm.achievementReceivedPanel.transform, "Medal", typeof(AchievementMedal));
 			gm.OperationsPanel = Off(ui, "Operations", typeof(DailyOperationList));
-			gm.dailyOperationCompleted = Off(ui, "OperationCompleted", typeof(DailyOperationCompleted));
+			var operations = gm.OperationsPanel.GetComponent<DailyOperationList>();
+			operations.operationItems = Enumerable.Range(0, 3).Select(i => Child<DailyOperationListItem>(operations, "Item" + i)).ToArray();
+			gm.dailyOperationCompleted = Off(ui, "OperationCompleted", typeof(DailyOperationCompleted), typeof(Animator));
 			gm.newsPanel = Off(ui, "News");
 			gm.rateGamePanel = Off(ui, "RateGame", typeof(RateMePanel));
 			gm.OutOfFuelPanel = Off(ui, "OutOfFuel", typeof(OutOfFuelPanel));
 			var company = Add(ui, "Company", typeof(CompanyMenu)).transform;
 			gm._companyInfoPanel = Off(company, "CompanyInfo", typeof(CompanyInfoPanel));
 			Add(gm._companyInfoPanel.transform, "ChestProgress", typeof(CompanyChestProgressPanel));
+			gm._companyInfoPanel.GetComponent<CompanyInfoPanel>()._list = Add(gm._companyInfoPanel.transform, "List", typeof(GridLayoutGroup));
 			var filter = Child<CompanyInfoPanelFilter>(gm._companyInfoPanel.transform, "Filter");
 			filter._rankFilterButton = Child<FilterButton>(filter, "Rank");
 			filter._chestFilterButton = Child<FilterButton>(filter, "Chest");

@@ -69,7 +69,7 @@ namespace Tests
             GUIManager.instance.ChangeTo(GUIManager.Panel.CampaignMenu);
             Until(() => CampaignItem.m_SelectedItem != null, 60, "a selected campaign battle");
             menu.OnBattleClicked();
-            try { UntilStarted(); } catch { System.IO.File.AppendAllText("/tmp/hsbprobe/camp.txt", "\nsel " + CampaignItem.m_SelectedItem?.m_BattleId + " scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + " server " + NetworkServer.active + " MM " + (Match != null) + " cat " + NGNetworkManager.instance._matchCategory + " stamina " + StaminaManager.instance.currentStaminaAmount + " panel " + GUIManager.CurrentPanel + "\n" + string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exc") || l.StartsWith("Err")))); throw; }
+            UntilStarted();
             Assert.Equal(MatchCategory.CampaignMatch, NGNetworkManager.instance._matchCategory);
             Assert.Equal(CampaignItem.m_SelectedItem.GetSceneName(), UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(MatchManager.m_CampaignBattleData.BattleDuration, Harness.Get<float>(Match, "battleLength"));
@@ -140,8 +140,7 @@ namespace Tests
         public void BotDeploysSquadsOfItsOwn()
         {
             RankedBotMatch();
-            try { Until(() => Squad.allInstances.Any(q => q != null && q.team == 1 && q.characters.Count > 0), 1200, "a bot squad"); }
-            catch { System.IO.File.AppendAllText("/tmp/hsbprobe/bot.txt", "\nmp " + Match.GetManPower(0) + "/" + Match.GetManPower(1) + " bot " + BotAI.GetData()?.BotId + " spawn " + Harness.Get<object>(Match, "m_SpawnType") + " think " + Harness.Get<object>(Match, "m_ThinkWait") + " cat " + NGNetworkManager.instance._matchCategory + " tut " + TutorialManager.Instance.IsInTutorial() + " players " + Match.playerAmount + " bots " + Match.botAmount + " t " + Time.time + " started " + Match.matchStarted + " rs " + Match.resultSequence + " sq " + string.Join(",", Squad.allInstances.Select(q => q == null ? "null" : q.name + ":" + q.team + ":" + q.characters.Count)) + "\n" + string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exc") || l.StartsWith("Err")))); throw; }
+            Until(() => Squad.allInstances.Any(q => q != null && q.team == 1 && q.characters.Count > 0), 1200, "a bot squad");
         }
 
         [Fact]

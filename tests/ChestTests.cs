@@ -7,48 +7,10 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>A fresh start for a test: FrameLoop.Reset drops the objects without OnDestroy, so the handlers they put on the
-    /// game's static events stay and throw in the next test (harness-requests.md); this drops those of dead objects.</summary>
-    static class Fresh
-    {
-        internal static void DropDeadHandlers()
-        {
-            foreach (var t in typeof(ProfileManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
-                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-                    if (!f.IsLiteral && f.GetValue(null) is System.Delegate d && d.GetInvocationList().Any(h => h.Target is Object o && o == null))
-                        f.SetValue(null, System.Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is Object o) || o != null).ToArray()));
-        }
-    }
-
     public class ChestTests : GameTest
     {
-        public ChestTests() => Fresh.DropDeadHandlers();
-
-        /// <summary>Pieces of the chest panel the lobby scene lacks so far (asked for in start-issues.md); nothing once it holds them.</summary>
-        static void CompleteScene()
-        {
-            var menu = GUIManager.instance.chestPanel.GetComponent<ChestMenu>();
-            T Part<T>(Transform parent) where T : Component =>
-                Object.Instantiate(Start.Scenes.Prefab("htb-" + typeof(T).Name, typeof(T)), parent).GetComponent<T>();
-            menu.m_availableChestAmount ??= Part<FreeChestIndicator>(menu.transform);
-            menu.ChestScroll ??= Part<ChestScroll>(menu.transform);
-            var visuals = ChestVisualObjects.instance ?? Object.FindObjectOfType<ChestVisualObjects>();
-            if (visuals.Chests.Count < 5) visuals.Chests.Add(Part<ChestItem>(visuals.transform));   // the company chest's place (ChestType 4)
-            var seq = Object.FindObjectOfType<ChestUnlockSequence>();
-            seq.UnitCollectItem ??= Part<CardCollectionItem>(seq.transform);
-            seq.CommandCollectItem ??= Part<CardCollectionItem>(seq.transform);
-            seq.ResourceItem ??= Part<CardCollectionItem>(seq.transform);
-            var daily = DailyRewardManager.Instance.DailyChestButton;
-            if (!daily.GetComponent<DailyChestButton>())
-                DailyRewardManager.Instance.DailyChestButton = Part<DailyChestButton>(daily.transform).gameObject;
-            if (!seq.m_ResourceCardSummaryItem.GetComponent<CardCollectionItem>())
-                seq.m_ResourceCardSummaryItem = seq.m_UnitCardSummaryItem = seq.m_CommandCardSummaryItem =
-                    Start.Scenes.Prefab("htb-SummaryCard", typeof(CardCollectionItem), typeof(Animator));
-        }
-
         static ChestMenu OpenChests(ScrollDragHandler.ChestType type)
         {
-            CompleteScene();
             GUIManager.instance.ChangeTo(GUIManager.Panel.ChestMenu);
             Frames(2);
             ChestMenu.Instance.RefreshOnDrag(type);

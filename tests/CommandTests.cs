@@ -11,8 +11,6 @@ namespace Tests
 {
     public class CommandTests : GameTest
     {
-        public CommandTests() => Fresh.DropDeadHandlers();
-
         /// <summary>A player under Kruger with his K9 in the deck's last unit slot; `spare` keeps the jeep it replaced.</summary>
         void BootUnderKruger(bool spare)
         {

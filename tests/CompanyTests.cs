@@ -10,15 +10,10 @@ namespace Tests
 {
     public class CompanyTests : GameTest
     {
-        public CompanyTests() => Fresh.DropDeadHandlers();
-
         /// <summary>What the player does in the create panel: picks a badge, types the name, leaves the field.</summary>
         static CreateCompanyPanel FillIn(string name)
         {
-            // the scene's create/update buttons lack their Button so far (start-issues.md); nothing once they have it
             var panel = GUIManager.instance._companyCreatePanel.GetComponent<CreateCompanyPanel>();
-            foreach (var b in new[] { panel._createButton, panel._updateButton })
-                if (!b.GetComponent<UnityEngine.UI.Button>()) b.AddComponent<UnityEngine.UI.Button>();
             GUIManager.instance.ChangeTo(GUIManager.Panel.CompanyCreatePanel);
             Frames(2);
             panel.SetBadge("badge_1");
@@ -27,28 +22,6 @@ namespace Tests
             panel.OnNameChange();
             panel.DisableBlockname();
             return panel;
-        }
-
-        /// <summary>The member list of the info panel (rows with their action buttons) as the scene lacks it so far (start-issues.md); nothing once it has it.</summary>
-        static void CompleteInfoPanel(CompanyInfoPanel info)
-        {
-            if (!info._list.GetComponent<UnityEngine.UI.GridLayoutGroup>()) info._list.AddComponent<UnityEngine.UI.GridLayoutGroup>();
-            if (info._memberItemRes.GetComponent<VisualMemberInfoItem>()?._actions) return;
-            FrameLoop.Assets["Lobby/htb-Member"] = () =>
-            {
-                var row = Start.Scenes.Add(null, "Member", typeof(RectTransform), typeof(VisualMemberInfoItem)).GetComponent<VisualMemberInfoItem>();
-                row._actions = Start.Scenes.Add(row.transform, "Actions", typeof(CompanyMemberActions)).GetComponent<CompanyMemberActions>();
-                row._actions._parent = row;
-                row._actions._buttons = System.Enum.GetValues<CompanyMemberInteractionButton.ActionType>().Select(a =>
-                {
-                    var b = Start.Scenes.Add(row._actions.transform, a.ToString(), typeof(CompanyMemberInteractionButton)).GetComponent<CompanyMemberInteractionButton>();
-                    b._action = a;
-                    b._parent = row._actions;
-                    return b;
-                }).ToArray();
-                return row.gameObject;
-            };
-            info._memberItemRes = Resources.Load<GameObject>("Lobby/htb-Member");
         }
 
         /// <summary>A company led by "Sarge"; with `rank` the booting player is in it too, at that rank.</summary>
@@ -102,15 +75,13 @@ namespace Tests
             string id = PresetCompany();
             Boot();
             GUIManager.instance.ChangeTo(GUIManager.Panel.CompanySearchPanel);
-            GUIManager.instance._companySearchPanel.GetComponent<CompanySearchPanel>().OnCompanySearchClicked("open ranks");
+            GUIManager.instance._companySearchPanel.GetComponent<CompanySearchPanel>().OnCompanySearchClicked(id);
             Served("POST /clan/search/");
-            Until(() => CompanyManager._companySearchResult.Count == 1, what: "the search result");
+            Until(() => CompanyManager._companySearchResult.Any(c => c._id == id), what: "the search result");
             var info = GUIManager.instance._companyInfoPanel.GetComponent<CompanyInfoPanel>();
-            CompleteInfoPanel(info);
             // the result row's info button
-            var row = new GameObject("Row").AddComponent<CheckCompanyInfoButton>();
-            row._company = CompanyManager._companySearchResult[0];
-            row.Clicked();
+            Until(() => Object.FindObjectsOfType<CompanySearchItem>().Any(r => r._infoButton._company?._id == id), what: "the result row");
+            Object.FindObjectsOfType<CompanySearchItem>().First(r => r._infoButton._company._id == id)._infoButton.Clicked();
             info.OnJoinClicked();
             Served("POST /clan/join/");
             Until(() => ProfileManager.m_clanId == id, what: "the joined company");
@@ -163,7 +134,6 @@ namespace Tests
             Boot(change: p => id = PresetCompany(p, rank: 0));
             Until(() => CompanyManager._myCompany._id == id, what: "the own company");
             var info = GUIManager.instance._companyInfoPanel.GetComponent<CompanyInfoPanel>();
-            CompleteInfoPanel(info);
             new GameObject("Info").AddComponent<CheckCompanyInfoButton>().Clicked();   // the own company's info button
             void Act(CompanyMemberInteractionButton.ActionType action)
             {
@@ -187,7 +157,6 @@ namespace Tests
             string id = PresetCompany(type: "CLOSED");
             Boot();
             var info = GUIManager.instance._companyInfoPanel.GetComponent<CompanyInfoPanel>();
-            CompleteInfoPanel(info);
             var row = new GameObject("Row").AddComponent<CheckCompanyInfoButton>();
             row._company = CompanyManager.CreateCompanyFromJson(new JSONObject(GameServer.Server.Clan(id).ToJsonString()));   // a search result row
             row.Clicked();

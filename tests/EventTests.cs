@@ -115,7 +115,6 @@ namespace Tests
         [Fact]
         public void CampaignButtonOpensTheCampaignMenuAndBackLeadsToTheMainMenu()
         {
-            Fresh.DropDeadHandlers();   // a former test's dead card menu would break the deck load (tests/ChestTests.cs)
             Boot();
             Until(() => LobbyMainMenu.HasEnoughCards(false), what: "the full deck");   // Boot's deck flag may be a former test's
             LobbyMainMenu.instance.OnClickCampaignMenu();

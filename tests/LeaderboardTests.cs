@@ -10,10 +10,6 @@ namespace Tests
     {
         Leaderboard Open()
         {
-            var lb = GUIManager.instance.leaderboardPanel.GetComponent<Leaderboard>();
-            // the scene's tab buttons (missing from Start/ for now: /tmp/coord/start-issues.md)
-            lb._playersListButton ??= Start.Scenes.Add(lb.transform, "Players", typeof(LeaderboardButton)).GetComponent<LeaderboardButton>();
-            lb._companiesListButton ??= Start.Scenes.Add(lb.transform, "Companies", typeof(LeaderboardButton)).GetComponent<LeaderboardButton>();
             GUIManager.instance.ChangeTo(GUIManager.Panel.LeaderBoards);
             return GUIManager.instance.leaderboardPanel.GetComponent<Leaderboard>();
         }

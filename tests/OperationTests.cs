@@ -21,9 +21,6 @@ namespace Tests
             });
             Served("GET /player/checkDailyOperations/");
             Until(() => !ProfileManager.Instance.isLoadingDailyOperations && ProfileManager.GetDailyOperations().Length == 3, what: "the operations");
-            // the panel's animator (missing from Start/ for now: /tmp/coord/start-issues.md)
-            var done = GUIManager.instance.dailyOperationCompleted;
-            if (done.GetComponent<Animator>() == null) done.AddComponent<Animator>();
         }
 
         JsonNode Stored(int id) => ServerPlayer["_daily"]["operations"].AsArray().First(o => (int)o["operationId"] == id);
@@ -73,14 +70,6 @@ namespace Tests
         {
             BootWithOperations();
             var list = GUIManager.instance.OperationsPanel.GetComponent<DailyOperationList>();
-            // the list's item slots (missing from Start/ for now: /tmp/coord/start-issues.md)
-            if (list.operationItems == null || list.operationItems.Length == 0)
-                list.operationItems = Enumerable.Range(0, 3).Select(i =>
-                {
-                    var item = Start.Scenes.Add(list.transform, "Item" + i, typeof(DailyOperationListItem)).GetComponent<DailyOperationListItem>();
-                    item.discardMissionButton = Start.Scenes.Add(item.transform, "Swap", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
-                    return item;
-                }).ToArray();
             GUIManager.instance.ChangeTo(GUIManager.Panel.DailyOperationDaily);
             for (int slot = 0; slot < 2; slot++)
             {

@@ -53,7 +53,7 @@ namespace Tests
             Boot(change: p => p["xp"] = 750);   // ranks start at 0, 100, 300, 700, ... xp: rank 4
             GUIManager.instance.ChangeTo(GUIManager.Panel.LevelUpPanel);
             Assert.Equal("4", GUIManager.instance.levelUpPanel.GetComponent<LevelupMenu>().m_LevelLabel.text);
-            new GameObject("Continue").AddComponent<LevelUpMenuChangeMenuButton>().ChangeMenuButtonClicked();
+            GUIManager.instance.levelUpPanel.GetComponentInChildren<LevelUpMenuChangeMenuButton>().ChangeMenuButtonClicked();
             Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
         }
     }

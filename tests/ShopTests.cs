@@ -10,12 +10,9 @@ namespace Tests
 {
     public class ShopTests : GameTest
     {
-        public ShopTests() => Fresh.DropDeadHandlers();
-
         /// <summary>Opens the shop and steps until its offer item shows the server's offer.</summary>
         static IapSpecialOfferPanel OpenOffer()
         {
-            CompletePlate();
             Until(() => IapOfferManager.Instance.special_items != null && IapOfferManager.Instance.discount_items != null, what: "the offers");
             GUIManager.instance.ChangeTo(GUIManager.Panel.ShopPanel);
             var item = GUIManager.instance.shopPanel.GetComponentInChildren<IapOffersCreator>(true).PromotionItem;   // the day's offer is not seasonal
@@ -75,42 +72,12 @@ namespace Tests
             Assert.Equal(100, ProfileManager.m_PlayerGold);
         }
 
-        /// <summary>The discount plate prefab as the lobby scene lacks it so far (start-issues.md): its card tiles and purchase
-        /// button; nothing once the scene's plate has them.</summary>
-        static void CompletePlate()
-        {
-            var creator = GUIManager.instance.shopPanel.GetComponentInChildren<IapOffersCreator>(true);
-            var template = creator.DiscountItemTemplate ? creator.DiscountItemTemplate.GetComponent<IapOfferPlate>() : null;
-            if (template && template.UnitTemplate.GetComponent<CardCollectionItem>() && template.PurchaseButton.GetComponent<IapPurchaseButton>()) return;
-            FrameLoop.Assets["Lobby/htb-Plate"] = () =>
-            {
-                var plate = Start.Scenes.Add(null, "Plate", typeof(RectTransform), typeof(IapOfferPlate)).GetComponent<IapOfferPlate>();
-                plate.UnitTemplate = Start.Scenes.Add(plate.transform, "Unit", typeof(CardCollectionItem));
-                plate.CommandTemplate = Start.Scenes.Add(plate.transform, "Command", typeof(CardCollectionItem));
-                plate.PurchaseButton = Start.Scenes.Add(plate.transform, "Buy", typeof(IapPurchaseButton));
-                return plate.gameObject;
-            };
-            creator.DiscountItemTemplate = Resources.Load<GameObject>("Lobby/htb-Plate");
-        }
-
-        /// <summary>Pieces of the buy-card dialog the lobby scene lacks so far (start-issues.md); nothing once it holds them.</summary>
-        static BuyCardPopup CompleteBuyCardDialog()
-        {
-            var popup = GUIManager.instance.CardBuyDialog.GetComponent<BuyCardPopup>();
-            T Part<T>() where T : Component => Object.Instantiate(Start.Scenes.Prefab("htb-" + typeof(T).Name, typeof(T)), popup.transform).GetComponent<T>();
-            popup.unitCard ??= Part<CardCollectionItem>();
-            popup.commandCard ??= Part<CardCollectionItem>();
-            popup.buyOneCardButton ??= Part<BuyCardButton>();
-            popup.buyManyCardsButton ??= Part<BuyCardButton>();
-            return popup;
-        }
-
         [Fact]
         public void DiscountedCardIsBoughtWithGold()
         {
             Boot(change: p => p["gold"] = 5000);
             OpenOffer();
-            var popup = CompleteBuyCardDialog();
+            var popup = GUIManager.instance.CardBuyDialog.GetComponent<BuyCardPopup>();
             // the purchase button on the shop's plate of the day's first discounted unit
             var button = Object.FindObjectsOfType<IapPurchaseButton>().First(b => b.squad_type != CharacterModule.CharacterManager.SquadTypes.NONE);
             string card = button.squad_type.ToString();

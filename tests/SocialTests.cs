@@ -2,7 +2,6 @@
 // login through the settings' login panel fails and says so, the Google Play Games button's sign-in fails and turns
 // automatic sign-in off; neither links anything on the game server nor loads friends.
 using System.Linq;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -21,15 +20,8 @@ namespace Tests
         public void WebAccountLoginWithNoSuchAccountShowsTheFailure()
         {
             Boot();
-            // the settings window's login panel, found by name (missing from Start/ for now: /tmp/coord/start-issues.md)
-            var helper = GameObject.Find("_SettingsWindow")?.GetComponent<SelleTroHelper>();
-            if (helper == null)
-            {
-                helper = Start.Scenes.Add(GUIManager.instance.transform, "_SettingsWindow", typeof(SelleTroHelper)).GetComponent<SelleTroHelper>();
-                TMP_InputField Field(string name) => Start.Scenes.Add(helper.transform, name, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
-                (helper.inputUsername, helper.inputEmail, helper.inputPassword) = (Field("Username"), Field("Email"), Field("Password"));
-                helper.loginFailedLabel = Start.Scenes.Off(helper.transform, "LoginFailed", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            }
+            // the settings window's login panel, found by name as SocialManager finds it
+            var helper = GameObject.Find("_SettingsWindow").GetComponent<SelleTroHelper>();
             helper.inputUsername.text = "sergeant";
             helper.inputPassword.text = "secret";
             helper.Login();
@@ -44,7 +36,7 @@ namespace Tests
         {
             Boot();
             ProfileManager.SetAutomaticSignin(true);
-            new GameObject("GooglePlayGames").AddComponent<GooglePlayGamesButton>().Clicked();
+            LobbyMainMenu.instance.GetComponentInChildren<GooglePlayGamesButton>(true).Clicked();   // the settings' button
             Until(() => SocialManager.Instance.AuthenticationFailed, what: "the failed sign-in");
             Assert.False(SocialManager.Instance.IsSocialAuthenticated);
             Assert.False(ProfileManager.m_PlayerAutomaticSignin);

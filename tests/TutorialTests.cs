@@ -7,19 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class TutorialTests : GameTest, IDisposable
+    public class TutorialTests : GameTest
     {
-        // the lobby's tutorial helper (missing from Start/ for now: /tmp/coord/start-issues.md)
-        static void AddHelper()
-        {
-            if (GUIManager.instance != null && UnityEngine.Object.FindObjectOfType<UITutorialHelper>() == null)
-                Start.Scenes.Add(GUIManager.instance.transform, "TutorialHelper", typeof(UITutorialHelper));
-        }
-
-        public TutorialTests() { FrameLoop.BeforeFrame += AddHelper; }
-
-        public new void Dispose() { FrameLoop.BeforeFrame -= AddHelper; base.Dispose(); }
-
         /// <summary>A player who has won the tutorial battle and done nothing else, named so that the load saves nothing.</summary>
         void BootAfterTheTutorialBattle(int silverKeys) =>
             Boot(tutorialDone: false, change: p => { p["tutorial_first_battle_completed"] = true; p["name"] = "Tester"; p["silver_keys"] = silverKeys; });
