@@ -1763,11 +1763,6 @@ public partial class MatchManager : NGNetworkBehaviour
             yield return m_ThinkWait;
         }
 
-        // The start delay counts from the battle's start (this runs 2.5 s before it; a shorter delay ended the loop below at once).
-        while (!this.matchStarted && !this.resultSequence)
-        {
-            yield return null;
-        }
         yield return new WaitForSeconds(UnityEngine.Random.Range(currentBotData.BattleStartDelayMin, currentBotData.BattleStartDelayMax));
         BotAI.NextUnitToSpawn(ref m_SpawnType, ref m_SpawnRank, ref m_SpawnLevel);
 
