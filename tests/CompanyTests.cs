@@ -24,6 +24,17 @@ namespace Tests
             return panel;
         }
 
+        /// <summary>Searches the company by id and taps its result row's info button.</summary>
+        static void SearchAndOpen(string id)
+        {
+            GUIManager.instance.ChangeTo(GUIManager.Panel.CompanySearchPanel);
+            GUIManager.instance._companySearchPanel.GetComponent<CompanySearchPanel>().OnCompanySearchClicked(id);
+            Served("POST /clan/search/");
+            Until(() => CompanyManager._companySearchResult.Any(c => c._id == id), what: "the search result");
+            Until(() => Object.FindObjectsOfType<CompanySearchItem>().Any(r => r._infoButton._company?._id == id), what: "the result row");
+            Object.FindObjectsOfType<CompanySearchItem>().First(r => r._infoButton._company._id == id)._infoButton.Clicked();
+        }
+
         /// <summary>A company led by "Sarge"; with `rank` the booting player is in it too, at that rank.</summary>
         static string PresetCompany(JsonObject p = null, int rank = -1, string type = "OPEN")
         {
@@ -74,14 +85,8 @@ namespace Tests
         {
             string id = PresetCompany();
             Boot();
-            GUIManager.instance.ChangeTo(GUIManager.Panel.CompanySearchPanel);
-            GUIManager.instance._companySearchPanel.GetComponent<CompanySearchPanel>().OnCompanySearchClicked(id);
-            Served("POST /clan/search/");
-            Until(() => CompanyManager._companySearchResult.Any(c => c._id == id), what: "the search result");
             var info = GUIManager.instance._companyInfoPanel.GetComponent<CompanyInfoPanel>();
-            // the result row's info button
-            Until(() => Object.FindObjectsOfType<CompanySearchItem>().Any(r => r._infoButton._company?._id == id), what: "the result row");
-            Object.FindObjectsOfType<CompanySearchItem>().First(r => r._infoButton._company._id == id)._infoButton.Clicked();
+            SearchAndOpen(id);
             info.OnJoinClicked();
             Served("POST /clan/join/");
             Until(() => ProfileManager.m_clanId == id, what: "the joined company");
@@ -157,9 +162,7 @@ namespace Tests
             string id = PresetCompany(type: "CLOSED");
             Boot();
             var info = GUIManager.instance._companyInfoPanel.GetComponent<CompanyInfoPanel>();
-            var row = new GameObject("Row").AddComponent<CheckCompanyInfoButton>();
-            row._company = CompanyManager.CreateCompanyFromJson(new JSONObject(GameServer.Server.Clan(id).ToJsonString()));   // a search result row
-            row.Clicked();
+            SearchAndOpen(id);
             info.OnJoinClicked();
             Served("POST /clan/member/apply/request/");
             Assert.Contains((string)ServerPlayer["playerId"], GameServer.Server.Clan(id)["_applications"].AsArray().Select(a => (string)a));
