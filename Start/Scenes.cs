@@ -148,9 +148,14 @@ namespace Start
 				nm.playerPrefab = Resources.Load<GameObject>("Squad");
 
 			// The UI lives on across the battle scenes (MatchManager and BattleHUD use GUIManager.instance),
-			// so a Lobby reloaded after a match keeps the first one.
+			// so a Lobby reloaded after a match keeps the first one; what the new Lobby's GUIManager.Start would do
+			// (open the main menu) is done here unless the leaving handler already chose a panel (SimpleBackClbk).
 			if (GUIManager.instance != null)
+			{
+				if (GUIManager.CurrentPanel == GUIManager.Panel.InGame)
+					GUIManager.instance.ChangeTo(GUIManager.Panel.MainMenu);
 				return;
+			}
 			var ui = Add(null, "UI", typeof(DontDestroyOnLoad), typeof(Canvas), typeof(GUIManager)).transform;
 			var gm = ui.GetComponent<GUIManager>();
 			gm.UICanvas = ui.GetComponent<Canvas>();
@@ -233,7 +238,15 @@ namespace Start
 			var operations = gm.OperationsPanel.GetComponent<DailyOperationList>();
 			operations.operationItems = Enumerable.Range(0, 3).Select(i => Child<DailyOperationListItem>(operations, "Item" + i)).ToArray();
 			gm.dailyOperationCompleted = Off(ui, "OperationCompleted", typeof(DailyOperationCompleted), typeof(Animator));
-			gm.newsPanel = Off(ui, "News");
+			gm.newsPanel = Off(ui, "News", typeof(News));
+			var news = gm.newsPanel.GetComponent<News>();
+			news.FeaturedArticleContainer = Add(news.transform, "Featured", typeof(Button));
+			news.newsButton = Child<NewsButton>(news, "NewsTab");
+			news.inboxButton = Child<InboxButton>(news, "InboxTab");
+			var newsMenuButton = Child<ChangeMenuButton>(mainMenu, "News", typeof(Button));   // the main menu's news button
+			newsMenuButton.ChangeToPanel = GUIManager.Panel.NewsPanel;
+			mainMenu.NewsButton = newsMenuButton.GetComponent<Button>();
+			mainMenu.NewsButton.onClick.AddListener(newsMenuButton.ChangeMenuButtonClicked);
 			gm.rateGamePanel = Off(ui, "RateGame", typeof(RateMePanel));
 			gm.OutOfFuelPanel = Off(ui, "OutOfFuel", typeof(OutOfFuelPanel));
 			var company = Add(ui, "Company", typeof(CompanyMenu)).transform;

@@ -68,6 +68,7 @@ namespace Tests
             if (menu.ScrollView.content == null) menu.ScrollView.content = (RectTransform)Start.Scenes.Add(menu.ScrollView.transform, "Content").transform;
             GUIManager.instance.ChangeTo(GUIManager.Panel.CampaignMenu);
             Until(() => CampaignItem.m_SelectedItem != null, 60, "a selected campaign battle");
+            Until(() => StaminaManager.instance.currentStaminaAmount >= 0, what: "the energy");   // its reply may come after the deck's
             menu.OnBattleClicked();
             UntilStarted();
             Assert.Equal(MatchCategory.CampaignMatch, NGNetworkManager.instance._matchCategory);
@@ -82,6 +83,17 @@ namespace Tests
             NGNetworkManager.instance.GoBackButton();
             Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Start.Scenes.Lobby && !NetworkServer.active, what: "the lobby");
             Assert.Null(MatchManager.instance);
+        }
+
+        [Fact]
+        public void BackButtonEndsOnTheMainMenu()
+        {
+            RankedBotMatch();
+            NGNetworkManager.instance.GoBackButton();
+            Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Start.Scenes.Lobby && !NetworkServer.active, what: "the lobby");
+            Frames(2);
+            Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
+            Assert.True(GUIManager.instance.mainMenuPanel.activeInHierarchy);
         }
 
         [Fact]

@@ -136,6 +136,20 @@ namespace Tests
         }
 
         [Fact]
+        public void NewsButtonShowsTheServersArticles()
+        {
+            Boot();
+            var served = Served("GET /news/");
+            LobbyMainMenu.instance.NewsButton.onClick.Invoke();
+            Assert.Equal(GUIManager.Panel.NewsPanel, GUIManager.CurrentPanel);
+            var news = GUIManager.instance.newsPanel.GetComponent<News>();
+            Until(() => news.NewsGrid.GetComponentsInChildren<NewsItem>().Any(), 60, "the news items");
+            string lang = I2.Loc.LocalizationManager.CurrentLanguageCode;
+            Assert.Equal(served.AsArray().Select(a => (string)a["title_" + lang]), news.NewsGrid.GetComponentsInChildren<NewsItem>().Select(i => i.TitleText.text));
+            Assert.Equal((string)served[0]["title_" + lang], news.FeaturedArticleTitle.text);   // the one featured article
+        }
+
+        [Fact]
         public void SupportMailCarriesThePlayersIdentity()
         {
             Boot();
