@@ -42,6 +42,12 @@ namespace Start
 					.Select(a => { var b = Child<CompanyMemberInteractionButton>(actions, a.ToString()); b._action = a; return b; }).ToArray();
 				return actions.transform.parent.gameObject;
 			};
+			FrameLoop.Assets["Lobby/RankDivider"] = () =>   // a division's heading in the rank list
+			{
+				var divider = Add(null, "RankDivider", typeof(RectTransform));
+				Add(divider.transform, "ClassDividerLabel", typeof(TextMeshProUGUI));
+				return divider;
+			};
 			FrameLoop.Assets["Lobby/TutorialHLArrow"] = () => Add(null, "TutorialHLArrow", typeof(RectTransform), typeof(TutorialHLArrow), typeof(TweenToPosition));
 			RegisterBattle();
 		}
@@ -180,6 +186,9 @@ namespace Start
 			gm.mainMenuPanel = Off(ui, "MainMenu", typeof(LobbyMainMenu));
 			var mainMenu = gm.mainMenuPanel.GetComponent<LobbyMainMenu>();
 			Add(mainMenu.transform, "Insignia", typeof(InsigniaSprite), typeof(Button));
+			mainMenu.NameYourselfLayer = Off(mainMenu.transform, "NameYourself");   // the tutorial's name step: the label is the field's text
+			mainMenu.TutorialInputField = Child<TMP_InputField>(mainMenu.NameYourselfLayer.transform, "NameInput");
+			mainMenu.TutorialInputField.textComponent = mainMenu.TutorialPlayerNameLabel = Child<TextMeshProUGUI>(mainMenu.TutorialInputField, "Text");
 			var settings = Child<SelleTroHelper>(mainMenu.transform, "_SettingsWindow");   // found by name (SocialManager)
 			settings.settingsWindows = Off(settings.transform, "Settings", typeof(SettingsPanel));
 			settings.settingsWindows.GetComponent<SettingsPanel>().buttonGooglePlayGames = Add(settings.settingsWindows.transform, "GooglePlayGames", typeof(GooglePlayGamesButton));
@@ -214,8 +223,9 @@ namespace Start
 			gm.victoryScreen = Off(ui, "Victory", typeof(ResultsScreen));
 			gm.defeatScreen = Off(ui, "Defeat", typeof(ResultsScreen));
 			gm.drawScreen = Off(ui, "Draw", typeof(ResultsScreen));
-			gm._errorPanel = Off(ui, "Error");
+			gm._errorPanel = Off(ui, "Error", typeof(BaseWindow));   // its back button returns to the panel it covers
 			Add(gm._errorPanel.transform, "Text", typeof(TextMeshProUGUI));
+			Child<Button>(gm._errorPanel.transform, "Back").onClick.AddListener(gm._errorPanel.GetComponent<BaseWindow>().SendBackButtonClick);
 			gm.cardInfoUpgradePanel = Off(ui, "CardInfoUpgrade", typeof(CardInfoUpgrade));
 			gm.cardStatsPanel = Off(ui, "CardStats", typeof(CardStatsPanel));
 			var stats = gm.cardStatsPanel.GetComponent<CardStatsPanel>();
@@ -223,15 +233,38 @@ namespace Start
 			stats.disabledUpgrade = Child<UpgradeCardButton>(stats, "UpgradeDisabled");
 			gm.hqPanel = Off(ui, "HQ");
 			gm.officerInfoPanel = Off(ui, "OfficerInfo", typeof(OfficerInfoPanel));
-			gm.insigniaPanel = Off(ui, "Insignia", typeof(SelectBadgePanel));
+			gm.insigniaPanel = Off(ui, "Insignia", typeof(RankList));   // the rank shield's list of ranks
+			var ranks = gm.insigniaPanel.GetComponent<RankList>();
+			ranks.scrollView = Child<ScrollRect>(ranks, "Scroll");
+			ranks.gridContent = Child<VerticalLayoutGroup>(ranks.scrollView, "Content");
+			ranks.scrollView.content = (RectTransform)ranks.gridContent.transform;
+			ranks.dividerPrefab = Resources.Load<GameObject>("Lobby/RankDivider");
+			SpriteManager.Instance.insigniaPrefab = Prefab("InsigniaSprite", typeof(InsigniaSprite)).GetComponent<InsigniaSprite>();   // (the Loader's manager) the ranks' insignias
 			gm.PlayerProfilePanel = Off(ui, "PlayerProfile", typeof(PlayerProfilePanel));
 			Add(gm.PlayerProfilePanel.transform, "Back", typeof(BackButton));
-			Add(gm.PlayerProfilePanel.transform, "Info", typeof(PlayerInfo), typeof(PlayerRank));
-			Add(gm.PlayerProfilePanel.transform, "Name", typeof(ChangeNameButton));
+			var playerInfo = Child<PlayerInfo>(gm.PlayerProfilePanel.transform, "Info", typeof(PlayerRank));
+			var rename = Child<ChangeNameButton>(gm.PlayerProfilePanel.transform, "Name");
+			playerInfo.InputField = rename.Input = Child<TMP_InputField>(playerInfo, "NameField");   // the name shown is the one edited
+			rename.Input.interactable = false;   // editable only through the name button
+			Add(ui, "EventSystem", typeof(UnityEngine.EventSystems.EventSystem));   // selects the field being edited
 			gm.levelUpPanel = Off(ui, "LevelUp", typeof(LevelupMenu));
 			Add(gm.levelUpPanel.transform, "Continue", typeof(LevelUpMenuChangeMenuButton));
+			var levelUp = gm.levelUpPanel.GetComponent<LevelupMenu>();
+			levelUp.m_StatHolderList = Enum.GetValues(typeof(LevelupStatHolder.StatType)).Cast<LevelupStatHolder.StatType>()
+				.Select(t => { var row = Child<LevelupStatHolder>(levelUp, t.ToString()); row.m_StatType = t; return row; }).ToList();
 			gm.promotionDemotionPanel = Off(ui, "PromotionDemotion", typeof(RankPromoteDemote));
-			gm.achievementListPanel = Off(ui, "Achievements");
+			gm.achievementListPanel = Off(ui, "Achievements", typeof(AchievementList));
+			var achievements = gm.achievementListPanel.GetComponent<AchievementList>();
+			achievements.grid = (RectTransform)Add(achievements.transform, "Grid").transform;
+			var detail = Off(achievements.transform, "Detail", typeof(AchievementInfo)).GetComponent<AchievementInfo>();   // an item's steps and show-off
+			achievements.DescPopObj = detail.gameObject;
+			detail.scrollArea = Child<ScrollRect>(detail, "Medals");
+			detail.itemListObject = Child<HorizontalLayoutGroup>(detail.scrollArea, "Content");
+			detail.scrollArea.content = (RectTransform)detail.itemListObject.transform;
+			var achievementsMenuButton = Child<ChangeMenuButton>(mainMenu, "Achievements", typeof(Button));   // the main menu's achievements button
+			achievementsMenuButton.ChangeToPanel = GUIManager.Panel.AchievementListPanel;
+			mainMenu.AchievementsMenuButton = achievementsMenuButton.GetComponent<Button>();
+			mainMenu.AchievementsMenuButton.onClick.AddListener(achievementsMenuButton.ChangeMenuButtonClicked);
 			gm.achievementReceivedPanel = Off(ui, "AchievementEarned", typeof(AchievementEarnedPanel));
 			Add(gm.achievementReceivedPanel.transform, "Medal", typeof(AchievementMedal));
 			gm.OperationsPanel = Off(ui, "Operations", typeof(DailyOperationList));
@@ -241,8 +274,10 @@ namespace Start
 			gm.newsPanel = Off(ui, "News", typeof(News));
 			var news = gm.newsPanel.GetComponent<News>();
 			news.FeaturedArticleContainer = Add(news.transform, "Featured", typeof(Button));
-			news.newsButton = Child<NewsButton>(news, "NewsTab");
-			news.inboxButton = Child<InboxButton>(news, "InboxTab");
+			news.newsButton = Child<NewsButton>(news, "NewsTab", typeof(Button), typeof(Image));   // a tab shows its state in its button's image
+			news.newsButton.button = news.newsButton.GetComponent<Button>();
+			news.inboxButton = Child<InboxButton>(news, "InboxTab", typeof(Button), typeof(Image));
+			news.inboxButton.button = news.inboxButton.GetComponent<Button>();
 			var newsMenuButton = Child<ChangeMenuButton>(mainMenu, "News", typeof(Button));   // the main menu's news button
 			newsMenuButton.ChangeToPanel = GUIManager.Panel.NewsPanel;
 			mainMenu.NewsButton = newsMenuButton.GetComponent<Button>();
@@ -262,6 +297,8 @@ namespace Start
 			var create = gm._companyCreatePanel.GetComponent<CreateCompanyPanel>();
 			create._createButton = Add(create.transform, "Create", typeof(Button));
 			create._updateButton = Add(create.transform, "Update", typeof(Button));
+			create._badgeSelectionPanel = Off(company, "BadgeSelection", typeof(SelectBadgePanel));   // shown in the create panel's place
+			Add(create.transform, "Badge", typeof(SelectCompanyBadge));   // opens it
 			gm._companyChatPanel = Off(company, "CompanyChat", typeof(CompanyChatPanel), typeof(ChatModule.ChatView));
 			Add(gm._companyChatPanel.transform, "ChatInput", typeof(CompanyChatInput));
 			var donation = Child<DonationTimer>(gm._companyChatPanel.transform, "DonationTimer");

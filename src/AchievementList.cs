@@ -88,6 +88,7 @@ public class AchievementList : BaseWindow {
             SelectedItem = item;
             DescPopObj.SetActive(true);
             DescPopUp.text = SelectedItem._ach.StepDescription;
+            DescPopObj.GetComponent<AchievementInfo>().SetAchievement(SelectedItem._ach);
             DescPopObj.transform.SetParent(transform);
         } else {
             SelectedItem = null;

@@ -78,7 +78,7 @@ public partial class BottomMenuItem : MonoBehaviour
             }
             else if (ProfileManager.m_TutorialCompleted && !collectionManager.HasEnoughCommandCards ())
             {
-                GUIManager.instance._errorPanel.GetComponentInChildren <TMPro.TextMeshProUGUI>().text = string.Format(GUIManager.instance._errorPanel.GetComponentInChildren <TMPro.TextMeshProUGUI>().text,"7");
+                GUIManager.instance._errorPanel.GetComponentInChildren <TMPro.TextMeshProUGUI>(true).text = string.Format(GUIManager.instance._errorPanel.GetComponentInChildren <TMPro.TextMeshProUGUI>(true).text,"7");
                 GUIManager.instance.ChangeTo (m_ErrorPanel);
             }
             else

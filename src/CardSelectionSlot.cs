@@ -276,7 +276,7 @@ public partial class CardSelectionSlot : MonoBehaviour
                 if (selectedItem.CurrentPlayerCard.Type == cardSelectionSlot._currentSlotItem.CurrentPlayerCard.Type && cardSelectionSlot != this._currentSlotItem)
                 {
 
-                    GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = "Sorry you cant have 2 units of\n the same type in your deck";
+                    GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = "Sorry you cant have 2 units of\n the same type in your deck";
                     GUIManager.instance.ChangeTo(GUIManager.Panel.ErrorPanel);
                     
                     return;
@@ -287,7 +287,7 @@ public partial class CardSelectionSlot : MonoBehaviour
             {
                 if (selectedItem.CurrentPlayerCommand.Type == cardSelectionSlot._currentSlotItem.CurrentPlayerCommand.Type && cardSelectionSlot != this._currentSlotItem)
                 {
-                    GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = "Sorry you cant have 2 units of\n the same type in your deck";
+                    GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = "Sorry you cant have 2 units of\n the same type in your deck";
                     GUIManager.instance.ChangeTo(GUIManager.Panel.ErrorPanel);
                     return;
                 }

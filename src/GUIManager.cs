@@ -229,8 +229,9 @@ public class GUIManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the panel's root and hides every other panel root. None hides them all. The battle
-	/// panels (lobby, in game, results) hide the top and bottom menus; the main menu shows them.
+	/// Shows the panel's root and hides every other panel root and an open news article. None
+	/// hides them all. The battle panels (lobby, in game, results) hide the top and bottom menus;
+	/// the main menu shows them.
 	/// </summary>
 	public void ChangeTo(Panel panel)
 	{
@@ -288,6 +289,7 @@ public class GUIManager : MonoBehaviour
 		{
 			ToolKit.SetActive(BattleResultsPanel, false);
 		}
+		ToolKit.SetActive(newsArticle, false);
 		ToolKit.SetActive(root, true);
 	}
 

@@ -1,5 +1,6 @@
 // Jobs of the achievements (gaps/jobs.md §11): progress sent to the server opening the reward popup, the popup's
-// "seen" call, progress batched while a request is pending, and a completed achievement that sends nothing.
+// "seen" call, progress batched while a request is pending, a completed achievement that sends nothing, and the
+// list's detail with its steps and show-off.
 // The definitions (steps 1, 5, 25) load once a run with the game config; the tests use CLOSE_CALL.
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -78,6 +79,35 @@ namespace Tests
             ProfileManager.Instance.UpdateAchievementProgress(CloseCall, 1f);
             for (int i = 0; i < 30; i++) { System.Threading.Thread.Sleep(5); FrameLoop.Step(); }
             lock (Harness.Served) Assert.DoesNotContain(Harness.Served, s => s.Request.StartsWith("POST /player/updateAchievement/"));
+        }
+
+        [Fact]
+        public void ListItemOpensTheDetailWhoseCompletedStepIsShownOff()
+        {
+            Boot(change: p =>   // CLOSE_CALL: bronze won, silver at 2 of 5
+            {
+                p["achievements"] = new JsonArray(new JsonObject
+                {
+                    ["achievementId"] = "CLOSE_CALL", ["currentStep"] = 1,
+                    ["steps"] = new JsonArray(new[] { 1, 2, 0 }.Select(n => (JsonNode)new JsonObject { ["currentProgress"] = n, ["hasPlayerAckwnolegde"] = n == 1 }).ToArray()),
+                });
+                p["showOffAchievement"] = new JsonObject { ["achievementId"] = "NONE", ["achievementStep"] = 0 };
+            });
+            LobbyMainMenu.instance.AchievementsMenuButton.onClick.Invoke();
+            Assert.Equal(GUIManager.Panel.AchievementListPanel, GUIManager.CurrentPanel);
+            Object.FindObjectsOfType<AchievementListItem>().First(i => i._ach.ID == CloseCall).OnClick();
+            var detail = Object.FindObjectOfType<AchievementInfo>();
+            Frames(2);
+            Assert.Equal("2/5", detail.progressBarLabel.text);   // opens on the current step
+            Assert.False(detail.setShowOffAchievement.interactable);
+            detail.PreviousStepClick();
+            Assert.True(detail.setShowOffAchievement.interactable);
+            detail.SetShowOffAchievement();
+            Served("POST /player/setShowOffAchievement/");
+            Assert.Equal("CLOSE_CALL", (string)ServerPlayer["showOffAchievement"]["achievementId"]);
+            Assert.Equal(0, (int)ServerPlayer["showOffAchievement"]["achievementStep"]);
+            Assert.Equal(CloseCall, ProfileManager.ShowOffAchievement.ID);
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
         }
     }
 }

@@ -21,24 +21,24 @@ namespace Tests
         }
 
         [Fact]
-        public void RefusedVersionShowsTheUpdateDialogAndHoldsTheProfileLoad()
+        public void VersionBelowTheServersLowestShowsTheUpdateDialogAndHoldsTheProfileLoad()
         {
-            Harness.Answer("POST", "/version", r => new JsonObject { ["valid"] = false, ["storeUrl"] = "market://game" });
-            Start.Program.Boot();
-            Until(() => GUIManager.instance != null && GUIManager.instance.serverMessageDialog.activeSelf, what: "the update dialog");
-            Frames(300);
-            Assert.False(Loaded);
-            Assert.Null(ServerPlayer);
+            System.Environment.SetEnvironmentVariable("APP_VERSION", "0.9");   // the server's config accepts 1.0 on
+            try
+            {
+                Start.Program.Boot();
+                Until(() => GUIManager.instance != null && GUIManager.instance.serverMessageDialog.activeSelf, what: "the update dialog");
+                Frames(300);
+                Assert.False(Loaded);
+                Assert.Null(ServerPlayer);
+            }
+            finally { System.Environment.SetEnvironmentVariable("APP_VERSION", null); }
         }
 
         [Fact]
         public void BannedPlayerSeesTheBanScreen()
         {
-            Harness.Answer("GET", "/ban/{x}", r => new JsonObject
-            {
-                ["player"] = new JsonObject { ["id"] = r.Args[0] }, ["endOfBan"] = "2030-01-02T00:00:00Z", ["reason"] = "cheating", ["detail"] = "",
-            });
-            Boot();
+            Boot(change: p => p["_ban"] = new JsonObject { ["endOfBan"] = "2030-01-02T00:00:00Z", ["reason"] = "cheating", ["detail"] = "" });
             Until(() => GUIManager.instance.bannedScreen.activeSelf, what: "the ban screen");
             var screen = GUIManager.instance.bannedScreen.GetComponent<BannedScreenScript>();
             Assert.Contains("02/01/2030", screen.bannedUntilLabel.text);

@@ -16,7 +16,9 @@ namespace Tests
             var panel = GUIManager.instance._companyCreatePanel.GetComponent<CreateCompanyPanel>();
             GUIManager.instance.ChangeTo(GUIManager.Panel.CompanyCreatePanel);
             Frames(2);
-            panel.SetBadge("badge_1");
+            panel.GetComponentInChildren<SelectCompanyBadge>().Clicked();
+            Frames(2);
+            Object.FindObjectsOfType<BadgeListItem>().First().Clicked();
             panel.EnableBlockname();
             panel.CompanyName.text = panel._companyNameTarget.text = name;
             panel.OnNameChange();

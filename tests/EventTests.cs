@@ -1,7 +1,8 @@
 // Jobs of the campaign, raid, live events, news, settings and rate menus (gaps/jobs.md §15, menu parts): the campaign
 // menu and back, the raid entry paid from the lobby's live-event button, the entry the player cannot pay, a won raid
 // mission's reward claimed once, a raid battle without fuel, a finished weekend operation's reward claim, the unread
-// news and messages badge, the support mail, the rate answers and the feedback form with its address check.
+// news and messages badge, the news tabs and an article closed, the support mail, the rate answers and the
+// feedback form with its address check.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -150,6 +151,28 @@ namespace Tests
         }
 
         [Fact]
+        public void NewsTabsSwitchAndAnOpenedArticleClosesBackToTheNews()
+        {
+            Boot();
+            LobbyMainMenu.instance.NewsButton.onClick.Invoke();
+            var news = GUIManager.instance.newsPanel.GetComponent<News>();
+            Until(() => !news.LoadingIndicator.activeSelf, 300, "the articles' pictures");
+            news.ShowMessagesContainer();
+            Assert.True(news.MessagesContainer.activeSelf && !news.NewsContainer.activeSelf);
+            Assert.Same(news.inboxButton.selectedLabel, news.inboxButton.button.image.sprite);
+            Assert.Same(news.newsButton.unselectedLabel, news.newsButton.button.image.sprite);
+            news.ShowNewsContainer();
+            Assert.True(news.NewsContainer.activeSelf && !news.MessagesContainer.activeSelf);
+            news.NewsGrid.GetComponentInChildren<NewsItem>().OnClicked();
+            var article = GUIManager.instance.newsArticle;
+            Assert.True(article.activeSelf);
+            article.GetComponent<NewsArticle>().BackClicked();
+            Assert.False(article.activeSelf);
+            Assert.Equal(GUIManager.Panel.NewsPanel, GUIManager.CurrentPanel);
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+        }
+
+        [Fact]
         public void SupportMailCarriesThePlayersIdentity()
         {
             Boot();
@@ -177,8 +200,6 @@ namespace Tests
         [Fact]
         public void FeedbackIsSentWithTheFormsTextAndALooksBadAddressIsNot()
         {
-            JsonNode sent = null;
-            Harness.Answer("POST", "/feedback/{x}", r => { sent = r.Bundle.DeepClone(); return new JsonObject { ["msg"] = "thanks" }; });
             Boot();
             GUIManager.instance.ChangeTo(GUIManager.Panel.RateGamePanel);
             var rate = GUIManager.instance.rateGamePanel.GetComponent<RateMePanel>();
@@ -188,11 +209,12 @@ namespace Tests
             rate.Feedback.text = "More tanks";
             rate.SendFeedback();
             for (int i = 0; i < 30; i++) { System.Threading.Thread.Sleep(5); FrameLoop.Step(); }
-            Assert.Null(sent);
+            Assert.Null(ServerPlayer["_feedback"]);
             Assert.Equal(GUIManager.Panel.RateGamePanel, GUIManager.CurrentPanel);
             rate.Email.text = "someone@example.com";
             rate.SendFeedback();
             Served("POST /feedback/");
+            var sent = ServerPlayer["_feedback"][0];   // kept by the server
             Assert.Equal("More tanks", (string)sent["message"]);
             Assert.Equal("someone@example.com", (string)sent["email"]);
             Assert.Equal(ProfileManager.m_PlayerId, (string)sent["playerId"]);

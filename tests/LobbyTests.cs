@@ -1,5 +1,6 @@
 // Jobs of the main menu and navigation (gaps/jobs.md §2): the main-menu sequence after the profile load,
-// panel switching through the bottom menu, and the deck guard that keeps a short deck in the army panel.
+// panel switching through the bottom menu, the deck guard that keeps a short deck in the army panel, and the
+// error panel's text and way back.
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -45,6 +46,23 @@ namespace Tests
             Click(GUIManager.Panel.ShopPanel);
             Assert.Equal(GUIManager.Panel.ErrorPanel, GUIManager.CurrentPanel);
             Assert.False(GUIManager.instance.shopPanel.activeSelf);
+        }
+
+        [Fact]
+        public void ErrorPanelShowsTextSetBeforeItOpensAndLeadsBack()
+        {
+            Boot();
+            Click(GUIManager.Panel.ArmyPanel);
+            Frames(2);
+            var slots = Object.FindObjectsOfType<CardSelectionSlot>().Where(s => s.CurrentCardId != null).ToList();
+            slots[0].SetSlotCard();   // the deck card of the first slot: selected,
+            CardCollectionSelectedItem.CurrentActiveSelectItem.OnUse();   // to be used...
+            slots[1].SetSlotCard();   // ...in another slot: a second card of its type (the label is set before the panel shows)
+            Assert.Equal(GUIManager.Panel.ErrorPanel, GUIManager.CurrentPanel);
+            Assert.StartsWith("Sorry you cant have 2 units", GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            GUIManager.instance._errorPanel.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();   // its back button
+            Assert.Equal(GUIManager.Panel.ArmyPanel, GUIManager.CurrentPanel);
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
         }
     }
 }

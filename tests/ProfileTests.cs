@@ -1,6 +1,6 @@
 // Jobs of the player profile and name (gaps/jobs.md §3): paid name change through the profile panel's name
-// button, the free tutorial name, the bad-word filter on both ways, the refusal when the player can't pay,
-// copying the player id and the profile save.
+// button (twice in a row), the free tutorial name typed at the tutorial's name step, the bad-word filter on both
+// ways, the refusal when the player can't pay, copying the player id and the profile save.
 using UnityEngine;
 using Xunit;
 
@@ -62,16 +62,37 @@ namespace Tests
         }
 
         [Fact]
-        public void TutorialNameIsFreeAndFiltered()
+        public void TwoRenamesInARowShowTheNewNameInTheProfile()
         {
-            Boot(tutorialDone: false);
-            TutorialManager.Instance.IsWaitingForPlayerName = true;   // as the FTUE's name step sets it
-            LobbyMainMenu.instance.TutorialPlayerNameLabel.text = " Private shit ";
+            Boot(change: p => p["silver_keys"] = 200);
+            var panel = OpenProfile();
+            Rename("First Name");
+            Served("POST /player/buy/name_change/");
+            Rename("Second Name");
+            Served("POST /player/buy/name_change/");
+            Assert.Equal("Second Name", (string)ServerPlayer["name"]);
+            Assert.Equal("Second Name", panel.playerInfoScript.InputField.text);
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+        }
+
+        [Fact]
+        public void TutorialNameTypedIntoItsFieldIsFreeAndFiltered()
+        {
+            // a player of the first act, after its first battle (campaign 1010), who has no name yet: the name step
+            Boot(tutorialDone: false, change: p =>
+            {
+                foreach (var k in new[] { "first_battle", "main_menu", "unit_upgraded", "campaign_menu" }) p["tutorial_" + k + "_completed"] = true;
+                p["campaign_progress"] = 1010;
+            });
+            Until(() => TutorialManager.Instance.IsWaitingForPlayerName, what: "the name step");
+            Assert.True(LobbyMainMenu.instance.TutorialInputField.isFocused);
+            LobbyMainMenu.instance.TutorialInputField.text = " Private shit ";
             GUIManager.instance.campaignMenuPanel.GetComponent<CampaignMenu>().OnNameChange();
             Served("POST /player/update/name/");
             Assert.Equal("Private ****", (string)ServerPlayer["name"]);
             Assert.Equal(500, (int)ServerPlayer["gold"]);
             Assert.False(TutorialManager.Instance.IsWaitingForPlayerName);
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 // Jobs of the rank (gaps/jobs.md §13): promotion checked after the profile load (panel, new rank, the keys the
-// server paid), the panel's close, demotion and its fail-safe, and the level-up panel.
+// server paid), the panel's close, demotion and its fail-safe, the rank list, and the level-up panel.
+using System.Linq;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -48,11 +50,31 @@ namespace Tests
         }
 
         [Fact]
-        public void LevelUpPanelShowsTheRankOfThePlayersXpAndLeadsBackToTheMenu()
+        public void RankShieldOpensTheRanksWithThePlayersOwnMarked()
         {
-            Boot(change: p => p["xp"] = 750);   // ranks start at 0, 100, 300, 700, ... xp: rank 4
+            Boot(change: p => { p["score"] = 150; p["currentMedalRank"] = 1; p["lastEarnedMedalRank"] = 1; });   // Recruit II
+            LobbyMainMenu.instance.insigniaSpriteObject.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(GUIManager.Panel.InsigniaPanel, GUIManager.CurrentPanel);
+            Frames(2);
+            var list = GUIManager.instance.insigniaPanel.GetComponent<RankList>();
+            Assert.Equal(5, list.Insignias.Count);   // the config's ranks, under their divisions' headings
+            Assert.Equal(new[] { false, true, false, false, false }, list.Insignias.Select(i => i.IsMyRankSprite.activeSelf));
+            Assert.Equal(new[] { "MoW/RECRUITCLASS", "MoW/VETERANCLASS", "MoW/ELITECLASS" },
+                list.gridContent.GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.name == "ClassDividerLabel").Select(t => t.text));
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+        }
+
+        [Fact]
+        public void LevelUpPanelShowsTheRankOfThePlayersXpItsUnlockedCardsAndLeadsBackToTheMenu()
+        {
+            Boot(change: p => p["xp"] = 350);   // ranks start at 0, 100, 300, 700, ... xp: rank 3
             GUIManager.instance.ChangeTo(GUIManager.Panel.LevelUpPanel);
-            Assert.Equal("4", GUIManager.instance.levelUpPanel.GetComponent<LevelupMenu>().m_LevelLabel.text);
+            var menu = GUIManager.instance.levelUpPanel.GetComponent<LevelupMenu>();
+            Assert.Equal("3", menu.m_LevelLabel.text);
+            var unlocked = BucketManager.instance.BucketList.Single(b => b.levelRequirement == 3);
+            Assert.Equal(unlocked.units.Count + unlocked.commands.Count, menu.m_NewCardsGrid.GetComponentsInChildren<CardCollectionItem>().Length);
+            var hq = BuildingModule.BuildingManager.GetBuildingStats("Building_HQ", 2);   // the rank before, and the increase
+            Assert.Equal(new[] { hq.MaxHealth.ToString(), hq.Damage.ToString() }, menu.m_StatHolderList.Select(h => h.m_CurrentStat.text));
             GUIManager.instance.levelUpPanel.GetComponentInChildren<LevelUpMenuChangeMenuButton>().ChangeMenuButtonClicked();
             Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
         }

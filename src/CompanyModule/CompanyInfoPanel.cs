@@ -434,14 +434,14 @@ namespace CompanyModule
             {
                 if (!(_company.Qualifies(ProfileManager.m_PlayerMedals)))
                 {
-                    GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = ScriptLocalization.Get("MoW/CLAN_CANT_JOIN_MEDALS");
+                    GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = ScriptLocalization.Get("MoW/CLAN_CANT_JOIN_MEDALS");
                     GUIManager.instance.ChangeTo(GUIManager.Panel.ErrorPanel);
                     GUIManager.instance.previousPanel = GUIManager.instance._companyInfoPanel;
                     _joinButton.SetActive(true);
                 }
                 if (!String.IsNullOrEmpty(ProfileManager.m_clanId))
                 {
-                    GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = ScriptLocalization.Get("MoW/ALREADY_IN_A_COMPANY");
+                    GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = ScriptLocalization.Get("MoW/ALREADY_IN_A_COMPANY");
                     GUIManager.instance.ChangeTo(GUIManager.Panel.ErrorPanel);
                     GUIManager.instance.previousPanel = GUIManager.instance._companyInfoPanel;
                     _joinButton.SetActive(true);
@@ -485,7 +485,7 @@ namespace CompanyModule
             // as the joined clan's data.
             if (0 == msg.CompareTo("Clan is full"))
             {
-                GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = ScriptLocalization.Get("COMPANY_CANT_JOIN_FULL");
+                GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = ScriptLocalization.Get("COMPANY_CANT_JOIN_FULL");
                 GUIManager.instance.ChangeTo(GUIManager.Panel.ErrorPanel);
                 _joinButton.SetActive(true);
             }

@@ -16,7 +16,11 @@ namespace GameServer
 
         static void PlayerRoutes()
         {
-            On("POST", "/version", r => new JsonObject { ["valid"] = true, ["required"] = false, ["storeUrl"] = "" });
+            On("POST", "/version", r =>   // valid from the config's lowest client version on
+            {
+                bool valid = Version.TryParse(Str(r.Bundle["version"]), out var v) && v >= Version.Parse(Str(Config["server"]["MIN_CLIENT_VERSION"]));
+                return new JsonObject { ["valid"] = valid, ["required"] = !valid, ["storeUrl"] = Str(Config["server"]["STORE_URL"]) };
+            });
 
             On("GET", "/player", r =>
             {
@@ -30,7 +34,15 @@ namespace GameServer
                 return Public(p);
             });
 
-            On("GET", "/ban/{x}", r => new JsonObject());
+            On("GET", "/ban/{x}", r =>   // a ban kept on the stored player (_ban: endOfBan, reason, detail) until it ends
+            {
+                var ban = FindPlayer(r.Args[0])?["_ban"] as JsonObject;
+                if (ban == null || DateTime.Parse(Str(ban["endOfBan"]), null, System.Globalization.DateTimeStyles.RoundtripKind) <= DateTime.UtcNow)
+                    return new JsonObject();
+                var answer = (JsonObject)ban.DeepClone();
+                answer["player"] = new JsonObject { ["id"] = r.Args[0] };
+                return answer;
+            });
 
             On("GET", "/player/renew_token/{x}", r =>
             {
@@ -83,7 +95,12 @@ namespace GameServer
                     return new JsonObject { ["msg"] = "ok" };
                 });
 
-            On("POST", "/feedback/{x}", r => new JsonObject { ["msg"] = "thanks" });
+            On("POST", "/feedback/{x}", r =>
+            {
+                var p = Owner(r);
+                (p["_feedback"] ??= new JsonArray()).AsArray().Add(r.Bundle.DeepClone());
+                return new JsonObject { ["msg"] = "thanks" };
+            });
 
             On("GET", "/player/energy/{x}", r => Energy(Owner(r)));
 

@@ -154,12 +154,16 @@ namespace GameServer
             };
         }).ToArray());
 
-        static JsonNode News(string lang) => new JsonArray(new JsonObject
+        /// <summary>The news, their pictures served by this server (the host the client asked).</summary>
+        static JsonNode News(Req r, string lang) => new JsonArray(new JsonObject
         {
             ["_id"] = "news1", ["timestamp"] = "2026-12-01T00:00:00Z", ["featured_article"] = true,
-            ["image_" + lang] = "", ["title_" + lang] = "Welcome, commander", ["body_" + lang] = "The front is waiting for you.",
+            ["image_" + lang] = "http://" + r.Headers["Host"] + "/news/image/news1.png", ["title_" + lang] = "Welcome, commander", ["body_" + lang] = "The front is waiting for you.",
             ["category_" + lang] = "NEWS", ["featured_url_" + lang] = "",
         });
+
+        /// <summary>A 1x1 PNG: the picture of every article.</summary>
+        static readonly byte[] Picture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
         static JsonObject config;
         /// <summary>Data/config.json: every config table, read once.</summary>
@@ -181,7 +185,8 @@ namespace GameServer
             On("GET", "/player_cards/upgrade_requirements", r => UpgradeRequirements());
             On("GET", "/player_cards/buckets", r => Buckets());
             On("GET", "/chest/daily_chests", r => DailyChests());
-            On("GET", "/news/{x}", r => News(r.Args[0]));
+            On("GET", "/news/{x}", r => News(r, r.Args[0]));
+            On("GET", "/news/image/{x}", r => { r.Image = Picture; return null; });
             // no downloadable asset bundles are hosted here
             On("POST", "/asset/getbundlesall", r => new JsonArray());
             On("POST", "/asset/getbundles", r => new JsonArray());

@@ -24,6 +24,7 @@ namespace GameServer
         public JsonObject Player => Server.FindPlayer(User);
         public int Status = 200;
         public bool Plain;                   // answer without the cipher (the sign-in service)
+        public byte[] Image;                 // answer with this PNG instead (the news pictures)
     }
 
     public static partial class Server
@@ -117,9 +118,9 @@ namespace GameServer
                 reply = new JsonObject { ["error"] = e.Message }.ToJsonString();
                 Console.WriteLine("[server] " + req.Method + " " + req.Path + " failed: " + e);
             }
-            byte[] bytes = Encoding.UTF8.GetBytes(req.Status == 200 && !req.Plain ? Encrypt(reply, key) : reply);
+            byte[] bytes = req.Image ?? Encoding.UTF8.GetBytes(req.Status == 200 && !req.Plain ? Encrypt(reply, key) : reply);
             ctx.Response.StatusCode = req.Status;
-            ctx.Response.ContentType = "application/json";
+            ctx.Response.ContentType = req.Image != null ? "image/png" : "application/json";
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.Close();
         }

@@ -1,5 +1,6 @@
 // Stand-in for the TextMesh Pro input field: the text is held (cut to characterLimit) and setting it
-// fires onValueChanged; a click on an interactable field focuses it, deactivating it fires onEndEdit.
+// fires onValueChanged and shows it in the field's text component; a click on an interactable field focuses it,
+// deactivating it fires onEndEdit.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -14,6 +15,7 @@ namespace TMPro
 
         string _text = "";
         public int characterLimit { get; set; }
+        public TMP_Text textComponent { get; set; }
         public TouchScreenKeyboardType keyboardType { get; set; }
         public bool isFocused { get; private set; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
@@ -29,6 +31,7 @@ namespace TMPro
                 if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (_text == v) return;
                 _text = v;
+                if (textComponent != null) textComponent.text = v;
                 onValueChanged.Invoke(v);
             }
         }
