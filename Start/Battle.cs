@@ -108,6 +108,8 @@ namespace Start
 			if (GUIManager.instance != null)
 				GUIManager.instance.ingamePanel = hud;
 			Add(ui, "TutorialUI", typeof(TutorialUI)).GetComponent<TutorialUI>().CardSelectionReference = hud.GetComponent<CardSelection>();
+			ui.GetComponentInChildren<TutorialUI>().CommandTutorialIndicator = Prefab("TutorialIndicator", typeof(TweenToPosition));   // the tutorial's drag pointer
+			Animations.Wire(ui.gameObject);
 		}
 	}
 }

@@ -42,7 +42,7 @@ namespace Start
 					.Select(a => { var b = Child<CompanyMemberInteractionButton>(actions, a.ToString()); b._action = a; return b; }).ToArray();
 				return actions.transform.parent.gameObject;
 			};
-			FrameLoop.Assets["Lobby/TutorialHLArrow"] = () => Add(null, "TutorialHLArrow", typeof(RectTransform), typeof(TutorialHLArrow), typeof(TweenToPosition));
+			FrameLoop.Assets["Lobby/TutorialHLArrow"] = () => Animations.Wire(Add(null, "TutorialHLArrow", typeof(RectTransform), typeof(TutorialHLArrow), typeof(TweenToPosition)));
 			RegisterBattle();
 		}
 
@@ -113,7 +113,7 @@ namespace Start
 		public static GameObject Prefab(string name, params Type[] components)
 		{
 			if (!FrameLoop.Assets.ContainsKey("Lobby/" + name))
-				FrameLoop.Assets["Lobby/" + name] = () => Add(null, name, components.Prepend(typeof(RectTransform)).ToArray());
+				FrameLoop.Assets["Lobby/" + name] = () => Animations.Wire(Add(null, name, components.Prepend(typeof(RectTransform)).ToArray()));
 			return Resources.Load<GameObject>("Lobby/" + name);
 		}
 
@@ -323,6 +323,7 @@ namespace Start
 			gm.newsArticle = Off(ui, "NewsArticle", typeof(NewsArticle));
 			gm.npcDialogue = Off(ui, "NPCDialogue", typeof(NPCDialoguePanel));
 			WirePrefabs(ui);
+			Animations.Wire(ui.gameObject);
 		}
 	}
 }

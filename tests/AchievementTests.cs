@@ -44,8 +44,8 @@ namespace Tests
             ProfileManager.Instance.UpdateAchievementProgress(CloseCall, 1f);
             Until(() => GUIManager.CurrentPanel == GUIManager.Panel.AchievementRewardPanel, what: "the reward popup");
             var panel = GUIManager.instance.achievementReceivedPanel.GetComponent<AchievementEarnedPanel>();
-            panel.TapToContinueClicked();   // before the animation allows it: ignored
-            panel.AnimatonEventAllowContine();
+            panel.TapToContinueClicked();   // before the popup's animation allows it: ignored
+            Until(() => Harness.Get<bool>(panel, "_canContinue"), what: "the popup's animation");
             panel.TapToContinueClicked();
             Served("POST /player/achievementSeen/");
             Until(() => GUIManager.CurrentPanel == GUIManager.Panel.MainMenu, what: "the way back");

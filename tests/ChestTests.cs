@@ -17,11 +17,12 @@ namespace Tests
             return ChestMenu.Instance;
         }
 
-        /// <summary>Plays the unlock sequence to its end, as the chest's animation events and the player's taps do.</summary>
+        /// <summary>Plays the unlock sequence to its end: the chest's opening animation, then the player's taps.</summary>
         static void PlayThrough()
         {
             var seq = ChestUnlockSequence.Instance;
             Until(() => Harness.Get<object>(seq, "m_State").ToString() != "SERVER_REQUEST", what: "the chest's contents");
+            Until(() => Harness.Get<object>(seq, "m_State").ToString() != "UNLOCK_ANIM", what: "the chest's opening animation");
             Until(() => { if (seq.IsUnlocking) seq.NextState(); return !seq.IsUnlocking; }, what: "the end of the unlock sequence");
         }
 

@@ -74,8 +74,9 @@ namespace Tests
             var panel = GUIManager.instance.raidProgressPanel.GetComponent<RaidProgressPanel>();
             panel.DoClaimRewards();
             panel.DoClaimRewards();   // a second tap before the answer
-            Served("POST /live_event/claim_mission_reward/");
             Until(() => ProfileManager.m_PlayerGold == gold + 100, what: "the reward");
+            Assert.True(panel.battleRewardsAnim.GetCurrentAnimatorStateInfo(0).IsName("_RaidProgressScreen_Rewards_Init"));   // the reward animation plays
+            Until(() => panel.battleRewardsAnim.GetCurrentAnimatorStateInfo(0).IsName("_RaidProgressScreen_Rewards_Idle"), what: "the reward animation's end, on which the panel refreshes");
             Assert.Equal(gold + 100, (int)p["gold"]);
             Assert.Equal(1, (int)p["_raid"]["progress"]);
             lock (Harness.Served) Assert.Single(Harness.Served, s => s.Request.StartsWith("POST /live_event/claim_mission_reward/"));
@@ -102,11 +103,10 @@ namespace Tests
             Until(() => GUIManager.CurrentPanel == GUIManager.Panel.LiveEventRewardPanel, what: "the operation's reward panel");
             int gold = ProfileManager.m_PlayerGold;
             var panel = GUIManager.instance.liveEventReceivedPanel.GetComponent<LiveEventsModule.LiveEventCompletePanel>();
-            panel.AnimationEventAllowExit();
+            Until(() => Harness.Get<bool>(panel, "_exitIsAllowed"), what: "the panel's animation");
             panel.TapToContinueClicked();
-            panel.AnimationEventExit();
             Served("POST /live_event_operation/claimReward/");
-            Until(() => GUIManager.CurrentPanel != GUIManager.Panel.LiveEventRewardPanel, what: "the way back");
+            Until(() => GUIManager.CurrentPanel == GUIManager.Panel.MainMenu, what: "the way back");
             Assert.Equal(gold + 50, ProfileManager.m_PlayerGold);
             Assert.Equal(gold + 50, (int)p["gold"]);
             Assert.True((bool)p["_ops_claimed"]["101"]);

@@ -1,8 +1,12 @@
-// Stand-in for the engine's Animator, Animation, AnimationClip and AnimationState: no animation runs. The Animator
-// holds its parameters and the name of the last state played (normalizedTime counts seconds since then, taking
-// each state as one second long); Animation plays nothing and reports its clip as playing for the clip's length.
+// Stand-in for the engine's Animator, Animation, AnimationClip and AnimationState. An Animator whose controller declares
+// states (AnimatorState: the editor's controller data, which the start describes) plays them: it enters the first on
+// enable, runs a state for its length (normalizedTime 0..1), sends the clip's events by method name to the components
+// of its object at their times, enters the state's next state at its end, and enters a state when its trigger is set
+// or it is played. Other states are only held: the name of the last state played (normalizedTime counts seconds since
+// then, taking each state as one second long). Animation plays nothing and reports its clip as playing for its length.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -15,18 +19,30 @@ namespace UnityEngine
 	public partial class RuntimeAnimatorController : Object
 	{
 		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+		/// <summary>The controller's states, the first one the default state (none: the animator only holds its values).</summary>
+		public List<AnimatorState> states { get; } = new List<AnimatorState>();
+	}
+
+	/// <summary>A state of a controller with its clip: the clip's length and events (seconds, method name), the trigger
+	/// that enters it from any state (null: none), and the state its exit-time transition enters (null: it holds).</summary>
+	public class AnimatorState
+	{
+		public string name;
+		public float length = 1f;
+		public string trigger, next;
+		public (float time, string function)[] events = new (float, string)[0];
 	}
 
 	public partial struct AnimatorStateInfo
 	{
 		internal int m_Name, m_Full, m_Tag;
-		internal float m_Time, m_Speed;
+		internal float m_Time, m_Speed, m_Length;
 		public int shortNameHash { get { return m_Name; } }
 		public int nameHash { get { return m_Full; } }
 		public int fullPathHash { get { return m_Full; } }
 		public int tagHash { get { return m_Tag; } }
 		public float normalizedTime { get { return m_Time; } }
-		public float length { get { return 1f; } }
+		public float length { get { return m_Length > 0f ? m_Length : 1f; } }
 		public float speed { get { return m_Speed; } }
 		public float speedMultiplier { get { return 1f; } }
 		public bool loop { get { return false; } }
@@ -41,6 +57,9 @@ namespace UnityEngine
 		readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
 		int m_State, m_StateFull;
 		float m_StateStart;
+		[NonSerialized] AnimatorState m_Playing;   // the current state when the controller declares it (a copy starts afresh)
+		[NonSerialized] float m_Time;              // seconds into it
+		[NonSerialized] bool m_Ended;
 
 		RuntimeAnimatorController m_Controller;
 		/// <summary>Never null: an empty controller (no clips) when none is set.</summary>
@@ -92,17 +111,66 @@ namespace UnityEngine
 			if (float.IsNegativeInfinity(normalizedTime) && shortHash == m_State) return;
 			m_State = shortHash; m_StateFull = fullHash;
 			m_StateStart = Time.time - (float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
+			m_Playing = runtimeAnimatorController.states.Find(s => StringToHash(s.name) == shortHash || StringToHash("Base Layer." + s.name) == shortHash);
+			m_Time = m_Playing == null || float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * m_Playing.length;
+			m_Ended = false;
+		}
+		void Enter(AnimatorState s) { Play(s.name, -1, 0f); }
+
+		void OnEnable()
+		{
+			List<AnimatorState> states = runtimeAnimatorController.states;
+			if (states.Count > 0 && !(keepAnimatorControllerStateOnDisable && m_Playing != null)) Enter(states[0]);
+		}
+
+		// The engine's animator update: a set trigger enters its state, then the state's time runs on, its events due by
+		// now are sent, and at its end the next state is entered.
+		void Update()
+		{
+			foreach (AnimatorState s in runtimeAnimatorController.states)
+				if (s.trigger != null && GetBool(s.trigger)) { ResetTrigger(s.trigger); Enter(s); break; }
+			AnimatorState state = m_Playing;
+			if (state == null || m_Ended) return;
+			float from = m_Time;
+			m_Time += (updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed;
+			bool end = m_Time >= state.length;
+			foreach (var e in state.events)
+				if (e.time >= from && (e.time < m_Time || end && e.time <= state.length))
+				{
+					Send(e.function, state.name);
+					if (m_Playing != state) return;
+				}
+			if (!end) return;
+			m_Ended = true;
+			AnimatorState next = state.next == null ? null : runtimeAnimatorController.states.Find(s => s.name == state.next);
+			if (next != null) Enter(next);
+		}
+
+		// An animation event: the method of that name on every script of the object, as the engine calls it.
+		void Send(string function, string clip)
+		{
+			bool received = false;
+			foreach (MonoBehaviour c in GetComponents<MonoBehaviour>())
+			{
+				MethodInfo m = FrameLoop.FindMessage(c.GetType(), function);
+				if (m == null) continue;
+				received = true;
+				FrameLoop.Call(c, m, null);
+			}
+			if (!received) Debug.LogError("AnimationEvent '" + function + "' on animation '" + clip + "' has no receiver! Are you missing a component?");
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
+			if (m_Playing != null)
+				return new AnimatorStateInfo { m_Name = m_State, m_Full = m_StateFull, m_Time = m_Time / m_Playing.length, m_Length = m_Playing.length, m_Speed = speed };
 			return new AnimatorStateInfo { m_Name = m_State, m_Full = m_StateFull, m_Time = (Time.time - m_StateStart) * speed, m_Speed = speed };
 		}
 		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
 		public bool IsInTransition(int layerIndex) { return false; }
 		public float GetLayerWeight(int layerIndex) { return 1f; }
 		public void SetLayerWeight(int layerIndex, float weight) { }
-		public void Rebind() { m_Floats.Clear(); m_Ints.Clear(); m_Bools.Clear(); m_State = m_StateFull = 0; }
+		public void Rebind() { m_Floats.Clear(); m_Ints.Clear(); m_Bools.Clear(); m_State = m_StateFull = 0; m_Playing = null; }
 
 		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
 		public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
