@@ -62,6 +62,10 @@ namespace Start
 			State("Move", 1f, "move"),
 			State("End", 0.5f, "end", null, (0.5f, "OnEndComplete")));
 
+		static readonly RuntimeAnimatorController Artillery = Controller(
+			State("Idle", 1f),
+			State("Shoot", 1f, "shoot", "Idle", (0.5f, "ShootEvent")));
+
 		static readonly RuntimeAnimatorController Chest = Controller(
 			State("Idle", 1f),
 			State("Open", 1f, "Open", null, (0.5f, "PlayExplosionParticle"), (1f, "NextState")));
@@ -79,6 +83,7 @@ namespace Start
 			(typeof(CardInfoUpgrade), "CardUpgrade", null, null, CardUpgrade),
 			(typeof(TweenToPosition), "AnimationController", null, null, Pointer),
 			(typeof(ChestItem), "ChestAnimator", "Model", typeof(ChestAnimationBehaviour), Chest),
+			(typeof(HQArtilleryPlatform), "ArtilleryAnimator", null, null, Artillery),
 		};
 
 		/// <summary>Gives the components under root that the table names their animators; returns root.</summary>
