@@ -117,6 +117,14 @@ namespace Start
 			return Resources.Load<GameObject>("Lobby/" + name);
 		}
 
+		/// <summary>A scroll view under the owner with its content; returns the grid in the content that the owner's items go in.</summary>
+		static Transform ScrollGrid(Component owner, out ScrollRect scroll)
+		{
+			scroll = Child<ScrollRect>(owner, "Scroll");
+			scroll.content = (RectTransform)Add(scroll.transform, "Content").transform;
+			return Add(scroll.content, "Grid").transform;
+		}
+
 		/// <summary>The army panel's battle deck slots (a slot's index is its place among its siblings).</summary>
 		static System.Collections.Generic.List<CardSelectionSlot> DeckSlots(CardCollectionMenu army, string name, int count)
 		{
@@ -129,7 +137,7 @@ namespace Start
 			Add(null, "Loader", typeof(DontDestroyOnLoad), typeof(global::Loader));
 			Add(null, "Managers", typeof(DontDestroyOnLoad), typeof(NetworkRequestManager), typeof(global::Managers),
 				typeof(NG.MatchMaker), typeof(NG.GameServer), typeof(SpriteManager), typeof(StaminaManager), typeof(LiveEventManager),
-				typeof(EventManager), typeof(CompanyChestManager), typeof(SupportManager), typeof(WeaponModule.WeaponManager));
+				typeof(EventManager), typeof(CompanyChestManager), typeof(SupportManager), typeof(WeaponModule.WeaponManager), typeof(NG.NGRoomConnector));
 			Add(null, "ProfileManager", typeof(ProfileManager));
 			Add(null, "TutorialManager", typeof(TutorialManager));
 			Add(null, "PurchaseManager", typeof(PurchaseManager));
@@ -195,7 +203,6 @@ namespace Start
 			var sell = Child<SellAllDuplicates>(gm.armyPanel.transform, "SellAllDuplicates");
 			Add(sell.transform, "Earnings", typeof(DuplicateEarnings));
 			Off(sell.transform, "Vfx", typeof(ParticleSystem), typeof(CompanyModule.Particle.ParticleAttractor));
-			Add(gm.armyPanel.transform, "MaterialsReceived", typeof(MaterialsReceivedPanel));
 			gm.shopPanel = Off(ui, "Shop", typeof(IAPPanel));
 			var offers = Child<IapOffersCreator>(gm.shopPanel.transform, "Offers");
 			offers.PromotionItem = Child<IapSpecialOfferPanel>(offers, "Promotion", typeof(IapSpecialOfferTimer));
@@ -209,6 +216,8 @@ namespace Start
 			leaderboard._playersListButton = Child<LeaderboardButton>(leaderboard, "Players");
 			leaderboard._companiesListButton = Child<LeaderboardButton>(leaderboard, "Companies");
 			gm.campaignMenuPanel = Off(ui, "Campaign", typeof(CampaignMenu));
+			var campaign = gm.campaignMenuPanel.GetComponent<CampaignMenu>();
+			campaign.m_CampaignGrid = ScrollGrid(campaign, out campaign.ScrollView);
 			gm.rankedMenuPanel = Off(ui, "Ranked");
 			gm.lobbyPanel = Off(ui, "MatchLobby");
 			gm.victoryScreen = Off(ui, "Victory", typeof(ResultsScreen));
@@ -247,30 +256,76 @@ namespace Start
 			newsMenuButton.ChangeToPanel = GUIManager.Panel.NewsPanel;
 			mainMenu.NewsButton = newsMenuButton.GetComponent<Button>();
 			mainMenu.NewsButton.onClick.AddListener(newsMenuButton.ChangeMenuButtonClicked);
+			var liveEvents = Add(mainMenu.transform, "LiveEvents").transform;   // the weekend event's windows, each opened by its button
+			var weekend = Off(liveEvents, "WeekendChallenges", typeof(WeekendChallengesList)).GetComponent<WeekendChallengesList>();
+			weekend.weekendChallengeItems = Enumerable.Range(0, 3).Select(i => Child<LiveOperationProgressItem>(weekend, "Item" + i)).ToArray();
+			var description = Off(liveEvents, "EventDescription", typeof(EventDescriptionPanel)).GetComponent<EventDescriptionPanel>();
+			description.SubItemParent = Add(description.transform, "Challenges").transform;
+			description.EventImage = Add(description.transform, "Image", typeof(Image), typeof(ImageFromURL));
+			var rewards = Off(liveEvents, "EventRewards", typeof(EventRewardsPanel)).GetComponent<EventRewardsPanel>();
+			rewards.SubItemParent = Add(rewards.transform, "Challenges").transform;
+			rewards.RewardReceiveLabel = Add(rewards.SubItemParent, "RewardsLabel", typeof(TextMeshProUGUI));
+			foreach (var window in new Component[] { weekend, description, rewards })
+				Add(liveEvents, window.name + "Button", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => window.gameObject.SetActive(true));
 			gm.rateGamePanel = Off(ui, "RateGame", typeof(RateMePanel));
 			gm.OutOfFuelPanel = Off(ui, "OutOfFuel", typeof(OutOfFuelPanel));
 			var company = Add(ui, "Company", typeof(CompanyMenu)).transform;
 			gm._companyInfoPanel = Off(company, "CompanyInfo", typeof(CompanyInfoPanel));
 			Add(gm._companyInfoPanel.transform, "ChestProgress", typeof(CompanyChestProgressPanel));
 			gm._companyInfoPanel.GetComponent<CompanyInfoPanel>()._list = Add(gm._companyInfoPanel.transform, "List", typeof(GridLayoutGroup));
+			gm._companyInfoPanel.GetComponent<CompanyInfoPanel>()._joinButton = Add(gm._companyInfoPanel.transform, "Join", typeof(Button), typeof(CompanyJoinButton));
+			gm._companyInfoPanel.GetComponent<CompanyInfoPanel>()._leaveButton = Add(gm._companyInfoPanel.transform, "Leave", typeof(Button), typeof(CompanyLeaveButton));
 			var filter = Child<CompanyInfoPanelFilter>(gm._companyInfoPanel.transform, "Filter");
 			filter._rankFilterButton = Child<FilterButton>(filter, "Rank");
 			filter._chestFilterButton = Child<FilterButton>(filter, "Chest");
 			filter._donationFilterButton = Child<FilterButton>(filter, "Donation");
 			gm._companySearchPanel = Off(company, "CompanySearch", typeof(CompanySearchPanel));
+			var searchButton = Child<SearchCompanyButton>(gm._companySearchPanel.transform, "Search", typeof(Button));
+			var searchField = Child<TMP_InputField>(gm._companySearchPanel.transform, "SearchField");
+			searchField.textComponent = searchButton._input = Child<TextMeshProUGUI>(searchField, "Text");
 			gm._companyCreatePanel = Off(company, "CompanyCreate", typeof(CreateCompanyPanel));
 			var create = gm._companyCreatePanel.GetComponent<CreateCompanyPanel>();
 			create._createButton = Add(create.transform, "Create", typeof(Button));
 			create._updateButton = Add(create.transform, "Update", typeof(Button));
+			create.CompanyName = Child<TMP_InputField>(create, "Name");
+			create.CompanyName.textComponent = create._companyNameTarget = Child<TextMeshProUGUI>(create.CompanyName, "Text");
+			create.CompanyName.onValueChanged.AddListener(delegate { create.OnNameChange(); });
+			create._badgeSprite = Child<Image>(create, "Badge", typeof(Button), typeof(SelectCompanyBadge));
+			create._badgeSprite.sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+			create._badgeSprite.sprite.name = "Badge_01";   // the badge shown until one is picked
+			Add(create.transform, "Type", typeof(Button), typeof(ChangeCompanyType));
+			Add(create.transform, "MedalsUp", typeof(Button), typeof(IncreaseRequiredMedals));
+			Add(create.transform, "MedalsDown", typeof(Button), typeof(DecreaseRequiredMedals));
 			gm._companyChatPanel = Off(company, "CompanyChat", typeof(CompanyChatPanel), typeof(ChatModule.ChatView));
 			Add(gm._companyChatPanel.transform, "ChatInput", typeof(CompanyChatInput));
-			var donation = Child<DonationTimer>(gm._companyChatPanel.transform, "DonationTimer");
+			var chatPanel = gm._companyChatPanel.GetComponent<CompanyChatPanel>();
+			chatPanel._chatBottomBar = Add(chatPanel.transform, "BottomBar");
+			var donation = Child<DonationTimer>(chatPanel._chatBottomBar.transform, "DonationTimer", typeof(Button));   // the request button
 			donation.ButtonLabel = Add(donation.transform, "Label", typeof(Image));
-			Off(gm._companyChatPanel.transform, "RequestCard", typeof(RequestCardPanel));
+			var requestCard = Off(gm._companyChatPanel.transform, "RequestCard", typeof(RequestCardPanel));
+			Add(requestCard.transform, "Card", typeof(CardCollectionItem), typeof(Button), typeof(RequestDonationCard));
+			donation.GetComponent<Button>().onClick.AddListener(() => requestCard.SetActive(true));
+			var friendly = Off(gm._companyChatPanel.transform, "CreateFriendlyBattle", typeof(CreateFriendlyBattlePanel));
+			Add(chatPanel._chatBottomBar.transform, "Challenge", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => friendly.SetActive(true));
+			Add(gm._companyChatPanel.transform, "Filter", typeof(Button), typeof(CompanyChatFilterButton));
+			var received = Child<MaterialsReceivedPanel>(gm._companyChatPanel.transform, "MaterialsReceived");
+			received.SoldLabel = Add(received.transform, "Donors", typeof(TextMeshProUGUI));
 			gm._companyFriendsPanel = Off(company, "CompanyFriends", typeof(FriendsPanel));
 			gm.companySubMenu = Off(company, "CompanyMenuBar", typeof(CompanyMenuBar));
+			var bar = gm.companySubMenu.GetComponent<CompanyMenuBar>();   // the tabs; the info tab opens the player's own company
+			bar._tabs = new[] { GUIManager.Panel.CompanyInfoPanel, GUIManager.Panel.CompanySearchPanel, GUIManager.Panel.CompanyCreatePanel,
+				GUIManager.Panel.CompanyChatPanel, GUIManager.Panel.CompanyFriendsPanel }.Select(p =>
+			{
+				var tab = Child<CompanyBottomMenuButton>(bar, p.ToString(), typeof(Button), p == GUIManager.Panel.CompanyInfoPanel ? typeof(CheckCompanyInfoButton) : typeof(ChangeMenuButton));
+				if (tab.GetComponent<ChangeMenuButton>() is ChangeMenuButton change)
+					change.ChangeToPanel = p;
+				return new CompanyMenuBar.Tab { panel = p, button = tab };
+			}).ToArray();
 			gm.raidEntryPanel = Off(ui, "RaidEntry", typeof(RaidEntryPanel));
 			gm.raidProgressPanel = Off(ui, "RaidProgress", typeof(RaidProgressPanel));
+			var raid = gm.raidProgressPanel.GetComponent<RaidProgressPanel>();
+			raid.m_CampaignGrid = ScrollGrid(raid, out raid.ScrollView);
+			raid.attackButton = Child<Button>(raid, "Attack", typeof(Image));
 			gm.raidBoughtPanel = Off(ui, "RaidBought", typeof(RaidBoughtPanel));
 			gm.liveEventReceivedPanel = Off(ui, "LiveEventComplete", typeof(LiveEventCompletePanel));
 			gm.BattleResultsPanel = Off(ui, "BattleResults", typeof(BattleResultsPanel));

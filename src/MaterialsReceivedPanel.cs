@@ -54,6 +54,21 @@ public partial class MaterialsReceivedPanel : MonoBehaviour {
     }
 
     /// <summary>
+    /// Claims what the company donated for the player's own request (a chat entry whose
+    /// message.data names the material) and lists the donors; the reply goes to ClaimSent.
+    /// </summary>
+    public void ClaimDonation(JSONObject dataObj)
+    {
+        SetDonationData(dataObj);
+        _material = CharacterManager.UpgradeMaterial.NONE;
+        if (dataObj.HasField("message") && dataObj["message"].HasField("data"))
+        {
+            ToolKit.TryParseEnum(ref _material, dataObj["message"]["data"].GetString("material", string.Empty));
+        }
+        ChatModule.ChatModuleRequests.SendMaterialDonationClaim(NetworkRequestManager.Instance, _messageId, ClaimSent);
+    }
+
+    /// <summary>
     /// Server reply to a claim: "CLAIMS" adds the "received" amount (0 if absent) of the current
     /// material; "CLAIMF" and any other message change nothing.
     /// </summary>

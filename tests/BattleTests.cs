@@ -62,12 +62,10 @@ namespace Tests
             Boot(change: p => p["campaign_progress"] = 1020, settle: false);   // the tutorial's battles are behind a player who finished it
             Until(() => PlayerUnitsManager.playerBattleDeckLoaded, what: "the battle deck");
             var menu = GUIManager.instance.campaignMenuPanel.GetComponent<CampaignMenu>();
-            // until the Lobby scene has them (start-issues.md): items parented under a UI grid, the item prefab's ScrollView unset
-            menu.CampaignItemPrefab.GetComponent<CampaignItem>().ScrollView = null;
-            if (!(menu.m_CampaignGrid is RectTransform)) menu.m_CampaignGrid = Start.Scenes.Add(menu.transform, "Grid").transform;
-            if (menu.ScrollView.content == null) menu.ScrollView.content = (RectTransform)Start.Scenes.Add(menu.ScrollView.transform, "Content").transform;
             GUIManager.instance.ChangeTo(GUIManager.Panel.CampaignMenu);
             Until(() => CampaignItem.m_SelectedItem != null, 60, "a selected campaign battle");
+            Assert.Contains(CampaignItem.m_SelectedItem, menu.m_CampaignGrid.GetComponentsInChildren<CampaignItem>());   // the list shown in the menu
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
             Until(() => StaminaManager.instance.currentStaminaAmount >= 0, what: "the energy");   // its reply may come after the deck's
             menu.OnBattleClicked();
             UntilStarted();

@@ -1,5 +1,6 @@
 // Jobs of the company (gaps/jobs.md §8): create (and the refusal of an empty name), load at start and settings,
-// search / join / leave, apply to a closed company, chat, and a leader's promote and kick.
+// search / join / leave, apply to a closed company, chat, a leader's promote and kick from the own company's info tab,
+// donations given and claimed, and a friendly challenge posted and accepted; all through the lobby's own objects.
 using System.Linq;
 using System.Text.Json.Nodes;
 using CompanyModule;
@@ -10,25 +11,26 @@ namespace Tests
 {
     public class CompanyTests : GameTest
     {
-        /// <summary>What the player does in the create panel: picks a badge, types the name, leaves the field.</summary>
+        static void AssertNoException() { lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception")); }
+
+        /// <summary>What the player does in the create panel's name field: taps it, types the name, leaves it.</summary>
         static CreateCompanyPanel FillIn(string name)
         {
             var panel = GUIManager.instance._companyCreatePanel.GetComponent<CreateCompanyPanel>();
             GUIManager.instance.ChangeTo(GUIManager.Panel.CompanyCreatePanel);
             Frames(2);
-            panel.SetBadge("badge_1");
             panel.EnableBlockname();
-            panel.CompanyName.text = panel._companyNameTarget.text = name;
-            panel.OnNameChange();
+            panel.CompanyName.text = name;
             panel.DisableBlockname();
             return panel;
         }
 
-        /// <summary>Searches the company by id and taps its result row's info button.</summary>
+        /// <summary>Types the company's id into the search field, presses search and taps its result row's info button.</summary>
         static void SearchAndOpen(string id)
         {
             GUIManager.instance.ChangeTo(GUIManager.Panel.CompanySearchPanel);
-            GUIManager.instance._companySearchPanel.GetComponent<CompanySearchPanel>().OnCompanySearchClicked(id);
+            GUIManager.instance._companySearchPanel.GetComponentInChildren<TMPro.TMP_InputField>().text = id + " ";
+            GUIManager.instance._companySearchPanel.GetComponentInChildren<SearchCompanyButton>().Clicked();
             Served("POST /clan/search/");
             Until(() => CompanyManager._companySearchResult.Any(c => c._id == id), what: "the search result");
             Until(() => Object.FindObjectsOfType<CompanySearchItem>().Any(r => r._infoButton._company?._id == id), what: "the result row");
@@ -57,14 +59,23 @@ namespace Tests
         public void CreatingACompanyTakesItsPriceAndMakesThePlayerItsLeader()
         {
             Boot(change: p => p["gold"] = 1500);
-            FillIn("Iron Wolves").OnCreateClicked();
+            var panel = FillIn("Iron Wolves");
+            Assert.True(panel._createButton.GetComponent<UnityEngine.UI.Button>().interactable);
+            string medals = panel._medalsRequired.text;
+            panel.GetComponentInChildren<ChangeCompanyType>().Next();   // the type and medal pickers: a closed company, more medals
+            panel.GetComponentInChildren<IncreaseRequiredMedals>().Next();
+            Assert.NotEqual(medals, panel._medalsRequired.text);
+            panel.OnCreateClicked();
             var clan = Served("POST /clan/create/")["clan"];
             Assert.Equal("Iron Wolves", (string)clan["name"]);
+            Assert.Equal("CLOSED", (string)clan["type"]);
+            Assert.Equal(panel._medalsRequired.text, ((int)clan["score_requirement"]).ToString());
             Until(() => ProfileManager.m_clanId == (string)clan["_id"], what: "the new company on the client");
             Assert.Equal(0, (int)GameServer.Server.Clan(ProfileManager.m_clanId)["members"][0]["rank"]);
             Assert.Equal(500, (int)ServerPlayer["gold"]);
             Assert.Equal(500, ProfileManager.m_PlayerGold);
             Assert.Equal(GUIManager.Panel.CompanyChatPanel, GUIManager.CurrentPanel);
+            AssertNoException();
         }
 
         [Fact]
@@ -87,7 +98,7 @@ namespace Tests
             Boot();
             var info = GUIManager.instance._companyInfoPanel.GetComponent<CompanyInfoPanel>();
             SearchAndOpen(id);
-            info.OnJoinClicked();
+            Harness.Call(info._joinButton.GetComponent<CompanyJoinButton>(), "OnClick");
             Served("POST /clan/join/");
             Until(() => ProfileManager.m_clanId == id, what: "the joined company");
             Served("GET /clan/");   // the chat's join event reloads the company: let it land before leaving
@@ -95,12 +106,13 @@ namespace Tests
             Assert.Equal(id, (string)ServerPlayer["clan"]);
             Assert.Equal(GUIManager.Panel.CompanyChatPanel, GUIManager.CurrentPanel);
 
-            info.OnLeaveClicked();
+            info._leaveButton.GetComponent<CompanyLeaveButton>().Clicked();
             Served("POST /clan/member/leave/");
             Until(() => string.IsNullOrEmpty(ProfileManager.m_clanId), what: "leaving");
             Assert.True(string.IsNullOrEmpty(ProfileManager.m_clanId));
             Assert.Equal("", (string)ServerPlayer["clan"]);
             Assert.Equal(GUIManager.Panel.CompanyCreatePanel, GUIManager.CurrentPanel);
+            AssertNoException();
         }
 
         [Fact]
@@ -139,7 +151,8 @@ namespace Tests
             Boot(change: p => id = PresetCompany(p, rank: 0));
             Until(() => CompanyManager._myCompany._id == id, what: "the own company");
             var info = GUIManager.instance._companyInfoPanel.GetComponent<CompanyInfoPanel>();
-            new GameObject("Info").AddComponent<CheckCompanyInfoButton>().Clicked();   // the own company's info button
+            GUIManager.instance.companySubMenu.GetComponentInChildren<CheckCompanyInfoButton>(true).Clicked();   // the menu bar's info tab
+            Until(() => Harness.Get<System.Collections.Generic.List<VisualMemberInfoItem>>(info, "_visualItems").Count == 2, what: "the member rows");
             void Act(CompanyMemberInteractionButton.ActionType action)
             {
                 var row = Harness.Get<System.Collections.Generic.List<VisualMemberInfoItem>>(info, "_visualItems").First(r => r._member._name == "Sarge");
@@ -154,6 +167,82 @@ namespace Tests
             Served("POST /clan/member/kick/");
             Assert.Single(GameServer.Server.Clan(id)["members"].AsArray());
             Until(() => Harness.Get<Company>(info, "_company")._members.Count == 1, what: "the panel without the kicked member");
+            AssertNoException();
+        }
+
+        /// <summary>A card donation request in the company chat (the server's shape), with the donors so far.</summary>
+        static JsonObject Request(string senderId, string senderName, string card, params string[] donors) => new JsonObject
+        {
+            ["_id"] = GameServer.Server.NewId(), ["sender"] = new JsonObject { ["id"] = senderId, ["name"] = senderName },
+            ["message"] = new JsonObject { ["type"] = "CHAT", ["sub_type"] = "REQUEST_DONATION", ["msg"] = card, ["data"] = new JsonObject
+            {
+                ["material"] = GameServer.Server.MaterialOf(card),
+                ["contributors"] = new JsonArray(donors.Select(d => (JsonNode)new JsonObject { ["contributorId"] = d, ["contributorName"] = d }).ToArray()),
+            } },
+            ["card"] = card, ["donated"] = donors.Length, ["claimed"] = 0,
+        };
+
+        [Fact]
+        public void DonationIsGivenAndClaimedWithTheClientsBalancesFollowing()
+        {
+            Boot(change: p =>
+            {
+                var chat = GameServer.Server.Clan(PresetCompany(p, rank: 2))["_chat"].AsArray();
+                chat.Add(Request("leader", "Sarge", "CARD_SQUAD"));                               // Sarge asks for a card the player has
+                chat.Add(Request((string)p["playerId"], "Tester", "CARD_GUNNER_JEEP", "Sarge", "Sarge"));   // Sarge gave two to the player
+            });
+            GUIManager.instance.ChangeTo(GUIManager.Panel.CompanyChatPanel);
+            var rows = Harness.Get<System.Collections.Generic.List<ChatItem>>(GUIManager.instance._companyChatPanel.GetComponent<ChatModule.ChatView>(), "ChatItemList");
+            Until(() => rows.Count == 2, what: "the two requests");
+            int gold = ProfileManager.m_PlayerGold, vehicles = ProfileManager.Instance.GetMaterialAmount(CharacterModule.CharacterManager.UpgradeMaterial.VEHICLE);
+
+            rows.Single(r => r.donateButton.activeSelf).OnDonateClicked();
+            Served("POST /clan/donation/donate/");
+            Until(() => ProfileManager.m_PlayerGold == (int)ServerPlayer["gold"], what: "the donor's gold");
+            Assert.True(ProfileManager.m_PlayerGold > gold);
+
+            rows.Single(r => r.claimButton.activeSelf).OnClaimClicked();
+            Assert.Equal("CLAIMS", (string)Served("POST /clan/donation/claim/")["message"]);
+            Until(() => ProfileManager.Instance.GetMaterialAmount(CharacterModule.CharacterManager.UpgradeMaterial.VEHICLE) == (int)ServerPlayer["materials"]["VEHICLE"], what: "the claimed materials");
+            Assert.True((int)ServerPlayer["materials"]["VEHICLE"] > vehicles);
+            Assert.Contains("Sarge", MaterialsReceivedPanel.Instance.SoldLabel.GetComponent<TMPro.TextMeshProUGUI>().text);
+            AssertNoException();
+        }
+
+        [Fact]
+        public void FriendlyChallengeIsPostedAndAnotherMemberAcceptsIt()
+        {
+            string id = null;
+            Boot(change: p => id = PresetCompany(p, rank: 2));
+            GUIManager.instance.ChangeTo(GUIManager.Panel.CompanyChatPanel);
+            Served("POST /clanchat/message/get/");
+            var chatPanel = GUIManager.instance._companyChatPanel;
+            chatPanel.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "Challenge").onClick.Invoke();
+            var create = chatPanel.GetComponentInChildren<CreateFriendlyBattlePanel>();
+            create._messageInputField.text = "Bring your best";
+            create.OnCreateClick();
+            var challenge = Served("POST /clan/member/challenge/send/");
+            Assert.Equal("Bring your best", (string)challenge["message"]["msg"]);
+            Assert.NotEqual("0", (string)challenge["message"]["roomId"]);
+            string challenger = ProfileManager.m_PlayerId;
+            AssertNoException();
+
+            using var member = new CompanyTests();   // another member of the company, on another device
+            member.Boot(change: p =>
+            {
+                p["clan"] = id;
+                GameServer.Server.Clan(id)["members"].AsArray().Add(new JsonObject { ["player_id"] = (string)p["playerId"], ["name"] = "Tester", ["rank"] = 2, ["donatedAmount"] = 0 });
+            });
+            GUIManager.instance.ChangeTo(GUIManager.Panel.CompanyChatPanel);
+            ChatFriendlyBattleRequestItem request = null;
+            Until(() => (request = Object.FindObjectsOfType<ChatFriendlyBattleRequestItem>().FirstOrDefault(r => r.ChallengerId == challenger)) != null, what: "the challenge in the chat");
+            request.OnAcceptClicked();
+            Served("POST /clan/member/challenge/accept/");
+            var matchMaker = NG.GameServer.Instance.m_MatchMaker;
+            Until(() => matchMaker.DedicatedStatus == NG.MatchMaker.MatchMakerStatus.Connecting, what: "the connection to the challenger's room");
+            Until(() => matchMaker.DedicatedStatus == NG.MatchMaker.MatchMakerStatus.Finalized, what: "the failed connection");   // the room's server is not run
+            Assert.False(MatchManager.FriendlyPvP);
+            AssertNoException();
         }
 
         [Fact]

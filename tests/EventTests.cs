@@ -1,6 +1,7 @@
 // Jobs of the campaign, raid, live events, news, settings and rate menus (gaps/jobs.md §15, menu parts): the campaign
 // menu and back, the raid entry paid from the lobby's live-event button, the entry the player cannot pay, a won raid
-// mission's reward claimed once, a raid battle without fuel, a finished weekend operation's reward claim, the unread
+// mission's reward claimed once, a raid battle without fuel, the weekend event's windows opened from the main menu,
+// a finished weekend operation's reward claim, the unread
 // news and messages badge, the support mail, the rate answers and the feedback form with its address check.
 using System;
 using System.Linq;
@@ -13,6 +14,8 @@ namespace Tests
     public class EventTests : GameTest
     {
         static LiveEventManager Events => LiveEventManager.Instance;
+
+        static void AssertNoException() { lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception")); }
 
         [Fact]
         public void RaidEntryIsPaidAndTheLiveEventButtonThenLeadsToTheRaidProgress()
@@ -62,6 +65,10 @@ namespace Tests
             Until(() => Events.EventsLoaded && Events.activeEvent != null && Events.activeEvent.IsStarted(), what: "the raid");
             LobbyMainMenu.instance.OnLiveEventButtonClicked();
             Assert.Equal(GUIManager.Panel.RaidProgressPanel, GUIManager.CurrentPanel);
+            var panel = GUIManager.instance.raidProgressPanel.GetComponent<RaidProgressPanel>();   // its labels and mission list
+            Assert.Equal(Events.activeEvent.title, panel.titleLabel.text);
+            Assert.Equal(((LiveEventRaid)Events.activeEvent).TotalMissionCount(), panel.m_CampaignGrid.GetComponentsInChildren<CampaignItem>().Length);
+            AssertNoException();
             return p;
         }
 
@@ -90,6 +97,26 @@ namespace Tests
             Assert.Equal(GUIManager.Panel.OutOfFuelPanel, GUIManager.CurrentPanel);
             Frames(10);
             lock (Harness.Served) Assert.DoesNotContain(Harness.Served, s => s.Request.StartsWith("POST /player/useEnergy/"));
+        }
+
+        [Fact]
+        public void WeekendEventWindowsOpenFromTheMainMenuFilledWithItsChallenges()
+        {
+            Boot();
+            Until(() => EventManager.Instance.LiveEventData != null, what: "the weekend event");
+            var ops = EventManager.Instance.GetAllLiveEventOperations();
+            var buttons = LobbyMainMenu.instance.GetComponentsInChildren<UnityEngine.UI.Button>(true);
+            buttons.Single(b => b.name == "WeekendChallengesButton").onClick.Invoke();
+            var list = LobbyMainMenu.instance.GetComponentInChildren<LiveEventsModule.WeekendChallengesList>();
+            Assert.Equal(ops.Select(o => o.description), list.weekendChallengeItems.Where(i => i.gameObject.activeSelf).Select(i => i.descriptionLabel.text));
+            buttons.Single(b => b.name == "EventDescriptionButton").onClick.Invoke();
+            var description = LobbyMainMenu.instance.GetComponentInChildren<LiveEventsModule.EventDescriptionPanel>();
+            Assert.Equal(EventManager.Instance.LiveEventData["eventData"].GetString("title", ""), description.Title.text);
+            Assert.Equal(ops.Count, description.SubItemParent.GetComponentsInChildren<LiveEventsModule.LiveOperationProgressItem>().Length);
+            buttons.Single(b => b.name == "EventRewardsButton").onClick.Invoke();
+            var rewards = LobbyMainMenu.instance.GetComponentInChildren<LiveEventsModule.EventRewardsPanel>();
+            Assert.Equal(ops.Count, rewards.SubItemParent.GetComponentsInChildren<LiveEventsModule.OperationRewardItem>().Length);
+            AssertNoException();
         }
 
         [Fact]

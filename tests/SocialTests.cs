@@ -1,6 +1,7 @@
-// Jobs of the social accounts (gaps/jobs.md §9), against sign-in services that have no account: the web account
-// login through the settings' login panel fails and says so, the Google Play Games button's sign-in fails and turns
-// automatic sign-in off; neither links anything on the game server nor loads friends.
+// Jobs of the social accounts (gaps/jobs.md §9): a web account registered through the settings' login panel is linked
+// to the player and, logged in on another device, restarts that device into the same player; a wrong password is
+// refused and says so. The Google Play Games button's sign-in, with no account, fails and turns automatic sign-in off.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,6 +10,8 @@ namespace Tests
 {
     public class SocialTests : GameTest
     {
+        static void AssertNoException() { lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception")); }
+
         static void AssertNothingLinked()
         {
             lock (Harness.Served)
@@ -16,19 +19,58 @@ namespace Tests
             Assert.Equal(0, SocialManager.Instance.FriendCount);
         }
 
+        static SelleTroHelper LoginPanel() => GameObject.Find("_SettingsWindow").GetComponent<SelleTroHelper>();   // found by name, as SocialManager finds it
+
         [Fact]
-        public void WebAccountLoginWithNoSuchAccountShowsTheFailure()
+        public void WebAccountIsRegisteredLinkedAndLogsInAnotherDeviceAfterItsRestart()
         {
+            string name = "sergeant-" + Device, playerId;
             Boot();
-            // the settings window's login panel, found by name as SocialManager finds it
-            var helper = GameObject.Find("_SettingsWindow").GetComponent<SelleTroHelper>();
-            helper.inputUsername.text = "sergeant";
-            helper.inputPassword.text = "secret";
-            helper.Login();
-            Until(() => helper.loginFailedLabel.gameObject.activeSelf, what: "the failure label");
+            playerId = ProfileManager.m_PlayerId;
+            var before = ProfileManager.Instance;
+            var panel = LoginPanel();
+            panel.Register();   // shows the email field
+            panel.inputUsername.text = name;
+            panel.inputEmail.text = name + "@example.com";
+            panel.inputPassword.text = "secret";
+            panel.Register();
+            Until(() => before == null && Loaded, 3000, "the profile load after the restart");
+            Served("GET /player/wb_login/");
+            Assert.True(SocialManager.Instance.IsSelleTroAuthenticated);
+            Assert.Equal(SocialManager.GetMd5SumForSelleTroUserId(SocialManager.Instance.SelleTroUserProfile.Id), (string)ServerPlayer["_social"]["x-wb"]);
+            AssertNoException();
+
+            using var other = new SocialTests();   // another device logs in with the account
+            other.Boot();
+            Assert.NotEqual(playerId, ProfileManager.m_PlayerId);
+            before = ProfileManager.Instance;
+            panel = LoginPanel();
+            panel.inputUsername.text = name;
+            panel.inputPassword.text = "secret";
+            panel.Login();
+            Until(() => before == null && Loaded, 3000, "the profile load after the restart");
+            Assert.Equal(playerId, ProfileManager.m_PlayerId);
+            Assert.Equal(name, PlayerPrefs.GetString("wb_username"));
+            AssertNoException();
+        }
+
+        [Fact]
+        public void WebAccountLoginWithAWrongPasswordShowsTheFailure()
+        {
+            string name = "sergeant-" + Device;
+            using (var http = new System.Net.Http.HttpClient())   // the account, registered with the sign-in service
+                http.PostAsync(Harness.Url + "/Authentication/Authenticate", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
+                    { ["UserName"] = name, ["Email"] = name + "@example.com", ["Password"] = "secret" })).Result.EnsureSuccessStatusCode();
+            Boot();
+            var panel = LoginPanel();
+            panel.inputUsername.text = name;
+            panel.inputPassword.text = "guess";
+            panel.Login();
+            Until(() => panel.loginFailedLabel.gameObject.activeSelf, what: "the failure label");
             Assert.False(SocialManager.Instance.IsSelleTroAuthenticated);
             Assert.False(PlayerPrefs.HasKey("wb_username"));
             AssertNothingLinked();
+            AssertNoException();
         }
 
         [Fact]

@@ -20,12 +20,14 @@ namespace CompanyModule
 		[System.NonSerialized] public string _senderId = string.Empty;
 		[System.NonSerialized] public string eventType = string.Empty;
 		[System.NonSerialized] public string _messageId = string.Empty;
+		private JSONObject _data;
 
 		/// <summary>
 		/// A chat entry: {_id, sender{id, name}, message{type, sub_type, msg}}.
 		/// </summary>
 		public void PopulateFromJSON(JSONObject data)
 		{
+			_data = data;
 			_messageId = data.GetString("_id", string.Empty);
 			JSONObject sender = data.GetField("sender");
 			JSONObject message = data.GetField("message");
@@ -56,13 +58,32 @@ namespace CompanyModule
 		public void OnDonateClicked()
 		{
 			ToolKit.SetActive(donateButton, false);
-			NetworkRequestManager.Instance.SendMaterialDonation(_messageId, reply => { });
+			NetworkRequestManager.Instance.SendMaterialDonation(_messageId, OnDonationSent);
+		}
+
+		/// <summary>
+		/// {gold, gold_balance, message}: the donor's gold is the server's balance and the given
+		/// copy leaves the card list. A refused donation brings the button back.
+		/// </summary>
+		private void OnDonationSent(string reply)
+		{
+			JSONObject json = string.IsNullOrEmpty(reply) ? null : new JSONObject(reply);
+			if (json == null || !json.HasField("gold_balance"))
+			{
+				ToolKit.SetActive(donateButton, true);
+				return;
+			}
+			ProfileManager.m_PlayerGold = json.GetInt("gold_balance", ProfileManager.m_PlayerGold);
+			PlayerUnitsModule.PlayerUnitsManager.LoadPlayerCards();
 		}
 
 		public void OnClaimClicked()
 		{
 			ToolKit.SetActive(claimButton, false);
-			NetworkRequestManager.Instance.SendMaterialDonationClaim(_messageId, reply => { });
+			if (MaterialsReceivedPanel.Instance != null)
+			{
+				MaterialsReceivedPanel.Instance.ClaimDonation(_data);
+			}
 		}
 	}
 }

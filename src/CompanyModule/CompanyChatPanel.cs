@@ -59,7 +59,14 @@ namespace CompanyModule
 		public void CreateDonationRequest(string cardType, string cardName, string cardRarity)
 		{
 			DonationTimer.NextRequestAvailable = DateTime.Now.AddHours(DonationTimer.HoursToAdd).ToBinary().ToString();
-			NetworkRequestManager.Instance.SendMaterialDonationRequest(cardType, reply => { });
+			// The reply is the request's chat entry, shown at once like a sent message.
+			NetworkRequestManager.Instance.SendMaterialDonationRequest(cardType, reply =>
+			{
+				if (ChatView.Instance != null)
+				{
+					ChatView.Instance.OnChatSent(reply);
+				}
+			});
 			ToggleChatBottomBar(true);
 		}
 	}

@@ -174,9 +174,17 @@ namespace LiveEventsModule
             }
         }
 
+        /// <summary>
+        /// Shown, the panel describes the running event and lists its challenges.
+        /// </summary>
         void OnEnable()
         {
-
+            if (EventManager.Instance == null || EventManager.Instance.LiveEventData == null)
+            {
+                return;
+            }
+            SetEventDescription(EventManager.Instance.LiveEventData);
+            CreateOperationProgressItems(EventManager.Instance.GetAllLiveEventOperations());
         }
 
         void OnDisable()

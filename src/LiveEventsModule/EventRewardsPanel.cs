@@ -113,9 +113,17 @@ namespace LiveEventsModule
             }
         }
 
+        /// <summary>
+        /// Shown, the panel lists the running event's challenges and their rewards.
+        /// </summary>
         void OnEnable()
         {
-
+            if (EventManager.Instance == null)
+            {
+                return;
+            }
+            CreateOperationProgressItems(EventManager.Instance.GetAllLiveEventOperations());
+            CreateOperationRewardItems(EventManager.Instance.GetAllLiveEventOperations());
         }
 
         void OnDisable()

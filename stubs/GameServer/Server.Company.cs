@@ -141,7 +141,9 @@ namespace GameServer
                 return new JsonObject();
             });
 
-            // donations: a member asks for a card; others give one copy each (and earn gold); the asker claims them
+            // donations: a member asks for a card; others give one copy each (and earn gold); the asker claims the copies
+            // as upgrade materials (the card's material, as much as selling the copies earns); message.data names the
+            // material and the donors
             On("POST", "/clan/donation/request/{x}", r =>
             {
                 var p = Owner(r);
@@ -153,6 +155,8 @@ namespace GameServer
                     stored["card"] = Str(r.Bundle["card"]);
                     stored["donated"] = 0;
                     stored["claimed"] = 0;
+                    stored["message"]["data"] = new JsonObject { ["material"] = MaterialOf(Str(r.Bundle["card"]) ?? ""), ["contributors"] = new JsonArray() };
+                    return stored.DeepClone();
                 }
                 return m;
             });
@@ -169,17 +173,21 @@ namespace GameServer
                 p["gold"] = Int(p["gold"]) + reward;
                 var me = Member(c, Str(p["playerId"]));
                 if (me != null) me["donatedAmount"] = Int(me["donatedAmount"]) + 1;
+                m["message"]["data"]?["contributors"]?.AsArray().Add(new JsonObject { ["contributorId"] = Str(p["playerId"]), ["contributorName"] = Str(p["name"]) });
                 return new JsonObject { ["gold"] = reward, ["gold_balance"] = Int(p["gold"]), ["message"] = m.DeepClone() };
             });
             On("POST", "/clan/donation/claim/{x}", r =>
             {
                 var p = Owner(r);
                 var m = ChatMessage(Clan(Str(r.Bundle["clanId"])), Str(r.Bundle["messageId"]));
-                if (m == null || Str(m["sender"]["id"]) != Str(p["playerId"])) return Msg("cannot claim");
-                int n = Int(m["donated"]) - Int(m["claimed"]);
-                if (n > 0) AddCard(p, Str(m["card"]), n);
+                int n = m == null ? 0 : Int(m["donated"]) - Int(m["claimed"]);
+                if (n <= 0 || Str(m["sender"]["id"]) != Str(p["playerId"])) return new JsonObject { ["message"] = "CLAIMF" };
+                string material = MaterialOf(Str(m["card"])), rank = RankOf(Str(m["card"])).ToString();
+                int received = n * Int(Config["game"]["CARD_MATERIALS"][rank], 1);
+                var mine = p["materials"] as JsonObject ?? (JsonObject)(p["materials"] = new JsonObject());
+                mine[material] = Int(mine[material]) + received;
                 m["claimed"] = Int(m["donated"]);
-                return new JsonObject { ["card"] = Str(m["card"]), ["amount"] = n };
+                return new JsonObject { ["message"] = "CLAIMS", ["received"] = received };
             });
             On("POST", "/clan/donation/update/{x}", r => ChatMessage(Clan(Str(r.Bundle["clanId"])), r.Args[0])?.DeepClone() ?? Msg("unknown message"));
 

@@ -1,5 +1,5 @@
 // Game server stand-in: friends (the stored players whose social ids a player added), the player's messages, and the
-// sign-in service that SelleTroHelper posts to, answered as a service that has no such account.
+// sign-in service that SelleTroHelper posts to: it keeps the accounts registered through it and checks their password.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -33,12 +33,29 @@ namespace GameServer
             On("GET", "/message/loginEvents/{x}", r => new JsonObject());
             On("GET", "/message/{x}", r => Owner(r)["_messages"].DeepClone());
 
-            // a form post, answered in plain JSON (the client reads IsSucceed, UserId, AccessToken)
+            // a form post (ApplicationId, UserName, Password, Email), answered in plain JSON (the client reads IsSucceed,
+            // UserId, AccessToken): an unknown name with an email and a password registers an account; a known account
+            // (by name, or by email without a name) signs in with its password
             On("POST", "/Authentication/Authenticate", r =>
             {
                 r.Plain = true;
-                return new JsonObject { ["IsSucceed"] = false, ["UserId"] = "", ["AccessToken"] = "", ["Message"] = "No such account" };
+                string name = Str(r.Bundle["UserName"]) ?? "", email = Str(r.Bundle["Email"]) ?? "", password = Str(r.Bundle["Password"]) ?? "";
+                var account = Accounts.Values.FirstOrDefault(a => name != "" ? Str(a["UserName"]) == name : email != "" && Str(a["Email"]) == email);
+                if (account == null && name != "" && email != "" && password != "")
+                {
+                    string id = NewId();
+                    Accounts[id] = account = new JsonObject { ["UserId"] = id, ["UserName"] = name, ["Email"] = email, ["Password"] = PasswordHash(id, password) };
+                }
+                else if (account == null || Str(account["Password"]) != PasswordHash(Str(account["UserId"]), password))
+                    return new JsonObject { ["IsSucceed"] = false, ["UserId"] = "", ["AccessToken"] = "", ["Message"] = account == null ? "No such account" : "Wrong password" };
+                return new JsonObject { ["IsSucceed"] = true, ["UserId"] = Str(account["UserId"]), ["AccessToken"] = NewId(), ["Message"] = "" };
             });
         }
+
+        /// <summary>The sign-in service's accounts by user id; passwords are kept as salted hashes.</summary>
+        static readonly System.Collections.Generic.Dictionary<string, JsonObject> Accounts = new();
+
+        static string PasswordHash(string userId, string password) =>
+            System.Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(userId + ":" + password)));
     }
 }

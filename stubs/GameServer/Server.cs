@@ -18,7 +18,7 @@ namespace GameServer
     {
         public string Method, Path, User, Token, Device;
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        public JsonNode Body;                // the decrypted body
+        public JsonNode Body;                // the decrypted body (a form post's fields)
         public JsonObject Bundle => Body?["bundle"] as JsonObject ?? Body as JsonObject ?? new JsonObject();
         public string[] Args;                // the path's captured parts
         public JsonObject Player => Server.FindPlayer(User);
@@ -92,6 +92,11 @@ namespace GameServer
                     if (node is JsonObject o && o["_"] is JsonValue v && v.TryGetValue(out string sealedBody))
                         node = JsonNode.Parse(Decrypt(sealedBody, key));
                     req.Body = node;
+                }
+                else if (ctx.Request.ContentType?.StartsWith("application/x-www-form-urlencoded") == true)
+                {
+                    var form = System.Web.HttpUtility.ParseQueryString(text);
+                    req.Body = new JsonObject(form.AllKeys.Where(k => k != null).Select(k => KeyValuePair.Create(k, (JsonNode)form[k])));
                 }
                 JsonNode answer = null;
                 var route = routes.FirstOrDefault(r => (r.method == req.Method || r.method == "*") && r.path.IsMatch(req.Path));

@@ -1,6 +1,9 @@
 // Stand-in for the Barebones master server client (Barebones.MasterServer: Msf and its client modules, packets,
 // spawn requests, room connector). No master server is run: this one answers as a reachable master that accepts
-// a guest login, lists no games and has no free spawner, so the game's matchmaker falls back to a bot match.
+// a guest login and has one spawner, which starts private rooms for friendly battles only (one at a time, a new
+// one replacing the last); the master lists that room, grants access to it and hands the access to the room
+// connector. The room's game server is not run, so connecting to it fails; a ranked search finds no public room
+// and no spawner for one, so the game's matchmaker falls back to a bot match.
 using System;
 using System.Collections.Generic;
 using Barebones.Logging;
@@ -96,23 +99,38 @@ namespace Barebones.MasterServer
 
 	public class MsfMatchmakerClient
 	{
-		public void FindGames(Dictionary<string, string> filter, Action<List<GameInfoPacket>> callback) { callback(new List<GameInfoPacket>()); }
+		public void FindGames(Dictionary<string, string> filter, Action<List<GameInfoPacket>> callback) { callback(new List<GameInfoPacket>(Msf.Client.Rooms.Registered)); }
 	}
 
 	public enum SpawnStatus { Killed = -3, Unknown = -2, Aborted = -1, None = 0, InQueue, StartingProcess, WaitingForProcess, ProcessRegistered, Finalized, Aborting }
 
 	public class SpawnRequestController
 	{
-		public SpawnStatus Status { get; private set; }
+		internal Dictionary<string, string> FinalizationData;
+		public SpawnStatus Status { get; internal set; }
 		public void Abort() { Status = SpawnStatus.Aborted; }
-		public void GetFinalizationData(Action<Dictionary<string, string>, string> callback) { callback(null, "No finalization data"); }
+		public void GetFinalizationData(Action<Dictionary<string, string>, string> callback)
+		{
+			if (FinalizationData == null) callback(null, "No finalization data");
+			else callback(FinalizationData, null);
+		}
 	}
 
 	public class MsfSpawnersClient
 	{
+		// The one spawner: a friendly battle's private room starts at once and is registered with the master.
 		public void RequestSpawn(Dictionary<string, string> options, string customArgs, Action<SpawnRequestController, string> callback)
 		{
-			callback(null, "No free spawner");
+			string friendly;
+			if (!Msf.Connection.IsConnected || !options.TryGetValue(MsfDictKeys.IsFriendlyBattle, out friendly) || friendly != "TRUE")
+			{
+				callback(null, "No free spawner");
+				return;
+			}
+			GameInfoPacket room = Msf.Client.Rooms.Register(options);
+			var controller = new SpawnRequestController { Status = SpawnStatus.Finalized };
+			controller.FinalizationData = new Dictionary<string, string> { { MsfDictKeys.RoomId, room.Id.ToString() } };
+			callback(controller, null);
 		}
 	}
 
@@ -127,7 +145,30 @@ namespace Barebones.MasterServer
 
 	public class MsfRoomsClient
 	{
-		public void GetAccess(int roomId, Action<RoomAccessPacket, string> callback) { callback(null, "No such room"); }
+		internal readonly List<GameInfoPacket> Registered = new List<GameInfoPacket>();
+		int m_NextId;
+
+		internal GameInfoPacket Register(Dictionary<string, string> options)
+		{
+			string name, max;
+			options.TryGetValue(MsfDictKeys.RoomName, out name);
+			options.TryGetValue(MsfDictKeys.MaxPlayers, out max);
+			var room = new GameInfoPacket { Id = ++m_NextId, Address = "127.0.0.1:7777", Type = GameInfoType.Room, Name = name ?? "", MaxPlayers = max == null ? 2 : int.Parse(max) };
+			Registered.Clear();
+			Registered.Add(room);
+			return room;
+		}
+
+		// Access to a listed room: answered, then handed to the room connector, as the master's client does.
+		public void GetAccess(int roomId, Action<RoomAccessPacket, string> callback)
+		{
+			GameInfoPacket room = Registered.Find(r => r.Id == roomId);
+			if (room == null) { callback(null, "No such room"); return; }
+			string[] address = room.Address.Split(':');
+			var access = new RoomAccessPacket { RoomId = roomId, RoomIp = address[0], RoomPort = int.Parse(address[1]), Token = Guid.NewGuid().ToString("N") };
+			callback(access, null);
+			if (RoomConnector.Instance != null) RoomConnector.Instance.ConnectToGame(access);
+		}
 	}
 
 	public static class MsfDictKeys

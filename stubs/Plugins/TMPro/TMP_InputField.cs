@@ -1,4 +1,4 @@
-// Stand-in for the TextMesh Pro input field: the text is held (cut to characterLimit) and setting it
+// Stand-in for the TextMesh Pro input field: the text is held (cut to characterLimit), shown on its text component, and setting it
 // fires onValueChanged; a click on an interactable field focuses it, deactivating it fires onEndEdit.
 using UnityEngine;
 using UnityEngine.Events;
@@ -16,6 +16,8 @@ namespace TMPro
         public int characterLimit { get; set; }
         public TouchScreenKeyboardType keyboardType { get; set; }
         public bool isFocused { get; private set; }
+        /// <summary>The text object that shows the typed text.</summary>
+        public TMP_Text textComponent { get; set; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
@@ -29,6 +31,7 @@ namespace TMPro
                 if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (_text == v) return;
                 _text = v;
+                if (textComponent != null) textComponent.text = v;
                 onValueChanged.Invoke(v);
             }
         }

@@ -59,6 +59,8 @@ namespace UnityEngine
 			{
 				if (engine)
 				{
+					// A prefab's copies are placed in a scroll view of the scene: a prefab can't reference that scene object.
+					if (build.Prefab && typeof(UI.ScrollRect).IsAssignableFrom(ft)) return null;
 					Type concrete = Concrete(ft);
 					return concrete == null ? null : Placeholder(fieldName, owner, concrete);
 				}
