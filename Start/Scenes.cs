@@ -86,7 +86,7 @@ namespace Start
 			(typeof(CardSelectionSlot), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(CardSelectionSlot), "CommandCardPrefab", typeof(CardCollectionItem)),
 			(typeof(CardInfoUpgrade), "UnitCard", typeof(CardCollectionItem)), (typeof(CardInfoUpgrade), "CommandCard", typeof(CardCollectionItem)),
 			(typeof(CardStatsPanel), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(CardStatsPanel), "CommandCardPrefab", typeof(CardCollectionItem)),
-			(typeof(CardStatsPanel), "statsLabelPrefab", typeof(StatsLabel)),
+			(typeof(CardStatsPanel), "statsLabelPrefab", typeof(StatsLabel)), (typeof(CardSellMenu), "SellableUnitPrefab", typeof(SellableUnit)),
 			(typeof(OfficerInfoPanel), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(OfficerInfoPanel), "CommandCardPrefab", typeof(CardCollectionItem)),
 			(typeof(OfficerVisualItem), "UnitCardPrefab", typeof(CardCollectionItem)), (typeof(OfficerVisualItem), "CommandCardPrefab", typeof(CardCollectionItem)),
 			(typeof(LevelupMenu), "m_UnitItem", typeof(CardCollectionItem)), (typeof(LevelupMenu), "m_CommandItem", typeof(CardCollectionItem)),
@@ -161,20 +161,17 @@ namespace Start
 			gm.UICanvas = ui.GetComponent<Canvas>();
 			gm.lobbyCamera = Child<Camera>(ui, "LobbyCamera");
 			var managers = Add(ui, "LobbyManagers", typeof(IapOfferManager), typeof(DailyRewardManager), typeof(FreeChestManager), typeof(BucketManager));
-			Add(managers.transform, "DailyRewards", typeof(DailyRewardCreator));
+			var dailyRewards = Off(managers.transform, "DailyRewards", typeof(DailyRewardCreator)).GetComponent<DailyRewardCreator>();   // the day list: the main menu's button opens it
+			var dailyScroll = Child<ScrollRect>(dailyRewards, "Scroll");
+			dailyScroll.content = (RectTransform)(dailyRewards.ContentPanel = Add(dailyScroll.transform, "Content")).transform;
 			var dailyChest = Child<DailyChestButton>(managers.transform, "DailyChestButton");
 			dailyChest.selectChest = 3;   // the daily chest's place in ChestVisualObjects.Chests
 			managers.GetComponent<DailyRewardManager>().DailyChestButton = dailyChest.gameObject;
 			Off(managers.transform, "ConfirmPurchase", typeof(ConfirmPurchaseDialog));
 			Add(ui, "ColorManager", typeof(ColorManager));
 			Add(ui, "TutorialHelper", typeof(UITutorialHelper));
-			var chests = Child<ChestVisualObjects>(ui, "ChestVisuals", typeof(ChestUnlockSequence));
-			chests.Chests = new[] { "Free", "Normal", "Premium", "Daily", "Company" }.Select(n => Child<ChestItem>(chests, n, typeof(Animator))).ToList();
-			var unlock = chests.GetComponent<ChestUnlockSequence>();
-			unlock.UnitCollectItem = Child<CardCollectionItem>(unlock, "UnitCollect");
-			unlock.CommandCollectItem = Child<CardCollectionItem>(unlock, "CommandCollect");
-			unlock.ResourceItem = Child<CardCollectionItem>(unlock, "ResourceCollect");
-			unlock.m_UnitCardSummaryItem = unlock.m_CommandCardSummaryItem = unlock.m_ResourceCardSummaryItem = Prefab("SummaryCard", typeof(CardCollectionItem), typeof(Animator));
+			var chests = Child<ChestVisualObjects>(ui, "ChestVisuals");
+			chests.Chests = new[] { "Free", "Normal", "Premium", "Daily", "Company", "Chest5" }.Select(n => Child<ChestItem>(chests, n, typeof(Animator))).ToList();   // Chest5: the raid's
 
 			// Panels: GUIManager shows one root at a time (its Start opens the main menu).
 			gm.mainMenuPanel = Off(ui, "MainMenu", typeof(LobbyMainMenu));
@@ -192,15 +189,42 @@ namespace Start
 			army.UnitCardSelectionSlots = DeckSlots(army, "UnitSlots", GameConfig.CardAmountNeeded);
 			army.CommandCardSelectionSlots = DeckSlots(army, "CommandSlots", GameConfig.CommandAmountNeeded);
 			Add(gm.armyPanel.transform, "DragDropRoot", typeof(DragDropRoot));
-			var sell = Child<SellAllDuplicates>(gm.armyPanel.transform, "SellAllDuplicates");
-			Add(sell.transform, "Earnings", typeof(DuplicateEarnings));
+			var sell = Off(gm.armyPanel.transform, "SellAllDuplicates", typeof(SellAllDuplicates)).GetComponent<SellAllDuplicates>();   // its popup, which hides after a sale
+			sell.DuplicateRewardPanel = Off(gm.armyPanel.transform, "Earnings", typeof(DuplicateEarnings)).GetComponent<DuplicateEarnings>();
 			Off(sell.transform, "Vfx", typeof(ParticleSystem), typeof(CompanyModule.Particle.ParticleAttractor));
+			var sellAllButton = Add(gm.armyPanel.transform, "SellAllDuplicatesButton", typeof(Button)).GetComponent<Button>();
+			sellAllButton.onClick.AddListener(() => sell.gameObject.SetActive(true));
+			sellAllButton.onClick.AddListener(sell.OnClick);
+			var sellMenu = Off(ui, "CardSell", typeof(CardSellMenu)).GetComponent<CardSellMenu>();   // selling chosen cards: the army panel's button opens it
+			sellMenu.MenuScrollRect = Child<ScrollRect>(sellMenu, "Scroll");
+			sellMenu.MenuScrollRect.content = sellMenu.Content = (RectTransform)Add(sellMenu.MenuScrollRect.transform, "Content").transform;
+			sellMenu.DynamicContentDivider = (RectTransform)Add(sellMenu.Content, "Cards").transform;
+			sellMenu.UnitCardsGrid = Child<GridLayoutGroup>(sellMenu.DynamicContentDivider, "Units");
+			sellMenu.CommandCardsGrid = Child<GridLayoutGroup>(sellMenu.DynamicContentDivider, "Commands");
+			var sellChosen = Child<Button>(sellMenu, "Sell");
+			sellChosen.onClick.AddListener(sellMenu.ConfirmFirst);
+			sellMenu.Amount = Child<TextMeshProUGUI>(sellChosen, "Amount");   // the sell button's count
+			sellMenu.ConfirmPanel = Off(sellMenu.transform, "Confirm");
+			Child<Button>(gm.armyPanel.transform, "SellCards").onClick.AddListener(() => sellMenu.gameObject.SetActive(true));
+			var officersButton = Child<ChangeMenuButton>(army, "Officers", typeof(Button));   // opens the officer menu
+			officersButton.ChangeToPanel = GUIManager.Panel.HQPanel;
+			army.OfficerMenuButton = officersButton.GetComponent<Button>();
+			army.OfficerMenuButton.onClick.AddListener(officersButton.ChangeMenuButtonClicked);
 			Add(gm.armyPanel.transform, "MaterialsReceived", typeof(MaterialsReceivedPanel));
 			gm.shopPanel = Off(ui, "Shop", typeof(IAPPanel));
+			var shop = gm.shopPanel.GetComponent<IAPPanel>();
+			shop.scrollArea = Child<ScrollRect>(shop, "Scroll");
+			shop.scrollArea.content = (RectTransform)Add(shop.scrollArea.transform, "Content").transform;
+			(shop.goldPanel, shop.silverKeyPanel, shop.goldKeyPanel, shop.energyPanel) = (Add(shop.scrollArea.content, "Gold"), Add(shop.scrollArea.content, "SilverKeys"), Add(shop.scrollArea.content, "GoldKeys"), Add(shop.scrollArea.content, "Fuel"));
 			var offers = Child<IapOffersCreator>(gm.shopPanel.transform, "Offers");
 			offers.PromotionItem = Child<IapSpecialOfferPanel>(offers, "Promotion", typeof(IapSpecialOfferTimer));
 			offers.SpecialOfferItem = Child<IapSpecialOfferPanel>(offers, "SpecialOffer", typeof(IapSpecialOfferTimer));
-			gm.chestPanel = Off(ui, "Chests", typeof(ChestMenu));
+			gm.chestPanel = Off(ui, "Chests", typeof(ChestMenu), typeof(ChestUnlockSequence));
+			var unlock = gm.chestPanel.GetComponent<ChestUnlockSequence>();
+			unlock.UnitCollectItem = Child<CardCollectionItem>(unlock, "UnitCollect");
+			unlock.CommandCollectItem = Child<CardCollectionItem>(unlock, "CommandCollect");
+			unlock.ResourceItem = Child<CardCollectionItem>(unlock, "ResourceCollect");
+			unlock.m_UnitCardSummaryItem = unlock.m_CommandCardSummaryItem = unlock.m_ResourceCardSummaryItem = Prefab("SummaryCard", typeof(CardCollectionItem), typeof(Animator));
 			Add(gm.chestPanel.transform, "AvailableChests", typeof(FreeChestIndicator));
 			Add(gm.chestPanel.transform, "Scroll", typeof(ChestScroll), typeof(ScrollDragHandler));
 			Add(gm.chestPanel.transform, "Tutorial", typeof(TutorialUIChestMenu));
@@ -217,11 +241,31 @@ namespace Start
 			gm._errorPanel = Off(ui, "Error");
 			Add(gm._errorPanel.transform, "Text", typeof(TextMeshProUGUI));
 			gm.cardInfoUpgradePanel = Off(ui, "CardInfoUpgrade", typeof(CardInfoUpgrade));
+			var upgrade = gm.cardInfoUpgradePanel.GetComponent<CardInfoUpgrade>();   // the result's stat rows
+			upgrade.upgradedStatLabels = Enumerable.Range(0, 6).Select(i => Add(upgrade.transform, "Stat" + i).transform).Select(row => new CardInfoUpgrade.UpgradedStatLabel
+				{ statNameLabel = Child<TextMeshProUGUI>(row, "Name"), currentStatLabel = Child<TextMeshProUGUI>(row, "Value"), newStatLabel = Child<TextMeshProUGUI>(row, "Gain") }).ToArray();
 			gm.cardStatsPanel = Off(ui, "CardStats", typeof(CardStatsPanel));
 			var stats = gm.cardStatsPanel.GetComponent<CardStatsPanel>();
 			stats.enabledUpgrade = Child<UpgradeCardButton>(stats, "Upgrade");
 			stats.disabledUpgrade = Child<UpgradeCardButton>(stats, "UpgradeDisabled");
-			gm.hqPanel = Off(ui, "HQ");
+			var sellOne = Off(stats.transform, "SellConfirmation", typeof(CardSellConfirmation)).GetComponent<CardSellConfirmation>();
+			sellOne.ConfirmationYesButton = stats.ConfirmationYesButton = Child<Button>(sellOne, "Yes");
+			sellOne.ConfirmationNoButton = stats.ConfirmationNoButton = Child<Button>(sellOne, "No");
+			gm.hqPanel = Off(ui, "HQ", typeof(OfficerMenuPanel));   // the officer menu: a scrolled row of officers and a bullet each
+			var officerMenu = gm.hqPanel.GetComponent<OfficerMenuPanel>();
+			var officerScroll = Child<ScrollRect>(officerMenu, "Scroll");
+			var officerSnap = Child<OfficerDragSnap>(officerScroll, "Content");
+			officerSnap.MenuScrollRect = officerScroll;
+			officerScroll.content = officerSnap.DynamicContentDivider = (RectTransform)officerSnap.transform;
+			var officerTypes = new[] { Officer.OfficerType.JACK_MAVERICK, Officer.OfficerType.TINCAN, Officer.OfficerType.KRUGER };
+			officerMenu.OfficerList = officerTypes.Select(t =>
+			{
+				var officer = Child<OfficerVisualItem>(officerSnap, t.ToString());
+				officer.OfficerType = t;
+				officer.GridSlots = Enumerable.Range(0, 3).Select(i => Add(officer.transform, "Slot" + i)).ToList();   // the officer's own cards
+				return officer;
+			}).ToList();
+			officerSnap.bullets = officerTypes.Select(t => Child<OfficerPanelBullet>(officerMenu, "Bullet" + t)).ToList();
 			gm.officerInfoPanel = Off(ui, "OfficerInfo", typeof(OfficerInfoPanel));
 			gm.insigniaPanel = Off(ui, "Insignia", typeof(SelectBadgePanel));
 			gm.PlayerProfilePanel = Off(ui, "PlayerProfile", typeof(PlayerProfilePanel));
@@ -243,6 +287,9 @@ namespace Start
 			news.FeaturedArticleContainer = Add(news.transform, "Featured", typeof(Button));
 			news.newsButton = Child<NewsButton>(news, "NewsTab");
 			news.inboxButton = Child<InboxButton>(news, "InboxTab");
+			mainMenu.DailyRewardsButton = Add(mainMenu.transform, "DailyRewards", typeof(Button), typeof(Outline)).GetComponent<Button>();
+			mainMenu.DailyRewardsButton.onClick.AddListener(() => dailyRewards.gameObject.SetActive(true));
+			managers.GetComponent<DailyRewardManager>().RewardListButton = mainMenu.DailyRewardsButton.gameObject;
 			var newsMenuButton = Child<ChangeMenuButton>(mainMenu, "News", typeof(Button));   // the main menu's news button
 			newsMenuButton.ChangeToPanel = GUIManager.Panel.NewsPanel;
 			mainMenu.NewsButton = newsMenuButton.GetComponent<Button>();
@@ -297,6 +344,9 @@ namespace Start
 			chatIndicator.Indicator = Add(chatIndicator.transform, "Indicator");
 			Add(chatIndicator.Indicator.transform, "Icon");
 			Add(chatIndicator.Indicator.transform, "Count", typeof(TextMeshProUGUI));
+			var fuelPrompt = Off(ui, "BuyFuelPrompt", typeof(BuyFuelPromptWindow)).GetComponent<BuyFuelPromptWindow>();   // opens the shop through its bottom-menu item
+			fuelPrompt.ShopBottomMenuItem = bottom._menuItems[0];
+			gm.campaignMenuPanel.GetComponent<CampaignMenu>().FuelPromptWindow = fuelPrompt.gameObject;
 
 			// Dialogs over the panels.
 			gm.dialog = Off(ui, "Dialog", typeof(GenericDialog)).GetComponent<GenericDialog>();
@@ -314,6 +364,7 @@ namespace Start
 			gm.IAPDialog = Off(ui, "IAP");
 			gm.purchaseConnectingDialog = Off(ui, "PurchaseConnecting");
 			gm.purchaseResultDialog = Off(ui, "PurchaseResult");
+			Add(gm.purchaseResultDialog.transform, "Text", typeof(TextMeshProUGUI));
 			gm.raidRewardDialog = Off(ui, "RaidReward");
 			gm.raidRewardTopDialog = Off(ui, "RaidRewardTop");
 			gm.serverMessageDialog = Off(ui, "ServerMessage", typeof(ServerMessageDialog));

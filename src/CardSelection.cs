@@ -424,7 +424,7 @@ public partial class CardSelection : UnityEngine.MonoBehaviour {
                 continue;
             }
 
-            if (button.TypeUnit == CharacterModule.CharacterManager.SquadTypes.SQUAD_NONE) {
+            if (button.TypeUnit == CharacterModule.CharacterManager.SquadTypes.NONE) {
                 continue;
             }
 
@@ -545,7 +545,7 @@ public partial class CardSelection : UnityEngine.MonoBehaviour {
 				continue;
 			}
 
-            if (button.TypeUnit == CharacterModule.CharacterManager.SquadTypes.SQUAD_NONE)
+            if (button.TypeUnit == CharacterModule.CharacterManager.SquadTypes.NONE)
 			{
 				continue;
 			}

@@ -59,7 +59,8 @@ public partial class CardSellMenu : MonoBehaviour, IPointerDownHandler
     /// </summary>
     public List<string> UnitIds = new List<string>();
     public List<string> CommandIds = new List<string>();
-    public GameObject LoadingIndicator, ToTopButton, ConfirmPanel, ConfirmLayer;
+    public GameObject LoadingIndicator, ToTopButton, ConfirmPanel, ConfirmLayer, SellableUnitPrefab;
+    public GridLayoutGroup UnitCardsGrid, CommandCardsGrid;
     private GameObject GlobalBottomMenuBar, GlobalTopMenuBar;
 
     /// <summary>
@@ -115,6 +116,12 @@ public partial class CardSellMenu : MonoBehaviour, IPointerDownHandler
 
     private void OnDisable()
     {
+    }
+
+    private void OnDestroy()
+    {
+        PlayerUnitsManager.RefreshNewUnitsIndicator -= RefreshSellMode;
+        PlayerCommandsManager.RefreshNewCommandsIndicator -= RefreshSellMode;
     }
 
     public void OnPointerDown(PointerEventData eventData)
@@ -236,14 +243,32 @@ public partial class CardSellMenu : MonoBehaviour, IPointerDownHandler
         return returnValue;
     }
 
+    /// <summary>
+    /// One SellableUnit per card outside the battle deck (the spare cards the server sells); each
+    /// can be picked until SellableUnitCardsAvailable runs out.
+    /// </summary>
     private void PopulateSharedUnitCards()
     {
-
+        SellableUnitCardsAvailable = 0;
+        foreach (PlayerCard card in PlayerUnitsManager._playerunits)
+        {
+            if (card.BattleDeckPosition != -1)
+                continue;
+            Instantiate(SellableUnitPrefab, UnitCardsGrid.transform).GetComponent<SellableUnit>().ShowUnit(card.Id, this);
+            SellableUnitCardsAvailable++;
+        }
     }
 
     private void PopulateSharedCommandCards()
     {
-
+        SellableCommandCardsAvailable = 0;
+        foreach (PlayerCommand command in PlayerCommandsManager._playercommands)
+        {
+            if (command.BattleDeckPosition != -1)
+                continue;
+            Instantiate(SellableUnitPrefab, CommandCardsGrid.transform).GetComponent<SellableUnit>().ShowCommand(command.Id, this);
+            SellableCommandCardsAvailable++;
+        }
     }
 
     public void BackToTop()
@@ -309,6 +334,8 @@ public partial class CardSellMenu : MonoBehaviour, IPointerDownHandler
 
     private void ClearSharedCards()
     {
+        foreach (SellableUnit card in Content.GetComponentsInChildren<SellableUnit>(true))
+            Destroy(card.gameObject);
     }
 
     public void RestrictContentPosition(Vector2 changedPosition)
@@ -441,7 +468,7 @@ public partial class CardSellMenu : MonoBehaviour, IPointerDownHandler
         ParentCanvas = TryFindParentCanvas();
         RefreshSellMode();
 
-        // These refresh events are subscribed here and are never unsubscribed in this class.
+        // These refresh events are subscribed here and removed in OnDestroy.
         PlayerUnitsManager.RefreshNewUnitsIndicator += RefreshSellMode;
         PlayerCommandsManager.RefreshNewCommandsIndicator += RefreshSellMode;
         _isInitailized = true;

@@ -20,7 +20,7 @@ public partial class Squad : NGNetworkBehaviour, ITeam, IHealth {
 	[SyncVar] internal bool isBoss = false;
 
 
-	[SyncVar] internal CharacterModule.CharacterManager.SquadTypes Type = CharacterModule.CharacterManager.SquadTypes.CARD_NONE;
+	[SyncVar] internal CharacterModule.CharacterManager.SquadTypes Type = CharacterModule.CharacterManager.SquadTypes.NONE;
 	[SyncVar] internal CommandModule.CommandManager.CommandTypes CommandType = CommandModule.CommandManager.CommandTypes.COMMAND_NONE;
 	[SyncVar] internal int Rank = 0;
 	[SyncVar] internal int Level = 0;
@@ -452,7 +452,7 @@ public partial class Squad : NGNetworkBehaviour, ITeam, IHealth {
 			OnSpawn();
 		}
 
-		if (Type != CharacterModule.CharacterManager.SquadTypes.CARD_NONE)
+		if (Type != CharacterModule.CharacterManager.SquadTypes.NONE)
 		{
 			StartCoroutine(SelectMe());
 		}

@@ -1,5 +1,6 @@
-// Jobs of the card collection and army (gaps/jobs.md §4): cards and deck loaded with the profile, a new card marked
-// seen, a deck change from the army panel, an upgrade (and its refusal without gold), selling duplicates for materials.
+// Jobs of the card collection and army (gaps/jobs.md §4, §5): cards and deck loaded with the profile, a new card marked
+// seen, a deck change from the army panel, an upgrade and its result panel (and its refusal without gold), selling
+// chosen cards and all duplicates for materials, the officer menu.
 using System.Linq;
 using System.Text.Json.Nodes;
 using CharacterModule;
@@ -25,6 +26,11 @@ namespace Tests
             Object.FindObjectsOfType<BottomMenuItem>().First(b => b.m_MenuPanel == GUIManager.Panel.ArmyPanel).OnClick();
             Frames(2);
         }
+
+        static void NoExceptionLogged() { string e; lock (Harness.Log) e = string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exception"))); Assert.True(e == "", e); }
+
+        /// <summary>Presses a button of the scene (its onClick listeners, as a tap does).</summary>
+        static void Press(string path) => GameObject.Find("UI").transform.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
         static CardCollectionItem Item(CharacterManager.SquadTypes type) =>
             Object.FindObjectsOfType<CardCollectionItem>().First(i => i.CurrentPlayerCard != null && i.CurrentPlayerCard.Type == type);
@@ -80,6 +86,15 @@ namespace Tests
             Assert.Equal(490, ProfileManager.m_PlayerGold);
             Assert.Equal(2, PlayerUnitsManager.GetPlayerCard(CharacterManager.SquadTypes.CARD_FIRETEAM).Level);
             Assert.Equal(GUIManager.Panel.CardInfoUpgrade, GUIManager.CurrentPanel);
+            // the result panel rolls each raised stat up to its new value, then lets the player tap on
+            var result = GUIManager.instance.cardInfoUpgradePanel.GetComponent<CardInfoUpgrade>();
+            Until(() => result.tapToContinueButton.gameObject.activeSelf, what: "the end of the stat rolls");
+            var row = result.upgradedStatLabels[0];
+            Assert.True(row.statNameLabel.gameObject.activeSelf);
+            Assert.StartsWith("+", row.newStatLabel.text);
+            result.Close();
+            Until(() => GUIManager.CurrentPanel == GUIManager.Panel.ArmyPanel, what: "the army panel");
+            NoExceptionLogged();
         }
 
         [Fact]
@@ -101,14 +116,66 @@ namespace Tests
         public void SellingDuplicatesEarnsMaterials()
         {
             OpenArmy(p => { Add(p, "CARD_SHOTGUNNER"); Add(p, "CARD_SHOTGUNNER"); });
+            Press("Army/SellAllDuplicatesButton");   // opens the popup, which asks for confirmation
             var sell = Object.FindObjectOfType<SellAllDuplicates>();
-            sell.OnClick();             // asks for confirmation
+            Assert.True(sell.ConfirmPanel.activeInHierarchy);
             sell.CheckForMultiSell();   // the confirm button
             Served("POST /player_cards/destroy_units/");
             Until(() => !sell.gameObject.activeSelf, what: "the end of the sale");
             Assert.Single(ServerPlayer["_cards"].AsArray(), c => (string)c["card"] == "CARD_SHOTGUNNER");
             Assert.Single(PlayerUnitsManager._playerunits, c => c.Type == CharacterManager.SquadTypes.CARD_SHOTGUNNER);
             Assert.Equal(1, ProfileManager.Instance.GetMaterialAmount(CharacterManager.UpgradeMaterial.INFRANTRY));
+            Assert.True(sell.DuplicateRewardPanel.gameObject.activeInHierarchy);   // the earnings show, the button stays
+            Assert.Equal("+1", sell.DuplicateRewardPanel.MunitionText.text);
+            Assert.True(GameObject.Find("UI").transform.Find("Army/SellAllDuplicatesButton").gameObject.activeInHierarchy);
+            NoExceptionLogged();
+        }
+
+        [Fact]
+        public void ChosenCardIsSoldFromTheSellMenu()
+        {
+            OpenArmy(p => Add(p, "CARD_SHOTGUNNER"));
+            Press("Army/SellCards");
+            var menu = Object.FindObjectOfType<CardSellMenu>();
+            Frames(2);
+            var cards = menu.GetComponentsInChildren<SellableUnit>();
+            Assert.Equal(ServerPlayer["_cards"].AsArray().Count(c => (int)c["battle_deck_position"] < 0), cards.Length);   // the spare cards
+            string id = PlayerUnitsManager.GetPlayerCard(CharacterManager.SquadTypes.CARD_SHOTGUNNER).Id;
+            cards.Single(c => c.ID == id).MarkSelected();
+            Assert.Equal("1", menu.Amount.text);
+            Press("CardSell/Sell");
+            Assert.True(menu.ConfirmPanel.activeSelf);
+            menu.CheckForMultiSell();
+            Served("POST /player_cards/destroy_units/");
+            Until(() => !menu.gameObject.activeSelf, what: "the end of the sale");
+            Assert.DoesNotContain(ServerPlayer["_cards"].AsArray(), c => (string)c["card"] == "CARD_SHOTGUNNER");
+            Assert.DoesNotContain(PlayerUnitsManager._playerunits, c => c.Type == CharacterManager.SquadTypes.CARD_SHOTGUNNER);
+            Assert.Equal(1, ProfileManager.Instance.GetMaterialAmount(CharacterManager.UpgradeMaterial.INFRANTRY));
+            NoExceptionLogged();
+        }
+
+        [Fact]
+        public void OfficerChangeTakesTheOldOfficersCardsOutOfTheDeck()
+        {
+            OpenArmy(p =>
+            {
+                p["officer"] = "KRUGER";
+                ((JsonObject)p["_cards"][5])["battle_deck_position"] = -1;   // CARD_GUNNER_JEEP's place goes to Kruger's own K9
+                p["_cards"].AsArray().Add(new JsonObject { ["_id"] = GameServer.Server.NewId(), ["card"] = "CARD_K9", ["level"] = 1, ["amount"] = 1, ["battle_deck_position"] = 5, ["is_new"] = false });
+            });
+            Press("Army/Officers");
+            Assert.Equal(GUIManager.Panel.HQPanel, GUIManager.CurrentPanel);
+            Frames(2);
+            var officers = GUIManager.instance.hqPanel.GetComponent<OfficerMenuPanel>().OfficerList;
+            Assert.Same(officers.Single(o => o.OfficerType == Officer.OfficerType.KRUGER), Harness.Get<OfficerVisualItem>(typeof(OfficerVisualItem), "CurrentlySelectedOfficer"));
+            officers.Single(o => o.OfficerType == Officer.OfficerType.JACK_MAVERICK).TrySetOfficer();   // its "use" button
+            Served("POST /player/updateOfficer/");
+            Assert.Equal("JACK_MAVERICK", (string)ServerPlayer["officer"]);
+            Assert.Equal(-1, (int)ServerCard("CARD_K9")["battle_deck_position"]);
+            Until(() => GUIManager.CurrentPanel == GUIManager.Panel.ArmyPanel, what: "the army panel");
+            Assert.Equal(Officer.OfficerType.JACK_MAVERICK, ProfileManager.PlayersActiveOfficer);
+            Assert.DoesNotContain(PlayerUnitsManager.PlayerBattleDeckUnits, c => c.Type == CharacterManager.SquadTypes.CARD_K9);
+            NoExceptionLogged();
         }
     }
 }

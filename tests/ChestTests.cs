@@ -1,8 +1,9 @@
-// Jobs of the chests (gaps/jobs.md §6): a chest bought with keys opened from the chest menu, the refusal
-// when the player can't pay, the free and daily chests and the company chest.
+// Jobs of the chests (gaps/jobs.md §6): a chest bought with keys opened by tapping it in the chest menu, the refusal
+// when the player can't pay, the free and daily chests, the daily rewards list, the company chest and the raid's chest.
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -16,6 +17,8 @@ namespace Tests
             ChestMenu.Instance.RefreshOnDrag(type);
             return ChestMenu.Instance;
         }
+
+        static void NoExceptionLogged() { string e; lock (Harness.Log) e = string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exception"))); Assert.True(e == "", e); }
 
         /// <summary>Plays the unlock sequence to its end, as the chest's animation events and the player's taps do.</summary>
         static void PlayThrough()
@@ -33,13 +36,15 @@ namespace Tests
             Assert.Equal("CHEST_BASIC", ChestItem.m_SelectedItem.m_Id);
             Assert.True(menu.CanUnlockThisChest());
             int cards = ServerPlayer["_cards"].AsArray().Sum(c => (int)c["amount"]);
-            ChestUnlockSequence.Instance.OnChestUnlockStartClicked();
+            menu.ChestScroll.OnPointerClick(new PointerEventData(null));   // the player taps the chest
             var answer = Served("GET /chest/open_v2/");
             PlayThrough();
             Assert.Equal(2, (int)ServerPlayer["silver_keys"]);
             Assert.Equal(2, ProfileManager.m_PlayerSilverKeys);
             Assert.Equal(cards + 3, ServerPlayer["_cards"].AsArray().Sum(c => (int)c["amount"]));
             Assert.Equal((int)answer["gold_balance"], ProfileManager.m_PlayerGold);
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.Contains("Unable to load NONE"));   // a card's absent other kind is no card
+            NoExceptionLogged();
         }
 
         [Fact]
@@ -89,6 +94,32 @@ namespace Tests
             Assert.Equal(0, DailyRewardManager.Instance.currentRewardAmount);
             Assert.Equal(0, (int)ServerPlayer["daily_chest"]["stack"]);
             Assert.False(menu.CanUnlockThisChest());
+        }
+
+        [Fact]
+        public void DailyRewardsListShowsADayPlateEach()
+        {
+            Boot();
+            var main = GUIManager.instance.mainMenuPanel.GetComponent<LobbyMainMenu>();
+            main.DailyRewardsButton.onClick.Invoke();
+            var list = Object.FindObjectOfType<DailyRewardCreator>();
+            Until(() => list.GetComponentsInChildren<RewardPlate>().Length == DailyRewardManager.Instance.dailyChestList.Count, what: "the day plates");
+            var plates = list.GetComponentsInChildren<RewardPlate>();
+            Assert.Equal(Enumerable.Range(0, plates.Length).Select(i => DailyRewardManager.Instance.dailyChestList[i].GetInt("day", 0)), plates.Select(p => p.Day));
+            Assert.Single(plates, p => p.Highlight);   // the day to claim
+            Frames(5);
+            NoExceptionLogged();
+        }
+
+        [Fact]
+        public void RaidChestIsShownFromTheRaidPanel()
+        {
+            Boot();
+            GUIManager.instance.raidProgressPanel.GetComponent<RaidProgressPanel>().ShowRewardChest();   // the raid panel's chest button
+            Assert.Equal(GUIManager.Panel.ChestMenu, GUIManager.CurrentPanel);
+            Assert.Equal(InGameCurrency.RAID_CHEST, ChestItem.m_SelectedItem.m_Currency);
+            Assert.True(ChestMenu.Instance.m_FreeChestUnlockButton.gameObject.activeSelf);
+            NoExceptionLogged();
         }
 
         [Fact]

@@ -1,8 +1,7 @@
 // Jobs of the shop (gaps/jobs.md §7): the offers refreshed into the shop, the day's special offer bought with keys
-// (and refused when the player can't pay), a discounted card bought with gold, and a real-money offer, which the
-// billing stand-in refuses.
+// (and refused when the player can't pay), a discounted card bought with gold, the season's real-money offer, which
+// the billing stand-in refuses, and the out-of-fuel panel leading to the shop's fuel.
 using System.Linq;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -10,15 +9,19 @@ namespace Tests
 {
     public class ShopTests : GameTest
     {
-        /// <summary>Opens the shop and steps until its offer item shows the server's offer.</summary>
-        static IapSpecialOfferPanel OpenOffer()
+        /// <summary>Opens the shop and steps until its offer item shows the server's offer (the day's offer is not
+        /// seasonal, the real-money one is).</summary>
+        static IapSpecialOfferPanel OpenOffer(bool seasonal = false)
         {
             Until(() => IapOfferManager.Instance.special_items != null && IapOfferManager.Instance.discount_items != null, what: "the offers");
             GUIManager.instance.ChangeTo(GUIManager.Panel.ShopPanel);
-            var item = GUIManager.instance.shopPanel.GetComponentInChildren<IapOffersCreator>(true).PromotionItem;   // the day's offer is not seasonal
+            var offers = GUIManager.instance.shopPanel.GetComponentInChildren<IapOffersCreator>(true);
+            var item = seasonal ? offers.SpecialOfferItem : offers.PromotionItem;
             Until(() => Harness.Get<string>(item, "productId") != "", what: "the special offer in the shop");
             return item;
         }
+
+        static void NoExceptionLogged() { string e; lock (Harness.Log) e = string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exception"))); Assert.True(e == "", e); }
 
         [Fact]
         public void SpecialOfferBoughtWithKeysCreditsItsContent()
@@ -46,30 +49,35 @@ namespace Tests
         [Fact]
         public void RealMoneyOfferIsRefusedByTheBillingStandIn()
         {
-            Harness.Answer("GET", "/iap/specials/{x}", r =>
-            {
-                var offers = (JsonArray)Harness.Call(typeof(GameServer.Server), "SpecialOffers", r.Player);
-                offers[0]["currency"] = "CASH";
-                offers[0]["special_offer_id"] = "gold_pack_1";
-                return offers;
-            });
-            PurchaseManager.store = null;   // a fresh start: an earlier test's store went with its objects (harness-requests.md)
             Boot(change: p => p["gold"] = 100);
-            var offer = OpenOffer();
-            // the store lists the product (the billing stand-in lists none), so the purchase reaches billing
+            var offer = OpenOffer(seasonal: true);
             var store = (GoogleStore)PurchaseManager.store;
-            Until(() => store.IsProduct("gold_pack_1") || Harness.Get<bool>(store, "storeProductsLoaded"), what: "the store's products");
-            Harness.Get<System.Collections.Generic.Dictionary<string, Prime31.IAPProduct>>(store, "storeProducts")["gold_pack_1"] =
-                new Prime31.IAPProduct { productId = "gold_pack_1", title = "Gold", price = "$1" };
-            Until(() => store.IsProduct("gold_pack_1"), what: "the store to be ready");
+            Until(() => store.IsProduct(Harness.Get<string>(offer, "productId")), what: "billing's list of the store's products");
             offer.StartPayment();
             Assert.True(PurchaseManager.purchaseInProgress);
             Until(() => !PurchaseManager.purchaseInProgress, what: "billing's answer");
             Assert.True(GUIManager.instance.purchaseResultDialog.activeSelf);
+            Assert.Equal("MoW/PURCHASE_FAILED", GUIManager.instance.purchaseResultDialog.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
             Frames(30);
             lock (Harness.Served) Assert.DoesNotContain(Harness.Served, s => s.Request.StartsWith("POST /iap/purchase/"));
             Assert.Equal(100, (int)ServerPlayer["gold"]);
             Assert.Equal(100, ProfileManager.m_PlayerGold);
+            NoExceptionLogged();
+        }
+
+        [Fact]
+        public void OutOfFuelPanelLeadsToTheShopsFuel()
+        {
+            Boot(change: p => { p["energy"] = 0; p["_energy_ts"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds(); });
+            Until(() => StaminaManager.instance.currentStaminaAmount == 0, what: "the energy");
+            GUIManager.instance.mainMenuPanel.GetComponent<LobbyMainMenu>().OnBattleClicked();
+            Assert.Equal(GUIManager.Panel.OutOfFuelPanel, GUIManager.CurrentPanel);
+            GUIManager.instance.OutOfFuelPanel.GetComponent<OutOfFuelPanel>().OnClickOK();
+            Assert.Equal(GUIManager.Panel.ShopPanel, GUIManager.CurrentPanel);
+            var shop = GUIManager.instance.shopPanel.GetComponent<IAPPanel>();
+            Assert.True(shop.energyPanel.activeInHierarchy);
+            Frames(5);
+            NoExceptionLogged();
         }
 
         [Fact]

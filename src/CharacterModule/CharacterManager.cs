@@ -179,8 +179,6 @@ namespace CharacterModule
         public enum SquadTypes
         {
             NONE = 0,
-            CARD_NONE = NONE,
-            SQUAD_NONE = NONE,
             CARD_FIRETEAM = 1,
             CARD_SQUAD = 2,
             CARD_PLATOON = 3,

@@ -70,7 +70,13 @@ namespace GameServer
             On("POST", "/player/updateOfficer/{x}", r =>
             {
                 var p = Owner(r);
-                p["officer"] = Str(r.Bundle["officer"]);
+                string officer = Str(r.Bundle["officer"]);
+                p["officer"] = officer;
+                // the deck's cards that only another officer may lead leave it
+                var tied = Rows("squads").Select(c => (c[0], c[5])).Concat(Rows("commands").Select(c => (c[0], c[7]))).ToDictionary(c => c.Item1, c => c.Item2);
+                foreach (JsonObject c in p["_cards"].AsArray())
+                    if (tied.TryGetValue(Str(c["card"]), out var only) && only != "-" && only != officer)
+                        c["battle_deck_position"] = -1;
                 return Deck(p);
             });
 

@@ -1,4 +1,4 @@
-// Game server stand-in: the shop's offers paid with the game's own currencies (special offers, the day's discounted
+// Game server stand-in: the shop's offers (special offers, one of them paid with real money, and the day's discounted
 // cards). Real-money purchases have no store to verify a receipt against, so they are refused.
 using System;
 using System.Linq;
@@ -14,6 +14,12 @@ namespace GameServer
             ["acknowledged"] = p["_offers_seen"]?.GetValue<string>() == DateTime.UtcNow.ToString("yyyy-MM-dd"), ["seasonalOffer"] = false,
             ["content"] = new JsonArray(new JsonObject { ["id"] = "GOLD", ["amount"] = 1000, ["type"] = "CURRENCY" }, new JsonObject { ["id"] = "SILVER_KEYS", ["amount"] = 2, ["type"] = "CURRENCY" }),
             ["content_description"] = "1000 gold and 2 silver keys", ["currency"] = "GOLDEN_KEYS", ["price"] = 10, ["img_url"] = "",
+        }, new JsonObject
+        {   // the season's offer, paid with real money: a store product of the config's "iap" list, priced by the store
+            ["special_offer_id"] = "offer_gold_chest", ["start_date"] = DateTime.UtcNow.Date.ToString("o"), ["end_date"] = DateTime.UtcNow.Date.AddDays(7).ToString("o"),
+            ["acknowledged"] = p["_offers_seen"]?.GetValue<string>() == DateTime.UtcNow.ToString("yyyy-MM-dd"), ["seasonalOffer"] = true,
+            ["content"] = new JsonArray(new JsonObject { ["id"] = "GOLD", ["amount"] = 5000, ["type"] = "CURRENCY" }),
+            ["content_description"] = "5000 gold", ["currency"] = "CASH", ["price"] = 0, ["img_url"] = "",
         });
 
         /// <summary>Today's discounted cards: three cards drawn from the day's date; stack_size = copies this player bought today.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for Prime31's in-app billing combo (IAP, GoogleIAB, GoogleIABManager and their data types).
-// Billing answers unpaid: the store reports billing as supported but knows no products, owns no purchases,
-// and every purchase fails through GoogleIABManager.purchaseFailedEvent. Answers arrive on the next frame.
+// Billing answers unpaid: the store reports billing as supported and lists each product it is asked for (the id as
+// its title, a fixed price), owns no purchases, and every purchase fails through GoogleIABManager.purchaseFailedEvent.
+// Answers arrive on the next frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,7 +35,10 @@ namespace Prime31
 
 		public static void requestProductData(string[] iosProductIdentifiers, string[] androidSkus, Action<List<IAPProduct>> completionHandler)
 		{
-			if (completionHandler != null) NextFrame.Run(() => completionHandler(new List<IAPProduct>()));
+			List<IAPProduct> products = new List<IAPProduct>();
+			foreach (string sku in androidSkus ?? iosProductIdentifiers ?? new string[0])
+				products.Add(new IAPProduct { productId = sku, title = sku, price = "$0.99", currencyCode = "USD", priceAmountMicros = 990000 });
+			if (completionHandler != null) NextFrame.Run(() => completionHandler(products));
 		}
 
 		public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)
