@@ -1,6 +1,7 @@
 // The battle's scenes and prefabs: what each battle scene holds (ground, the players' cameras, the two HQs, the
-// squad spawn points and No-Man's-Land spawn points, the HUD objects) and the Resources.Load paths the battle loads
-// (MatchManager, LobbyPlayer's game player "Squad", the characters and command agents by enum name, ...).
+// squad spawn points and No-Man's-Land spawn points, the HUD objects and its card slots) and the Resources.Load paths
+// the battle loads (MatchManager, LobbyPlayer's game player "Squad", the characters with their behaviour trees from
+// BehaviourTrees.cs and the command agents by enum name, ...).
 // Scenes.Register calls Battle.Register through RegisterBattle.
 // The first scene registered is the tutorial's (NGNetworkManager.scenes[0]); the campaign names its scenes
 // through CampaignItem.GetSceneName ("01_Summer_HQ", "02_Winter_HQ"); ranked picks the "..._HQ" ones.
@@ -22,6 +23,20 @@ namespace Start
 
 	public static class Battle
 	{
+		/// <summary>The HUD's card slots, which CardSelection deals the hand to: four unit cards of the deck's six, the
+		/// deck's three commands; each slot is a card button that a drag takes onto the field.</summary>
+		static void CardSlots(CardSelection cards)
+		{
+			cards.UnitCardGrid = Add(cards.transform, "UnitCardGrid", typeof(UnityEngine.UI.GridLayoutGroup)).GetComponent<UnityEngine.UI.GridLayoutGroup>();
+			cards.CommandCardGrid = Add(cards.transform, "CommandCardGrid", typeof(UnityEngine.UI.GridLayoutGroup)).GetComponent<UnityEngine.UI.GridLayoutGroup>();
+			for (int i = 0; i < 4 + GameConfig.CommandAmountNeeded; i++)
+			{
+				var slot = Add((i < 4 ? cards.UnitCardGrid : cards.CommandCardGrid).transform, "CardSlot" + i, typeof(CardSelectionButton)).GetComponent<CardSelectionButton>();
+				slot.cloneOnDrag = true;
+				slot.DropEndReceive = cards;
+			}
+		}
+
 		public static readonly string[] SceneNames = { "01_Summer_HQ", "02_Winter_HQ" };
 
 		public static void Register()
@@ -46,9 +61,10 @@ namespace Start
 				return go;
 			};
 			foreach (CharacterManager.CharacterTypes type in Enum.GetValues(typeof(CharacterManager.CharacterTypes)))
-				FrameLoop.Assets["Characters/" + type] = () => Unit(type.ToString());
+				FrameLoop.Assets["Characters/" + type] = () => Unit(type);
 			foreach (CommandModule.CommandManager.CommandTypes type in Enum.GetValues(typeof(CommandModule.CommandManager.CommandTypes)))
 				FrameLoop.Assets["CommandAgents/" + type] = () => Networked(type.ToString(), false, typeof(Rigidbody), typeof(CommandAgent));
+			BehaviourTrees.Register();
 		}
 
 		/// <summary>A networked prefab: NetworkIdentity first, then the components.</summary>
@@ -62,11 +78,14 @@ namespace Start
 		}
 
 		/// <summary>A character: it walks (NavMeshAgent), is hit and felt by triggers (collider, kinematic body),
-		/// shoots (ShootAI at its behaviour tree's "target", a Weapon in a child).</summary>
-		static GameObject Unit(string name)
+		/// shoots (ShootAI at its behaviour tree's "target", a Weapon in a child), acts by its kind's tree; a Goliath blows up.</summary>
+		static GameObject Unit(CharacterManager.CharacterTypes type)
 		{
-			var go = Networked(name, true, typeof(CapsuleCollider), typeof(Rigidbody), typeof(NavMeshAgent), typeof(BehaviorTree), typeof(Character), typeof(ShootAI));
+			var go = Networked(type.ToString(), true, typeof(CapsuleCollider), typeof(Rigidbody), typeof(NavMeshAgent), typeof(BehaviorTree), typeof(Character), typeof(ShootAI));
 			go.GetComponent<Rigidbody>().isKinematic = true;
+			go.GetComponent<BehaviorTree>().Source = BehaviourTrees.For(type);
+			if (type == CharacterManager.CharacterTypes.GOLIATH)
+				go.AddComponent<GoliathSelfDestruction>();
 			Add(go.transform, "Weapon", typeof(Weapon));
 			return go;
 		}
@@ -79,25 +98,29 @@ namespace Start
 			box.center = new Vector3(0, -0.5f, 0);
 			box.size = new Vector3(2000, 1, 2000);
 
-			// Team 0 holds the south end (z < 0), team 1 the north end; each player looks through its own camera.
+			// Team 0 holds the west end (x < 0), team 1 the east end: squads land on their side's line at x = -45 / 45
+			// (CardSelection.FindNearestSpawnPos, MatchManager.TeamSquadSpawnPosition) and bots' squads walk to the centre
+			// line, where the two No-Man's-Land sections lie (where MatchManager.SpawnNoMansLandSections puts them without
+			// spawn points). Each player looks through its own camera, from behind its HQ.
 			for (int team = 0; team < 2; team++)
 			{
 				float side = team == 0 ? -1 : 1;
 				var cam = Add(null, "Main Camera (Player0" + (team + 1) + ")", typeof(Camera), typeof(AudioListener));
 				cam.tag = "MainCamera";
-				cam.transform.position = new Vector3(0, 40, side * 60);
+				cam.transform.position = new Vector3(side * 105, 95, 0);   // the field from the own HQ up to the enemy's, above the HUD's cards
+				cam.transform.rotation = Quaternion.Euler(60, -side * 90, 0);
 				var hq = Networked("HQ" + team, false, typeof(BoxCollider), typeof(Building_HQ)).GetComponent<Building_HQ>();
 				hq.team = team;
 				hq.health = 1000;
-				hq.transform.position = new Vector3(0, 0, side * 50);
+				hq.transform.position = new Vector3(side * 55, 0, 0);
 				var spawn = Networked("SquadSpawnPoint" + team, false, typeof(SquadSpawnPointRegisterer));
 				spawn.GetComponent<SquadSpawnPointRegisterer>().TeamIndex = team;
-				spawn.transform.position = new Vector3(0, 0, side * 40);
+				spawn.transform.position = new Vector3(side * 45, 0, 0);
 				var nml = Add(null, "NMLSpawnPoint" + team, typeof(NML_SpawnPoint));
 				nml.GetComponent<NML_SpawnPoint>().side = team == 0 ? NML_SpawnPoint.Side.LEFT : NML_SpawnPoint.Side.RIGHT;
-				nml.transform.position = new Vector3(side * 20, 0, 0);
+				nml.transform.position = new Vector3(side * 7.5f, 0, -side * 20);
+				nml.transform.eulerAngles = new Vector3(0, -12, 0);
 			}
-			Add(null, "SquadCamera", typeof(SquadCamera));
 			Add(null, "OrderSelection", typeof(OrderSelection));
 
 			// The battle's UI: the HUD is GUIManager's in-game panel (shown at the match start); the tutorial's UI
@@ -105,6 +128,7 @@ namespace Start
 			var ui = Add(null, "BattleUI", typeof(Canvas)).transform;
 			Add(ui, "DragDropRoot", typeof(DragDropRoot));
 			var hud = Off(ui, "BattleHUD", typeof(BattleHUD), typeof(CardSelection));
+			CardSlots(hud.GetComponent<CardSelection>());
 			if (GUIManager.instance != null)
 				GUIManager.instance.ingamePanel = hud;
 			Add(ui, "TutorialUI", typeof(TutorialUI)).GetComponent<TutorialUI>().CardSelectionReference = hud.GetComponent<CardSelection>();

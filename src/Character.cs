@@ -264,7 +264,23 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 		}
 		if (navAgent != null)
 		{
+			if (CharacterLevelStat != null)
+			{
+				navAgent.speed = CharacterLevelStat.MovementSpeed;
+			}
 			_baseSpeed = navAgent.speed;
+		}
+		// The behaviour tree's values of this unit: its stats, and its squad's waypoint (its slot of the formation).
+		BehaviorTree tree = cachedBehaviourTree;
+		if (tree != null && CharacterLevelStat != null)
+		{
+			tree.SetVariableValue("speed", _baseSpeed);
+			tree.SetVariableValue("range", CharacterLevelStat.Range);
+			tree.SetVariableValue("AttackSpeed", shootAI != null ? shootAI.AttackSpeed : CharacterLevelStat.RateOfFire);
+		}
+		if (tree != null && squad != null)
+		{
+			tree.SetVariableValue("targetPosition", squad.WantedSpawnWaypointPosition + GetDiamondFormationPosition(squad.characters.Count));
 		}
 	}
 
@@ -291,6 +307,14 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 		InterfaceInstances.healthInstances.Remove(this);
 		InterfaceInstances.weaponInstances.Remove(this);
 		InterfaceInstances.teamInstances.Remove(this);
+		for (int i = 0; i < 2; i++)
+		{
+			List<IHealth> list = TeamHealthList(i);
+			if (list != null)
+			{
+				list.Remove(this);
+			}
+		}
 		if (_squad != null)
 		{
 			_squad.RemoveCharacter(this);
@@ -309,8 +333,22 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 			cachedTransform.position = realPosition;
 			cachedTransform.rotation = realRotation;
 		}
-		// Looks the squad up now, so the unit joins its squad's list on every client.
+		// Looks the squad up now, so the unit joins its squad's list on every client, and its team's list.
 		_squad = squad;
+		List<IHealth> teamList = TeamHealthList(team);
+		if (teamList != null && !teamList.Contains(this))
+		{
+			teamList.Add(this);
+		}
+	}
+
+	/// <summary>
+	/// The behaviour trees' global list of a team's units (HealthList_Team0/1), null for other teams.
+	/// </summary>
+	private static List<IHealth> TeamHealthList(int team)
+	{
+		SharedHealthList list = GlobalVariables.Instance.GetVariable("HealthList_Team" + team) as SharedHealthList;
+		return list != null ? list.Value : null;
 	}
 
 	#endregion
@@ -506,7 +544,7 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 			return;
 		}
 		RallyDuration = duration;
-		MoveTo(position, speedMultiplier);
+		MoveTo(position + GetDiamondFormationPosition(squad != null ? squad.characters.Count : 1), speedMultiplier);
 	}
 
 	/// <summary>
@@ -575,6 +613,15 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 		navAgent.speed = _baseSpeed * speedMultiplier;
 		navAgent.isStopped = false;
 		navAgent.SetDestination(position);
+		// The behaviour tree walks the unit there: it starts again from its root, its seek going to "targetPosition".
+		BehaviorTree tree = cachedBehaviourTree;
+		if (tree != null)
+		{
+			tree.SetVariableValue("speed", navAgent.speed);
+			tree.SetVariableValue("targetPosition", position);
+			tree.DisableBehavior();
+			tree.EnableBehavior();
+		}
 	}
 
 	private void RestoreSpeed()
@@ -582,6 +629,10 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 		if (navAgent != null && _baseSpeed >= 0f)
 		{
 			navAgent.speed = _baseSpeed;
+			if (cachedBehaviourTree != null)
+			{
+				cachedBehaviourTree.SetVariableValue("speed", _baseSpeed);
+			}
 		}
 	}
 

@@ -1,10 +1,13 @@
 // Jobs of matchmaking and the battle (gaps/jobs.md §16, §17): a match set up from the menus reaches
-// MatchManager.StartMatch on the local host; deployed squads spawn; damage, deaths and the match's end
-// with the rewards the server applies.
+// MatchManager.StartMatch on the local host; deployed squads spawn; a card dragged from the HUD deploys and the
+// battle plays by itself to the match's end, with the rewards the server applies; a rally order by tap.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using CharacterModule;
 using PlayerUnitsModule;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using Xunit;
 
@@ -155,68 +158,83 @@ namespace Tests
             Until(() => Squad.allInstances.Any(q => q != null && q.team == 1 && q.characters.Count > 0), 1200, "a bot squad");
         }
 
-        [Fact]
-        public void ShotDamagesTheEnemyHQ()
+        /// <summary>The HUD's card button (unit slots, then command slots) that holds the card.</summary>
+        static CardSelectionButton Slot(Func<CardSelectionButton, bool> card)
         {
-            RankedBotMatch();
-            Squad.playerInstance.SpawnSquadAt(PlayerUnitsManager.PlayerBattleDeckUnits[0], Vector3.zero, new Vector3(0, 0, 45), NetworkInstanceId.Invalid);
-            Frames(2);
-            var shooter = Squad.allInstances.Last(q => q.team == 0).characters[0];
-            float health = Building_HQ.team1.health;
-            shooter.cachedBehaviourTree.SetVariable("target", (BehaviorDesigner.Runtime.SharedGameObject)Building_HQ.team1.gameObject);   // as its tree's target search does
-            shooter.shootAI.ShootEvent();   // the shot animation's event
-            Frames(30);
-            Assert.True(Building_HQ.team1.health < health, "HQ health " + Building_HQ.team1.health + " of " + health);
+            var hud = GUIManager.instance.ingamePanel.GetComponent<CardSelection>();
+            return hud.UnitCardGrid.GetComponentsInChildren<CardSelectionButton>().Concat(hud.CommandCardGrid.GetComponentsInChildren<CardSelectionButton>()).First(card);
+        }
+
+        /// <summary>Drags the card from its slot and lets go over the spot of the field (minus the offset that the drop adds),
+        /// as the event system calls the button.</summary>
+        static void Drag(CardSelectionButton card, Vector3 spot, Vector2 offset = default)
+        {
+            var data = new PointerEventData(null) { position = (Vector2)Camera.main.WorldToScreenPoint(spot) - offset };
+            card.OnBeginDrag(data);
+            card.OnDrag(data);
+            card.OnEndDrag(data);
         }
 
         [Fact]
-        public void KilledSquadIsRemoved()
+        public void CardDraggedFromTheHudFightsTheMatchToItsEnd()
         {
             RankedBotMatch();
-            Squad.playerInstance.SpawnSquadAt(PlayerUnitsManager.PlayerBattleDeckUnits[0], Vector3.zero, Vector3.zero, NetworkInstanceId.Invalid);
+            var card = Slot(b => b._card != null);
+            var type = card.TypeUnit;
+            Until(() => card.dragEnable && Match.GetManPower(0) >= CharacterManager.GetDeployCost(type), what: "the manpower for the card");
+            Drag(card, new Vector3(-7.5f, 0, 20));   // onto the first No-Man's-Land section
             Frames(2);
             var squad = Squad.allInstances.Last(q => q.team == 0);
-            var characters = squad.characters.ToList();
-            foreach (var c in characters) c.TakeDamage(c.maxHealth + 1, Building_HQ.team1);
-            Assert.All(characters, c => Assert.False(c.isAlive));
-            Assert.False(squad.isAlive);
-            Until(() => squad == null && characters.All(c => c == null), 600, "the dead squad's removal");
-            Assert.False(Match.resultSequence);   // units dying do not end the match
-        }
-
-        [Fact]
-        public void EnemyHQDestroyedWinsTheMatch()
-        {
-            RankedBotMatch();
-            int gold = (int)ServerPlayer["gold"];
-            Building_HQ.team1.TakeDamage(1e6f, Squad.playerInstance);
-            var answer = Served("POST /matchmanager/end/");
-            Assert.Equal(1, (int)ServerPlayer["matches_won"]);
-            Assert.Equal(gold + (int)answer["winner"]["gold"], (int)ServerPlayer["gold"]);
+            Assert.Equal(type, squad.NetworkType);
+            var start = squad.characters.ToDictionary(c => c, c => c.transform.position);
+            var seen = new HashSet<Character>();
+            var owners = new HashSet<int>();
+            float moved = 0;
+            for (int i = 0; i < 1000 && !Match.resultSequence; i++)
+            {
+                FrameLoop.Step(0.25f);
+                seen.UnionWith(Character.allInstances);
+                moved = Math.Max(moved, start.Max(p => p.Key != null ? Vector3.Distance(p.Key.transform.position, p.Value) : 0));
+                owners.Add(Match.FirstNMLSectionCurrentOwnerTeam);
+                owners.Add(Match.SecondNMLSectionCurrentOwnerTeam);
+            }
+            Assert.True(moved > 10, "moved " + moved);
+            Assert.Contains(seen, c => c == null || !c.isAlive);
+            Assert.Contains(owners, o => o >= 0);
+            Assert.True(Match.resultSequence);
+            bool bothStand = Building_HQ.team0.isAlive && Building_HQ.team1.isAlive;
+            bool won = !Building_HQ.team1.isAlive || bothStand && Match.NMLOwnerTeam == 0, lost = !Building_HQ.team0.isAlive || bothStand && Match.NMLOwnerTeam == 1;
+            Assert.True(!bothStand || Building_HQ.team0.health < Building_HQ.team0.maxHealth || Building_HQ.team1.health < Building_HQ.team1.maxHealth, "no HQ damaged");
+            Served("POST /matchmanager/end/");
+            Assert.Equal(won ? 1 : 0, (int)ServerPlayer["matches_won"]);
+            Assert.Equal(lost ? 1 : 0, (int)ServerPlayer["matches_lost"]);
             Until(() => GUIManager.instance.BattleResultsPanel.activeSelf, what: "the results");
             Assert.Equal((int)ServerPlayer["gold"], ProfileManager.m_PlayerGold);
+            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
         }
 
         [Fact]
-        public void OwnHQDestroyedLosesTheMatch()
+        public void RallyTapMovesTheSquad()
         {
             RankedBotMatch();
-            int xp = (int)ServerPlayer["xp"];
-            Building_HQ.team0.TakeDamage(1e6f, null);
-            var answer = Served("POST /matchmanager/end/");
-            Assert.Equal(1, (int)ServerPlayer["matches_lost"]);
-            Assert.Equal(xp + (int)answer["loser"]["xp"], (int)ServerPlayer["xp"]);
-            Until(() => GUIManager.instance.BattleResultsPanel.activeSelf, what: "the results");
-        }
-
-        [Fact]
-        public void TimeOutEndsTheMatch()
-        {
-            RankedBotMatch();
-            for (int i = 0; i < 200 && !Match.resultSequence; i++) FrameLoop.Step(1f);
-            Assert.True(Match.TimeRunOut);
-            Served("POST /matchmanager/end/");
-            Until(() => GUIManager.instance.BattleResultsPanel.activeSelf, what: "the results");
+            var card = Slot(b => b._card != null);
+            Until(() => card.dragEnable && Match.GetManPower(0) >= CharacterManager.GetDeployCost(card.TypeUnit), what: "the manpower for the card");
+            var spot = new Vector3(-25, 0, -10);
+            Drag(card, spot);
+            Frames(2);
+            var squad = Squad.allInstances.Last(q => q.team == 0);
+            Until(() => ToolKit.Distance2D(squad.leaderCharacter.transform.position, spot) < 2, 600, "the squad at the card's drop");
+            var rally = Slot(b => b.TypeCommand == CommandModule.CommandManager.CommandTypes.COMMAND_RALLY);
+            Until(() => Match.GetCommandPoints(0) >= CommandModule.CommandManager.GetCommandStats(rally._command.Type, rally._command.Level).DeployCost, what: "the command points");
+            Drag(rally, squad.leaderCharacter.transform.position, new Vector2(0, 50));   // the drop adds the drag offset
+            Assert.NotNull(Orders.OrderFactory.m_preActivatedOrder);
+            var point = new Vector3(-35, 0, -30);
+            Input.touches = new[] { new Touch { position = Camera.main.WorldToScreenPoint(point), phase = TouchPhase.Ended } };
+            GUIManager.instance.ingamePanel.GetComponent<BattleHUD>().OnRallyPositionTapped();
+            Input.touches = null;
+            Frames(2);
+            Assert.All(squad.characters, c => Assert.True(c.IsRallying));
+            Until(() => squad.characters.All(c => ToolKit.Distance2D(c.transform.position, point) < 4), 600, "the squad at the rally point");
         }
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the Behavior Designer runtime's tree component (BehaviorDesigner.Runtime.Behavior/BehaviorTree).
-// The editor-made trees are not rebuilt: a tree holds a list of root tasks that code or tests add, and ticks each
-// one every frame (OnStart, OnUpdate until it returns Success/Failure, OnEnd, then again from OnStart).
+// A tree's editor data is its Source (Start/ describes each tree): every tree builds its own tasks from it when it
+// loads, binds their shared variables, and while enabled ticks its root once a frame (composites: Composites.cs),
+// starting it again from the root once it ends.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using BehaviorDesigner.Runtime.Tasks;
@@ -11,21 +13,24 @@ namespace BehaviorDesigner.Runtime
 	public abstract class Behavior : MonoBehaviour
 	{
 		public bool startWhenEnabled = true;
-		public readonly List<Task> RootTasks = new List<Task>();
+		/// <summary>The tree's editor data: builds its root task (each tree its own tasks).</summary>
+		public Func<Task> Source;
 
 		readonly Dictionary<string, SharedVariable> variables = new Dictionary<string, SharedVariable>();
-		readonly HashSet<Task> awake = new HashSet<Task>();
 		readonly HashSet<Task> running = new HashSet<Task>();
-		bool active;
+		[NonSerialized] Task root;
+		[NonSerialized] bool active, loaded;
 
 		public SharedVariable GetVariable(string name)
 		{
+			Load();
 			SharedVariable v;
 			return name != null && variables.TryGetValue(name, out v) ? v : null;
 		}
 
 		public void SetVariable(string name, SharedVariable item)
 		{
+			Load();
 			item.Name = name;
 			variables[name] = item;
 		}
@@ -36,34 +41,55 @@ namespace BehaviorDesigner.Runtime
 			if (v != null) v.SetValue(value);
 		}
 
-		public void EnableBehavior() { active = true; }
+		public void EnableBehavior() { Load(); active = true; }
 
+		/// <summary>Stops the tree; unless paused, its running tasks end and it starts again from the root.</summary>
 		public void DisableBehavior(bool pause = false)
 		{
 			active = false;
-			if (pause) return;
-			foreach (var t in RootTasks) if (running.Remove(t)) t.OnEnd();
+			if (!pause && root != null) End(root);
 		}
 
 		void Start() { if (startWhenEnabled) EnableBehavior(); }
 
 		void Update()
 		{
-			if (!active) return;
-			foreach (var t in RootTasks.ToArray())
-			{
-				if (awake.Add(t)) { t.Bind(this); BindVariables(t); t.OnAwake(); }
-				if (running.Add(t)) t.OnStart();
-				if (!active) return;
-				var status = t.OnUpdate();
-				if (status != TaskStatus.Running && running.Remove(t)) t.OnEnd();
-			}
+			if (active && root != null) Tick(root);
 		}
 
-		void FixedUpdate()
+		internal bool IsRunning(Task t) { return running.Contains(t); }
+
+		/// <summary>Runs a task for this frame: OnStart when it begins, OnUpdate, and OnEnd once it has a result.</summary>
+		internal TaskStatus Tick(Task t)
 		{
-			if (!active) return;
-			foreach (var t in RootTasks.ToArray()) if (running.Contains(t)) t.OnFixedUpdate();
+			if (running.Add(t)) t.OnStart();
+			var status = t.OnUpdate();
+			if (status != TaskStatus.Running) End(t);
+			return status;
+		}
+
+		/// <summary>Ends a running task and its running children.</summary>
+		internal void End(Task t)
+		{
+			if (!running.Remove(t)) return;
+			if (t is ParentTask p) foreach (var c in p.Children) End(c);
+			t.OnEnd();
+		}
+
+		void Load()
+		{
+			if (loaded || Source == null) return;
+			loaded = true;
+			root = Source();
+			Bind(root);
+		}
+
+		void Bind(Task t)
+		{
+			t.Bind(this);
+			BindVariables(t);
+			if (t is ParentTask p) foreach (var c in p.Children) Bind(c);
+			t.OnAwake();
 		}
 
 		// As the plug-in's loader does: every shared-variable field gets an instance, and a named one is the
@@ -77,8 +103,9 @@ namespace BehaviorDesigner.Runtime
 					var v = (SharedVariable)f.GetValue(t);
 					if (v == null) { f.SetValue(t, System.Activator.CreateInstance(f.FieldType)); continue; }
 					if (string.IsNullOrEmpty(v.Name)) continue;
-					var shared = GetVariable(v.Name) ?? GlobalVariables.Instance.GetVariable(v.Name);
-					if (shared == null) SetVariable(v.Name, v);
+					SharedVariable shared;
+					if (!variables.TryGetValue(v.Name, out shared)) shared = GlobalVariables.Instance.GetVariable(v.Name);
+					if (shared == null) variables[v.Name] = v;
 					else if (f.FieldType.IsInstanceOfType(shared)) f.SetValue(t, shared);
 				}
 		}

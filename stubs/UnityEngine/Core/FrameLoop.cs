@@ -256,7 +256,7 @@ namespace UnityEngine
 			foreach (Component c in s_Components) c.m_Destroyed = true;
 			s_Objects.Clear(); s_Components.Clear(); s_Builds.Clear(); s_DestroyQueue.Clear();
 			s_FixedAccum = 0; s_Quit = false;
-			Coroutines.Clear(); Invokes.Clear(); Time.Reset(); SceneManager.Reset(); Resources.Reset();
+			Coroutines.Clear(); Invokes.Clear(); Time.Reset(); SceneManager.Reset(); Resources.Reset(); Input.Reset();
 		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-ins for the engine's device facades: SystemInfo, Screen, Input (no touches, no keys), QualitySettings, Shader.
+// Stand-ins for the engine's device facades: SystemInfo, Screen, Input (the touches and mouse buttons as the device sets
+// them, no keys), QualitySettings, Shader.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -55,13 +56,22 @@ namespace UnityEngine
 
 	public static partial class Input
 	{
-		public static int touchCount { get { return 0; } }
-		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+		static Touch[] s_Touches = new Touch[0];
+		static readonly bool[] s_Held = new bool[3];
+		static readonly int[] s_Changed = { -1, -1, -1 };
+
+		/// <summary>The touches on the screen, as the device reports them (none by default).</summary>
+		public static Touch[] touches { get { return s_Touches; } set { s_Touches = value ?? new Touch[0]; } }
+		public static int touchCount { get { return s_Touches.Length; } }
+		public static Touch GetTouch(int index) { if (index < 0 || index >= s_Touches.Length) throw new ArgumentException("Index out of bounds."); return s_Touches[index]; }
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static Vector3 mousePosition { get; set; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		/// <summary>The device presses or releases a mouse button; GetMouseButtonDown/Up report the change during this frame.</summary>
+		public static void SetMouseButton(int button, bool down) { s_Held[button] = down; s_Changed[button] = Time.frameCount; }
+		public static bool GetMouseButton(int button) { return s_Held[button]; }
+		public static bool GetMouseButtonDown(int button) { return s_Held[button] && s_Changed[button] == Time.frameCount; }
+		public static bool GetMouseButtonUp(int button) { return !s_Held[button] && s_Changed[button] == Time.frameCount; }
+		internal static void Reset() { s_Touches = new Touch[0]; Array.Clear(s_Held); Array.Fill(s_Changed, -1); }
 		public static bool GetKey(KeyCode key) { return false; }
 		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
