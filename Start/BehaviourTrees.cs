@@ -27,12 +27,12 @@ namespace Start
 		{
 			switch (type)
 			{
-				case CharacterManager.CharacterTypes.K9:
-					return () => Unit(Fight(), Rush());
-				case CharacterManager.CharacterTypes.GOLIATH:   // blows itself up at the enemies in its range or the target it reached
-					return () => Unit(new Selector { Children = {
+				case CharacterManager.CharacterTypes.K9:   // rushes first
+					return () => Unit(Rush(), Fight());
+				case CharacterManager.CharacterTypes.GOLIATH:   // rushes first; blows itself up at the enemies in its range or the target it reached
+					return () => Unit(Rush(), new Selector { Children = {
 						new Sequence { Children = { new FindTargetsInRange { range = Var<SharedFloat>("range"), closestTargetInRange = Var<SharedGameObject>("target"), targetsInRange = new List<GameObject>() }, new Suicide() } },
-						new Sequence { Children = { new FindAttackTarget { target = Var<SharedGameObject>("target") }, new Suicide() } } } }, Rush());
+						new Sequence { Children = { new FindAttackTarget { target = Var<SharedGameObject>("target") }, new Suicide() } } } });
 				case CharacterManager.CharacterTypes.SABOTEUR:   // goes for the enemy buildings only, and vanishes when none is left
 					return () => Running(new Selector { Children = {
 						new Sequence { Children = { new HasFoundBuildingTarget { target = Var<SharedGameObject>("target") }, new Selector { Children = {

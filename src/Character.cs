@@ -534,7 +534,7 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 	}
 
 	/// <summary>
-	/// Server: runs to the rally point at the given speed until the rally time is over; targets
+	/// Server: runs to its slot of the squad's formation at the rally point at the given speed until the rally time is over; targets
 	/// are ignored meanwhile.
 	/// </summary>
 	public void RallyTo(float duration, Vector3 position, float speedMultiplier)
