@@ -385,9 +385,10 @@ namespace Start
 			chatPanel._chatBottomBar = Add(chatPanel.transform, "BottomBar");
 			var donation = Child<DonationTimer>(chatPanel._chatBottomBar.transform, "DonationTimer", typeof(Button));   // the request button
 			donation.ButtonLabel = Add(donation.transform, "Label", typeof(Image));
-			var requestCard = Off(gm._companyChatPanel.transform, "RequestCard", typeof(RequestCardPanel));
-			Add(requestCard.transform, "Card", typeof(CardCollectionItem), typeof(Button), typeof(RequestDonationCard));
-			donation.GetComponent<Button>().onClick.AddListener(() => requestCard.SetActive(true));
+			var requestCard = Off(gm._companyChatPanel.transform, "RequestCard", typeof(RequestCardPanel)).GetComponent<RequestCardPanel>();
+			requestCard.CardGrid = Add(requestCard.transform, "Cards", typeof(GridLayoutGroup)).transform;   // the player's cards, one item each
+			requestCard.RequestCardItem = Prefab("RequestDonationCard", typeof(CardCollectionItem), typeof(RequestDonationCard));
+			donation.GetComponent<Button>().onClick.AddListener(() => requestCard.gameObject.SetActive(true));
 			var friendly = Off(gm._companyChatPanel.transform, "CreateFriendlyBattle", typeof(CreateFriendlyBattlePanel));
 			Add(chatPanel._chatBottomBar.transform, "Challenge", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => friendly.SetActive(true));
 			Add(gm._companyChatPanel.transform, "Filter", typeof(Button), typeof(CompanyChatFilterButton));

@@ -213,6 +213,24 @@ namespace Tests
         }
 
         [Fact]
+        public void CardRequestedFromTheRequestPanelIsPostedAndShownInTheChat()
+        {
+            Boot(change: p => PresetCompany(p, rank: 2));
+            GUIManager.instance.ChangeTo(GUIManager.Panel.CompanyChatPanel);
+            Served("POST /clanchat/message/get/");
+            DonationTimer.Instance.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();   // the request button
+            Frames(2);
+            var item = RequestCardPanel.instance.GetComponentsInChildren<RequestDonationCard>().First(i => i.GetComponent<CardCollectionItem>().CurrentPlayerCard != null);
+            string card = item.GetComponent<CardCollectionItem>().CurrentPlayerCard.Type.ToString();
+            item.RequestCard();
+            Assert.Equal(card, (string)Served("POST /clan/donation/request/")["card"]);
+            var rows = Harness.Get<System.Collections.Generic.List<ChatItem>>(GUIManager.instance._companyChatPanel.GetComponent<ChatModule.ChatView>(), "ChatItemList");
+            Until(() => rows.Any(r => r.eventType == "REQUEST_DONATION"), what: "the request in the chat");
+            Assert.False(RequestCardPanel.instance.gameObject.activeSelf);
+            AssertNoException();
+        }
+
+        [Fact]
         public void FriendlyChallengeIsPostedAndAnotherMemberAcceptsIt()
         {
             string id = null;
