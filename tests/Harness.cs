@@ -38,8 +38,20 @@ namespace Tests
             Url = "http://127.0.0.1:" + port;
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", Url);
             Environment.SetEnvironmentVariable("SELLETRO_URL", Url + "/Authentication/Authenticate");
+            FrameLoop.BeforeFrame += AwaitReplies;
             Application.logMessageReceivedThreaded += (text, stack, type) => { lock (Log) Log.Add(type + ": " + text
                 + (type == LogType.Exception ? " at " + string.Join(" / ", stack.Split('\n').Take(3).Select(l => l.Trim())) : "")); };
+        }
+
+        static readonly List<UnityEngine.Networking.UnityWebRequest> Pending =
+            Get<List<UnityEngine.Networking.UnityWebRequest>>(typeof(UnityEngine.Networking.UnityWebRequest), "s_Pending");
+
+        /// <summary>Before each frame, waits (2 s at most) for the replies in flight: game time runs ~30x real time in
+        /// tests, so a reply would otherwise take the game seconds, and the game's fixed delays would outrun it.</summary>
+        static void AwaitReplies()
+        {
+            for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 2000; System.Threading.Thread.Sleep(1))
+                lock (Pending) if (Pending.All(r => Get<System.Threading.Tasks.Task>(r, "m_Task").IsCompleted)) return;
         }
 
         /// <summary>Every request of this test's device that the server stand-in answered: "METHOD /path" (no version prefix)
@@ -108,6 +120,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs);
             TearDown();
             PurchaseManager.store = null;   // an interface-typed static: a destroyed store would not read as null
+            I2.Loc.LocalizationManager.CurrentLanguage = "ENG";   // the plug-in's static: a language chosen in an earlier test
             lock (Harness.Log) Harness.Log.Clear();
             cursor = 0;
         }
@@ -144,7 +157,7 @@ namespace Tests
         }
 
         /// <summary>Steps until the server stand-in has answered a request starting with `request` ("POST /player/update/"),
-        /// then frames for ~60 ms more so the game handles the reply; returns the server's answer.</summary>
+        /// then 10 frames more so the game handles the reply; returns the server's answer.</summary>
         protected static JsonNode Served(string request, int maxFrames = 900)
         {
             JsonNode answer = null;
@@ -159,8 +172,7 @@ namespace Tests
                     return true;
                 }
             }, maxFrames, request);
-            var clock = System.Diagnostics.Stopwatch.StartNew();   // the reply still has to reach the game: ~60 ms of frames
-            for (int i = 0; i < 10 || clock.ElapsedMilliseconds < 60; i++) { System.Threading.Thread.Sleep(1); FrameLoop.Step(); }
+            Frames(10);   // the reply reaches the game in the next frame (AwaitReplies), which handles it
             return answer;
         }
 

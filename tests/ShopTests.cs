@@ -51,8 +51,7 @@ namespace Tests
         {
             Boot(change: p => p["gold"] = 100);
             var offer = OpenOffer(seasonal: true);
-            var store = (GoogleStore)PurchaseManager.store;
-            Until(() => store.IsProduct(Harness.Get<string>(offer, "productId")), what: "billing's list of the store's products");
+            Until(() => PurchaseManager.store is GoogleStore store && store.IsProduct(Harness.Get<string>(offer, "productId")), what: "billing's list of the store's products");   // the store comes a second after the start
             offer.StartPayment();
             Assert.True(PurchaseManager.purchaseInProgress);
             Until(() => !PurchaseManager.purchaseInProgress, what: "billing's answer");

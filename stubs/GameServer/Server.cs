@@ -126,6 +126,7 @@ namespace GameServer
             byte[] bytes = req.Image ?? Encoding.UTF8.GetBytes(req.Status == 200 && !req.Plain ? Encrypt(reply, key) : reply);
             ctx.Response.StatusCode = req.Status;
             ctx.Response.ContentType = req.Image != null ? "image/png" : "application/json";
+            ctx.Response.ContentLength64 = bytes.Length;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.Close();
         }
