@@ -60,6 +60,13 @@ namespace Start
 				area.m_borderLines = new List<GameObject> { Add(go.transform, "Border", typeof(MeshRenderer)) };
 				return go;
 			};
+			FrameLoop.Assets["ArtilleryShell"] = () =>
+			{   // flies the arc that its launch sets, pulled down by its own downforce; explodes where it lands
+				var go = Networked("ArtilleryShell", false, typeof(Rigidbody), typeof(Downforce), typeof(Grenade));
+				go.GetComponent<Rigidbody>().useGravity = false;
+				go.GetComponent<Grenade>().rigidBody = go.GetComponent<Rigidbody>();
+				return go;
+			};
 			foreach (CharacterManager.CharacterTypes type in Enum.GetValues(typeof(CharacterManager.CharacterTypes)))
 				FrameLoop.Assets["Characters/" + type] = () => Unit(type);
 			foreach (CommandModule.CommandManager.CommandTypes type in Enum.GetValues(typeof(CommandModule.CommandManager.CommandTypes)))
@@ -86,6 +93,11 @@ namespace Start
 			go.GetComponent<BehaviorTree>().Source = BehaviourTrees.For(type);
 			if (type == CharacterManager.CharacterTypes.GOLIATH)
 				go.AddComponent<GoliathSelfDestruction>();
+			if (type == CharacterManager.CharacterTypes.ENGINEER)   // builds (its animator plays building and dying)
+			{
+				go.AddComponent<Animator>();
+				go.AddComponent<Engineer>();
+			}
 			Add(go.transform, "Weapon", typeof(Weapon));
 			return go;
 		}
@@ -109,10 +121,15 @@ namespace Start
 				cam.tag = "MainCamera";
 				cam.transform.position = new Vector3(side * 105, 95, 0);   // the field from the own HQ up to the enemy's, above the HUD's cards
 				cam.transform.rotation = Quaternion.Euler(60, -side * 90, 0);
-				var hq = Networked("HQ" + team, false, typeof(BoxCollider), typeof(Building_HQ)).GetComponent<Building_HQ>();
+				var hq = Networked("HQ" + team, false, typeof(BoxCollider), typeof(Building_HQ), typeof(HQArtilleryPlatform)).GetComponent<Building_HQ>();
 				hq.team = team;
 				hq.health = 1000;
 				hq.transform.position = new Vector3(side * 55, 0, 0);
+				hq.ArtilleryPlatofrm = hq.GetComponent<HQArtilleryPlatform>();   // its artillery shells the enemy HQ while the team holds No-Man's-Land
+				hq.ArtilleryPlatofrm.LaunchPoint = Add(hq.transform, "LaunchPoint").transform;
+				hq.ArtilleryPlatofrm.LaunchPoint.localPosition = new Vector3(0, 10, 0);
+				hq.ArtilleryPlatofrm.AmmoPrefab = Resources.Load<GameObject>("ArtilleryShell");
+				Animations.Wire(hq.gameObject);
 				var spawn = Networked("SquadSpawnPoint" + team, false, typeof(SquadSpawnPointRegisterer));
 				spawn.GetComponent<SquadSpawnPointRegisterer>().TeamIndex = team;
 				spawn.transform.position = new Vector3(side * 45, 0, 0);

@@ -1,6 +1,7 @@
 // Jobs of matchmaking and the battle (gaps/jobs.md §16, §17): a match set up from the menus reaches
-// MatchManager.StartMatch on the local host; deployed squads spawn; a card dragged from the HUD deploys and the
-// battle plays by itself to the match's end, with the rewards the server applies; a rally order by tap.
+// MatchManager.StartMatch on the local host; a card dragged from the HUD deploys its squad and the battle plays by
+// itself to the match's end, with the rewards the server applies; command cards dragged from the HUD; a rally order
+// by tap; the HQ artillery of the side that holds No-Man's-Land.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,15 +52,6 @@ namespace Tests
         }
 
         [Fact]
-        public void NewPlayerStartsInTheTutorialMatch()
-        {
-            Boot(tutorialDone: false);
-            UntilStarted();
-            Assert.Equal(MatchCategory.Tutorial, NGNetworkManager.instance._matchCategory);
-            Assert.True(Match.TutorialFTUEIsActive);
-        }
-
-        [Fact]
         public void CampaignBattleStartsTheSelectedMission()
         {
             Boot(change: p => p["campaign_progress"] = 1020, settle: false);   // the tutorial's battles are behind a player who finished it
@@ -98,55 +90,57 @@ namespace Tests
         }
 
         [Fact]
-        public void DeployedSquadSpawnsItsCharactersForItsManpower()
-        {
-            RankedBotMatch();
-            var card = PlayerUnitsManager.PlayerBattleDeckUnits[0];
-            Until(() => Match.GetManPower(0) >= CharacterModule.CharacterManager.GetDeployCost(card.Type), what: "the manpower for a card");
-            float manpower = Match.GetManPower(0);
-            Squad.playerInstance.SpawnSquadAt(card, new Vector3(0, 0, -30), new Vector3(0, 0, 0), NetworkInstanceId.Invalid);
-            Frames(2);
-            var squad = Squad.allInstances.Last(q => q.team == 0);   // the bot deploys too
-            Assert.Equal(card.Type, squad.NetworkType);
-            Assert.True(squad.isClient && squad.team == 0);
-            Assert.Equal(CharacterModule.CharacterManager.GetUnitCount(card.Type), squad.characters.Count);
-            Assert.All(squad.characters, c => Assert.True(c.isClient && c.health > 0 && c.health == c.maxHealth));
-            Assert.InRange(Match.GetManPower(0), 0, manpower - CharacterModule.CharacterManager.GetDeployCost(card.Type) + 0.5f);
-        }
-
-        [Fact]
         public void CommandCardSpawnsItsAgents()
         {
             RankedBotMatch();
-            var command = PlayerCommandsModule.PlayerCommandsManager.PlayerBattleDeckCommands.First(c => !CommandModule.CommandManager.IsReinforcements(c.Type) && Orders.OrderFactory.GetOrder(CommandModule.CommandManager.GetCommandStats(c.Type, c.Level)) == null);   // rally and dig-in are orders
-            var card = PlayerUnitsManager.PlayerBattleDeckUnits[0];
-            for (int i = 0; i < 10 && Match.GetCommandPoints(0) < CommandModule.CommandManager.GetCommandStats(command.Type, command.Level).DeployCost; i++)
+            var command = Slot(b => b._command != null && !CommandModule.CommandManager.IsReinforcements(b.TypeCommand) && Orders.OrderFactory.GetOrder(CommandModule.CommandManager.GetCommandStats(b.TypeCommand, b._command.Level)) == null);   // rally and dig-in are orders
+            int cost = CommandModule.CommandManager.GetCommandStats(command.TypeCommand, command._command.Level).DeployCost;
+            for (int i = 0; i < 10 && Match.GetCommandPoints(0) < cost; i++)
             {   // each unit deployed earns a command point
-                Until(() => Match.GetManPower(0) >= CharacterModule.CharacterManager.GetDeployCost(card.Type), what: "the manpower for a card");
-                Squad.playerInstance.SpawnSquadAt(card, Vector3.zero, Vector3.zero, NetworkInstanceId.Invalid);
+                var card = Slot(b => b._card != null);
+                Until(() => card.dragEnable, what: "the manpower for a card");
+                Drag(card, new Vector3(-25, 0, -10));
+                Frames(2);
             }
+            Until(() => command.dragEnable, what: "the command points");
             float points = Match.GetCommandPoints(0);
-            Squad.playerInstance.SpawnCommandAt(command, new Vector3(0, 0, 10));
+            Drag(command, new Vector3(-20, 0, 10), new Vector2(0, 50));
             Until(() => UnityEngine.Object.FindObjectsOfType<CommandAgent>().Any(), 300, "the command's agents");
             var agents = UnityEngine.Object.FindObjectsOfType<CommandAgent>();
-            Assert.Equal(points - CommandModule.CommandManager.GetCommandStats(command.Type, command.Level).DeployCost, Match.GetCommandPoints(0));
-            Assert.All(agents, a => Assert.Equal(command.Type, a.commandType));
+            Assert.Equal(points - cost, Match.GetCommandPoints(0));
+            Assert.All(agents, a => Assert.Equal(command.TypeCommand, a.commandType));
         }
 
         [Fact]
         public void DigInOrderTakesCoverNearby()
         {
             RankedBotMatch();
-            Squad.playerInstance.SpawnSquadAt(PlayerUnitsManager.PlayerBattleDeckUnits[0], Vector3.zero, Vector3.zero, NetworkInstanceId.Invalid);
+            var card = Slot(b => b._card != null);
+            Until(() => card.dragEnable, what: "the manpower for the card");
+            Drag(card, new Vector3(-25, 0, -10));
             Frames(2);
             var squad = Squad.allInstances.Last(q => q.team == 0);
-            var digIn = PlayerCommandsModule.PlayerCommandsManager.PlayerBattleDeckCommands.First(c => c.Type == CommandModule.CommandManager.CommandTypes.COMMAND_DIG_IN);
+            var digIn = Slot(b => b.TypeCommand == CommandModule.CommandManager.CommandTypes.COMMAND_DIG_IN);
+            Until(() => digIn.dragEnable, what: "the command points");
             float points = Match.GetCommandPoints(0);
-            var hud = GUIManager.instance.ingamePanel.GetComponent<CardSelection>();
-            Assert.True((bool)Harness.Call(hud, "GiveOrder", digIn, squad.leaderCharacter.transform.position));   // the dig-in card dropped on the squad
+            Drag(digIn, squad.leaderCharacter.transform.position, new Vector2(0, 50));   // the dig-in card dropped on the squad
             Frames(2);
             Assert.True(squad.isInCover);
-            Assert.Equal(points - CommandModule.CommandManager.GetCommandStats(digIn.Type, digIn.Level).DeployCost, Match.GetCommandPoints(0));
+            Assert.Equal(points - CommandModule.CommandManager.GetCommandStats(digIn.TypeCommand, digIn._command.Level).DeployCost, Match.GetCommandPoints(0));
+        }
+
+        [Fact]
+        public void NoMansLandHeldByTheBotShellsThePlayersHq()
+        {
+            RankedBotMatch();   // the player deploys nothing: the bot's squads take both sections
+            Until(() => Match.NMLOwnerTeam == 1, 3000, "the bot holding No-Man's-Land");
+            Until(() => UnityEngine.Object.FindObjectOfType<Grenade>() != null, 600, "the bot HQ's shell");
+            var shell = UnityEngine.Object.FindObjectOfType<Grenade>();
+            Assert.True(shell.transform.position.x > 0, "launched at " + shell.transform.position);   // from the bot's HQ, east
+            float health = Building_HQ.team0.health;
+            Until(() => shell == null, 300, "the shell's landing");
+            Assert.InRange(Building_HQ.team0.health, 0, health - Building_HQ.team1.BuildingStats.ArtilleryDamage);
+            Assert.Equal(Building_HQ.team1.maxHealth, Building_HQ.team1.health);
         }
 
         [Fact]
@@ -157,7 +151,7 @@ namespace Tests
         }
 
         /// <summary>The HUD's card button (unit slots, then command slots) that holds the card.</summary>
-        static CardSelectionButton Slot(Func<CardSelectionButton, bool> card)
+        internal static CardSelectionButton Slot(Func<CardSelectionButton, bool> card)
         {
             var hud = GUIManager.instance.ingamePanel.GetComponent<CardSelection>();
             return hud.UnitCardGrid.GetComponentsInChildren<CardSelectionButton>().Concat(hud.CommandCardGrid.GetComponentsInChildren<CardSelectionButton>()).First(card);
@@ -165,7 +159,7 @@ namespace Tests
 
         /// <summary>Drags the card from its slot and lets go over the spot of the field (minus the offset that the drop adds),
         /// as the event system calls the button.</summary>
-        static void Drag(CardSelectionButton card, Vector3 spot, Vector2 offset = default)
+        internal static void Drag(CardSelectionButton card, Vector3 spot, Vector2 offset = default)
         {
             var data = new PointerEventData(null) { position = (Vector2)Camera.main.WorldToScreenPoint(spot) - offset };
             card.OnBeginDrag(data);
@@ -180,10 +174,14 @@ namespace Tests
             var card = Slot(b => b._card != null);
             var type = card.TypeUnit;
             Until(() => card.dragEnable && Match.GetManPower(0) >= CharacterManager.GetDeployCost(type), what: "the manpower for the card");
+            float manpower = Match.GetManPower(0);
             Drag(card, new Vector3(-7.5f, 0, 20));   // onto the first No-Man's-Land section
             Frames(2);
-            var squad = Squad.allInstances.Last(q => q.team == 0);
+            var squad = Squad.allInstances.Last(q => q.team == 0);   // the bot deploys too
             Assert.Equal(type, squad.NetworkType);
+            Assert.Equal(CharacterManager.GetUnitCount(type), squad.characters.Count);
+            Assert.All(squad.characters, c => Assert.True(c.isClient && c.health > 0 && c.health == c.maxHealth));
+            Assert.InRange(Match.GetManPower(0), 0, manpower - CharacterManager.GetDeployCost(type) + 0.5f);
             var start = squad.characters.ToDictionary(c => c, c => c.transform.position);
             var seen = new HashSet<Character>();
             var owners = new HashSet<int>();

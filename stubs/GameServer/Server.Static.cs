@@ -103,6 +103,8 @@ namespace GameServer
             ["type"] = r[0].ToUpperInvariant(), ["name"] = r[0], ["description"] = "", ["level"] = 0,
             ["max_health"] = Num(r[1]), ["range"] = Num(r[2]), ["damage"] = Num(r[3]), ["rate_of_fire"] = Num(r[4]),
             ["time_to_build"] = r[0] == "Building_HQ" ? 0 : 3,
+            // the HQ's artillery, which shells the enemy HQ while its team holds No-Man's-Land
+            ["artilleryDamage"] = r[0] == "Building_HQ" ? 200 : 0, ["artillery_duration_between_hits"] = 5, ["artillery_time_to_target"] = 2,
             ["stats_names"] = Names("max_health", "damage", "range"),
             // levels follow the card level, and for the HQ the player's rank (one row per rank of the config)
             ["level_stats"] = new JsonArray(Enumerable.Range(1, Math.Max(MaxLevel, Config["ranks"].AsArray().Count)).Select(l => (JsonNode)new JsonObject

@@ -29,8 +29,9 @@ namespace UnityEngine
 		{
 			switch (mode)
 			{
-				case ForceMode.Force: m_Force += f / mass; break;
-				case ForceMode.Acceleration: m_Force += f; break;
+				// a force added in a FixedUpdate pass acts for that physics step only
+				case ForceMode.Force: if (Time.s_InFixed) m_Push += f / mass * Time.fixedDeltaTime; else m_Force += f / mass; break;
+				case ForceMode.Acceleration: if (Time.s_InFixed) m_Push += f * Time.fixedDeltaTime; else m_Force += f; break;
 				case ForceMode.Impulse: m_Push += f / mass; break;
 				default: m_Push += f; break;
 			}
