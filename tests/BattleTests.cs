@@ -56,6 +56,16 @@ namespace Tests
         {
             Boot(change: p => p["campaign_progress"] = 1020, settle: false);   // the tutorial's battles are behind a player who finished it
             Until(() => PlayerUnitsManager.playerBattleDeckLoaded, what: "the battle deck");
+            // the load reports the campaign achievements earned so far, one request after the other: a reply that completes a
+            // step opens the reward popup over the current panel (over the campaign menu, it would stop the battle's start)
+            Until(() => !Harness.Get<bool>(ProfileManager.Instance, "isUpdatingAchievement") && Harness.Get<Coroutine>(ProfileManager.Instance, "WaitAchievementProgressUpdateHandle") == null, what: "the achievement updates");
+            var popup = GUIManager.instance.achievementReceivedPanel.GetComponent<AchievementEarnedPanel>();
+            while (GUIManager.CurrentPanel == GUIManager.Panel.AchievementRewardPanel)
+            {   // the player taps it away
+                Until(() => Harness.Get<bool>(popup, "_canContinue"), what: "the popup's animation");
+                popup.TapToContinueClicked();
+                Served("POST /player/achievementSeen/");
+            }
             var menu = GUIManager.instance.campaignMenuPanel.GetComponent<CampaignMenu>();
             GUIManager.instance.ChangeTo(GUIManager.Panel.CampaignMenu);
             Until(() => CampaignItem.m_SelectedItem != null, 60, "a selected campaign battle");
