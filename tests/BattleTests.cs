@@ -161,7 +161,7 @@ namespace Tests
         }
 
         /// <summary>The HUD's card button (unit slots, then command slots) that holds the card.</summary>
-        internal static CardSelectionButton Slot(Func<CardSelectionButton, bool> card)
+        static CardSelectionButton Slot(Func<CardSelectionButton, bool> card)
         {
             var hud = GUIManager.instance.ingamePanel.GetComponent<CardSelection>();
             return hud.UnitCardGrid.GetComponentsInChildren<CardSelectionButton>().Concat(hud.CommandCardGrid.GetComponentsInChildren<CardSelectionButton>()).First(card);
