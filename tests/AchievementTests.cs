@@ -107,7 +107,7 @@ namespace Tests
             Assert.Equal("CLOSE_CALL", (string)ServerPlayer["showOffAchievement"]["achievementId"]);
             Assert.Equal(0, (int)ServerPlayer["showOffAchievement"]["achievementStep"]);
             Assert.Equal(CloseCall, ProfileManager.ShowOffAchievement.ID);
-            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+            AssertNoException();
         }
     }
 }

@@ -70,7 +70,7 @@ namespace Tests
             GUIManager.instance.ChangeTo(GUIManager.Panel.CampaignMenu);
             Until(() => CampaignItem.m_SelectedItem != null, 60, "a selected campaign battle");
             Assert.Contains(CampaignItem.m_SelectedItem, menu.m_CampaignGrid.GetComponentsInChildren<CampaignItem>());   // the list shown in the menu
-            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+            AssertNoException();
             Until(() => StaminaManager.instance.currentStaminaAmount >= 0, what: "the energy");   // its reply may come after the deck's
             menu.OnBattleClicked();
             UntilStarted();
@@ -216,7 +216,7 @@ namespace Tests
             Assert.Equal(lost ? 1 : 0, (int)ServerPlayer["matches_lost"]);
             Until(() => GUIManager.instance.BattleResultsPanel.activeSelf, what: "the results");
             Assert.Equal((int)ServerPlayer["gold"], ProfileManager.m_PlayerGold);
-            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+            AssertNoException();
         }
 
         [Fact]

@@ -27,8 +27,6 @@ namespace Tests
             Frames(2);
         }
 
-        static void NoExceptionLogged() { string e; lock (Harness.Log) e = string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exception"))); Assert.True(e == "", e); }
-
         /// <summary>Presses a button of the scene (its onClick listeners, as a tap does).</summary>
         static void Press(string path) => GameObject.Find("UI").transform.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
@@ -94,7 +92,7 @@ namespace Tests
             Assert.StartsWith("+", row.newStatLabel.text);
             result.Close();
             Until(() => GUIManager.CurrentPanel == GUIManager.Panel.ArmyPanel, what: "the army panel");
-            NoExceptionLogged();
+            AssertNoException();
         }
 
         [Fact]
@@ -128,7 +126,7 @@ namespace Tests
             Assert.True(sell.DuplicateRewardPanel.gameObject.activeInHierarchy);   // the earnings show, the button stays
             Assert.Equal("+1", sell.DuplicateRewardPanel.MunitionText.text);
             Assert.True(GameObject.Find("UI").transform.Find("Army/SellAllDuplicatesButton").gameObject.activeInHierarchy);
-            NoExceptionLogged();
+            AssertNoException();
         }
 
         [Fact]
@@ -151,7 +149,7 @@ namespace Tests
             Assert.DoesNotContain(ServerPlayer["_cards"].AsArray(), c => (string)c["card"] == "CARD_SHOTGUNNER");
             Assert.DoesNotContain(PlayerUnitsManager._playerunits, c => c.Type == CharacterManager.SquadTypes.CARD_SHOTGUNNER);
             Assert.Equal(1, ProfileManager.Instance.GetMaterialAmount(CharacterManager.UpgradeMaterial.INFRANTRY));
-            NoExceptionLogged();
+            AssertNoException();
         }
 
         [Fact]
@@ -175,7 +173,7 @@ namespace Tests
             Until(() => GUIManager.CurrentPanel == GUIManager.Panel.ArmyPanel, what: "the army panel");
             Assert.Equal(Officer.OfficerType.JACK_MAVERICK, ProfileManager.PlayersActiveOfficer);
             Assert.DoesNotContain(PlayerUnitsManager.PlayerBattleDeckUnits, c => c.Type == CharacterManager.SquadTypes.CARD_K9);
-            NoExceptionLogged();
+            AssertNoException();
         }
     }
 }

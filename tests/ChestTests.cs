@@ -18,8 +18,6 @@ namespace Tests
             return ChestMenu.Instance;
         }
 
-        static void NoExceptionLogged() { string e; lock (Harness.Log) e = string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exception"))); Assert.True(e == "", e); }
-
         /// <summary>Plays the unlock sequence to its end: the chest's opening animation, then the player's taps.</summary>
         static void PlayThrough()
         {
@@ -45,7 +43,7 @@ namespace Tests
             Assert.Equal(cards + 3, ServerPlayer["_cards"].AsArray().Sum(c => (int)c["amount"]));
             Assert.Equal((int)answer["gold_balance"], ProfileManager.m_PlayerGold);
             lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.Contains("Unable to load NONE"));   // a card's absent other kind is no card
-            NoExceptionLogged();
+            AssertNoException();
         }
 
         [Fact]
@@ -109,7 +107,7 @@ namespace Tests
             Assert.Equal(Enumerable.Range(0, plates.Length).Select(i => DailyRewardManager.Instance.dailyChestList[i].GetInt("day", 0)), plates.Select(p => p.Day));
             Assert.Single(plates, p => p.Highlight);   // the day to claim
             Frames(5);
-            NoExceptionLogged();
+            AssertNoException();
         }
 
         [Fact]
@@ -120,7 +118,7 @@ namespace Tests
             Assert.Equal(GUIManager.Panel.ChestMenu, GUIManager.CurrentPanel);
             Assert.Equal(InGameCurrency.RAID_CHEST, ChestItem.m_SelectedItem.m_Currency);
             Assert.True(ChestMenu.Instance.m_FreeChestUnlockButton.gameObject.activeSelf);
-            NoExceptionLogged();
+            AssertNoException();
         }
 
         [Fact]

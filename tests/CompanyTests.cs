@@ -11,8 +11,6 @@ namespace Tests
 {
     public class CompanyTests : GameTest
     {
-        static void AssertNoException() { lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception")); }
-
         /// <summary>What the player does in the create panel's name field: taps it, types the name, leaves it.</summary>
         static CreateCompanyPanel FillIn(string name)
         {

@@ -15,8 +15,6 @@ namespace Tests
     {
         static LiveEventManager Events => LiveEventManager.Instance;
 
-        static void AssertNoException() { lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception")); }
-
         [Fact]
         public void RaidEntryIsPaidAndTheLiveEventButtonThenLeadsToTheRaidProgress()
         {
@@ -195,7 +193,7 @@ namespace Tests
             article.GetComponent<NewsArticle>().BackClicked();
             Assert.False(article.activeSelf);
             Assert.Equal(GUIManager.Panel.NewsPanel, GUIManager.CurrentPanel);
-            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+            AssertNoException();
         }
 
         [Fact]

@@ -178,6 +178,14 @@ namespace Tests
 
         static int cursor;   // Served() looks only at requests after the one it returned last
 
+        /// <summary>Fails with the exceptions of this test's engine log, if any.</summary>
+        protected static void AssertNoException()
+        {
+            string e;
+            lock (Harness.Log) e = string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exception")));
+            Assert.True(e == "", e);
+        }
+
         protected static void Frames(int n) { for (int i = 0; i < n; i++) FrameLoop.Step(); }
 
         protected static bool Loaded => ProfileManager.Instance != null && ProfileManager.Instance.Loaded;

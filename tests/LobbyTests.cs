@@ -62,7 +62,7 @@ namespace Tests
             Assert.StartsWith("Sorry you cant have 2 units", GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
             GUIManager.instance._errorPanel.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();   // its back button
             Assert.Equal(GUIManager.Panel.ArmyPanel, GUIManager.CurrentPanel);
-            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+            AssertNoException();
         }
     }
 }

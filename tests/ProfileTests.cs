@@ -72,7 +72,7 @@ namespace Tests
             Served("POST /player/buy/name_change/");
             Assert.Equal("Second Name", (string)ServerPlayer["name"]);
             Assert.Equal("Second Name", panel.playerInfoScript.InputField.text);
-            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+            AssertNoException();
         }
 
         [Fact]
@@ -92,7 +92,7 @@ namespace Tests
             Assert.Equal("Private ****", (string)ServerPlayer["name"]);
             Assert.Equal(500, (int)ServerPlayer["gold"]);
             Assert.False(TutorialManager.Instance.IsWaitingForPlayerName);
-            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+            AssertNoException();
         }
 
         [Fact]

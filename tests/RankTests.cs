@@ -61,7 +61,7 @@ namespace Tests
             Assert.Equal(new[] { false, true, false, false, false }, list.Insignias.Select(i => i.IsMyRankSprite.activeSelf));
             Assert.Equal(new[] { "MoW/RECRUITCLASS", "MoW/VETERANCLASS", "MoW/ELITECLASS" },
                 list.gridContent.GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.name == "ClassDividerLabel").Select(t => t.text));
-            lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception"));
+            AssertNoException();
         }
 
         [Fact]

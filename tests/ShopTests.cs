@@ -21,8 +21,6 @@ namespace Tests
             return item;
         }
 
-        static void NoExceptionLogged() { string e; lock (Harness.Log) e = string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exception"))); Assert.True(e == "", e); }
-
         [Fact]
         public void SpecialOfferBoughtWithKeysCreditsItsContent()
         {
@@ -61,7 +59,7 @@ namespace Tests
             lock (Harness.Served) Assert.DoesNotContain(Harness.Served, s => s.Request.StartsWith("POST /iap/purchase/"));
             Assert.Equal(100, (int)ServerPlayer["gold"]);
             Assert.Equal(100, ProfileManager.m_PlayerGold);
-            NoExceptionLogged();
+            AssertNoException();
         }
 
         [Fact]
@@ -76,7 +74,7 @@ namespace Tests
             var shop = GUIManager.instance.shopPanel.GetComponent<IAPPanel>();
             Assert.True(shop.energyPanel.activeInHierarchy);
             Frames(5);
-            NoExceptionLogged();
+            AssertNoException();
         }
 
         [Fact]

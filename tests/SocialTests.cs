@@ -10,8 +10,6 @@ namespace Tests
 {
     public class SocialTests : GameTest
     {
-        static void AssertNoException() { lock (Harness.Log) Assert.DoesNotContain(Harness.Log, l => l.StartsWith("Exception")); }
-
         static void AssertNothingLinked()
         {
             lock (Harness.Served)
