@@ -11,17 +11,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class AnimationTests : GameTest, IDisposable
+    public class AnimationTests : GameTest
     {
-        void IDisposable.Dispose()
-        {
-            if (NetworkServer.active) { NetworkManager.singleton?.StopHost(); Frames(3); }
-            NetworkServer.Reset();
-            NetworkClient.ShutdownAll();
-            NetworkPlayerHub.ClearNetworkPlayers();
-            Dispose();
-        }
-
         static void UntilStarted() => Until(() => MatchManager.instance != null && MatchManager.instance.matchStarted, 1500, "the match start");
 
         static string Errors() { lock (Harness.Log) return string.Join("\n", Harness.Log.Where(l => l.StartsWith("Exception") || l.StartsWith("Error: AnimationEvent"))); }

@@ -14,18 +14,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class BattleTests : GameTest, IDisposable
+    public class BattleTests : GameTest
     {
-        /// <summary>Stops the local host (the network statics outlive FrameLoop.Reset).</summary>
-        void IDisposable.Dispose()
-        {
-            if (NetworkServer.active) { NetworkManager.singleton?.StopHost(); Frames(3); }   // the match's objects go as after a match
-            NetworkServer.Reset();
-            NetworkClient.ShutdownAll();
-            NetworkPlayerHub.ClearNetworkPlayers();
-            Dispose();
-        }
-
         public BattleTests() { Squad.allInstances.RemoveAll(q => q == null); }   // squads of an earlier test, dropped by FrameLoop.Reset
 
         static MatchManager Match => MatchManager.instance;

@@ -132,14 +132,19 @@ namespace Tests
             File.Delete(prefs);
         }
 
-        /// <summary>Destroys every object as a quitting game would (OnDisable/OnDestroy run, so components drop their
-        /// subscriptions to the game's static events), then resets the frame loop.</summary>
+        /// <summary>Stops a local host as leaving a match does, destroys every object as a quitting game would (OnDisable/
+        /// OnDestroy run, so components drop their subscriptions to the game's static events), then resets the frame loop
+        /// and the network statics, which outlive it.</summary>
         static void TearDown()
         {
+            if (UnityEngine.Networking.NetworkServer.active) { UnityEngine.Networking.NetworkManager.singleton?.StopHost(); Frames(3); }
             foreach (var go in Harness.Get<List<GameObject>>(typeof(FrameLoop), "s_Objects").ToArray())
                 if (go != null && go.transform.parent == null)
                     UnityEngine.Object.DestroyImmediate(go);
             FrameLoop.Reset();
+            UnityEngine.Networking.NetworkServer.Reset();
+            UnityEngine.Networking.NetworkClient.ShutdownAll();
+            NetworkPlayerHub.ClearNetworkPlayers();
         }
 
         /// <summary>Steps frames until the condition holds; fails the test after maxFrames frames.</summary>
