@@ -70,20 +70,12 @@ namespace Tests
         }
 
         [Fact]
-        public void BackButtonLeavesTheMatchForTheLobby()
+        public void BackButtonLeavesTheMatchForTheLobbysMainMenu()
         {
             RankedBotMatch();
             NGNetworkManager.instance.GoBackButton();
             Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Start.Scenes.Lobby && !NetworkServer.active, what: "the lobby");
             Assert.Null(MatchManager.instance);
-        }
-
-        [Fact]
-        public void BackButtonEndsOnTheMainMenu()
-        {
-            RankedBotMatch();
-            NGNetworkManager.instance.GoBackButton();
-            Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Start.Scenes.Lobby && !NetworkServer.active, what: "the lobby");
             Frames(2);
             Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
             Assert.True(GUIManager.instance.mainMenuPanel.activeInHierarchy);
