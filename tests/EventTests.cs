@@ -77,11 +77,13 @@ namespace Tests
             var p = BootInTheRaid(p => p["_raid"]["content"]["acts"][0]["missions"][0]["isCompleted"] = true);
             int gold = ProfileManager.m_PlayerGold;
             var panel = GUIManager.instance.raidProgressPanel.GetComponent<RaidProgressPanel>();
+            Assert.Equal("0", panel.currentProgressLabel.text);
             panel.DoClaimRewards();
             panel.DoClaimRewards();   // a second tap before the answer
             Until(() => ProfileManager.m_PlayerGold == gold + 100, what: "the reward");
             Assert.True(panel.battleRewardsAnim.GetCurrentAnimatorStateInfo(0).IsName("_RaidProgressScreen_Rewards_Init"));   // the reward animation plays
             Until(() => panel.battleRewardsAnim.GetCurrentAnimatorStateInfo(0).IsName("_RaidProgressScreen_Rewards_Idle"), what: "the reward animation's end, on which the panel refreshes");
+            Until(() => panel.currentProgressLabel.text == "1", 10, "the refreshed progress");
             Assert.Equal(gold + 100, (int)p["gold"]);
             Assert.Equal(1, (int)p["_raid"]["progress"]);
             lock (Harness.Served) Assert.Single(Harness.Served, s => s.Request.StartsWith("POST /live_event/claim_mission_reward/"));
