@@ -209,6 +209,12 @@ namespace Start
 			var sell = Off(gm.armyPanel.transform, "SellAllDuplicates", typeof(SellAllDuplicates)).GetComponent<SellAllDuplicates>();   // its popup, which hides after a sale
 			sell.DuplicateRewardPanel = Off(gm.armyPanel.transform, "Earnings", typeof(DuplicateEarnings)).GetComponent<DuplicateEarnings>();
 			Off(sell.transform, "Vfx", typeof(ParticleSystem), typeof(CompanyModule.Particle.ParticleAttractor));
+			var close = Child<Button>(sell.DuplicateRewardPanel, "Close");   // back to the army panel, with the effects of the materials earned
+			close.onClick.AddListener(sell.DuplicateRewardPanel.Close);
+			close.onClick.AddListener(sell.DuplicateRewardPanel.CloseThis);
+			sell.IntelVFX = Off(gm.armyPanel.transform, "IntelVFX", typeof(ParticleSystem));
+			sell.MunitionVFX = Off(gm.armyPanel.transform, "MunitionVFX", typeof(ParticleSystem));
+			sell.BluePrintsVFX = Off(gm.armyPanel.transform, "BluePrintsVFX", typeof(ParticleSystem));
 			var sellAllButton = Add(gm.armyPanel.transform, "SellAllDuplicatesButton", typeof(Button)).GetComponent<Button>();
 			sellAllButton.onClick.AddListener(() => sell.gameObject.SetActive(true));
 			sellAllButton.onClick.AddListener(sell.OnClick);

@@ -272,9 +272,12 @@ public class GUIManager : MonoBehaviour
 
 	private void Show(Panel panel, GameObject root)
 	{
-		PreviousPanel = CurrentPanel;
+		if (root != currentPanel)   // a root shown again over itself is not its own previous panel
+		{
+			PreviousPanel = CurrentPanel;
+			previousPanel = currentPanel;
+		}
 		CurrentPanel = panel;
-		previousPanel = currentPanel;
 		currentPanel = root;
 
 		foreach (Panel other in Enum.GetValues(typeof(Panel)))

@@ -126,6 +126,12 @@ namespace Tests
             Assert.True(sell.DuplicateRewardPanel.gameObject.activeInHierarchy);   // the earnings show, the button stays
             Assert.Equal("+1", sell.DuplicateRewardPanel.MunitionText.text);
             Assert.True(GameObject.Find("UI").transform.Find("Army/SellAllDuplicatesButton").gameObject.activeInHierarchy);
+            Press("Army/Earnings/Close");   // back to the army panel, with the effect of the munitions earned
+            Assert.False(sell.DuplicateRewardPanel.gameObject.activeSelf);
+            Assert.Equal(GUIManager.Panel.ArmyPanel, GUIManager.CurrentPanel);
+            Assert.True(sell.MunitionVFX.activeInHierarchy);
+            Assert.False(sell.IntelVFX.activeSelf || sell.BluePrintsVFX.activeSelf);
+            Assert.Equal(12, sell.MunitionVFX.GetComponent<ParticleSystem>().main.maxParticles);
             AssertNoException();
         }
 

@@ -46,6 +46,12 @@ namespace Tests
             Click(GUIManager.Panel.ShopPanel);
             Assert.Equal(GUIManager.Panel.ErrorPanel, GUIManager.CurrentPanel);
             Assert.False(GUIManager.instance.shopPanel.activeSelf);
+            Click(GUIManager.Panel.ArmyPanel);   // the army panel opens; from it, Army again shows the error twice
+            Click(GUIManager.Panel.ArmyPanel);
+            Click(GUIManager.Panel.ArmyPanel);
+            Assert.Equal(GUIManager.Panel.ErrorPanel, GUIManager.CurrentPanel);
+            GUIManager.instance._errorPanel.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();   // its back button
+            Assert.Equal(GUIManager.Panel.ArmyPanel, GUIManager.CurrentPanel);
         }
 
         [Fact]
