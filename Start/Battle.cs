@@ -1,7 +1,7 @@
 // The battle's scenes and prefabs: what each battle scene holds (ground, the players' cameras, the two HQs, the
 // squad spawn points and No-Man's-Land spawn points, the HUD objects and its card slots) and the Resources.Load paths
 // the battle loads (MatchManager, LobbyPlayer's game player "Squad", the characters with their behaviour trees from
-// BehaviourTrees.cs and the command agents by enum name, ...).
+// BehaviourTrees.cs and the command agents by enum name: strikes, mines and buildings, ...).
 // Scenes.Register calls Battle.Register through RegisterBattle.
 // The first scene registered is the tutorial's (NGNetworkManager.scenes[0]); the campaign names its scenes
 // through CampaignItem.GetSceneName ("01_Summer_HQ", "02_Winter_HQ"); ranked picks the "..._HQ" ones.
@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Networking;
 using static Start.Scenes;
+using CommandTypes = CommandModule.CommandManager.CommandTypes;
 
 namespace Start
 {
@@ -69,8 +70,8 @@ namespace Start
 			};
 			foreach (CharacterManager.CharacterTypes type in Enum.GetValues(typeof(CharacterManager.CharacterTypes)))
 				FrameLoop.Assets["Characters/" + type] = () => Unit(type);
-			foreach (CommandModule.CommandManager.CommandTypes type in Enum.GetValues(typeof(CommandModule.CommandManager.CommandTypes)))
-				FrameLoop.Assets["CommandAgents/" + type] = () => Networked(type.ToString(), false, typeof(Rigidbody), typeof(CommandAgent));
+			foreach (CommandTypes type in Enum.GetValues(typeof(CommandTypes)))
+				FrameLoop.Assets["CommandAgents/" + type] = () => Agent(type);
 			BehaviourTrees.Register();
 		}
 
@@ -100,6 +101,46 @@ namespace Start
 			}
 			Add(go.transform, "Weapon", typeof(Weapon));
 			return go;
+		}
+
+		/// <summary>The building class that each building command puts up (the served command data names the same).</summary>
+		static readonly Dictionary<CommandTypes, Type> Buildings = new Dictionary<CommandTypes, Type>
+		{
+			{ CommandTypes.COMMAND_MACHINE_GUN_BUILDING, typeof(MachineGun_Building) }, { CommandTypes.COMMAND_BARRACKS, typeof(Barracks_Building) },
+			{ CommandTypes.COMMAND_RADAR, typeof(Radar_Building) }, { CommandTypes.COMMAND_KENNEL, typeof(Kennel_Building) },
+			{ CommandTypes.COMMAND_SUPERCANNON, typeof(SuperCannon_Building) }, { CommandTypes.COMMAND_SUPPLYDEPOT, typeof(SupplyDepot_Building) },
+			{ CommandTypes.COMMAND_MORTAR_BUILDING, typeof(Mortar_Building) },
+		};
+		static readonly Type[] Shooting = { typeof(MachineGun_Building), typeof(Mortar_Building), typeof(SuperCannon_Building) };
+		static readonly CommandTypes[] Strikes = { CommandTypes.COMMAND_MISSILE_STRIKE, CommandTypes.COMMAND_NAVAL_BOMBARDMENT,
+			CommandTypes.COMMAND_BOMB_DROP, CommandTypes.COMMAND_NAPALM_STRIKE, CommandTypes.COMMAND_GAS_STRIKE, CommandTypes.COMMAND_FIRST_AID };
+
+		/// <summary>A command's agent: a strike or area command falls as a Grenade that goes off where it lands; a mine
+		/// waits with its trigger sphere; a building command holds its building (first of its behaviours, so that it is
+		/// what shooters find on the object), which its engineer builds.</summary>
+		static GameObject Agent(CommandTypes type)
+		{
+			Type building;
+			if (Buildings.TryGetValue(type, out building))
+			{
+				var go = Networked(type.ToString(), false, typeof(BoxCollider), building, typeof(BuildingEngineering), typeof(CommandAgent));
+				if (Array.IndexOf(Shooting, building) >= 0)
+				{   // once built, shoots the enemies in its range (ShootAI at its tree's "target", a Weapon in a child)
+					go.AddComponent<BehaviorTree>().Source = BehaviourTrees.Building;
+					go.AddComponent<ShootAI>();
+					Add(go.transform, "Weapon", typeof(Weapon));
+				}
+				return go;
+			}
+			var agent = Networked(type.ToString(), false, typeof(Rigidbody), typeof(CommandAgent));
+			if (type == CommandTypes.COMMAND_MINE)
+			{
+				agent.AddComponent<SphereCollider>().isTrigger = true;
+				agent.AddComponent<Mine>();
+			}
+			else if (Array.IndexOf(Strikes, type) >= 0)
+				agent.AddComponent<Grenade>().rigidBody = agent.GetComponent<Rigidbody>();
+			return agent;
 		}
 
 		static void BuildBattle()

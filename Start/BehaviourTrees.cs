@@ -1,9 +1,9 @@
-// The behaviour trees of the characters (editor data of the Behavior Designer plug-in, in their plainest form): each
-// character kind's tree, built from the game's own tasks, with the shared variables under the names the tasks and
-// the code use. "target" is what FindAttackTarget picks and ShootAI shoots at; "targetPosition" is where a unit
-// walks first (its squad's waypoint, a rally point, the last building it made for); Character sets it, "speed",
-// "range" and "AttackSpeed" (the seconds of a shot cycle) from its stats and orders. The global variables
-// HealthList_Team0/1 are the teams' living units, which Character fills.
+// The behaviour trees of the characters and of the buildings that shoot (editor data of the Behavior Designer
+// plug-in, in their plainest form): each kind's tree, built from the game's own tasks, with the shared variables under
+// the names the tasks and the code use. "target" is what FindAttackTarget picks and ShootAI shoots at;
+// "targetPosition" is where a unit walks first (its squad's waypoint, a rally point, the last building it made for);
+// Character sets it, "speed", "range" and "AttackSpeed" (the seconds of a shot cycle) from its stats and orders, a
+// Building its "AttackSpeed". The global variables HealthList_Team0/1 are the teams' living units, which Character fills.
 using System;
 using System.Collections.Generic;
 using BehaviorDesigner.Runtime;
@@ -44,6 +44,16 @@ namespace Start
 				default:
 					return () => Unit(Fight());
 			}
+		}
+
+		/// <summary>The tree of a building that shoots: once built, a target in its weapon range: shoot it, wait for the next shot.</summary>
+		internal static Task Building()
+		{
+			return Running(new Sequence { Children = {
+				new IsBuildingFinished(),
+				new FindAttackTarget { target = Var<SharedGameObject>("target") },
+				new Shoot(),
+				new Wait { waitTime = Var<SharedFloat>("AttackSpeed") } } });
 		}
 
 		/// <summary>While the match runs: fight (the given branches in order), else walk to "targetPosition", then

@@ -214,6 +214,10 @@ public class Building : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 		{
 			perk = Mathf.Max(1f, team == 0 ? MatchManager.instance.Team0BattlePerks.BuildingHealthIncrease : MatchManager.instance.Team1BattlePerks.BuildingHealthIncrease);
 		}
+		if (cachedBehaviourTree != null)
+		{
+			cachedBehaviourTree.SetVariableValue("AttackSpeed", BuildingStats.RateOfFire);   // the seconds of its tree's shot cycle
+		}
 		maxHealth = BuildingStats.MaxHealth * perk;
 		if (NetworkServer.active)
 		{

@@ -86,21 +86,72 @@ namespace Tests
         {
             RankedBotMatch();
             var command = Slot(b => b._command != null && !CommandModule.CommandManager.IsReinforcements(b.TypeCommand) && Orders.OrderFactory.GetOrder(CommandModule.CommandManager.GetCommandStats(b.TypeCommand, b._command.Level)) == null);   // rally and dig-in are orders
-            int cost = CommandModule.CommandManager.GetCommandStats(command.TypeCommand, command._command.Level).DeployCost;
-            for (int i = 0; i < 10 && Match.GetCommandPoints(0) < cost; i++)
-            {   // each unit deployed earns a command point
-                var card = Slot(b => b._card != null);
-                Until(() => card.dragEnable, what: "the manpower for a card");
-                Drag(card, new Vector3(-25, 0, -10));
-                Frames(2);
-            }
-            Until(() => command.dragEnable, what: "the command points");
+            int cost = CommandPoints(command);
             float points = Match.GetCommandPoints(0);
             Drag(command, new Vector3(-20, 0, 10), new Vector2(0, 50));
             Until(() => UnityEngine.Object.FindObjectsOfType<CommandAgent>().Any(), 300, "the command's agents");
             var agents = UnityEngine.Object.FindObjectsOfType<CommandAgent>();
             Assert.Equal(points - cost, Match.GetCommandPoints(0));
             Assert.All(agents, a => Assert.Equal(command.TypeCommand, a.commandType));
+        }
+
+        /// <summary>Deploys units (each earns a command point) until the command card can be played; returns its cost.</summary>
+        int CommandPoints(CardSelectionButton command)
+        {
+            int cost = CommandModule.CommandManager.GetCommandStats(command.TypeCommand, command._command.Level).DeployCost;
+            for (int i = 0; i < 10 && Match.GetCommandPoints(0) < cost; i++)
+            {
+                var card = Slot(b => b._card != null);
+                Until(() => card.dragEnable, what: "the manpower for a card");
+                Drag(card, new Vector3(-25, 0, -10));
+                Frames(2);
+            }
+            Until(() => command.dragEnable, what: "the command points");
+            return cost;
+        }
+
+        [Fact]
+        public void BombDropExplodesOnLandingAndDamagesTheEnemiesInItsRadius()
+        {
+            RankedBotMatch();
+            var bomb = Slot(b => b.TypeCommand == CommandModule.CommandManager.CommandTypes.COMMAND_BOMB_DROP);
+            CommandPoints(bomb);
+            var hq = Building_HQ.team1;
+            float health = hq.health;
+            Drag(bomb, hq.transform.position, new Vector2(0, 50));   // onto the enemy HQ
+            Until(() => UnityEngine.Object.FindObjectOfType<Grenade>() != null, 60, "the falling bomb");
+            var agent = UnityEngine.Object.FindObjectOfType<Grenade>().GetComponent<CommandAgent>();
+            Until(() => agent == null, 300, "the bomb's landing");
+            Assert.Equal(health - CommandModule.CommandManager.GetCommandStats(bomb.TypeCommand, bomb._command.Level).DamageOfAgents, hq.health);
+        }
+
+        [Fact]
+        public void MachineGunBuildingIsBuiltByItsEngineerAndShootsTheEnemiesInRange()
+        {
+            Boot(change: p => p["_cards"].AsArray().First(c => (string)c["card"] == "COMMAND_DIG_IN")["card"] = "COMMAND_MACHINE_GUN_BUILDING");
+            GUIManager.instance.mainMenuPanel.GetComponent<LobbyMainMenu>().OnBattleClicked();
+            UntilStarted();
+            var card = Slot(b => b.TypeCommand == CommandModule.CommandManager.CommandTypes.COMMAND_MACHINE_GUN_BUILDING);
+            CommandPoints(card);
+            var spot = new Vector3(-25, 0, -10);
+            Drag(card, spot, new Vector2(0, 50));
+            Until(() => UnityEngine.Object.FindObjectOfType<MachineGun_Building>() != null, 60, "the building");
+            var building = UnityEngine.Object.FindObjectOfType<MachineGun_Building>();
+            Assert.False(building.IsBuilt);
+            var engineer = UnityEngine.Object.FindObjectOfType<Engineer>();
+            Assert.True(ToolKit.Distance2D(engineer.transform.position, spot) > 10, "the engineer starts at " + engineer.transform.position);
+            Until(() => building.IsBuilt, 900, "the engineer's building");
+            Assert.True(engineer == null || ToolKit.Distance2D(engineer.transform.position, spot) < building.BuildingStats.EngineerRange);
+            Character target = null;
+            float health = 0;
+            Until(() =>
+            {
+                var t = building.shootAI.currentTarget as Character;
+                if (t != target && t != null) (target, health) = (t, t.health);
+                return target != null && target.health < health;
+            }, 3000, "the building's shot at an enemy");
+            Assert.Equal(1, target.team);
+            Assert.InRange(ToolKit.Distance2D(target.transform.position, spot), 0, building.BuildingStats.Range);
         }
 
         [Fact]

@@ -90,7 +90,9 @@ namespace GameServer
                         ["level"] = l, ["rank"] = rank, ["unlock_level"] = rank * 2 - 1,
                         ["damage"] = Math.Round(Num(r[3]) * (1 + 0.1 * (l - 1))), ["radius"] = Num(r[4]), ["duration"] = Num(r[5]),
                         ["number_of_agents"] = 1,   // one strike, mine, building... (0 would deploy nothing)
+                        ["damage_of_agents"] = Math.Round(Num(r[3]) * (1 + 0.1 * (l - 1))), ["radius_of_agents"] = Num(r[4]),
                     };
+                    foreach (var stat in r.Skip(8).Select(x => x.Split('='))) s[stat[0]] = Num(stat[1]);
                     if (reinforcement) { s["reinforcements_squad_type"] = r[6]; s["reinforcements_level"] = l; }
                     return s;
                 }),
@@ -102,7 +104,7 @@ namespace GameServer
         {
             ["type"] = r[0].ToUpperInvariant(), ["name"] = r[0], ["description"] = "", ["level"] = 0,
             ["max_health"] = Num(r[1]), ["range"] = Num(r[2]), ["damage"] = Num(r[3]), ["rate_of_fire"] = Num(r[4]),
-            ["time_to_build"] = r[0] == "Building_HQ" ? 0 : 3,
+            ["time_to_build"] = r[0] == "Building_HQ" ? 0 : 3, ["engineer_range"] = 3,   // how near its engineer builds it
             // the HQ's artillery, which shells the enemy HQ while its team holds No-Man's-Land
             ["artilleryDamage"] = r[0] == "Building_HQ" ? 200 : 0, ["artillery_duration_between_hits"] = 5, ["artillery_time_to_target"] = 2,
             ["stats_names"] = Names("max_health", "damage", "range"),
