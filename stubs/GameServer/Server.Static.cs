@@ -85,12 +85,13 @@ namespace GameServer
                 ["whole_map_allowed"] = false, ["stats_names"] = Names("damage", "radius", "duration"),
                 ["level_stats"] = Levels(1, l =>
                 {
+                    double damage = Math.Round(Num(r[3]) * (1 + 0.1 * (l - 1)));
                     var s = new JsonObject
                     {
                         ["level"] = l, ["rank"] = rank, ["unlock_level"] = rank * 2 - 1,
-                        ["damage"] = Math.Round(Num(r[3]) * (1 + 0.1 * (l - 1))), ["radius"] = Num(r[4]), ["duration"] = Num(r[5]),
+                        ["damage"] = damage, ["radius"] = Num(r[4]), ["duration"] = Num(r[5]),
                         ["number_of_agents"] = 1,   // one strike, mine, building... (0 would deploy nothing)
-                        ["damage_of_agents"] = Math.Round(Num(r[3]) * (1 + 0.1 * (l - 1))), ["radius_of_agents"] = Num(r[4]),
+                        ["damage_of_agents"] = damage, ["radius_of_agents"] = Num(r[4]),
                     };
                     foreach (var stat in r.Skip(8).Select(x => x.Split('='))) s[stat[0]] = Num(stat[1]);
                     if (reinforcement) { s["reinforcements_squad_type"] = r[6]; s["reinforcements_level"] = l; }
