@@ -136,12 +136,16 @@ public class AchievementEarnedPanel : BaseWindow {
         // No waiting list in the response means nothing else is queued, so the panel leaves at
         // once.
         if(waitingList == null) {
-            if (returnToPanel != null) {
+            if (TutorialManager.Instance.IsInFTUETutorial() == false && TutorialManager.Instance.IsInTutorial() == false && returnToPanel != null) {
                 GUIManager.instance.ChangeTo(returnToPanel);
             } else {
                 GUIManager.instance.ChangeTo(GUIManager.Panel.MainMenu);
             }
 
+            if (TutorialManager.Instance.CurrentTutorial != null && TutorialManager.Instance.CurrentTutorialType == TutorialManager.TutorialType.FTUEFirstAct) {
+                AnalyticsEventSender.SendTutorialStepEvent("Tutorial Achievement collected", (int)FTUE.FTUE_ACHIEVEMENT_COLLECTED, (int)FTUE.FTUE_LOBBY_PLAY_BUTTON_HIGHLIGHT);
+                TutorialManager.Instance.AdvanceCurrentTutorial();
+            }
 
             return;
         }
