@@ -137,9 +137,9 @@ public partial class AchievementInfo : MonoBehaviour {
     public void SetShowOffAchievement() {
         JSONObject achievementData = new JSONObject();
         achievementData.AddField("achievementStep", currentStepIndex);
-        // Sending NONE when this achievement is already shown off toggles the show-off off,
-        // whatever step is displayed.
-        achievementData.AddField("achievementId", _ach.ID != ProfileManager.ShowOffAchievement.ID ? _ach.ID.ToString() : ProfileManager.ACHIEVEMENT_ID.NONE.ToString());
+        // Sending NONE when this achievement is already shown off at the displayed step toggles
+        // the show-off off.
+        achievementData.AddField("achievementId", (_ach.ID != ProfileManager.ShowOffAchievement.ID || ProfileManager.ShowOffAchievement.step != currentStepIndex) ? _ach.ID.ToString() : ProfileManager.ACHIEVEMENT_ID.NONE.ToString());
 
         JSONObject bundle = new JSONObject();
         bundle.AddField("bundle", achievementData);
