@@ -35,9 +35,9 @@ public class AchievementList : BaseWindow {
             item2.ParentList = this;
 
             if(item.Value.StepCount > 1) {
-                // Multi-step achievements are moved to index 1, so the last one added ends up
+                // Multi-step achievements are moved to index 0, so the last one added ends up
                 // nearest the top; single-step ones go to the end.
-                item2.transform.SetSiblingIndex(1);
+                item2.transform.SetSiblingIndex(0);
             } else {
                 item2.transform.SetSiblingIndex(grid.transform.childCount - 1);
             }
