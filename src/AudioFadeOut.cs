@@ -62,7 +62,7 @@ public static class AudioFadeOut
         // Looping is turned off so the isPlaying wait below can end.
         audioSource.loop = false;
 
-        AudioManager.instance.PlayMusic(interlude, playOnce);
+        AudioManager.instance.PlayMusic(interlude, true);
         while (audioSource.isPlaying)
         {
             yield return null;
