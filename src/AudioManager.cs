@@ -462,6 +462,7 @@ public class AudioManager : MonoBehaviour {
 			return;
         
         /// Simply return it to the pool and let it do it's thing
+        playingSources.RemoveAll(s => s.source == source);
         ReturnAudioSourceToPool(source);
     }
 
