@@ -11,6 +11,6 @@ public class AutoKeyboardPopUp : MonoBehaviour
         // Selecting the field and simulating a click opens the on-screen keyboard as soon as this
         // object is shown.
         EventSystem.current.SetSelectedGameObject(this.inputField.gameObject, null);
-        this.inputField.OnPointerClick(null);
+        this.inputField.OnPointerClick(new PointerEventData(EventSystem.current));
     }
 }
