@@ -389,8 +389,9 @@ public class BattleEndResultPanel : MonoBehaviour
             }
             else
             {
-                // Picks the screen from the raw team number, not from the client's team.
-                switch (_winnerTeam)
+                // Picks the screen from the result relative to the client's team.
+                int clientTeam = (Squad.playerInstance != null) ? Squad.playerInstance.team : 0;
+                switch (_winnerTeam == clientTeam ? 0 : (_winnerTeam == -1 ? -1 : 1))
                 {
                     case 0:
                         GUIManager.instance.ChangeTo(GUIManager.Panel.VictoryScreen);
