@@ -98,8 +98,10 @@ public partial class BattleHUD : MonoBehaviour {
         ShowPlayerOfficerPortrait();
         ShowOpponentOfficerPortrait(opponentOfficer);
 
-        // Supply refresh runs before _maximumManPower is reset below, so this first fill uses
-        // whatever cap was left from the last enable, or 10 on the first one.
+        // The cap is reset before the first supply refresh so this first fill uses the current cap.
+        // Coroutines stop while the HUD is disabled, so a pulse handle left from before is stale.
+        _maximumManPower = GameConfig.BASE_SUPPLY_CAP;
+        manPowerFullRoutine = null;
         RefreshCurrentManpower(GameConfig.GetConfigValue("PVP_START_SUPPLY", 4));
         RefreshCurrentCommandPoints(1);
 
@@ -116,7 +118,6 @@ public partial class BattleHUD : MonoBehaviour {
         bool tutorialIsActive = MatchManager.instance != null && MatchManager.instance.TutorialFTUEIsActive;
         ShowTimerContent(!tutorialIsActive);
 
-        _maximumManPower = GameConfig.BASE_SUPPLY_CAP;
         if (ManpowerResourceBar != null) {
             // Clears any flash tint left if the HUD was disabled while the full-bar pulse was
             // running.
