@@ -264,9 +264,9 @@ public partial class BattleResultsPanel : MonoBehaviour, IPointerDownHandler
 		ToolKit.SetActive(MedalRankContent, ProfileManager.m_TutorialCompleted);
 		if (AudioManager.instance != null)
 		{
-			// Only team 1 winning plays defeat music; a draw (-1) falls through to the victory
+			// Only the opponent's team winning plays defeat music; a draw (-1) falls through to the victory
 			// music and sound.
-			if (winnerTeam == 1)
+			if (winnerTeam == _currentMatchOpponentTeam)
 			{
 				if (base.gameObject.activeInHierarchy && AudioManager.instance.musicSource != null && AudioManager.instance.defeatMusic != null)
 				{
