@@ -39,8 +39,9 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
             // A live target that is already set also means the unit has something to fight.
             if (targetGameObject.Value != null && HasTargetSet()) return TaskStatus.Failure;
 
+            if (MatchManager.instance == null) return TaskStatus.Failure;
             bool nmlExists = MatchManager.instance.NMLExists;
-            // The match manager is used without a null check here, unlike IsCapturing.
+            // The match manager is checked for null here, like IsCapturing.
             if (nmlExists && MatchManager.instance.NMLOwnerTeam == team) return TaskStatus.Failure;
 
             bool isCapturing = MatchManager.instance.IsCapturingNML(ownCharacter, false);
