@@ -316,8 +316,7 @@ public class BotAI : NGNetworkBehaviour {
 	internal static void NextCommandToSpawn(ref CommandManager.CommandTypes type, ref int level, ref Vector3 position)
 	{
 		type = CommandManager.CommandTypes.NONE;
-		// Level is read for NONE before any type is chosen and is not updated after, and data is
-		// used with no null check.
+		// Level starts as that of NONE and is updated once a command is chosen.
 		level = data.GetCommandLevel(type);
 		position = Vector3.zero;		
 
@@ -331,6 +330,7 @@ public class BotAI : NGNetworkBehaviour {
 				int index = Random.Range(0, _damageCommands.Count);
 				type = _damageCommands[index];
 				position = target.cachedTransform.position;
+				level = data.GetCommandLevel(type);
 				return;
 			}
 
@@ -343,6 +343,7 @@ public class BotAI : NGNetworkBehaviour {
 			{
 				type = offensiveCommand;
 				position = offensivePosition;
+				level = data.GetCommandLevel(type);
 				return;
 			}
 		}
@@ -355,6 +356,7 @@ public class BotAI : NGNetworkBehaviour {
 				int index = Random.Range(0, _healingCommands.Count);
 				type = _healingCommands[index];
 				position = target.cachedTransform.position;
+				level = data.GetCommandLevel(type);
 				return;
 			}
 		}
