@@ -283,6 +283,10 @@ public partial class BottomMenuPanel : MonoBehaviour
 
                 string _subtype = !res[i].HasField("message") ? string.Empty : res[i]["message"].GetString("sub_type", string.Empty);
 
+                _challengeReceived = false;
+                _donationReceived = false;
+                _challengeCancelled = false;
+
                 if(_subtype == "CHALLENGE")
                 {
                     _challengeReceived = true;
