@@ -96,6 +96,7 @@ public class BuildingEngineering : NGNetworkBehaviour {
 
         foreach (MeshRenderer meshRenderer in MeshRenderers) {
             if (meshRenderer == null || meshRenderer.material == null) {
+                _matColors.Add(Color.white);
                 continue;
             }
 
@@ -104,6 +105,7 @@ public class BuildingEngineering : NGNetworkBehaviour {
 
         foreach (SkinnedMeshRenderer meshRenderer in SkinnedMeshRenderers) {
             if (meshRenderer == null || meshRenderer.material == null) {
+                _matColorsSkinned.Add(Color.white);
                 continue;
             }
 
@@ -159,9 +161,9 @@ public class BuildingEngineering : NGNetworkBehaviour {
         }
         for (int i = 0; i < MeshRenderers.Count; i++) {
             var renderer = MeshRenderers[i];
-            // Renderers that were null or had no material at start were skipped when colours were
-            // saved, so the index check prevents reading past the saved list.
-            if (renderer == null || i >= _matColors.Count) {
+            // Renderers that were null or had no material at start hold a placeholder colour, and
+            // the index check prevents reading past the saved list.
+            if (renderer == null || renderer.material == null || i >= _matColors.Count) {
                 continue;
             }
 
