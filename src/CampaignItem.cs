@@ -84,6 +84,7 @@ public partial class CampaignItem : MonoBehaviour
 
 	void OnDisable()
 	{
+		textAnimatorCoroutine = null;
 		if (m_BattleTitleLabel) {
 			m_BattleTitleLabel.text = string.Empty;
 		}
@@ -124,8 +125,8 @@ public partial class CampaignItem : MonoBehaviour
 	void AnimateLetters()
 	{
 		if (this.gameObject.activeInHierarchy && this.m_Selected) {
-			// textAnimatorCoroutine is only cleared when TextAnimation runs to its end, so a
-			// reveal cut short by deactivation can block later animations on this item.
+			// textAnimatorCoroutine is cleared when TextAnimation runs to its end or when the item
+			// is disabled, since Unity stops its coroutines on deactivation.
 			if (textAnimatorCoroutine == null) {
 				// m_BattleTitle and m_BattleName are read without null checks in TextAnimation, so
 				// SetData must not leave either one null.
@@ -205,9 +206,8 @@ public partial class CampaignItem : MonoBehaviour
 
 	public void OnSelectClicked()
 	{
-		Debug.Log(string.Format("BattleId: {0} : TutorialType {1}", m_BattleId, TutorialManager.Instance.CurrentTutorialType));
-		// Instance is dereferenced in the Debug.Log above before this null check, so a missing
-		// TutorialManager throws there first.
+		Debug.Log(string.Format("BattleId: {0} : TutorialType {1}", m_BattleId, TutorialManager.Instance != null ? (object)TutorialManager.Instance.CurrentTutorialType : "none"));
+		// Instance may be missing in some scenes, so it is checked before every use.
 		if (TutorialManager.Instance != null && TutorialManager.Instance.IsInTutorial() && TutorialManager.Instance.IsWaitingForCampaignBattleButtonPress) {
 			return;
 		}
