@@ -350,8 +350,8 @@ public class CampaignMenu : BaseWindow
 	private IEnumerator TryAgain()
 	{
 		yield return new WaitForSeconds(2f);
-		PopulateGrid();
 		failed = false;
+		PopulateGrid();
 		StopAllCoroutines();
 	}
 
@@ -497,7 +497,7 @@ public class CampaignMenu : BaseWindow
 		if ((bool)PlayerMedalsLabel)
 		{
 			// Negative medal counts show as 0.
-			PlayerMedalsLabel.text = Mathf.Max(0, ProfileManager.m_PlayerMedals).ToString("### ### ###");
+			PlayerMedalsLabel.text = Mathf.Max(0, ProfileManager.m_PlayerMedals).ToString("### ### ##0");
 		}
 		if ((bool)PlayerNameLabel)
 		{
@@ -568,7 +568,7 @@ public class CampaignMenu : BaseWindow
 		{
 			TutorialManager.Instance.IsWaitingForFirstCampaignBattleRestart = false;
 		}
-		if ((UnityEngine.Object)AudioManager.instance != (UnityEngine.Object)null)
+		if ((UnityEngine.Object)AudioManager.instance != (UnityEngine.Object)null && StaminaManager.instance.currentStaminaAmount >= StaminaManager.instance.pveCost)
 		{
 			AudioManager.instance.StartCoroutine(AudioFadeOut.FadeOutMusic(AudioManager.instance.musicSource, 0.0f, AudioManager.instance.enterBattleSound, false));
 		}
