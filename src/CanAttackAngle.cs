@@ -21,9 +21,8 @@ public class CanAttackAngle : Conditional
     public override TaskStatus OnUpdate()
     {
         if (target.Value != null) {
-            // The angle uses local positions, which match world positions only when both objects
-            // share the same parent space.
-            var angle = Vector3.Angle(target.Value.transform.localPosition - character.transform.localPosition, character.transform.forward);
+            // The angle uses world positions, so it holds whatever parent space each object is in.
+            var angle = Vector3.Angle(target.Value.transform.position - character.transform.position, character.transform.forward);
             if (angle <= maxAngle.Value) {
                 return TaskStatus.Success;
             }
