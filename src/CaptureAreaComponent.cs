@@ -586,12 +586,16 @@ public class CaptureAreaComponent : NGNetworkBehaviour
 		}
 
 		while (isServer && MatchManager.instance && MatchManager.instance.matchStarted
-			   && this.m_currentTeamOwner >= 0 && !MatchManager.instance.resultSequence)
+			   && !MatchManager.instance.resultSequence)
 		{
-			 // Every second the team that is not the owner loses 2 points. The loop ends once the
-			 // zone is neutral or results begin, and Start launches this coroutine only once.
-			 MatchManager.instance.RemoveTeamPoints(m_currentTeamOwner != (int)TEAM.TEAM0 ? (int)TEAM.TEAM0 : (int)TEAM.TEAM1
-				 , 2);
+			 // Every second the team that is not the owner loses 2 points. Nothing is drained while
+			 // the zone is neutral, the loop ends once results begin, and Start launches this
+			 // coroutine only once.
+			 if (this.m_currentTeamOwner >= 0)
+			 {
+				 MatchManager.instance.RemoveTeamPoints(m_currentTeamOwner != (int)TEAM.TEAM0 ? (int)TEAM.TEAM0 : (int)TEAM.TEAM1
+					 , 2);
+			 }
 
 			yield return m_Wait;
 		}
@@ -747,6 +751,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
 				if (capturer == m_capturerTeamMembers[i])
 				{
 					m_capturerTeamMembers[i].CallRpcEnableNoManslandIndic(false);
+					m_capturerTeamMembers[i].IsInsideNML = false;
 					m_capturerTeamMembers.RemoveAt(i);
 				}
 			}
