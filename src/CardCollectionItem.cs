@@ -899,6 +899,9 @@ public partial class CardCollectionItem : MonoBehaviour
         if (hasCardId == string.Empty)
         {
             // Display placeholder values for card chest preview
+            CurrentPlayerCommand = null;
+            CurrentPlayerCard = null;
+            CurrentUpgradeData = GetUpgradeDataByType(unitType, 1);
 
             // Set visual elements
             SetVisualInfoPrefabs(PlayerUnitsManager.GetCardSprite(unitType),
@@ -947,7 +950,7 @@ public partial class CardCollectionItem : MonoBehaviour
             ShowNewIndicator(false);
         }
 
-        // An unowned reward keeps whatever CurrentUpgradeData was last assigned, which the fill
+        // An unowned reward uses the level 1 upgrade data assigned above, which the fill
         // reads when animating.
         ShowProgressBarFill(cardAmount, animateBar);
         CardLevelLabel.color = Color.white;
@@ -992,6 +995,9 @@ public partial class CardCollectionItem : MonoBehaviour
         if (hasCardId == string.Empty)
         {
             // Display placeholder values for card chest preview
+            CurrentPlayerCommand = null;
+            CurrentPlayerCard = null;
+            CurrentUpgradeData = GetUpgradeDataByType(commandType, 1);
             SetVisualInfoPrefabs(PlayerCommandsManager.GetCardSprite(commandType),
                                     CommandManager.GetRank(commandType),
                                     0,
@@ -1199,12 +1205,8 @@ public partial class CardCollectionItem : MonoBehaviour
                                     command.Level,
                                     cardAmount);
 
-            if (isNew)
-            {
-                // The indicator is only turned on here, never off, so a reused tile can keep a
-                // stale marker.
-                NewCardIndicator.SetActive(true);
-            }
+            // The indicator follows isNew, so a reused tile does not keep a stale marker.
+            NewCardIndicator.SetActive(isNew);
         }
     }
 
@@ -1369,9 +1371,9 @@ public partial class CardCollectionItem : MonoBehaviour
 
     public void ShowProgressBar(bool visible)
     {
-        // Comparing with activeInHierarchy means a bar under an inactive parent gets
-        // SetActive(true) on every call.
-        if (ProgressBarContent != null && ProgressBarContent.activeInHierarchy != visible)
+        // Comparing with activeSelf keeps the bar's own state in sync even under an inactive
+        // parent.
+        if (ProgressBarContent != null && ProgressBarContent.activeSelf != visible)
         {
             ProgressBarContent.SetActive(visible);
         }
@@ -1529,7 +1531,7 @@ public partial class CardCollectionItem : MonoBehaviour
             int startAmountValue = 0;
             int finalAmountValue = 0;
             // This reads CurrentUpgradeData without a null check, so chest previews must have set
-            // it (or left a prior value) before animating.
+            // it before animating.
             int upgradeAmountNeeded = CurrentUpgradeData.AmountRequired;
 
             if (CurrentPlayerCard != null)
@@ -1809,10 +1811,9 @@ public partial class CardCollectionItem : MonoBehaviour
         float fillAmount = 0f;
         if (CurrentUpgradeData != null)
         {
-            // With no owned card, progress is taken as amount / 2 and AmountRequired is only
-            // checked for being positive. For example, an amount of 1 gives 0.5, and 2 or more
-            // gives a full bar after the Min.
-            fillAmount = (CurrentUpgradeData.AmountRequired > 0f) ? amount / 2f : 0f;
+            // With no owned card, progress is taken as amount / AmountRequired, and a zero
+            // requirement gives 0. The Min caps a full bar at 1.
+            fillAmount = (CurrentUpgradeData.AmountRequired > 0f) ? amount / (float)CurrentUpgradeData.AmountRequired : 0f;
         }
 
         return Mathf.Min(1f, fillAmount);

@@ -812,7 +812,7 @@ public partial class ChestUnlockSequence : MonoBehaviour
     
     void ShowSkipAnimationButton(bool visible)
     {
-        if (m_SkipAnimationButton != null && m_SkipAnimationButton.activeInHierarchy != visible)
+        if (m_SkipAnimationButton != null && m_SkipAnimationButton.activeSelf != visible)
         {
             m_SkipAnimationButton.SetActive(visible);
         }
@@ -823,7 +823,7 @@ public partial class ChestUnlockSequence : MonoBehaviour
     /// </summary>
     void ShowDailyProgression(bool visible)
     {
-        if (m_dailyProgressPanel != null && m_dailyProgressPanel.activeInHierarchy != visible)
+        if (m_dailyProgressPanel != null && m_dailyProgressPanel.activeSelf != visible)
         {
             m_dailyProgressPanel.SetActive(visible);
 

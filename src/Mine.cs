@@ -177,7 +177,7 @@ public class Mine : NGNetworkBehaviour
         {
             mineRenderer.enabled = visible;
         }
-        if (glowParticles != null && glowParticles.activeInHierarchy != visible)
+        if (glowParticles != null && glowParticles.activeSelf != visible)
         {
             glowParticles.SetActive(visible);
         }

@@ -375,12 +375,12 @@ public partial class OfficerInfoPanel : MonoBehaviour
 
 
     /// <summary>
-    /// activeInHierarchy is compared first, so SetActive is only called when the visible state
+    /// activeSelf is compared first, so SetActive is only called when the visible state
     /// actually changes.
     /// </summary>
     private void ShowUseButtonDisabled(bool visible)
     {
-        if (UseButtonDisabled != null && UseButtonDisabled.activeInHierarchy != visible)
+        if (UseButtonDisabled != null && UseButtonDisabled.activeSelf != visible)
             UseButtonDisabled.SetActive(visible);
     }
 

@@ -238,7 +238,7 @@ public partial class OfficerVisualItem : MonoBehaviour
     {
         if (UseButton != null)
         {
-            if (UseButton.activeInHierarchy != visible)
+            if (UseButton.activeSelf != visible)
             {
                 UseButton.SetActive(visible);
             }
@@ -249,7 +249,7 @@ public partial class OfficerVisualItem : MonoBehaviour
     {
         if (SelectedButton != null)
         {
-            if (SelectedButton.activeInHierarchy != visible)
+            if (SelectedButton.activeSelf != visible)
             {
                 SelectedButton.SetActive(visible);
             }

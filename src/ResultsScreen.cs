@@ -281,9 +281,9 @@ public partial class ResultsScreen : MonoBehaviour {
 
     private void ShowOfficerBenefit(bool visible)
     {
-        // SetActive is called only when visibility changes; with an inactive parent
-        // activeInHierarchy stays false, so hiding does nothing.
-        if (OfficerBenefit != null && OfficerBenefit.activeInHierarchy != visible)
+        // SetActive is called only when visibility changes; activeSelf keeps this in sync
+        // under an inactive parent too.
+        if (OfficerBenefit != null && OfficerBenefit.activeSelf != visible)
         {
             OfficerBenefit.SetActive(visible);
         }
