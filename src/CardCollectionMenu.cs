@@ -1124,9 +1124,8 @@ public class CardCollectionMenu : BaseWindow, IPointerDownHandler
 			}
 		}
 
-		// This is float division. With no deck units, 0/0 gives NaN, and that is what the label
-		// shows.
-		return totalSupplyCost / unitCount;
+		// This is float division. With no deck units, the average shown is 0.
+		return unitCount > 0 ? totalSupplyCost / unitCount : 0.0f;
 	}
 
 	private float SelectedCommandsAverageSupplyCost()
@@ -1151,8 +1150,8 @@ public class CardCollectionMenu : BaseWindow, IPointerDownHandler
 		}
 
 		// Commands whose stats are missing are left out of both the sum and the count. With none
-		// counted, the result is NaN.
-		return totalSupplyCost / unitCount;
+		// counted, the average shown is 0.
+		return unitCount > 0 ? totalSupplyCost / unitCount : 0.0f;
 	}
 
 	private void DisableNewUnitIndicators()
