@@ -152,7 +152,7 @@ public partial class CardInfoUpgrade : MonoBehaviour, UnityEngine.EventSystems.I
     {
         Animator animator = GetComponent<Animator>();
 
-        if (animator == null && !_animationSkipped)
+        if (animator == null || _animationSkipped)
             return;
 
         animator.TrySetTrigger("skip");
