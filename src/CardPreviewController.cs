@@ -6,6 +6,8 @@ public class CardPreviewController : MonoBehaviour {
 
 	public Animator[] animators;
 
+	Coroutine stopAimingRoutine;
+
 	/// <summary>
 	/// Sets the aiming flag on every assigned animator, then clears it 1.5 seconds later.
 	/// </summary>
@@ -21,7 +23,11 @@ public class CardPreviewController : MonoBehaviour {
 			animators[i].TrySetBool("aiming", true);
 		}
 
-		StartCoroutine (WaitAndStopAiming ());
+		if (stopAimingRoutine != null)
+		{
+			StopCoroutine (stopAimingRoutine);
+		}
+		stopAimingRoutine = StartCoroutine (WaitAndStopAiming ());
 	}
 
 	IEnumerator WaitAndStopAiming () {
