@@ -17,7 +17,7 @@ public partial class CardScroller : MonoBehaviour, ISelectPageTarget
     protected List<GameObject> _gridChildren = new List<GameObject>();
 
     /// <summary>
-    /// Only starts a build if none has been started. InitScroll will not start a second one either.
+    /// Only starts a build if none is running. InitScroll will not start a second one either.
     /// </summary>
     protected virtual void OnEnable()
     {
@@ -27,6 +27,11 @@ public partial class CardScroller : MonoBehaviour, ISelectPageTarget
 
     protected virtual void OnDisable()
     {
+        if (initScrollCoroutine != null)
+        {
+            StopCoroutine(initScrollCoroutine);
+            initScrollCoroutine = null;
+        }
         ClearScrollView();
     }
 
@@ -47,7 +52,7 @@ public partial class CardScroller : MonoBehaviour, ISelectPageTarget
     {
         if (initScrollCoroutine != null)
             return;
-        _scrollViewExclude.Clear();
+        _scrollViewExclude = new List<string>();
 
         // The list the caller passes in is kept, not copied, so later changes the caller makes to
         // it show up here.
@@ -70,6 +75,7 @@ public partial class CardScroller : MonoBehaviour, ISelectPageTarget
         // is built.
         yield return null;
         InitPage();
+        initScrollCoroutine = null;
     }
 
     public void SelectPage(int pageIndex)
