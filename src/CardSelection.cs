@@ -14,13 +14,9 @@ public partial class CardSelection : UnityEngine.MonoBehaviour {
             return null;
         }
 
-        // This reseeds Unity's global random state on every draw, using the current millisecond
-        // (0-999). Any other code drawing from UnityEngine.Random in the same frame is affected
-        // too.
-        UnityEngine.Random.InitState(System.DateTime.Now.Millisecond);
         // The int overload of Random.Range excludes its upper bound, so the index falls in
-        // 0..Count-2. With one card left, Range(0, 0) returns 0.
-        int index = UnityEngine.Random.Range(0, _playerBattleDeck.Count - 1);
+        // 0..Count-1.
+        int index = UnityEngine.Random.Range(0, _playerBattleDeck.Count);
         Card card = _playerBattleDeck[index];
 
         return card;
