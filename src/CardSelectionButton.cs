@@ -595,7 +595,8 @@ public class CardSelectionButton : CardSelectionDragDrop, IPointerDownHandler, I
     private bool CanDeploy()
     {
         //While we don't have a MatchManager?
-        return MatchManager.instance != null && MatchManager.instance.matchStarted == true;
+        float deployDelay = _statsUnit != null ? _statsUnit.DeployDelay : (_statsCommand != null ? _statsCommand.DeployDelay : 0f);
+        return MatchManager.instance != null && MatchManager.instance.matchStarted == true && _nextDeployAvailable >= deployDelay;
     }
     
     private bool DisabledByTutorial()
