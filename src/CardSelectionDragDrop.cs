@@ -137,11 +137,11 @@ public partial class CardSelectionDragDrop : MonoBehaviour, IBeginDragHandler, I
 
     public virtual void OnEndDrag(PointerEventData eventData)
     {
-        if (MatchManager.instance == null || !MatchManager.instance.matchStarted)
+        if (MatchManager.instance == null || !MatchManager.instance.matchStarted || !dragEnable)
+        {
+            ClearDragData();
             return;
-
-        if (!dragEnable)
-            return;
+        }
 
         if (eventData == null)
             return;
@@ -243,7 +243,7 @@ public partial class CardSelectionDragDrop : MonoBehaviour, IBeginDragHandler, I
         // Only a card with neither preview is reparented onto the dragging plane.
         if (!_isCharacterPreview && !_isCommandPreview)
         {
-            transform.SetParent(m_DraggingPlane, false);
+            transform.SetParent(m_DraggingPlane == transform ? DragDropRoot.instance.transform : m_DraggingPlane, false);
 
             SetDraggedPosition(data);
         }
@@ -426,20 +426,24 @@ public partial class CardSelectionDragDrop : MonoBehaviour, IBeginDragHandler, I
         }
         else
         {
-            // With no ground hit, a screen pixel position (pressPosition) is written straight into
-            // world space as a fallback.
-            if (SpawnIndicatorModel)
+            // With no ground hit, the ground point under the initial press (pressPosition) is used
+            // as a fallback; if that misses too, the previews stay where they are.
+            Ray pressRay = Camera.main.ScreenPointToRay(data.pressPosition);
+            if (ToolKit.TraceGround(pressRay, ref mapMarkerRaycastHit))
             {
-                SpawnIndicatorModel.transform.position = data.pressPosition;
-            }
+                if (SpawnIndicatorModel)
+                {
+                    SpawnIndicatorModel.transform.position = mapMarkerRaycastHit.point;
+                }
 
-            if (SpawnIndicatorParticle)
-            {
-                SpawnIndicatorParticle.transform.position = data.pressPosition;
-            }
-            if ((bool)RangeIndicator)
-            {
-                RangeIndicator.transform.position = data.pressPosition;
+                if (SpawnIndicatorParticle)
+                {
+                    SpawnIndicatorParticle.transform.position = mapMarkerRaycastHit.point;
+                }
+                if ((bool)RangeIndicator)
+                {
+                    RangeIndicator.transform.position = mapMarkerRaycastHit.point;
+                }
             }
         }
     }
