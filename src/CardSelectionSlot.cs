@@ -273,7 +273,7 @@ public partial class CardSelectionSlot : MonoBehaviour
 
             if (selectedItem.CurrentPlayerCard && cardSelectionSlot._currentSlotItem.CurrentPlayerCard)
             {
-                if (selectedItem.CurrentPlayerCard.Type == cardSelectionSlot._currentSlotItem.CurrentPlayerCard.Type && cardSelectionSlot != this._currentSlotItem)
+                if (selectedItem.CurrentPlayerCard.Type == cardSelectionSlot._currentSlotItem.CurrentPlayerCard.Type && cardSelectionSlot._currentSlotItem != selectedItem)
                 {
 
                     GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = "Sorry you cant have 2 units of\n the same type in your deck";
@@ -285,7 +285,7 @@ public partial class CardSelectionSlot : MonoBehaviour
             else if (selectedItem.CurrentPlayerCommand && cardSelectionSlot._currentSlotItem.CurrentPlayerCommand)
 
             {
-                if (selectedItem.CurrentPlayerCommand.Type == cardSelectionSlot._currentSlotItem.CurrentPlayerCommand.Type && cardSelectionSlot != this._currentSlotItem)
+                if (selectedItem.CurrentPlayerCommand.Type == cardSelectionSlot._currentSlotItem.CurrentPlayerCommand.Type && cardSelectionSlot._currentSlotItem != selectedItem)
                 {
                     GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = "Sorry you cant have 2 units of\n the same type in your deck";
                     GUIManager.instance.ChangeTo(GUIManager.Panel.ErrorPanel);

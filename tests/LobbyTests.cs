@@ -57,13 +57,15 @@ namespace Tests
         [Fact]
         public void ErrorPanelShowsTextSetBeforeItOpensAndLeadsBack()
         {
-            Boot();
+            Boot(change: p => p["_cards"].AsArray().Add(new JsonObject { ["_id"] = GameServer.Server.NewId(), ["card"] = "CARD_FIRETEAM", ["level"] = 1,
+                ["amount"] = 1, ["battle_deck_position"] = -1, ["is_new"] = false }));   // a second card of a deck card's type
             Click(GUIManager.Panel.ArmyPanel);
             Frames(2);
             var slots = Object.FindObjectsOfType<CardSelectionSlot>().Where(s => s.CurrentCardId != null).ToList();
-            slots[0].SetSlotCard();   // the deck card of the first slot: selected,
+            Object.FindObjectsOfType<CardCollectionItem>().First(i => !i.IsOnSlot && i.CurrentPlayerCard != null
+                && i.CurrentPlayerCard.Type == CharacterModule.CharacterManager.SquadTypes.CARD_FIRETEAM).OnSelected();   // that card: selected,
             CardCollectionSelectedItem.CurrentActiveSelectItem.OnUse();   // to be used...
-            slots[1].SetSlotCard();   // ...in another slot: a second card of its type (the label is set before the panel shows)
+            slots[1].SetSlotCard();   // ...in a slot: a second card of its type (the label is set before the panel shows)
             Assert.Equal(GUIManager.Panel.ErrorPanel, GUIManager.CurrentPanel);
             Assert.StartsWith("Sorry you cant have 2 units", GUIManager.instance._errorPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
             GUIManager.instance._errorPanel.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();   // its back button
