@@ -152,11 +152,12 @@ public partial class CardUpgradePanel : MonoBehaviour
         }
 
         // The list can change after any update, so it is rebuilt without the card being upgraded.
-        // Deck cards are not excluded on this path.
+        // Deck cards are excluded as well.
         List<string> excludeList = new List<string>
         {
             playerCard.Id
         };
+        AddDeckCardIds(excludeList);
         InitScroll(excludeList);
     }
 
@@ -176,7 +177,32 @@ public partial class CardUpgradePanel : MonoBehaviour
         {
             playerCard.Id
         };
+        AddDeckCardIds(excludeList);
         InitScroll(excludeList);
+    }
+
+    private void AddDeckCardIds(List<string> excludeList)
+    {
+        if (commandCard)
+        {
+            for (int i = 0; i < PlayerCommandsModule.PlayerCommandsManager._playercommands.Count; i++)
+            {
+                if (PlayerCommandsModule.PlayerCommandsManager._playercommands[i] != null && PlayerCommandsModule.PlayerCommandsManager._playercommands[i].BattleDeckPosition > -1)
+                {
+                    excludeList.Add(PlayerCommandsModule.PlayerCommandsManager._playercommands[i].Id);
+                }
+            }
+        }
+        else
+        {
+            for (int i = 0; i < PlayerUnitsModule.PlayerUnitsManager._playerunits.Count; i++)
+            {
+                if (PlayerUnitsModule.PlayerUnitsManager._playerunits[i] != null && PlayerUnitsModule.PlayerUnitsManager._playerunits[i].BattleDeckPosition > -1)
+                {
+                    excludeList.Add(PlayerUnitsModule.PlayerUnitsManager._playerunits[i].Id);
+                }
+            }
+        }
     }
 
     /// <summary>
@@ -191,7 +217,7 @@ public partial class CardUpgradePanel : MonoBehaviour
         }
 
         playerCard = PlayerCommandsModule.PlayerCommandsManager.GetPlayerCommand(commandCardID);
-        _commandType = ((PlayerCommandsModule.PlayerCommand)playerCard).Type;
+        _commandType = playerCard != null ? ((PlayerCommandsModule.PlayerCommand)playerCard).Type : CommandModule.CommandManager.CommandTypes.NONE;
 
         List<string> excludeList = new List<string>
         {
@@ -246,7 +272,7 @@ public partial class CardUpgradePanel : MonoBehaviour
         }
 
         playerCard = PlayerUnitsModule.PlayerUnitsManager.GetPlayerCard(cardID);
-        _cardType = ((PlayerUnitsModule.PlayerCard)playerCard).Type;
+        _cardType = playerCard != null ? ((PlayerUnitsModule.PlayerCard)playerCard).Type : CharacterModule.CharacterManager.SquadTypes.NONE;
 
         List<string> excludeList = new List<string>
         {
@@ -389,12 +415,20 @@ public partial class CardUpgradePanel : MonoBehaviour
         }
     }
 
+    private Sprite _deployCostSprite;
+
     /// <summary>
     /// A new Sprite is created from the loaded texture on every call. A missing texture gives null,
     /// so the image is left without a sprite.
     /// </summary>
     private Sprite GetDeployCostSprite()
     {
+        if (_deployCostSprite != null)
+        {
+            Destroy(_deployCostSprite);
+            _deployCostSprite = null;
+        }
+
         Texture2D tempSpritetexture = null;
 
         if (commandCard)
@@ -413,7 +447,8 @@ public partial class CardUpgradePanel : MonoBehaviour
 
         Rect rec = new Rect(0, 0, tempSpritetexture.width, tempSpritetexture.height);
 
-        return Sprite.Create(tempSpritetexture, rec, new Vector2(0.5f, 0.5f), 100);
+        _deployCostSprite = Sprite.Create(tempSpritetexture, rec, new Vector2(0.5f, 0.5f), 100);
+        return _deployCostSprite;
     }
 
     /// <summary>
