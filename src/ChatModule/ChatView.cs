@@ -480,7 +480,10 @@ namespace ChatModule
             if (chatItem && chatItem.HasField("_id") && chatItem.GetString("_id", string.Empty) != _lastReceivedId)
             {
                 var newItem = AddChatItem(chatItem);
-                ScrollTo(newItem.transform);
+                if (newItem != null)
+                {
+                    ScrollTo(newItem.transform);
+                }
             }
         }
 
@@ -511,7 +514,10 @@ namespace ChatModule
             if (chatItem && chatItem.HasField("_id") && chatItem.GetString("_id", string.Empty) != _lastReceivedId)
             {
                 var newItem = AddChatItem(chatItem);
-                ScrollTo(newItem.transform);
+                if (newItem != null)
+                {
+                    ScrollTo(newItem.transform);
+                }
             }
         }
 
@@ -520,7 +526,7 @@ namespace ChatModule
         /// </summary>
         internal void DeleteBattleRequestItem(string senderId)
         {
-            for (int i = 0; i < BattleRequestItemList.Count; i++)
+            for (int i = BattleRequestItemList.Count - 1; i >= 0; i--)
             {
                 var item = BattleRequestItemList[i];
 
