@@ -74,7 +74,7 @@ public partial class ChestMenu : BaseWindow
     private int _tier1WinReq;
     private int _playerWinReq;
     private int _playerCurrentWins;
-    private List<int> _chestWinRequirements;
+    private List<int> _chestWinRequirements = new List<int>();
     private int _wins;
     public GameObject TutorialLockButton, LeftArrow, RightArrow, m_FreeLockedChestButton, m_DailyLockedChestBUtton, m_CurrentFreeChestAmountObject;
     public Button m_LockedChestButton;
@@ -890,17 +890,17 @@ public partial class ChestMenu : BaseWindow
 
                 int i = 0;
 
-                // Counts the thresholds the team wins strictly exceed. Example: requirements
-                // 5/10/20 with 12 wins give i=2, shown as tier 3. Exactly 10 wins gives tier 2.
+                // Counts the thresholds the team wins reach. Example: requirements
+                // 5/10/20 with 12 wins give i=2, shown as tier 2. Exactly 10 wins also gives tier 2.
                 foreach (var item in _chestWinRequirements)
                 {
-                    if (_wins > item)
+                    if (_wins >= item)
                     {
                         i++;
                     }
                 }
 
-                Instance.m_ItemNameLabel.text = ScriptLocalization.Get("MoW/CHEST_COMPANY_TIER") + " " + (i + 1);
+                Instance.m_ItemNameLabel.text = ScriptLocalization.Get("MoW/CHEST_COMPANY_TIER") + " " + Math.Max(i, 1);
                 Instance.m_FreeChestUnlockButton.gameObject.SetActive(true);
 
                 // A claimable company chest pins the scroll. Otherwise input is released and the
