@@ -271,7 +271,12 @@ public class ChestScroll : MonoBehaviour,
             // selection, animates onto chestId. The id is set to chestId again just after the
             // coroutine starts.
             ChestVisualObjects.instance.SelectedChestId = chestId - 1;
-            // A coroutine started here is not stopped first, unlike in ScrollLeft and ScrollRight.
+            // Any running animation is stopped first, as in ScrollLeft and ScrollRight.
+            if (ChestVisualObjects.instance.CurrentlyRunningCoroutine != null)
+            {
+                StopCoroutine(ChestVisualObjects.instance.CurrentlyRunningCoroutine);
+                ChestVisualObjects.instance.CurrentlyRunningCoroutine = null;
+            }
             ChestVisualObjects.instance.CurrentlyRunningCoroutine = StartCoroutine(ChestVisualObjects.instance.ScrollRight());
             ChestVisualObjects.instance.SelectedChestId = chestId;
 
