@@ -77,14 +77,14 @@ public partial class ChestUnlockSequence : MonoBehaviour
 
     public void OnChestUnlockStartClicked()
     {
-        // Summary cards from the previous opening are destroyed before the state check, so they
-        // are cleared even when a click arrives mid-sequence and is then ignored.
-        for (int i = 0; i < SummaryCards.Count; i++)
-            Destroy(SummaryCards[i].transform.parent.gameObject);
-        SummaryCards.Clear();
         // Only one sequence may run at a time; a click while any state is active is dropped.
         if (m_State != UnlockState.NONE)
             return;
+        // Summary cards from the previous opening are destroyed after the state check, so a
+        // running opening keeps its cards.
+        for (int i = 0; i < SummaryCards.Count; i++)
+            Destroy(SummaryCards[i].transform.parent.gameObject);
+        SummaryCards.Clear();
 
         if (ProfileManager.Instance.OpenChest == false)
         {
@@ -249,17 +249,21 @@ public partial class ChestUnlockSequence : MonoBehaviour
             ToolKit.SetActive(UIToDisable[i], false);
         // Cleared here and set only when a valid server response has been processed.
         m_ServerCallDone = false;
-        // ChangeState to END runs the whole end sequence, but execution still continues below and
-        // calls NextState, which returns early because the state is then NONE.
+        // Without the GUI manager or a selected chest the hidden UI is restored and the sequence
+        // returns to idle at once.
         if (GUIManager.instance == null || ChestItem.m_SelectedItem == null)
         {
-            ChangeState(UnlockState.END);
+            for (int i = 0; i < UIToDisable.Count; i++)
+                ToolKit.SetActive(UIToDisable[i], true);
+            IsUnlocking = false;
+            m_State = UnlockState.NONE;
+            return;
         }
         ShowSkipAnimationButton(false);
-        NextState();
         GUIManager.instance.AllowedToGoToDifferentMenu = false;
         GUIManager.instance.ShowTopMenu(false);
         GUIManager.instance.ShowBottomMenu(false);
+        NextState();
     }
 
     /// <summary>
@@ -283,11 +287,14 @@ public partial class ChestUnlockSequence : MonoBehaviour
         }
         else if (chestSelected.m_Currency == InGameCurrency.RAID_CHEST)
         {
-            // If the live event manager is gone, no request is sent and the sequence waits in
-            // SERVER_REQUEST with no response.
+            // If the live event manager is gone, no request is sent and the sequence ends.
             if (LiveEventManager.IsAlive())
             {
                 LiveEventManager.Instance.ClaimRewardChest(ProfileManager.m_PlayerId, OnChestOpenResponse);
+            }
+            else
+            {
+                ChangeState(UnlockState.END);
             }
         }
         else
