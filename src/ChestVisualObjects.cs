@@ -91,6 +91,9 @@ public partial class ChestVisualObjects : MonoBehaviour
 		GameObject commandPreview = Resources.Load<GameObject>("CommandAgents/ChestPreviews/" + commandPath + "_ChestPreview");
 		if (commandPreview != null)
 		{
+			if (RewardObject != null)
+				Destroy(RewardObject);
+
 			RewardObject = Instantiate(commandPreview, instance.SpawnPosition.transform);
 			RewardObject.transform.localPosition = Vector3.zero;
 			RewardObject.transform.localEulerAngles = Vector3.zero;
