@@ -83,6 +83,7 @@ public class CommandAgent : NGNetworkBehaviour, ITeam
 	#region Squad
 	public void OnSetSquad(NetworkInstanceId id)  //Hook from SyncVar, called on client (and server assigning value)
 	{
+		squadId = id;
 		// On a host one object is both server and client, so the server lookup is tried first.
 		GameObject squadGo = isServer ? NetworkServer.FindLocalObject (id) : ClientScene.FindLocalObject (id); //Identity is preserved on host as both server and client, so right now on host, the composite confusion gets resolved by just try find on server, then client.
 		if (squadGo == null) //2 commandsagent currently affected 1 squad, only handle it as 1
@@ -113,8 +114,9 @@ public class CommandAgent : NGNetworkBehaviour, ITeam
 
 	void OnDestroy ()
 	{
-		// The agent leaves the shared team list and its squad, so neither keeps a destroyed entry.
+		// The agent leaves the shared team list, the agent list and its squad, so none keeps a destroyed entry.
 		InterfaceInstances.teamInstances.Remove (this);
+		allCommandAgentInstances.Remove (this);
 
 		if (squad)
 			squad.RemoveCommandAgent (this);
