@@ -97,7 +97,7 @@ public class CommandPointBar : MonoBehaviour
         }
 
         // If the user reaches the maximum of CP's
-        if(_currentCommandPoints == _maxCommandPoints)
+        if(_currentCommandPoints == _maxCommandPoints && !_flashBar)
         {
             FlashBarFull();
         }
