@@ -320,12 +320,13 @@ namespace CompanyModule
             // Clicking the selected row deselects it. Clicking another row selects it. The list
             // grows by 100 when a row is selected and shrinks by 100 when it is deselected.
             bool toggleSelected = !(select.Selected);
-            if (toggleSelected)
+            bool otherSelected = _visualItems.Exists(v => v.Selected && v != select);
+            if (toggleSelected && !otherSelected)
             {
                 RectTransform dockRt = _list.transform.GetComponent<RectTransform>();
                 dockRt.sizeDelta = new Vector2(dockRt.sizeDelta.x, dockRt.sizeDelta.y + 100f);
             }
-            else
+            else if (!toggleSelected)
             {
                 RectTransform dockRt = _list.transform.GetComponent<RectTransform>();
                 dockRt.sizeDelta = new Vector2(dockRt.sizeDelta.x, dockRt.sizeDelta.y - 100f);
@@ -350,18 +351,19 @@ namespace CompanyModule
         }
 
         /// <summary>
-        /// Requires at least one row, because _visualItems[0] is read before the loop. The first
-        /// row's current y is used as the anchor for all other rows.
+        /// Does nothing when there are no rows, because _visualItems[0] is read before the loop.
+        /// The first row's current y is used as the anchor for all other rows.
         /// </summary>
         void DrawItemList()
         {
+            if (_visualItems.Count == 0) return;
             float verticalPos = _visualItems[0].transform.localPosition.y;//item[0]
             //this adjusts items by offsetting the top item position
             for (int i = 0; i < _visualItems.Count; i++)
             {
                 _visualItems[i].transform.localPosition = new Vector3(_visualItems[i].transform.localPosition.x,    
                                                                     verticalPos - (_unselectedHeight*i), 
-                                                                    _visualItems[i].transform.localPosition.y);
+                                                                    _visualItems[i].transform.localPosition.z);
             }
 
 
@@ -373,7 +375,7 @@ namespace CompanyModule
             {
                 _visualItems[i].transform.localPosition = new Vector3(_visualItems[i].transform.localPosition.x, 
                                                                     _visualItems[i].transform.localPosition.y -_itemHeight, 
-                                                                    _visualItems[i].transform.localPosition.y);
+                                                                    _visualItems[i].transform.localPosition.z);
                 if (_visualItems[i].Selected)
                 {
                     _itemHeight += _selectedHeight;
@@ -537,11 +539,12 @@ namespace CompanyModule
         public void OnRankFilterClicked()
         {
             CurrentLbFilter = LeaderboardFilter.Score;
-            // Reverses the chest layout shift. The panel has just been hidden, so the check below
-            // is always true and the shift is applied on every click.
+            // Reverses the chest layout shift, but only when the chest panel was shown before
+            // this click.
+            bool chestWasShown = _companyChestProgress.gameObject.activeSelf;
             _companyChestProgress.gameObject.SetActive(false);
 
-            if (!_companyChestProgress.gameObject.activeSelf)
+            if (chestWasShown)
             {
                 RectTransform ItemContainerRT = _list.transform.parent.parent.GetComponent<RectTransform>();/*Backdrop*/
                 ItemContainerRT.sizeDelta = new Vector2(ItemContainerRT.sizeDelta.x, ItemContainerRT.sizeDelta.y+210f);
@@ -560,9 +563,10 @@ namespace CompanyModule
         public void OnDonationFilterClicked()
         {
             CurrentLbFilter = LeaderboardFilter.DonatedMaterials;
+            bool chestWasShown = _companyChestProgress.gameObject.activeSelf;
             _companyChestProgress.gameObject.SetActive(false);
 
-            if (!_companyChestProgress.gameObject.activeSelf)
+            if (chestWasShown)
             {
                 RectTransform ItemContainerRT = _list.transform.parent.parent.GetComponent<RectTransform>();/*Backdrop*/
                 ItemContainerRT.sizeDelta = new Vector2(ItemContainerRT.sizeDelta.x, ItemContainerRT.sizeDelta.y + 210f);
@@ -588,7 +592,7 @@ namespace CompanyModule
             if(newFilter != LeaderboardFilter.CompanyChestContribution)
             {
                 List<GameObject> toRemove = new List<GameObject>();
-                for(int i=0;i<_visualItems.Count;i++)
+                for(int i=_visualItems.Count-1;i>=0;i--)
                 {
                     if(_visualItems[i].Divider)
                     {
@@ -600,8 +604,8 @@ namespace CompanyModule
                 for (int i=0; i<toRemove.Count; i++)
                 {
                     Destroy(toRemove[i]);
-                    toRemove.Clear();
                 }
+                toRemove.Clear();
             }
 
             int total = 0;
