@@ -13,7 +13,7 @@ namespace CompanyModule
 
         /// <summary>
         /// Disables the button for the active filter and enables the others. The donation button is
-        /// disabled after every branch.
+        /// disabled only for the donation filter.
         /// </summary>
         public void SetButtonInterattacbles(CompanyInfoPanel.LeaderboardFilter filter)
         {
@@ -33,7 +33,7 @@ namespace CompanyModule
                 _rankFilterButton.SetInteractable(false);
                 _chestFilterButton.SetInteractable(true);
             }
-            _donationFilterButton.SetInteractable(false);
+            _donationFilterButton.SetInteractable(filter != CompanyInfoPanel.LeaderboardFilter.DonatedMaterials);
         }
     }
 }
