@@ -101,11 +101,13 @@ namespace CompanyModule
             if (CompanyName)
             {
                 CompanyName.text = CompanyManager._myCompany._name;
+                NameText = CompanyManager._myCompany._name;
             }
 
             if (CompanyDescription)
             {
                 CompanyDescription.text = CompanyManager._myCompany._description;
+                DescText = CompanyManager._myCompany._description;
             }
 
             // Any type other than "OPEN" is treated as closed.
