@@ -86,7 +86,7 @@ namespace CompanyModule
             if (SocialManager.Instance.IsFacebookAuthenticated)
             {
                 // On error, the list is hidden and the error text is written to info, which
-                // OnEnable hid, so it is not shown here.
+                // OnEnable hid, so it is shown again here.
                 Facebook.instance.getFriends((error, result) =>
                 {
                     if (string.IsNullOrEmpty(error))
@@ -104,6 +104,7 @@ namespace CompanyModule
                         if (info)
                         {
                             info.text = "Unable to find friends, please try another time\nError: " + error;
+                            info.gameObject.SetActive(true);
                         }
                     }
                 });
@@ -141,13 +142,13 @@ namespace CompanyModule
                 {
                     if (tex != null)
                     {
-                        m_avatars.Add(friend.id, tex);
+                        m_avatars[friend.id] = tex;
                     }
                     else
                     {
                         // A failed fetch stores a white texture so the lookup in PopulateFriends
                         // finds a key.
-                        m_avatars.Add(friend.id, Texture2D.whiteTexture);
+                        m_avatars[friend.id] = Texture2D.whiteTexture;
                     }
                     pending--;
                 });
