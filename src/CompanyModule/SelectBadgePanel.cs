@@ -50,8 +50,8 @@ namespace CompanyModule
         }
 
         /// <summary>
-        /// Null and repeat selections are ignored; otherwise only one badge is highlighted at a
-        /// time.
+        /// Null selections are ignored and a repeat selection is highlighted again; only one badge
+        /// is highlighted at a time.
         /// </summary>
         internal void SetSelectedBadge(BadgeListItem badge)
         {
@@ -61,6 +61,7 @@ namespace CompanyModule
             }
             if (badge == _selectedBadge)
             {
+                badge.SetSelected(true);
                 return;
             }
             if (_selectedBadge != null)
