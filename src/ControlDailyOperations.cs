@@ -33,8 +33,8 @@ public partial class ControlDailyOperations : MonoBehaviour
             progressBar.TargetProgress = dailyOperation.targetProgress;
             progressBar.StartProgress();
 
-            // Marks the entry so the next open still shows it.
-            ProfileManager.dailyOperations.operations[index].WasUpdated = true;
+            // Clears the updated mark so the next open shows it only if it is updated again or completed.
+            ProfileManager.dailyOperations.operations[index].WasUpdated = false;
         }
     }
 }
