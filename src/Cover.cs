@@ -54,7 +54,7 @@ public partial class Cover : NGBehaviour
 	{
 		// Own-team cover stays always rendered; enemy cover follows the visibility of the
 		// Character on this object, and is left as is when there is none.
-		if (squad && squad.team != Squad.playerInstance.team) 
+		if (squad && Squad.playerInstance && squad.team != Squad.playerInstance.team) 
 		{
 			Character character = GetComponent<Character> ();
 			if (character == null)
