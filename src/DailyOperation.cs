@@ -123,6 +123,7 @@ public class DailyOperation {
         ToolKit.TryParseEnum(ref this.rewardType, operationJson.GetString("reward_type", string.Empty));
         this.targetProgress = operationJson.GetInt("requirement_how_many_times", 0);
 
+        InitExtraFuncs();
         ToolKit.TryParseEnum(ref this.requirement, operationJson.GetString("requirement", string.Empty));
         requirement_comparasionValueType = operationJson.GetString("requirement_value_type_method", string.Empty); // required one
         comparasionMethod = operationJson.GetString("requirement_comparasion_method", string.Empty); // required one
@@ -221,12 +222,13 @@ public class DailyOperation {
     }
 
     /// <summary>
-    /// Sets progress without touching _isCompleted, so a restored progress at or past the target
-    /// still lets one more qualifying event through UpdateProgress.
+    /// Sets progress and marks the operation completed when a restored progress is already at or
+    /// past the target.
     /// </summary>
     internal void InitOperationProgress(int currentProgress)
     {
         progress = currentProgress;
+        _isCompleted = progress >= targetProgress;
     }
 
     /// <summary>
@@ -316,13 +318,13 @@ public class DailyOperation {
     }
 
     /// <summary>
-    /// An unknown value type passes null into the comparison; "NONE" accepts every event, and an
+    /// An unknown value type rejects every event unless the method is "NONE"; "NONE" accepts every event, and an
     /// unknown method name rejects every event.
     /// </summary>
     protected bool DoComparison(JSONObject comparasionObject)
     {
-        var convertedObject = comparasionValueTypes.ContainsKey(requirement_comparasionValueType) ? comparasionValueTypes[requirement_comparasionValueType].DynamicInvoke(comparasionObject) : null;
-        if (comparasionMethod.CompareTo("NONE") != 0 && extraFuncs.ContainsKey(comparasionMethod))
+        var convertedObject = requirement_comparasionValueType != null && comparasionValueTypes.ContainsKey(requirement_comparasionValueType) ? comparasionValueTypes[requirement_comparasionValueType].DynamicInvoke(comparasionObject) : null;
+        if (comparasionMethod.CompareTo("NONE") != 0 && extraFuncs.ContainsKey(comparasionMethod) && convertedObject != null)
         {
             if ((bool)extraFuncs[comparasionMethod].DynamicInvoke(convertedObject, requirement_comparasion_value))
             {
@@ -371,7 +373,7 @@ public class DailyOperation {
         }
         else if (b.GetType() == typeof(string))
         {
-            return ((string)a).CompareTo((string)b) == 0;
+            return ((string)a).CompareTo((string)b) < 0;
         }
         else
         {
@@ -390,7 +392,7 @@ public class DailyOperation {
         }
         else if (b.GetType() == typeof(string))
         {
-            return ((string)a).CompareTo((string)b) == 0;
+            return ((string)a).CompareTo((string)b) <= 0;
         }
         else
         {
