@@ -80,9 +80,13 @@ public partial class DailyOperationList : BaseWindow
             if (i >= operationItems.Length) continue;
             if (operationIndex > operationItems.Length) break;
 
-            // A null slot is skipped without advancing operationIndex, so later operations keep
-            // landing on that same null slot.
-            if (operationItems[operationIndex] == null) continue;
+            // A null slot is skipped and operationIndex still advances, so later operations move
+            // on to the following slots.
+            if (operationItems[operationIndex] == null)
+            {
+                operationIndex++;
+                continue;
+            }
 
             operationItems[operationIndex].gameObject.SetActive(true);
             operationItems[operationIndex].SetDailyOperationInfo(operations[i]);
