@@ -97,7 +97,8 @@ public partial class DailyOperationListItem : MonoBehaviour
 		if (Inactive)
 		{
 			var t =  ProfileManager.Instance.NextAvailDailyRefreshTime ();
-			slotNotAvailLabel.text = I2.Loc.ScriptLocalization.Get("DAILYOPS_NEXTOP")+ ParseTime (t);
+			if (slotNotAvailLabel != null)
+				slotNotAvailLabel.text = I2.Loc.ScriptLocalization.Get("DAILYOPS_NEXTOP")+ ParseTime (t);
 		}
 	}
 
