@@ -39,8 +39,8 @@ public class DailyRewardProgress : MonoBehaviour {
 		var pos = newDay.transform.localPosition;
 		if (pos.x > 0)
 		{
-			oldDay.transform.localPosition = new Vector2(800, newDay.transform.position.y);
-			newDay.transform.localPosition = new Vector2(0, newDay.transform.position.y);
+			oldDay.transform.localPosition = new Vector2(800, pos.y);
+			newDay.transform.localPosition = new Vector2(0, pos.y);
 		}
 		else
 		{
