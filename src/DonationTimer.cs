@@ -20,7 +20,7 @@ public partial class DonationTimer : MonoBehaviour
     {
         get
         {
-            return System.DateTime.MinValue.ToBinary().ToString();
+            return PlayerPrefs.GetString(NEXTREQUEST, System.DateTime.MinValue.ToBinary().ToString());
         }
         set
         {
@@ -48,6 +48,7 @@ public partial class DonationTimer : MonoBehaviour
         if(nextRequestAvailable <= DateTime.Now)
         {
             TimerText.SetActive(false);
+            GetComponent<Button>().interactable = true;
             ButtonLabel.GetComponent<Image>().color = (Color)CompanyChatPanel.ButtonTextEnableColor;
         }
         else
