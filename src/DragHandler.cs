@@ -8,6 +8,7 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     public static RectTransform startParent;
     public bool EnableDrag = true;
     private bool isScrolling = false;
+    private bool isDraggingItem = false;
 
     public bool dragOnSurfaces = true;
     public Vector3 dragOffset = Vector3.zero;
@@ -50,6 +51,7 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         {
             Debug.Log(eventData.scrollDelta);
             itemBeingDragged = gameObject;
+            isDraggingItem = true;
             m_Transform = transform as RectTransform;
             startPosition = m_Transform.position;
             startParent = m_Transform.parent as RectTransform;
@@ -69,7 +71,7 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
             scrollRect.OnDrag(eventData);
             return;
         }
-        if (EnableDrag)
+        if (EnableDrag && isDraggingItem)
         {
             SetDraggedPosition(eventData);
         }
@@ -98,8 +100,9 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
             return;
         }
 
-        if (EnableDrag)
+        if (isDraggingItem)
         {
+            isDraggingItem = false;
             itemBeingDragged = null;
             GetComponent<CanvasGroup>().blocksRaycasts = true;
 
