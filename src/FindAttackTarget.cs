@@ -67,6 +67,11 @@ public partial class FindAttackTarget : Conditional
             return TaskStatus.Failure;
         }
 
+        if (_targetValidator == null)
+        {
+            return TaskStatus.Failure;
+        }
+
         var ownerCharacter = _ownerBehaviour as Character;
         if (ownerCharacter && ownerCharacter.IsRallying)
         {
@@ -164,6 +169,7 @@ public partial class FindAttackTarget : Conditional
             if (target != null)
             {
                 _currentTarget = target as IHealth;
+                this.target.Value = target.cachedGameObject;
 
                 return TaskStatus.Success;
             }
@@ -283,7 +289,7 @@ public partial class FindAttackTarget : Conditional
             _ignoreInfantryUnits = true;
         }
 
-        // With no shootAI the validator stays null, and the later range checks dereference it.
+        // With no shootAI the validator stays null, and OnUpdate then fails.
         if (ownerCharacter.shootAI == null) return;
         _targetValidator = ownerCharacter.shootAI.TargetValidator;
     }

@@ -66,6 +66,11 @@ public partial class FindAttackTargetFriend : Action
             return TaskStatus.Failure;
         }
 
+        if (_targetValidator == null)
+        {
+            return TaskStatus.Failure;
+        }
+
         var ownerCharacter = _ownerBehaviour as Character;
         if (ownerCharacter && ownerCharacter.IsRallying)
         {
