@@ -23,6 +23,9 @@ public class FlipOnClient : NGBehaviour
 
         clientTeam = Squad.playerInstance.team;
 
+        Camera.onPreRender += PreRender;
+        Camera.onPostRender += PostRender;
+
         if (clientTeam == 1)
         {
             if (flipX || flipY || flipZ)
@@ -49,6 +52,12 @@ public class FlipOnClient : NGBehaviour
                 cachedTransform.rotation = Quaternion.Euler(rotation);
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        Camera.onPreRender -= PreRender;
+        Camera.onPostRender -= PostRender;
     }
 
     private void PreRender(Camera cam)

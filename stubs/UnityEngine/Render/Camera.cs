@@ -62,6 +62,9 @@ namespace UnityEngine
 		public static int allCamerasCount { get { return allCameras.Length; } }
 
 		public void Render() { }
+		public delegate void CameraCallback(Camera cam);
+		// Called around each camera's render; this stand-in renders nothing, so they are never called.
+		public static CameraCallback onPreRender, onPostRender;
 
 		// Half extents of the view at distance 1 (perspective) or in world units (orthographic).
 		Vector2 HalfSize
