@@ -26,8 +26,8 @@ public class FreeChestIndicator : MonoBehaviour
     /// <summary>
     /// Fallback costs, used until the chest config supplies real values.
     /// </summary>
-    int _basicChestCost = 3;
-    int _eliteChestCost = 5;
+    static int _basicChestCost = 3;
+    static int _eliteChestCost = 5;
 
     bool initialized = false;
 
