@@ -27,6 +27,12 @@ public class FreeChestManager : MonoBehaviour
 	{
 		maxChestAmount           = maxAmount;
 		chestReceiveInterval     = chestInterval;
+		
+		if(chestStatusInited && !intervalInited)
+		{
+			currentChestAmount = Mathf.Min(maxChestAmount, currentChestAmount);
+			nextChestReceiveTime = lastChestReceivedTime + chestReceiveInterval + new System.TimeSpan(0, 0, 30);
+		}
 		intervalInited = true;
 		
 		if(initToDefault)
