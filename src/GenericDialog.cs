@@ -46,7 +46,7 @@ public partial class GenericDialog : MonoBehaviour
     }
     public void Show(string title, string message, Action okButtonCallback = null, string okButtonText = "OK", Action cancelButtonCallback = null, string cancelButtonText = "CANCEL")
     {
-        if (gameObject.activeSelf)
+        if (gameObject.activeSelf && !(loading && loading.activeSelf))
             return;
 
         gameObject.SetActive(true);
