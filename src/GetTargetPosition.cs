@@ -37,6 +37,7 @@ public partial class GetTargetPosition : Conditional
             currentOffset = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0, UnityEngine.Random.Range(-1f, 1f));
             currentOffset.Normalize();
             currentOffset *= 0.5f;
+            currentTarget = target.Value;
         }
 
         targetPosition.Value = target.Value.transform.position + currentOffset;
