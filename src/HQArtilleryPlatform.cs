@@ -14,6 +14,8 @@ public class HQArtilleryPlatform : NGNetworkBehaviour
     public float ArcHeight = 75f;
 
     private float _artilleryFlightTime = 1f;
+
+    private Vector3 _missileTargetPosition;
     public GameObject AmmoPrefab;
     private GameObject _missileTarget;
     private System.Action<Vector3> _explosionCallback;
@@ -43,6 +45,7 @@ public class HQArtilleryPlatform : NGNetworkBehaviour
         // the shot replaces the target, flight time and callback.
         _explosionCallback = explosion;
         _missileTarget = missileTarget;
+        _missileTargetPosition = missileTarget.transform.position;
         _artilleryFlightTime = artilleryFlightTime;
 
         // Played locally as well as by RPC so the host's own animator fires the shot event.
@@ -98,7 +101,7 @@ public class HQArtilleryPlatform : NGNetworkBehaviour
         // arc.
         missile.transform.position = LaunchPoint.position;
         rb.velocity = ShootAI.LaunchVelocityArc(LaunchPoint.position,
-                                                    _missileTarget.transform.position,
+                                                    _missileTarget != null ? _missileTarget.transform.position : _missileTargetPosition,
                                                     ArcHeight,
                                                     _artilleryFlightTime,
                                                     grenade);
