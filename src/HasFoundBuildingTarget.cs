@@ -127,10 +127,9 @@ public partial class HasFoundBuildingTarget : Conditional
             IHealth h = InterfaceInstances.healthInstances[i];
             var networkBehaviour = h as NGNetworkBehaviour;
             
-            // The validator runs before the attacked-target check, so cache can shrink to a
-            // skipped building's distance. A farther unattacked building then loses to it, and the
-            // result can be null even when one exists.
-            if (!_targetValidator.IsValidClosestTarget(networkBehaviour, targetIsEnemy, cache, wantedTargetType, out cache, ignoreSight))
+            // The validator runs before the attacked-target check, but its range is only kept once
+            // that check passes, so a skipped building does not shrink the search range.
+            if (!_targetValidator.IsValidClosestTarget(networkBehaviour, targetIsEnemy, cache, wantedTargetType, out var candidateRange, ignoreSight))
             {
                 continue;
             }
@@ -142,6 +141,7 @@ public partial class HasFoundBuildingTarget : Conditional
                 continue;
             }
 
+            cache = candidateRange;
             closestTarget = networkBehaviour;
         }
 
