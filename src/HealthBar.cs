@@ -217,13 +217,14 @@ public class HealthBar : NGBehaviour
 
             // At full health the bar sits at the screen point; once damaged it shifts left by its
             // own width. Both sit 80 units above the target.
-            if (targetHealth.healthPercentage >= 1.0f)
+            if (targetHealth == null || targetHealth.healthPercentage >= 1.0f)
                 cachedTransform.localPosition = new Vector3(pos.x, pos.y + 80.0f, 0.0f);
             else
                 cachedTransform.localPosition = new Vector3(pos.x - _cachedRectTransform.sizeDelta.x, pos.y + 80.0f, 0.0f);
         }
 
-        UpdateBar(targetHealth.healthPercentage);
+        if (targetHealth != null)
+            UpdateBar(targetHealth.healthPercentage);
 
         if (squad == null) return;
 
