@@ -92,10 +92,10 @@ using System.Collections; using System.Collections.Generic; using UnityEngine; u
 			float target = 1f - Mathf.Min((Mathf.Abs(position.y) + (toMove.sizeDelta.y / 2f)) / contentSize.y, 1f);
 			Debug.Log("Scroll POsition " + target);
 			scrollArea.normalizedPosition = new Vector2(0, target);
-			goldPanel.SetActive(true);
-			silverKeyPanel.SetActive(true);
-			goldKeyPanel.SetActive(true);
-			energyPanel.SetActive(true);
+			if (goldPanel != null) goldPanel.SetActive(true);
+			if (silverKeyPanel != null) silverKeyPanel.SetActive(true);
+			if (goldKeyPanel != null) goldKeyPanel.SetActive(true);
+			if (energyPanel != null) energyPanel.SetActive(true);
 		}
 
 
