@@ -226,7 +226,7 @@ public class IapOfferManager : MonoBehaviour {
 
         // The price is read from the server entry, not from the rank table that PurchaseDiscount
         // uses.
-        JSONObject card_item = discount_items[index]["content"][itemIndex];
+        JSONObject card_item = discount_items["content"][itemIndex];
         int price = card_item.GetInt("price", 0);
 
         return price;
