@@ -93,9 +93,9 @@ public partial class IapOffersCreator : MonoBehaviour {
 
     public void Reset()
     {
-        int amount = DiscountsPanel.transform.childCount;
-
-        Transform tContainer = DiscountsPanel.transform;
+        ScrollRect scRect = DiscountsPanel.GetComponent<ScrollRect>();
+        Transform tContainer = (scRect != null && scRect.content != null) ? scRect.content : DiscountsPanel.transform;
+        int amount = tContainer.childCount;
 
         // Stops at index 1, so child 0 survives here. ClearDiscounts, called by Populate, removes
         // it later.
@@ -204,7 +204,8 @@ public partial class IapOffersCreator : MonoBehaviour {
 
         if (DiscountsPanel)
         {
-            Transform tContainer = DiscountsPanel.transform;
+            ScrollRect scRect = DiscountsPanel.GetComponent<ScrollRect>();
+            Transform tContainer = (scRect != null && scRect.content != null) ? scRect.content : DiscountsPanel.transform;
             int amount = tContainer.childCount;
 
             // Iterates backwards, so removing children does not change the indexes still to be
