@@ -20,7 +20,9 @@ using UnityEngine; using UnityEngine.UI; using System; using System.Collections;
 
   void OnDisable()
   {
-      StopCoroutine(OfferTimer());
+      if (_offerTimer != null)
+          StopCoroutine(_offerTimer);
+      _offerTimer = null;
   }
 
   /// <summary>
@@ -33,6 +35,8 @@ using UnityEngine; using UnityEngine.UI; using System; using System.Collections;
           // One minute is added so the whole-minute display rounds up; 30 seconds left shows
           // "0min" instead of vanishing early.
           timeLeft = nextOfferReceiveTime - DateTime.UtcNow + TimeSpan.FromMinutes(1);
+          if (timeLeft < TimeSpan.Zero)
+              timeLeft = TimeSpan.Zero;
           // Days and hours parts are omitted when zero, so short timers read only "12min".
           days = (timeLeft.Days <= 0) ? string.Empty : timeLeft.Days + "d ";
           hours = (timeLeft.Hours <= 0) ? string.Empty : timeLeft.Hours + "h ";
