@@ -43,6 +43,10 @@ public class IapSpecialOfferBanner : MonoBehaviour
 
     // Whether a new card may be added right now.
     private bool ready_to_add = true;
+
+    // Running auto-scroll and page dot loops.
+    private Coroutine auto_scroll_routine;
+    private Coroutine page_dots_routine;
  
     // Currently selected item. Do not modify directly.
     private int _selected_item = 0;
@@ -89,16 +93,16 @@ public class IapSpecialOfferBanner : MonoBehaviour
 
     private void OnEnable()
     {
-        StartCoroutine(_AutoScroll());
-        StartCoroutine(_UpdatePageDots());
+        auto_scroll_routine = StartCoroutine(_AutoScroll());
+        page_dots_routine = StartCoroutine(_UpdatePageDots());
 
         SelectedItem = 0;
     }
 
     private void OnDisable()
     {
-        StopCoroutine(_AutoScroll());
-        StopCoroutine(_UpdatePageDots());
+        StopCoroutine(auto_scroll_routine);
+        StopCoroutine(page_dots_routine);
     }
 
     /// <summary>
@@ -128,9 +132,8 @@ public class IapSpecialOfferBanner : MonoBehaviour
     { 
         if (Offers.Count > 0)
         {
-            // Cards map evenly onto 0..1; with 3 cards index 1 is 0.5. With a single card this
-            // divides by zero.
-            float target_pos = (float)index / (Offers.Count - 1);
+            // Cards map evenly onto 0..1; with 3 cards index 1 is 0.5. A single card sits at 0.
+            float target_pos = Offers.Count > 1 ? (float)index / (Offers.Count - 1) : 0f;
             StartCoroutine(_SmoothScroll(target_pos));
         }
     }
@@ -159,7 +162,7 @@ public class IapSpecialOfferBanner : MonoBehaviour
         float velocity = 0;
 
         // Stops within 0.01 of the target or when a drag starts, then snaps to the exact target
-        // below.
+        // below unless a drag started.
         while (Mathf.Abs(current_pos - target_pos) > 0.01f && !Scroll.IsBeingDragged)
         {
             current_pos = Mathf.SmoothDamp(current_pos, target_pos, ref velocity, AutoScrollSpeed);
@@ -168,9 +171,11 @@ public class IapSpecialOfferBanner : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
-        // Runs even after an interrupted drag, so the position jumps to the target when dragging
-        // begins.
-        Scroll.horizontalNormalizedPosition = target_pos;
+        // Skipped when a drag interrupted the scroll, so the position stays under the user's finger.
+        if (!Scroll.IsBeingDragged)
+        {
+            Scroll.horizontalNormalizedPosition = target_pos;
+        }
     }
     // Updates the page dots.
     private IEnumerator _UpdatePageDots()
@@ -234,7 +239,7 @@ public class IapSpecialOfferBanner : MonoBehaviour
         yield  return new WaitForEndOfFrame();
 
         // Set as child of the transform
-        item.transform.SetParent(this.gameObject.transform, false);
+        item.transform.SetParent(Transform, false);
 
 
         // Get the native size of the viewport
