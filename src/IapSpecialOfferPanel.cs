@@ -15,6 +15,7 @@ using UnityEngine; using UnityEngine.UI; using System; using I2.Loc; using TMPro
   	InGameCurrency currency;
     bool _imageLoaded;
     string productId = string.Empty;
+    Color? _priceColor;
 
 
 	/// <summary>
@@ -84,6 +85,9 @@ using UnityEngine; using UnityEngine.UI; using System; using I2.Loc; using TMPro
 		ToolKit.TryParseEnum<InGameCurrency>(ref currency, c);
 
 		productId = itemData.GetString("special_offer_id", string.Empty);
+		if (_priceColor == null)
+			_priceColor = OfferPrice.color;
+		OfferPrice.color = _priceColor.Value;
 		// Real-money offers take price and title from the store; others use the JSON price in game
 		// currency.
 		if (currency == InGameCurrency.CASH)
@@ -128,8 +132,8 @@ using UnityEngine; using UnityEngine.UI; using System; using I2.Loc; using TMPro
 			switch (currency)
 			{
 				case InGameCurrency.GOLD:
-					// The price turns red when the player cannot afford it; it is never reset to
-					// another colour here.
+					// The price turns red when the player cannot afford it; it starts from its
+					// original colour on each fill.
 					if (ProfileManager.m_PlayerGold < price)
 						OfferPrice.color = Color.red;
 					break;
@@ -172,6 +176,8 @@ using UnityEngine; using UnityEngine.UI; using System; using I2.Loc; using TMPro
 				return;
 				if(OfferImage)
 				{
+					if (_imageLoaded)
+						Destroy(OfferImage.sprite);
 					OfferImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f);
 					_imageLoaded = true;
 				}
