@@ -15,6 +15,7 @@ public class ImageFromURL : MonoBehaviour {
 	public Image Target;
 
 	private bool image_loaded = false;
+	private Sprite loaded_sprite;
 
 	void Start()
 	{
@@ -58,16 +59,29 @@ public class ImageFromURL : MonoBehaviour {
 		
 		WWW www = new WWW(url); // Start a download of the given URL
 		yield return www;
+		if(!string.IsNullOrEmpty(www.error))
+		{
+			www.Dispose();
+			yield break;
+		}
 		
 		// The texture is sized from the downloaded image, for example 256 by 128 pixels, before
 		// the data is copied in.
-		Texture2D texture = new Texture2D(www.texture.width, www.texture.height, TextureFormat.DXT1,false); // Create a new Texture2D with the size of the loaded image
+		Texture2D downloaded = www.texture;
+		Texture2D texture = new Texture2D(downloaded.width, downloaded.height, TextureFormat.DXT1,false); // Create a new Texture2D with the size of the loaded image
+		Destroy(downloaded);
 		www.LoadImageIntoTexture(texture); // Load it into the texture
 		
 		Rect rec = new Rect(0,0, texture.width, texture.height);
 		// Pivot at the centre with 100 pixels per unit.
 		Sprite spriteToUse = Sprite.Create(texture, rec, new Vector2(0.5f, 0.5f), 100);
 		Target.sprite = spriteToUse; // Put the sprite on the target image
+		if(loaded_sprite)
+		{
+			Destroy(loaded_sprite.texture);
+			Destroy(loaded_sprite);
+		}
+		loaded_sprite = spriteToUse;
 		
 		//Clean Memory
 		www.Dispose();
