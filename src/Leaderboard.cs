@@ -92,6 +92,7 @@ public class Leaderboard : BaseWindow
     /// ActivateButton changes it.
     /// </summary>
     private RequestType _lastRequestType = RequestType.PLAYER;
+    private int _requestSerial = 0;
     public GameObject LeaderboardItemPrefab;
 
     public bool IsLoadingToplist { get; private set; }
@@ -270,6 +271,7 @@ public class Leaderboard : BaseWindow
     private void RequestLeaderboard(RequestType type)
     {
         IsLoadingToplist = true;
+        int serial = ++_requestSerial;
 
         // Shows the spinner and hides both grids until HideLoadingUI runs.
         ShowLoadingUI(true, false);
@@ -284,7 +286,7 @@ public class Leaderboard : BaseWindow
                 LeaderboardHeaderLabel.text = ScriptLocalization.Get("MoW/PLAYERS");
             }
 
-            NetworkRequestManager.Instance.Request(("/toplist/" + _topListLimit.ToString() + "/" + ProfileManager.m_PlayerId), null, wwwHeader, OnPlayerLeaderboardResponse);
+            NetworkRequestManager.Instance.Request(("/toplist/" + _topListLimit.ToString() + "/" + ProfileManager.m_PlayerId), null, wwwHeader, r => { if (serial == _requestSerial) OnPlayerLeaderboardResponse(r); });
         }
         else if (type == RequestType.COMPANIES && !string.IsNullOrEmpty(ProfileManager.m_clanId))
         {
@@ -293,7 +295,7 @@ public class Leaderboard : BaseWindow
                 LeaderboardHeaderLabel.text = ScriptLocalization.Get("MoW/COMPANIES");
             }
 
-            NetworkRequestManager.Instance.Request(("/clantoplist/" + _topListLimit.ToString() + "/" + ProfileManager.m_clanId + "/" + ProfileManager.m_PlayerId), null, wwwHeader, OnCompanyLeaderboardResponse);
+            NetworkRequestManager.Instance.Request(("/clantoplist/" + _topListLimit.ToString() + "/" + ProfileManager.m_clanId + "/" + ProfileManager.m_PlayerId), null, wwwHeader, r => { if (serial == _requestSerial) OnCompanyLeaderboardResponse(r); });
         }
         else
         {
@@ -304,7 +306,7 @@ public class Leaderboard : BaseWindow
             
             // Reached for a company request without a company id, and also for any type other than
             // PLAYER or COMPANIES. The route then has only the limit and the player id.
-            NetworkRequestManager.Instance.Request(("/clantoplist/" + _topListLimit.ToString() + "/" + ProfileManager.m_PlayerId), null, wwwHeader, OnCompanyLeaderboardResponse);
+            NetworkRequestManager.Instance.Request(("/clantoplist/" + _topListLimit.ToString() + "/" + ProfileManager.m_PlayerId), null, wwwHeader, r => { if (serial == _requestSerial) OnCompanyLeaderboardResponse(r); });
         }
     }
     /// <summary>
@@ -642,7 +644,7 @@ public class Leaderboard : BaseWindow
             return;
 
         float totalHeight = _leaderboardItemOffset * _topListLimit;
-        rect.sizeDelta = new Vector3(rect.localPosition.x, totalHeight, rect.localPosition.z);
+        rect.sizeDelta = new Vector2(rect.sizeDelta.x, totalHeight);
         rect.localPosition = new Vector3(rect.localPosition.x, -totalHeight / 2, rect.localPosition.z);
     }
 
