@@ -60,7 +60,7 @@ public class LeaderboardItem : MonoBehaviour
 
         this.m_PositionLabel.text = company._position.ToString() + ".";
         this.m_NameLabel.text = I2.Loc.LocalizationManager.TreatAsName(company._name);
-        this.m_ScoreLabel.text = company._score.ToString("### ### ### ###");
+        this.m_ScoreLabel.text = company._score.ToString("### ### ### ##0");
 
         if (m_BadgeSprite)
             m_BadgeSprite.sprite = SpriteManager.Instance.GetSprite(company._badge);
@@ -92,7 +92,7 @@ public class LeaderboardItem : MonoBehaviour
 
         this.m_PositionLabel.text = player.position.ToString() + ".";
         this.m_NameLabel.text = I2.Loc.LocalizationManager.TreatAsName(player.name);
-        this.m_ScoreLabel.text = player.score.ToString("### ### ### ###");
+        this.m_ScoreLabel.text = player.score.ToString("### ### ### ##0");
 
         // On player rows, any Button on the name label is disabled.
         Button nameButton = this.m_NameLabel.gameObject.GetComponent<Button>();
