@@ -44,11 +44,14 @@ public abstract class LiveEvent
 
         string eventEntryFeeCurrency = json.GetString("entry_fee_currency", InGameCurrency.SILVER_KEYS.ToString());
         InGameCurrency parsedCurrency = InGameCurrency.SILVER_KEYS;
-        // If the currency string does not parse, EntryFeeCurrency keeps its previous value and is
-        // not set to the SILVER_KEYS fallback.
+        // If the currency string does not parse, EntryFeeCurrency is set to the SILVER_KEYS fallback.
         if (ToolKit.TryParseEnum(ref parsedCurrency, eventEntryFeeCurrency))
         {
             EntryFeeCurrency = parsedCurrency;
+        }
+        else
+        {
+            EntryFeeCurrency = InGameCurrency.SILVER_KEYS;
         }
         
         EntryFee = json.GetInt("entry_fee_amount", 0);
@@ -130,11 +133,15 @@ public abstract class LiveEvent
 
     /// <summary>
     /// Picks the last bundle whose xp_requirement is at most xp, which assumes bundles sorted by
-    /// requirement. It falls back to bundle 0, and GetCurrentChest returning null is not checked.
+    /// requirement. It falls back to bundle 0, and returns null when GetCurrentChest returns null.
     /// </summary>
     public JSONObject GetCurrenctChestCardData(int xp)
     {
         var chest = GetCurrentChest();
+        if (!chest)
+        {
+            return null;
+        }
         var cardBundle = chest.GetField("cardBundle");
         int index = 0;
 
