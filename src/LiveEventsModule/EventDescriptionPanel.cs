@@ -39,9 +39,8 @@ namespace LiveEventsModule
                 if(refreshTimer > RefreshTimeInSeconds)
                 {
                     DateTimeOffset dtNow;
-                    // Builds "now" by formatting the UTC time and parsing it back; the parse reads
-                    // it as local time, so the offset it gets depends on the device.
-                    DateTimeOffset.TryParse(DateTime.UtcNow.ToString(), out dtNow);
+                    // Takes "now" as the current UTC time, independent of the device time zone.
+                    dtNow = DateTimeOffset.UtcNow;
                     timeLeft = datetimeEnd - dtNow;
                     // Shows hours, minutes and seconds under one day, otherwise days, hours and
                     // minutes; for example 1 day 3 hours 20 minutes shows "1D 3H 20M".
@@ -86,7 +85,7 @@ namespace LiveEventsModule
                         datetimeEnd.Day.DisplayWithSuffix() + " " + datetimeEnd.ToString("MMMM") + " " + datetimeEnd.Year;
 
                 DateTimeOffset dtNow;
-                DateTimeOffset.TryParse(DateTime.UtcNow.ToString(), out dtNow);
+                dtNow = DateTimeOffset.UtcNow;
                 timeLeft = datetimeEnd - dtNow;
                 // Setting the timer to the interval makes the first Update refresh the label right
                 // away.
@@ -95,8 +94,9 @@ namespace LiveEventsModule
             }
             else
             {
-                // Unlike the success branch, SubHeader is not null-checked here.
-                SubHeader.text = "-";
+                // As in the success branch, SubHeader is null-checked here.
+                if(SubHeader)
+                    SubHeader.text = "-";
                 TimeLeftText.text = "-";
                 Debug.Log("Parse Error! \n: " + eventDateString);
             }
