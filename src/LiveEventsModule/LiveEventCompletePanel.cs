@@ -60,10 +60,9 @@ namespace LiveEventsModule
                 
                 while (lerpValue < 1)
                 {
-                    // The step is deltaTime times duration, not times invDuration, so at 0.75 the
-                    // fill takes about 1.33 seconds rather than 0.75. The last step can push
-                    // lerpValue slightly above 1.
-                    lerpValue += Mathf.Min(Time.deltaTime * duration, 1);
+                    // The step is deltaTime times invDuration, so the fill takes duration seconds.
+                    // The last step can push lerpValue slightly above 1.
+                    lerpValue += Mathf.Min(Time.deltaTime * invDuration, 1);
                     progressBar.value = lerpValue;
                     progressValue = Mathf.RoundToInt(operationProgress * lerpValue);
                     progressBarLabel.text = progressValue + "/" + operationProgress;
