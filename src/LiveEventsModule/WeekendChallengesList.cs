@@ -74,9 +74,9 @@ namespace LiveEventsModule
 
             if (System.DateTimeOffset.TryParse(startDate, out System.DateTimeOffset datetimeStart) && System.DateTimeOffset.TryParse(endDate, out datetimeEnd))
             {
-                // Current UTC time is round-tripped through a string so it becomes a
-                // DateTimeOffset for the subtraction with the event end.
-                System.DateTimeOffset.TryParse(System.DateTime.UtcNow.ToString(), out System.DateTimeOffset utcNow);
+                // Current UTC time is taken as a DateTimeOffset for the subtraction
+                // with the event end.
+                System.DateTimeOffset utcNow = System.DateTimeOffset.UtcNow;
                 timeLeft = datetimeEnd - utcNow;
                 // Setting the timer to the full interval makes the next Update write the text
                 // right away instead of five seconds later.
@@ -99,7 +99,7 @@ namespace LiveEventsModule
 
                 if (refreshTimer > RefreshTimeInSeconds)
                 {
-                    System.DateTimeOffset.TryParse(System.DateTime.UtcNow.ToString(), out System.DateTimeOffset utcNow);
+                    System.DateTimeOffset utcNow = System.DateTimeOffset.UtcNow;
                     timeLeft = datetimeEnd - utcNow;
                     // With under a day left shows hours and minutes, otherwise days and hours,
                     // e.g. 1 day 3 h 20 m shows "1 days 3 hours".
@@ -170,6 +170,8 @@ namespace LiveEventsModule
             {
                 for (int i = 0; i < weekendChallengeItems.Length; ++i)
                 {
+                    if (weekendChallengeItems[i] == null || weekendChallengeItems[i].Operation == null)
+                        continue;
                     for (int j = 0; j < ops.Count; ++j)
                     {
                         if ((ops[j]._eventId.Equals(weekendChallengeItems[i].Operation._eventId)) && ops[j].id == weekendChallengeItems[i].Operation.id)
