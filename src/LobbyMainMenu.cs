@@ -64,9 +64,7 @@ public class LobbyMainMenu : BaseWindow, IPointerDownHandler
     void Awake()
     {
         instance = this;
-        // Refresh is unsubscribed in OnDestroy. HandleLiveButton is never removed from
-        // OnLiveEventLoaded, so that handler stays attached to the manager after this window is
-        // destroyed.
+        // Refresh and HandleLiveButton are both unsubscribed in OnDestroy.
         ProfileManager.OnProfileLoaded += Refresh;
         LiveEventManager.Instance.OnLiveEventLoaded += HandleLiveButton;
     }
@@ -100,6 +98,10 @@ public class LobbyMainMenu : BaseWindow, IPointerDownHandler
     {
         instance = null;
         ProfileManager.OnProfileLoaded -= Refresh;
+        if (LiveEventManager.IsAlive())
+        {
+            LiveEventManager.Instance.OnLiveEventLoaded -= HandleLiveButton;
+        }
     }
 
     void OnEnable()
@@ -634,12 +636,15 @@ public class LobbyMainMenu : BaseWindow, IPointerDownHandler
             yield return null;
         }
 
+        bool rankCheckPending = false;
         if (ProfileManager.HasPlayerPromoted())
         {
             Dictionary<string, string> headers = ProfileManager.GetWWWHeader();
 
+            rankCheckPending = true;
             NetworkRequestManager.Instance.Request("/player/checkPromotion/" + ProfileManager.m_PlayerId, (string reply) =>
             {
+                rankCheckPending = false;
                 // The flag is set on any reply, including null, before the content is checked.
                 ProfileManager.IsResultScreenWaiting = true;
                 if (reply != null)
@@ -674,8 +679,10 @@ public class LobbyMainMenu : BaseWindow, IPointerDownHandler
         }
         else if (ProfileManager.HasPlayerDemoted())
         {
+            rankCheckPending = true;
             NetworkRequestManager.Instance.Request("/player/checkDemotion/" + ProfileManager.m_PlayerId, (string reply) =>
             {
+                rankCheckPending = false;
                 ProfileManager.IsResultScreenWaiting = true;
                 if (reply != null)
                 {
@@ -701,10 +708,9 @@ public class LobbyMainMenu : BaseWindow, IPointerDownHandler
 
         SetupRankShield();
 
-        // This waits until the promotion or demotion panel is closed. The network replies above
-        // are asynchronous, so the panel may not be open yet when this loop first checks. If it
-        // isn't, the loop exits at once.
-        while (GUIManager.instance.currentPanel == GUIManager.instance.promotionDemotionPanel)
+        // This waits for the network reply above, if one was requested, and then until the
+        // promotion or demotion panel is closed.
+        while (rankCheckPending || GUIManager.instance.currentPanel == GUIManager.instance.promotionDemotionPanel)
         {
             yield return null;
         }
@@ -1013,8 +1019,8 @@ public class LobbyMainMenu : BaseWindow, IPointerDownHandler
 
         if (TutorialPlayerNameLabel != null)
         {
-            // This sets the GameObject's name, not its displayed text.
-            TutorialPlayerNameLabel.name = ProfileManager.m_PlayerName;
+            // This sets the label's displayed text.
+            TutorialPlayerNameLabel.text = ProfileManager.m_PlayerName;
         }
 
         if (TutorialInputField)
