@@ -27,6 +27,11 @@ public class ManPowerLabel : MonoBehaviour
     void OnDisable()
     {
         StopAllCoroutines();
+
+        if(MatchManager.instance)
+        {
+            MatchManager.instance.manPowerChanged -= ManPowerChanged;
+        }
     }
 
     void ManPowerChanged(int team, float value)
