@@ -2865,7 +2865,7 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             if (Building_HQ.team0 != null && !Building_HQ.team0.isAlive)
             {
-                Character component = this.AssassinationTarget.GetComponent<Character>();
+                Character component = (this.AssassinationTarget != null) ? this.AssassinationTarget.GetComponent<Character>() : null;
                 if (component != null)
                 {
                     return NetworkPlayerHub.GetPlayerByTeam(component.squad.team);
@@ -2875,11 +2875,12 @@ public partial class MatchManager : NGNetworkBehaviour
             IHealth assassinationTarget = (object)AssassinationTarget as IHealth;
             if(assassinationTarget == null)
             {
-                Character component = this.AssassinationTarget.GetComponent<Character>();
+                Character component = (this.AssassinationTarget != null) ? this.AssassinationTarget.GetComponent<Character>() : null;
                 if (component)
                 {
                     return NetworkPlayerHub.GetOpponentByTeam(component.squad.team);
                 }
+                return default(NetworkPlayerData);
             }
 
             if (assassinationTarget.isAlive)
