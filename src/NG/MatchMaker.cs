@@ -228,6 +228,11 @@ namespace NG
                 {
                     DisconnectMaster();
                     Disconnect();
+                    if (GUIManager.instance != null && DedicatedType == MatchMakerType.Ranked)
+                    {
+                        GUIManager.instance.ShowCancelMatchMakingContent(false);
+                    }
+                    currentBattleRoutine = null;
                     yield break;
                 }
 
