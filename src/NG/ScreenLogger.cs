@@ -25,14 +25,14 @@ namespace NG
             if (m_LogLabel == null)
                 return;
 
-            // The threaded log event can fire off the main thread, while the handler writes to the
+            // The log event fires on the main thread, where the handler writes to the
             // UI label.
-            Application.logMessageReceivedThreaded += HandleLog;
+            Application.logMessageReceived += HandleLog;
         }
 
         private void OnDisable()
         {
-            Application.logMessageReceivedThreaded -= HandleLog;
+            Application.logMessageReceived -= HandleLog;
 
             if (m_LogLabel != null)
                 m_LogLabel.text = string.Empty;
@@ -57,9 +57,9 @@ namespace NG
                 m_LogQueue.Enqueue(newString);
             }
 
-            // Removes one entry per call, while an exception adds two, so the queue can grow past
+            // Removes entries until the queue holds at most
             // 50.
-            if (m_LogQueue.Count > 50)
+            while (m_LogQueue.Count > 50)
             {
                 m_LogQueue.Dequeue();
             }
