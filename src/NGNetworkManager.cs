@@ -694,6 +694,8 @@ public class NGNetworkManager : NetworkLobbyManager
         {
             base.OnStartHost();
 
+            _isHosting = true;
+
             // Set again here so that any host start, not only the Setup methods, gets StopHostClbk
             // as its back action.
             backDelegate = new BackButtonDelegate( StopHostClbk );
