@@ -37,7 +37,7 @@ public class NetworkLobbyHook : LobbyHook
         NetworkPlayerData networkPlayer = new NetworkPlayerData();
         networkPlayer.Index = player.playerIndex;
         networkPlayer.MedalRank = player._rank;
-        networkPlayer.Name = player.name;
+        networkPlayer.Name = player.playerName;
         networkPlayer.NetIdentity = squad.GetComponent<NetworkIdentity>();
         networkPlayer.Team = networkPlayer.Index;
         networkPlayer.Experince = player.playerXP;
