@@ -117,6 +117,7 @@ public class NetworkRequestManager : MonoBehaviour
                 }
             }
         }
+        req.Dispose();
     }
 
     IEnumerator RequestRoutine(string url, JSONObject postData, Dictionary<string, string> header, Action<string> callback)
@@ -160,6 +161,7 @@ public class NetworkRequestManager : MonoBehaviour
                 callback(decrypted);
             }
         }
+        req.Dispose();
     }
 
     IEnumerator RequestRoutine(string url, JSONObject postData, Dictionary<string, string> header, string playerId, string token, Action<string> callback)
