@@ -335,9 +335,15 @@ public static class NetworkSpawnTunnel
                 NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
                 identity.localPlayerAuthority = false;
             }
-            // GetCharacter can return null when the component or the stats are missing. The lines
-            // that follow do not check for this.
+            // GetCharacter can return null when the component or the stats are missing. Such an
+            // object is destroyed and skipped.
             Character character = GetCharacter(obj, ownerPlayer, squad, data, idx);
+            if (character == null)
+            {
+                Debug.LogError("*** NetworkSpawnTunnel.SpawnCharacters(): Character Is Null");
+                UnityEngine.Object.Destroy(obj);
+                continue;
+            }
             if (squad.LinkedParent != null)
                 character.LinkedParent = squad.LinkedParent;
             
@@ -483,6 +489,7 @@ public static class NetworkSpawnTunnel
             if (agent == null)
             {
                 Debug.LogError("*** NetworkSpawnTunnel.SpawnCommandAgents(): Command Agent Is Null");
+                UnityEngine.Object.Destroy(obj);
                 continue;
             }
 
@@ -523,7 +530,7 @@ public static class NetworkSpawnTunnel
             }
             else
             {
-                if (rb != null && data.commandType == CommandManager.CommandTypes.COMMAND_MINE) {
+                if (rb != null && data.commandType != CommandManager.CommandTypes.COMMAND_MINE) {
                     rb.velocity = Vector3.down * 750f;
                 }
 
