@@ -201,7 +201,11 @@ public class News : BaseWindow
 	private void AddNewsItem(int index, NewsData newsData)
 	{
 		// Do not create new data if we already have a news item with the same ID in our grid
-		if (itemsInGrid.ContainsKey(newsData.Id)) {
+		NewsItem existingItem;
+		if (itemsInGrid.TryGetValue(newsData.Id, out existingItem)) {
+			if (existingItem) {
+				existingItem.Init(index, newsData);
+			}
 			return;
 		}
 		GameObject go = Instantiate(NewsItemPrefab, NewsGrid.transform);
@@ -212,8 +216,11 @@ public class News : BaseWindow
 		if (newsItem) {
 			numRequests++;
 			NetworkRequestManager.Instance.RequestImage(newsData.Image, (Texture2D texture) => {
-				// An early return here leaves the request count above zero, so the indicators stay
-				// up until another path hides them.
+				// Every callback counts down, so the indicators hide even when an image is missing.
+				numRequests--;
+				if (numRequests == 0 && this != null) {
+					HideLoadingIndicators();
+				}
 				if(this == null || texture == null || newsItem == null) {
 					return;
 				}
@@ -223,10 +230,6 @@ public class News : BaseWindow
 					new Vector2(0.5f, 0.5f),
 					100.0f
 				);
-				numRequests--;
-				if (numRequests == 0) {
-					HideLoadingIndicators();
-				}
 			});
 		}
 

@@ -21,8 +21,9 @@ public class NewsItem : MonoBehaviour
 
 	public void Init(int index, NewsData data)
 	{
-		// Re-initialising with the same article id changes nothing, including the stored index.
+		// Re-initialising with the same article id changes nothing but the stored index.
 		if (_data != null && _data.Id == data.Id) {
+			_index = index;
 			return;
 		}
 		_data = data;
