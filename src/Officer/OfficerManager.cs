@@ -27,8 +27,8 @@ namespace Officer
 
         internal static void LoadOfficerStats()
         {
-            // Reset before the request. It is set true again only on an empty reply, so a caller
-            // that waits on it should not expect it to flip after a load that succeeds.
+            // Reset before the request. It is set true again when the reply arrives, whether
+            // it is empty or a load that succeeds.
             HasLoadedStats = false;
 
             if (NetworkRequestManager.Instance != null)
@@ -223,6 +223,7 @@ namespace Officer
 
             JSONObject json = new JSONObject(data);
             LoadOfficerStatsFromJSON(json);
+            HasLoadedStats = true;
         }
 
         /// <summary>
