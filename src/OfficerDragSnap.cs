@@ -31,6 +31,7 @@ public partial class OfficerDragSnap : MonoBehaviour, IEndDragHandler, IDragHand
 
     void OnEnable()
     {
+        isRunningCR = false;
         _currentlySelectedOfficerIndex = 0;
         for (int i = 0; i < OfficerPanel.OfficerList.Count; i++)
         {
