@@ -230,8 +230,8 @@ public partial class OfficerInfoPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns false when the deck is short of cards that this officer does not lock and no spare
-    /// card is left outside the deck.
+    /// Returns false when the deck is short of cards that this officer does not lock and too few
+    /// spare cards are left outside the deck to fill the freed slots.
     /// </summary>
     private bool CanPlayerChangeOfficer()
     {
@@ -311,6 +311,8 @@ public partial class OfficerInfoPanel : MonoBehaviour
             // A negative BattleDeckPosition means the card is outside the deck. Only those cards
             // can be moved in as replacements.
             if (currentPlayerCommand.BattleDeckPosition >= 0) continue;  // ignore all cards that are currently in the deck
+            CommandModule.CommandStat spareCommandStat = CommandModule.CommandManager.GetCommandStatByType(currentPlayerCommand.Type);
+            if (spareCommandStat != null && spareCommandStat.PreconditionOfficer != OfficerType.NONE && spareCommandStat.PreconditionOfficer != CurrentOfficerTypeInfo) continue;
 
             availableCommandsAfterChange++;
 
@@ -334,6 +336,8 @@ public partial class OfficerInfoPanel : MonoBehaviour
 
             if (currentPlayerCard == null) continue;
             if (currentPlayerCard.BattleDeckPosition >= 0) continue;  // ignore all cards that are currently in the deck
+            CharacterModule.SquadStat spareSquadStat = CharacterModule.CharacterManager.GetSquadStatBySquadType(currentPlayerCard.Type);
+            if (spareSquadStat != null && spareSquadStat.PreconditionOfficer != OfficerType.NONE && spareSquadStat.PreconditionOfficer != CurrentOfficerTypeInfo) continue;
 
             availableUnitsAfterChange++;
 
@@ -352,9 +356,9 @@ public partial class OfficerInfoPanel : MonoBehaviour
         if (availableUnits < unitsNeeded)
         {
             // Trying to add units after the change
-            if (availableUnitsAfterChange <= 0)
+            if (availableUnitsAfterChange < unitsNeeded - availableUnits)
             {
-                UnityEngine.Debug.Log("Available units after change is 0. Can't change Officer type.");
+                UnityEngine.Debug.Log("Not enough available units after change. Can't change Officer type.");
                 return false;
             }
         }
@@ -363,9 +367,9 @@ public partial class OfficerInfoPanel : MonoBehaviour
         if (availableCommands < commandsNeeded)
         {
             // Trying to add commands after the change
-            if (availableCommandsAfterChange <= 0)
+            if (availableCommandsAfterChange < commandsNeeded - availableCommands)
             {
-                UnityEngine.Debug.Log("Available commands after change is 0. Can't change Officer type.");
+                UnityEngine.Debug.Log("Not enough available commands after change. Can't change Officer type.");
                 return false;
             }
         }
