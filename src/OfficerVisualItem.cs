@@ -68,9 +68,12 @@ public partial class OfficerVisualItem : MonoBehaviour
     {
         // CurrentlySelectedOfficer still refers to the previous officer here. It has to be swapped
         // back to Use before it is reassigned to this item.
-        CurrentlySelectedOfficer.ShowUseButton(true);
+        if (CurrentlySelectedOfficer != null)
+        {
+            CurrentlySelectedOfficer.ShowUseButton(true);
+            CurrentlySelectedOfficer.ShowSelectedButton(false);
+        }
         ShowUseButton(false);
-        CurrentlySelectedOfficer.ShowSelectedButton(false);
         ShowSelectedButton(true);
         CurrentlySelectedOfficer = this;
         // Unsubscribes at once so that later officer changes do not call into this item again.
