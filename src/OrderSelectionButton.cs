@@ -74,6 +74,7 @@ public partial class OrderSelectionButton : MonoBehaviour
 	/// </summary>
 	internal void OnCooldownResume(float cooldownLeft)
 	{
+		m_buttonCooldownLeft = cooldownLeft;
 		StartCoroutine(OrderCooldownCoroutine(cooldownLeft));
 		onCooldownResume -= OnCooldownResume;
 	}
