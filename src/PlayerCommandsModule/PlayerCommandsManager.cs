@@ -165,6 +165,7 @@ namespace PlayerCommandsModule
 					com.BattleDeckPosition = -1;
 					invalidCommands.Add(com);
 					PlayerBattleDeckCommands.Remove(com);
+					continue;
 				}
 
 				// The first card of a type met while walking backwards is kept; earlier ones of
