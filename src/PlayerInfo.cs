@@ -96,7 +96,14 @@ public class PlayerInfo: MonoBehaviour
                 InputField.text = I2.Loc.LocalizationManager.TreatAsName(friendInfo.Name);
             }
 
-            m_PlayerClanLabel.text = string.Empty;
+            if (m_PlayerClanLabel)
+                m_PlayerClanLabel.text = string.Empty;
+
+            if (m_PlayerCompanyIcon != null)
+            {
+                m_PlayerCompanyIcon.transform.gameObject.SetActive(false);
+                m_PlayerCompanyIcon.enabled = false;
+            }
         }
     }
 
