@@ -183,7 +183,17 @@ public partial class PlayerProfilePanel : BaseWindow
                 this.HighestMedalCountLabel.text = this.currentFriendInfo.HighestEverMedals.ToString();
             }
 
-            this.ShowFavoriteCard(this.currentFriendInfo.FavoriteCard);
+            if (this.currentFriendInfo.FavoriteCard == string.Empty)
+            {
+                if (this.FavoriteCardLabel != null)
+                {
+                    this.FavoriteCardLabel.text = "To Be Decided";
+                }
+            }
+            else
+            {
+                this.ShowFavoriteCard(this.currentFriendInfo.FavoriteCard);
+            }
             // no company participation either
             this.CompanyDonationsDoneLabel.text = string.Empty;
         }
@@ -403,8 +413,7 @@ public partial class PlayerProfilePanel : BaseWindow
             return;
         }
 
-        // The empty default means "use the local player's favourite", so a friend with no
-        // favourite shows the player's own.
+        // The empty default means "use the local player's favourite".
         if(FavoriteCard == string.Empty)
         {
             FavoriteCard = ProfileManager.FavoriteCard;
