@@ -155,7 +155,9 @@ public class PlayerRank : MonoBehaviour
         // active in the hierarchy.
         if (gameObject && gameObject.activeSelf && gameObject.activeInHierarchy)
         {
-            StartCoroutine(RefreshRoutine());
+            if (runningRefreshCoroutine != null) StopCoroutine(runningRefreshCoroutine);
+            if (gainXPAudioSource && gainXPAudioSource.isPlaying) AudioManager.instance.StopLooping(gainXPAudioSource);
+            runningRefreshCoroutine = StartCoroutine(RefreshRoutine());
         }
 
         isFriendData = false;
@@ -206,6 +208,7 @@ public class PlayerRank : MonoBehaviour
     {
         if (m_RankIcon != null)
             m_RankIcon.sprite = SpriteManager.Instance.GetSprite(ProfileManager.GetRankIcon(FromRank));
+        nextLevelRankSprite = (m_RankIcon != null && m_RankIcon.sprite != null) ? m_RankIcon.sprite.name : string.Empty;
         // Tween the bar
         float tweenTime = 2.0f;
         float factor = 0.0f;
@@ -298,7 +301,7 @@ public class PlayerRank : MonoBehaviour
         if (calculatedRank >= MaxRank) RankFill = 1.0f;
 
         RankTargetFill = (friendInfo.XP - XPForRankStart) / XPPerRank;
-        if (calculatedRank > CurrentRank) RankTargetFill = 1.0f;
+        if (calculatedRank >= MaxRank) RankTargetFill = 1.0f;
 
 
         if (m_RankLabel)
@@ -334,12 +337,12 @@ public class PlayerRank : MonoBehaviour
         // Fill is measured against the interpolated rank, so the bar restarts from the beginning
         // each time a rank is crossed during the tween.
         RankFill = (CurrentXP - XPForRankStart) / XPPerRank;
-        if (FromRank >= MaxRank) RankFill = 1.0f;
+        if (CurrentRank >= MaxRank) RankFill = 1.0f;
 
         RankTargetFill = (ToXP - XPForRankStart) / XPPerRank;
-        // While the final rank is still ahead, the target bar shows full for the rank currently
-        // displayed.
-        if (ToRank > CurrentRank) RankTargetFill = 1.0f;
+        // While the final rank is still ahead, or at the maximum rank, the target bar shows full
+        // for the rank currently displayed.
+        if (ToRank > CurrentRank || CurrentRank >= MaxRank) RankTargetFill = 1.0f;
 
         if (m_RankLabel)
         {
@@ -401,6 +404,7 @@ public class PlayerRank : MonoBehaviour
             {
                 rankLevelUPAnimator.enabled = true;
                 rankLevelUPAnimator.Play("Result_Rank_HideOld");
+                nextLevelRankSprite = m_RankIcon.sprite.name;
             }
         }
 
