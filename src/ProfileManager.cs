@@ -724,11 +724,11 @@ public class ProfileManager : MonoBehaviour
 		if(player_jo)
         {
             m_PlayerId = player_jo.GetString("playerId", string.Empty);
+            m_ServerToken           = player_jo.GetString("token", string.Empty);
             if (!string.IsNullOrEmpty(m_PlayerId))
             {
                 NetworkRequestManager.Instance.LegacyRequest("/ban/" + m_PlayerId, null, GetWWWHeader(), OnBannedStatusReceived);
             }
-            m_ServerToken           = player_jo.GetString("token", string.Empty);
             m_clanId = player_jo.GetString("clan", string.Empty);
             if (!string.IsNullOrEmpty(player_jo.GetString("name", string.Empty)))
             {
@@ -1313,6 +1313,8 @@ public class ProfileManager : MonoBehaviour
         Dictionary<string, string> headers = GetWWWHeader();
         headers.Add("Content-Type", "application/json");
 
+        nameChangeAmount = 0;
+
         var encoding = new UTF8Encoding();
         NetworkRequestManager.Instance.LegacyRequest("/player/update/name/" + m_PlayerId, encoding.GetBytes(temporaryJSON.ToString()), headers, OnNameChangeResponse);
     }
@@ -1419,6 +1421,7 @@ public class ProfileManager : MonoBehaviour
                     }
                     if (TutorialManager.Instance.IsInFTUETutorial() || TutorialManager.Instance.IsInTutorial())
                     {
+                        OpenChest = true;
                         return;
                     }
                     if (panelButtonReturn == GUIManager.instance.loadingScreen ||
@@ -1427,6 +1430,7 @@ public class ProfileManager : MonoBehaviour
                         panelButtonReturn == GUIManager.instance.achievementReceivedPanel
                         )
                     {
+                        OpenChest = true;
                         return;
                     }
 
