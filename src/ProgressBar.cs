@@ -62,7 +62,7 @@ public class ProgressBar : MonoBehaviour
         float fillStep = 0;
 
         float currentFill = _currentFillAmount;
-        float newFill = ((float)afterFill) / ((float)max);
+        float newFill = afterFill != max ? Mathf.Min(1.0f, ((float)afterFill) / ((float)max)) : 1f;
 
         float originalTime = time;
 
