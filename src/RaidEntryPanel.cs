@@ -140,6 +140,7 @@ public class RaidEntryPanel : BaseWindow
         if (HasEntryFee())
         {
 
+            LiveEventManager.Instance.OnLiveEventLoaded -= EventActivated;
             LiveEventManager.Instance.OnLiveEventLoaded += EventActivated;
             LiveEventManager.Instance.TryActivateEvent(ProfileManager.m_PlayerId);
         }
