@@ -350,6 +350,8 @@ public class RaidProgressPanel : BaseWindow
     IEnumerator WaitAndChangeRewards()
     {
         bool changeRewards = false;
+        // Let the animator update once so the state read below is the one started by Play.
+        yield return null;
         while (changeRewards == false)
         {
             AnimatorStateInfo info = battleRewardsAnim.GetCurrentAnimatorStateInfo(0);
