@@ -16,11 +16,11 @@ public class RangeIndicatorDragObject : MonoBehaviour {
         }
 
         RangeIndicator3D rangeIndicator = null;
-        if (sourceButton._card) {
-            rangeIndicator = GUIManager.instance.AddUnitRangeIndicator3D(sourceButton.transform, offset, indicatorPrefab);
-        }
-        else if (sourceButton._command) {
+        if (sourceButton._command) {
             rangeIndicator = GUIManager.instance.AddCommandRangeIndicator3D(sourceButton.transform, offset, indicatorPrefab);
+        }
+        else if (sourceButton._card) {
+            rangeIndicator = GUIManager.instance.AddUnitRangeIndicator3D(sourceButton.transform, offset, indicatorPrefab);
         }
 
         if (rangeIndicator == null) {
