@@ -202,6 +202,7 @@ public class RankList : BaseWindow {
             GameObject.Destroy(k.Value);
         }
         dividerPool.Clear();
+        Insignias.Clear();
     }
 
     #endregion
