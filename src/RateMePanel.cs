@@ -102,7 +102,7 @@ public partial class RateMePanel : MonoBehaviour
     public void RateYes()
     {
         rateMeParams.WantsToRate = "YES";
-        rateMeParams.WantsToLeaveFeedback = "YES";
+        rateMeParams.WantsToLeaveFeedback = "NO";
         AnalyticsEventSender.SendRateMeEventSummary(rateMeParams);
 
         ProfileManager.m_RateMeCompleted = true;
@@ -243,13 +243,15 @@ public partial class RateMePanel : MonoBehaviour
         while (timeout > Time.unscaledTime - time)
             yield return null;
 
+        m_timeout = null;
+
+        // Goes through the normal finish path to close the loading dialog and leave the panel.
+        OnRequestFinished(string.Empty);
+
         if (GUIManager.instance.dialog)
         {
             GUIManager.instance.dialog.Show("Feedback error", "Request timed out\nPlease try again other time", null, "OK");
         }
-
-        // Goes through the normal finish path to close the loading dialog and leave the panel.
-        OnRequestFinished(string.Empty);
     }
 
     private void OnRequestFinished(string response)
