@@ -38,9 +38,9 @@ public class RequestCardsItem : MonoBehaviour
         CommandManager.CommandTypes commandType = CommandManager.CommandTypes.NONE;
         commandType = dataObj.HasField("message") ? dataObj["message"]["data"].GetEnum("payloadData", CommandManager.CommandTypes.NONE) : CommandManager.CommandTypes.NONE;
         var amount = dataObj.HasField("message") ? dataObj["message"]["data"].GetInt("amount") : 0;
-        // The received count always starts at zero here, so a request displays as "0/amount" no
-        // matter what has already been donated.
-        var cardsReceived = 0;
+        // The received count is the sum of what the contributors have already donated, or zero
+        // when none are listed.
+        var cardsReceived = dataObj.HasField("message") && dataObj["message"]["data"].HasField("contributors") ? GetCardsReceived(dataObj["message"]["data"]["contributors"]) : 0;
 
         m_PlayerName.text = sender;
         m_CardsReceived.text = cardsReceived + "/" + amount;
