@@ -19,7 +19,7 @@ public class OfficerDescription : MonoBehaviour
 		{
 			// Example: a factor of 1.25 gives (1.25 - 1) * 100 = 25, formatted with the current
 			// culture.
-			double num = (OfficerManager.OfficerBattlePerks[this.type].InfantryDamageInrcease - 1.0) * 100.0;
+			double num = System.Math.Round((OfficerManager.OfficerBattlePerks[this.type].InfantryDamageInrcease - 1.0) * 100.0, 2);
 			text = num.ToString();
 			if (LocalizationManager.IsRight2Left)
 			{
@@ -29,7 +29,7 @@ public class OfficerDescription : MonoBehaviour
 			break;
 		}
 		case OfficerType.TINCAN:
-			text = ((OfficerManager.OfficerBattlePerks[this.type].VehicleHealthIncrease - 1.0) * 100.0).ToString();
+			text = System.Math.Round((OfficerManager.OfficerBattlePerks[this.type].VehicleHealthIncrease - 1.0) * 100.0, 2).ToString();
 			if (LocalizationManager.IsRight2Left)
 			{
 				text = LocalizationManager.ReverseText(text);

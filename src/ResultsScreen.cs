@@ -76,7 +76,7 @@ public partial class ResultsScreen : MonoBehaviour {
 		
 		sb.Length = 0;
 
-		if (value > 0)
+		if (value != 0)
 		{
 			sb.AppendNumber(value, true, false);
 			// The single form is used only for exactly 1 and only when one is given.
@@ -269,7 +269,7 @@ public partial class ResultsScreen : MonoBehaviour {
             opValueType = " %";
             if (op_value > 1)
             {
-                op_value = (op_value - 1) * 100;
+                op_value = Mathf.Round((op_value - 1) * 100);
             }
         }
 
