@@ -23,7 +23,7 @@ public class Rush : Action
     public override TaskStatus OnUpdate()
     {
         Character aux_character = null;
-        aux_character = GetComponent<Character>();
+        aux_character = prevGameObject != null ? prevGameObject.GetComponent<Character>() : null;
         // All three must be present to rush; a missing character, shared variable or target value
         // logs an error and fails.
         if (aux_character != null && target != null && target.Value != null) {
