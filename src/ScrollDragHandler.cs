@@ -176,6 +176,7 @@ public partial class ScrollDragHandler : MonoBehaviour, IEndDragHandler, IBeginD
 		float num2 = this._gridCellSize.x / 2f;
 		float num3 = num - num2;
 		this._dragWidthLimits = new Vector2(num2, -num3);
+		this._contentPositionValues.Clear();
 		for (int i = 0; i < this._gridElementsCount; i++)
 		{
 			this._contentPositionValues.Add(this._contentElementWidth * (float)i);
