@@ -112,8 +112,8 @@ public partial class SellableUnit : MonoBehaviour
             return;
         }
 
-        // The flag flips before the capacity check. When no slots are left the method returns with
-        // the flag set, without adding the id or updating the icon.
+        // The flag flips before the capacity check. When no slots are left the method clears the
+        // flag again and returns without adding the id or updating the icon.
         IsSelectedToSell = !IsSelectedToSell;
 
         if (IsSelectedToSell)
@@ -122,6 +122,7 @@ public partial class SellableUnit : MonoBehaviour
             {
                 if (this.ParentMenu.SellableCommandCardsAvailable <= 0)
                 {
+                    IsSelectedToSell = false;
                     return;
                 }
                 this.ParentMenu.AddCommandToSell(this.ID);
@@ -130,6 +131,7 @@ public partial class SellableUnit : MonoBehaviour
             {
                 if (this.ParentMenu.SellableUnitCardsAvailable <= 0)
                 {
+                    IsSelectedToSell = false;
                     return;
                 }
                 this.ParentMenu.AddUnitToSell(this.ID);
