@@ -536,7 +536,7 @@ public class ShootAI : NGNetworkBehaviour
         // and ContinuesDamage then applies the spread on each tick.
         if (characterStat.DurationOfFire > 0.0f)
         {
-            StartCoroutine(ContinuesDamage(target as Character, _ownerCharacter.CharacterLevelStat.DurationOfFire, _ownerCharacter.CharacterLevelStat.IntervalOfFire));
+            StartCoroutine(ContinuesDamage(target, _ownerCharacter.CharacterLevelStat.DurationOfFire, _ownerCharacter.CharacterLevelStat.IntervalOfFire));
         }
         else if (characterStat.SpreadAngle > 0.0f)
         {
@@ -922,7 +922,7 @@ public class ShootAI : NGNetworkBehaviour
     /// hits, the first at once.
     /// </summary>
     [ServerCallback]
-    IEnumerator ContinuesDamage(Character target, float duration, float interval)
+    IEnumerator ContinuesDamage(NGNetworkBehaviour target, float duration, float interval)
     {
         if (!NetworkServer.active) { 
             yield break; 
