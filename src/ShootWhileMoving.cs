@@ -46,7 +46,7 @@ public class ShootWhileMoving : NGNetworkBehaviour {
     void UpdateTargetLock(){
         if (shootAI.hasTarget && character._weapon) {
             // When standing still the lock value is left as it was, not recomputed.
-            if (character.navAgent.velocity.magnitude > 0) {
+            if (character.navAgent && character.navAgent.velocity.magnitude > 0) {
                 Vector3 localpos = character._weapon.cachedTransform.InverseTransformPoint(shootAI.currentTarget.transform.position);
                 // Height is flattened so only the horizontal angle counts; a target right above
                 // the weapon gives a zero vector and an angle of 0, which locks.
