@@ -419,12 +419,12 @@ public class SocialManager : MonoBehaviour
 
 			Debug.Log("SocialManager > HandleDeepLinkUrl: " + url);
 
-			if (url != string.Empty)
+			if (!string.IsNullOrEmpty(url))
 			{
 				deepLinkUrl = url;
 
 				string separator = gameUrlScheme + "://";
-				if (deepLinkUrl.Substring(0, separator.Length) == separator)
+				if (deepLinkUrl.StartsWith(separator, StringComparison.Ordinal))
 				{
 					string dest = url.Substring(separator.Length);
 
@@ -440,7 +440,7 @@ public class SocialManager : MonoBehaviour
 					if (OnDeepLinkOpened != null)
 						OnDeepLinkOpened(deepLinkDestinationPanel);
 				}
-				else if (deepLinkUrl.Substring(0, gameWwwUrlScheme.Length) == gameWwwUrlScheme)
+				else if (deepLinkUrl.StartsWith(gameWwwUrlScheme, StringComparison.Ordinal))
 				{
 					string dest = url.Substring(gameWwwUrlScheme.Length);
 
