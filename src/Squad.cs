@@ -270,7 +270,7 @@ public partial class Squad : NGNetworkBehaviour, ITeam, IHealth {
 				if ( maxHealth == 0) maxHealth = c.maxHealth * characters.Count;
 				totalHealth+=c.health;
 			}
-			return totalHealth / maxHealth;
+			return maxHealth > 0 ? totalHealth / maxHealth : 0;
 		}
 	}
 
@@ -300,7 +300,7 @@ public partial class Squad : NGNetworkBehaviour, ITeam, IHealth {
 		var characterType = CharacterModule.CharacterManager.GetCharacterTypeFor(Type);
 		if (characterType != CharacterModule.CharacterManager.CharacterTypes.NONE && CommandType == CommandModule.CommandManager.CommandTypes.COMMAND_NONE)
 		{
-			if (playerInstance.team == team && !isReinforcements)
+			if (playerInstance && playerInstance.team == team && !isReinforcements)
 			{
 				var eventData = new JSONObject();
 				eventData.AddField("COST", CharacterModule.CharacterManager.GetDeployCost(Type));
@@ -310,7 +310,7 @@ public partial class Squad : NGNetworkBehaviour, ITeam, IHealth {
 				EventManager.Instance.UpdateLiveEventOperations(RequirementType.USE_UNITS, eventData);
 			}
 		}
-		else if (this.CommandType != CommandModule.CommandManager.CommandTypes.COMMAND_NONE && playerInstance.team == team)
+		else if (this.CommandType != CommandModule.CommandManager.CommandTypes.COMMAND_NONE && playerInstance && playerInstance.team == team)
 		{
 			ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.SPECIALIST_CROSS, 1);
 
