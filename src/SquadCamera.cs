@@ -75,7 +75,8 @@ public class SquadCamera : NGBehaviour
 
 	void OnDestroy()
 	{
-		instance = null;
+		if (instance == this)
+			instance = null;
 	}
 
 	private float _currentRotation = 0;
@@ -87,10 +88,9 @@ public class SquadCamera : NGBehaviour
 		_currentTilt = tilt;
 		_currentDistance = distance;
 
-		Quaternion rot = Quaternion.Euler(_currentTilt, _currentRotation, 0);
-		// Reset puts the camera behind the target at its heading, so the first Update doesn't
+		// Reset puts the followed point on the target, so the first Update doesn't
 		// sweep in from the origin.
-		_currentPosition = rot * (new Vector3(0, 0, -_currentDistance));
+		_currentPosition = Vector3.zero;
 
 		if(target)
 		{
