@@ -43,11 +43,13 @@ public partial class SquadSelectionDrag : MonoBehaviour, IEndDragHandler, IPoint
 		{
             // Uses unscaled time, so paging still moves while the game is paused; each frame
             // covers a fixed share of the remaining distance.
-            Vector3 pos = Vector3.Lerp(this.ScrollView.content.anchoredPosition, this.finalPos, Time.unscaledDeltaTime * this.Speed);
+            Vector3 current = this.ScrollView.content.anchoredPosition;
+            Vector3 pos = Vector3.Lerp(current, this.finalPos, Time.unscaledDeltaTime * this.Speed);
 			this.ScrollView.content.anchoredPosition = pos;
 			float num = Vector3.Distance(pos, this.finalPos);
-			if (Mathf.Approximately(num, 0f))
+			if (Mathf.Approximately(num, 0f) || (Time.unscaledDeltaTime > 0f && num >= Vector3.Distance(current, this.finalPos)))
 			{
+				this.ScrollView.content.anchoredPosition = this.finalPos;
 				this.isMoving = false;
 			}
 		}
