@@ -561,11 +561,10 @@ public partial class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 
     public int SortCards(Transform a, Transform b)
     {
-        // Inactive transforms sort first. This check runs before b's, so two inactive items
-        // compare as -1 both ways, and the ordering is not symmetric.
+        // Inactive transforms sort first. Two inactive items compare as equal.
         if (!a.gameObject.activeInHierarchy)
         {
-            return -1;
+            return b.gameObject.activeInHierarchy ? -1 : 0;
         }
 
         if (!b.gameObject.activeInHierarchy)
@@ -578,7 +577,7 @@ public partial class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 
         if (ca == null || cb == null)
         {
-            return 1;
+            return ca == null && cb == null ? 0 : (ca == null ? 1 : -1);
         }
 
         return SortCards(ca.unitID, cb.unitID);
