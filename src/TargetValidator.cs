@@ -417,9 +417,19 @@ public class TargetValidator
 
 					return _targetBuilding.isVisible;
 				}
+            case TargetType.AllAvailable:
+            case TargetType.Building_And_VehicleOnly:
+				{
+					Character _targetChar = targetBehaviour as Character;
+					if (_targetChar != null)
+						return _targetChar.isVisible;
+					Building _targetBuilding = targetBehaviour as Building;
+					if (_targetBuilding != null)
+						return _targetBuilding.isVisible;
+					return false;
+				}
         }
-        // AllAvailable and Building_And_VehicleOnly reach here, so a sight check always fails for
-        // them.
+        // Any other type reaches here, so a sight check always fails for it.
         return false;
     }
     
