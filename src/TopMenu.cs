@@ -182,7 +182,9 @@ public class TopMenu : MonoBehaviour
         // With no StaminaManager the label shows the default "10/10", and the code returns before
         // reading the instance.
         if (!StaminaManager.instance) {
-            m_StaminaLabel.text = "10/10";
+            if (m_StaminaLabel) {
+                m_StaminaLabel.text = "10/10";
+            }
             return;
         }
 
@@ -190,7 +192,7 @@ public class TopMenu : MonoBehaviour
         if (m_StaminaLabel && StaminaManager.instance.currentStaminaAmount != -1) {
             m_StaminaLabel.text = StaminaManager.instance.currentStaminaAmount + "/" + StaminaManager.instance.maxStaminaAmount;
         }
-        else {
+        else if (m_StaminaLabel) {
             m_StaminaLabel.text = "10/10";
         }
     }
