@@ -65,6 +65,7 @@ public class TutorialFTUECampaignMenu : BaseTutorial
 
 	public override void ForceEndTutorial()
 	{
+		CurrentDisplayedStep = CurrentTutorialStep - 1;
 		EndTutorial();
 	}
        
