@@ -183,11 +183,12 @@ public class TutorialFTUECardCollectionMenu : BaseTutorial
     }
 
     /// <summary>
-    /// Force-ending goes through the same guard, so it only acts if the current step has not been
-    /// displayed yet.
+    /// Force-ending goes through the same guard, so the displayed step is moved back first to let
+    /// it act even when the current step has already been displayed.
     /// </summary>
     public override void ForceEndTutorial()
     {
+        CurrentDisplayedStep = CurrentTutorialStep - 1;
         EndTutorial();
     }
 
@@ -237,7 +238,7 @@ public class TutorialFTUECardCollectionMenu : BaseTutorial
         }
 
 
-        _hasBeenInitialized = true;
+        _hasBeenInitialized = TutorialHelper != null && CardCollectionMenuPanel != null;
     }
 
     private void PromptThePlayerToCardCollectionMenu()
