@@ -233,6 +233,7 @@ public class TutorialFTUEFirstActCompletion : BaseTutorial {
     {
         if (LobbyMenuProgressBar == null)
         {
+            LobbyMainMenu.instance.TutorialSetOverlayVisibility(false);
             AdvanceTutorial();
             return;
         }
@@ -435,7 +436,7 @@ public class TutorialFTUEFirstActCompletion : BaseTutorial {
         {
             CurrentDisplayedStep = CurrentTutorialStep;
             // With pending achievements, they are processed once and the step is not advanced
-            // here; because the displayed step is already set, this stage takes no further action.
+            // here; the graduation check below is repeated on every Run.
             if(ProfileManager.waitingAchievement.Count > 0)
             {
                 ProfileManager.Instance.CheckAchievementWaitingList();
@@ -445,7 +446,9 @@ public class TutorialFTUEFirstActCompletion : BaseTutorial {
                     LobbyMainMenu.instance.ShowAchievementMedalsAmountNotificaiton(true);
 
             }
-            else
+        }
+        if (ProfileManager.waitingAchievement.Count == 0)
+        {
             {
                 ProfileManager.Achievement achiev = ProfileManager.Instance.GetAchievement(ProfileManager.ACHIEVEMENT_ID.GRADUATION);
 
