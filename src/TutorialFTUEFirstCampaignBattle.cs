@@ -60,6 +60,7 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 			&& MatchManager.instance.resultSequence && CurrentTutorialStep < 6 && !_isCompleted)
 		{
 			_isCompleted = true;
+			UnsubscribeEvents();
 			TutorialManager.Instance.StartTutorial(TutorialManager.TutorialType.FTUECampaignMenu);
 			TutorialManager.Instance.IsWaitingForFirstCampaignBattleRestart = true;
 			return;
@@ -126,7 +127,16 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 
 	public override void ForceEndTutorial()
 	{
+		CurrentDisplayedStep = CurrentTutorialStep - 1;
 		EndTutorial();
+	}
+
+	private void UnsubscribeEvents()
+	{
+		Squad.OnSpawn -= OnFirstUnitSpawn;
+		Squad.OnSpawn -= OnSecondUnitSpawn;
+		MatchManager.OnNMLOwnershipChanged -= OnNMLCapture;
+		MatchManager.OnMissileHitOnHQ -= OnMissileHit;
 	}
 
 	/// <summary>
@@ -351,6 +361,7 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 		if (!Building_HQ.team0.isAlive)
 		{
 			_isCompleted = true;
+			UnsubscribeEvents();
 			TutorialManager.Instance.StartTutorial(TutorialManager.TutorialType.FTUECampaignMenu);
 			TutorialManager.Instance.IsWaitingForFirstCampaignBattleRestart = true;
 			return;
@@ -377,6 +388,7 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 		{
 			CurrentDisplayedStep = CurrentTutorialStep;
 			_isCompleted = true;
+			UnsubscribeEvents();
 			GUIManager.instance.ShowNPCDialogue(false, string.Empty);
 			PauseGame(false);
 			TutorialManager.Instance.DisableUnitSpawn = false;
