@@ -80,6 +80,7 @@ public class TutorialFTUEMainMenu : BaseTutorial
 
 	public override void ForceEndTutorial()
 	{
+		CurrentDisplayedStep = CurrentTutorialStep - 1;
 		EndTutorial();
 	}
 
@@ -223,11 +224,11 @@ public class TutorialFTUEMainMenu : BaseTutorial
 			TutorialManager.Instance.ChestButtonPressed = false;
 		}
 
-		// Unlocking restores the overlay and chest input, clears the indicator, and moves to step
+		// Unlocking hides the overlay, restores chest input, clears the indicator, and moves to step
 		// 4.
 		if (TutorialManager.Instance.ChestUnlocked)
 		{
-			LobbyMainMenu.instance.TutorialSetOverlayVisibility(true);
+			LobbyMainMenu.instance.TutorialSetOverlayVisibility(false);
 			_chestMenu.TutorialEnableInput(true);
 			_chestMenu.TutorialInstance.ClearCurrentIndicator();
 
