@@ -119,8 +119,8 @@ public class TweenToPosition : MonoBehaviour
         // tween.
         cachedRectTransform.position = Vector3.Lerp( _startPosition, _toTransform == null ? _toPosition : _toTransform.position, _tweenStep);
 
-        // The step is not reset here in BackAndForth mode, so the return leg starts at a value
-        // above 1 on its first frame.
+        // The step is reset here in BackAndForth mode, so the return leg starts from the target
+        // on its first frame.
         if ( _tweenStep > 1.0f )
         {
             if ( Loop )
@@ -138,6 +138,7 @@ public class TweenToPosition : MonoBehaviour
                 } else
                 {
                     _currentState = State.MovingToStart;
+                    _tweenStep = 0.0f;
                 }
             } else
             {
