@@ -28,9 +28,9 @@ public partial class UITutorialHelper : MonoBehaviour
         // layout.
         if ( _tutorialIndicatorsTargetTransform != null && CurrentTutorialIndicator != null )
         {
-            // The target's world position is fed to TransformPoint as if it were local, so the
-            // result is not a plain world offset.
-            CurrentTutorialIndicator.transform.position = _tutorialIndicatorsTargetTransform.TransformPoint( _tutorialIndicatorsTargetTransform.transform.position + _indicatorOffset );
+            // The offset is in the target's local space, so TransformPoint turns it into a world
+            // position.
+            CurrentTutorialIndicator.transform.position = _tutorialIndicatorsTargetTransform.TransformPoint( _indicatorOffset );
         }
     }
 
