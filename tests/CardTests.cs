@@ -71,6 +71,20 @@ namespace Tests
         }
 
         [Fact]
+        public void DeckCardPutOnAnotherSlotSwapsPlacesWithItsCard()
+        {
+            OpenArmy();
+            CardSelectionSlot Slot(CharacterManager.SquadTypes type) =>
+                Object.FindObjectsOfType<CardSelectionSlot>().First(s => s.CurrentCardId == PlayerUnitsManager.GetPlayerCard(type).Id);
+            Slot(CharacterManager.SquadTypes.CARD_FIRETEAM).SetSlotCard();   // the deck card: selected,
+            CardCollectionSelectedItem.CurrentActiveSelectItem.OnUse();      // to be used...
+            Slot(CharacterManager.SquadTypes.CARD_SQUAD).SetSlotCard();      // ...on the slot of another deck card
+            Assert.Equal(GUIManager.Panel.ArmyPanel, GUIManager.CurrentPanel);
+            Until(() => (int)ServerCard("CARD_FIRETEAM")["battle_deck_position"] == 1 && (int)ServerCard("CARD_SQUAD")["battle_deck_position"] == 0,
+                what: "the two cards' swapped places");
+        }
+
+        [Fact]
         public void UpgradeSpendsCopiesAndGold()
         {
             OpenArmy(p => ((JsonObject)p["_cards"][0])["amount"] = 3);   // CARD_FIRETEAM, rank 1: level 2 costs 2 copies and 10 gold

@@ -146,6 +146,7 @@ namespace Tests
             Assert.Equal("CHEST_COMPANY", ChestItem.m_SelectedItem.m_Id);
             Served("POST /companychest/getCompanyChest/");
             Assert.True(menu.IsCompanyChestUnlockable);
+            Assert.Equal("MoW/CHEST_COMPANY_TIER 1", menu.m_ItemNameLabel.text);   // 6 team wins: tier 1 (5) reached, tier 2 (15) not
             Assert.True(menu.m_FreeChestUnlockButton.gameObject.activeSelf);
             int cards = ServerPlayer["_cards"].AsArray().Sum(c => (int)c["amount"]);
             ChestUnlockSequence.Instance.OnChestUnlockStartClicked();

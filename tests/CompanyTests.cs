@@ -138,7 +138,15 @@ namespace Tests
             string id = null;
             Boot(change: p => id = PresetCompany(p, rank: 0));
             Until(() => CompanyManager._myCompany._id == id, what: "the own company");
-            var panel = FillIn("Iron Wolves");
+            var panel = GUIManager.instance._companyCreatePanel.GetComponent<CreateCompanyPanel>();
+            GUIManager.instance.ChangeTo(GUIManager.Panel.CompanyCreatePanel);   // the settings: only the type changed
+            Frames(2);
+            panel.ChangeCompanyType();
+            panel.OnUpdateClicked();
+            Served("POST /clan/update/");
+            Assert.Equal("CLOSED", (string)GameServer.Server.Clan(id)["type"]);
+            Assert.Equal("Open Ranks", (string)GameServer.Server.Clan(id)["name"]);
+            FillIn("Iron Wolves");
             panel.OnUpdateClicked();
             Served("POST /clan/update/");
             Assert.Equal("Iron Wolves", (string)GameServer.Server.Clan(id)["name"]);
