@@ -56,5 +56,24 @@ namespace Tests
             Assert.Equal(OfficerType.KRUGER, ProfileManager.PlayersActiveOfficer);
             Assert.Equal("KRUGER", (string)ServerPlayer["officer"]);
         }
+
+        [Fact]
+        public void OfficerChangeIsRefusedWhenFewerSpareCardsThanFreedSlots()
+        {
+            Boot(change: p =>
+            {
+                p["officer"] = "TINCAN";   // his two cards in the deck's last unit slots; the sniper the only spare
+                var cards = p["_cards"].AsArray();
+                cards.Remove(cards.First(c => (string)c["card"] == "CARD_GUNNER_JEEP"));
+                cards.First(c => (string)c["card"] == "CARD_SNIPER")["battle_deck_position"] = -1;
+                foreach (var (card, slot) in new[] { ("CARD_BIOGRENADIER", 4), ("CARD_BIOFLAMETHROWER", 5) })
+                    cards.Add(new JsonObject { ["_id"] = GameServer.Server.NewId(), ["card"] = card, ["level"] = 1, ["amount"] = 1, ["battle_deck_position"] = slot, ["is_new"] = false });
+            });
+            Until(() => OfficerManager.OfficerStats.Count > 0 && PlayerUnitsManager.playerBattleDeckLoaded, what: "the officers and the deck");
+            Choose(OfficerType.KRUGER);
+            Frames(60);
+            lock (Harness.Served) Assert.DoesNotContain(Harness.Served, s => s.Request.StartsWith("POST /player/updateOfficer/"));
+            Assert.Equal(OfficerType.TINCAN, ProfileManager.PlayersActiveOfficer);
+        }
     }
 }

@@ -177,6 +177,18 @@ namespace Tests
         }
 
         [Fact]
+        public void NewsWithAnArticleWithoutAPictureStopsLoading()
+        {
+            Boot();
+            Until(() => SocialManager.Instance.NewsLoaded, what: "the news");
+            SocialManager.Instance.NewsItems[0].Image = string.Empty;   // an article without a picture
+            LobbyMainMenu.instance.NewsButton.onClick.Invoke();
+            var news = GUIManager.instance.newsPanel.GetComponent<News>();
+            Until(() => news.NewsGrid.GetComponentsInChildren<NewsItem>().Any(), 60, "the news items");
+            Until(() => !news.LoadingIndicator.activeSelf, 300, "the end of the loading");
+        }
+
+        [Fact]
         public void NewsTabsSwitchAndAnOpenedArticleClosesBackToTheNews()
         {
             Boot();
