@@ -109,5 +109,29 @@ namespace Tests
             Assert.Equal(CloseCall, ProfileManager.ShowOffAchievement.ID);
             AssertNoException();
         }
+
+        [Fact]
+        public void ShowOffOfTheShownOffAchievementSwitchesToTheDisplayedStep()
+        {
+            Boot(change: p =>   // CLOSE_CALL: bronze and silver won, bronze shown off
+            {
+                p["achievements"] = new JsonArray(new JsonObject
+                {
+                    ["achievementId"] = "CLOSE_CALL", ["currentStep"] = 2,
+                    ["steps"] = new JsonArray(new[] { 1, 5, 0 }.Select(n => (JsonNode)new JsonObject { ["currentProgress"] = n, ["hasPlayerAckwnolegde"] = n > 0 }).ToArray()),
+                });
+                p["showOffAchievement"] = new JsonObject { ["achievementId"] = "CLOSE_CALL", ["achievementStep"] = 0 };
+            });
+            LobbyMainMenu.instance.AchievementsMenuButton.onClick.Invoke();
+            Object.FindObjectsOfType<AchievementListItem>().First(i => i._ach.ID == CloseCall).OnClick();
+            var detail = Object.FindObjectOfType<AchievementInfo>();
+            Frames(2);
+            detail.PreviousStepClick();   // silver
+            Assert.True(detail.setShowOffAchievement.interactable);
+            detail.SetShowOffAchievement();
+            Served("POST /player/setShowOffAchievement/");
+            Assert.Equal("CLOSE_CALL", (string)ServerPlayer["showOffAchievement"]["achievementId"]);
+            Assert.Equal(1, (int)ServerPlayer["showOffAchievement"]["achievementStep"]);
+        }
     }
 }
