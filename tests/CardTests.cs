@@ -173,6 +173,26 @@ namespace Tests
         }
 
         [Fact]
+        public void CardTappedWithNoSaleSlotLeftIsChosenOnceASlotIsFree()
+        {
+            OpenArmy(p => { Add(p, "CARD_SHOTGUNNER"); ((JsonObject)p["_cards"][5])["battle_deck_position"] = -1; });   // a short deck keeps one spare card
+            Press("Army/SellCards");
+            var menu = Object.FindObjectOfType<CardSellMenu>();
+            Frames(2);
+            menu.gameObject.SetActive(false);
+            Press("Army/SellCards");   // opened again, the menu counts the deck's empty place
+            Frames(2);
+            var cards = menu.GetComponentsInChildren<SellableUnit>();
+            foreach (var card in cards) card.MarkSelected();   // the last tap finds no slot left
+            Assert.Equal((cards.Length - 1).ToString(), menu.Amount.text);
+            Assert.False(cards.Last().IsSelectedToSell);
+            cards.First().MarkSelected();   // frees a slot
+            cards.Last().MarkSelected();
+            Assert.True(cards.Last().IsSelectedToSell);
+            Assert.Equal((cards.Length - 1).ToString(), menu.Amount.text);
+        }
+
+        [Fact]
         public void OfficerChangeTakesTheOldOfficersCardsOutOfTheDeck()
         {
             OpenArmy(p =>
