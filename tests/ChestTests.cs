@@ -79,6 +79,17 @@ namespace Tests
         }
 
         [Fact]
+        public void FreeChestsAreNotFilledUpWhenTheIntervalComesAfterTheProfile()
+        {
+            FreeChestManager.intervalInited = FreeChestManager.chestStatusInited = false;   // as at a start: the statics outlive earlier tests
+            FreeChestManager.nextChestReceiveTime = default;
+            FreeChestManager.InitChestStatus(System.DateTime.UtcNow, 0);   // the profile: the last free chest opened just now
+            FreeChestManager.InitChestInterval(System.TimeSpan.FromHours(4), 2);   // the config, loaded after it
+            Assert.Equal(0, FreeChestManager.currentChestAmount);
+            Assert.True(FreeChestManager.nextChestReceiveTime > System.DateTime.UtcNow);
+        }
+
+        [Fact]
         public void DailyChestGivesTheDaysCardsOnce()
         {
             Boot(change: p => p["daily_chest"] = new JsonObject { ["stack"] = 1, ["timestamp"] = GameServer.Server.Unix().ToString() });

@@ -81,5 +81,21 @@ namespace Tests
             Assert.False(board.IsInitialized());
             Assert.Equal(0, board.TopPlayersGrid.transform.childCount);
         }
+
+        [Fact]
+        public void ReopeningWhileTheReplyIsPendingBuildsEachRowOnce()
+        {
+            Boot(change: p => p["score"] = 0);
+            var board = Open();
+            GUIManager.instance.ChangeTo(GUIManager.Panel.MainMenu);
+            Open();
+            Served("GET /toplist/");
+            int rows = Served("GET /toplist/")["toplist"].AsArray().Count;
+            for (int i = 0; i < 60; i++) { System.Threading.Thread.Sleep(5); FrameLoop.Step(); }   // both replies arrive
+            Assert.False(board.IsLoadingToplist);
+            Assert.Equal(rows, board.TopPlayersGrid.transform.childCount);
+            Assert.Equal(1, board.PersonalPlayerGrid.transform.childCount);
+            Assert.Equal("0", board.PersonalPlayerGrid.GetComponentInChildren<LeaderboardItem>().m_ScoreLabel.text.Trim());   // a score of zero reads 0
+        }
     }
 }
