@@ -91,8 +91,8 @@ namespace Tests
             Open();
             Served("GET /toplist/");
             int rows = Served("GET /toplist/")["toplist"].AsArray().Count;
-            for (int i = 0; i < 60; i++) { System.Threading.Thread.Sleep(5); FrameLoop.Step(); }   // both replies arrive
-            Assert.False(board.IsLoadingToplist);
+            Until(() => !board.IsLoadingToplist, what: "the top list");
+            for (int i = 0; i < 60; i++) { System.Threading.Thread.Sleep(5); FrameLoop.Step(); }   // the other reply arrives
             Assert.Equal(rows, board.TopPlayersGrid.transform.childCount);
             Assert.Equal(1, board.PersonalPlayerGrid.transform.childCount);
             Assert.Equal("0", board.PersonalPlayerGrid.GetComponentInChildren<LeaderboardItem>().m_ScoreLabel.text.Trim());   // a score of zero reads 0
