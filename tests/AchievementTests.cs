@@ -1,4 +1,4 @@
-// Jobs of the achievements (gaps/jobs.md §11): progress sent to the server opening the reward popup, the popup's
+// Jobs of the achievements: progress sent to the server opening the reward popup, the popup's
 // "seen" call, progress batched while a request is pending, a completed achievement that sends nothing, and the
 // list's detail with its steps and show-off.
 // The definitions (steps 1, 5, 25) load once a run with the game config; the tests use CLOSE_CALL.

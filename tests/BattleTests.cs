@@ -1,4 +1,4 @@
-// Jobs of matchmaking and the battle (gaps/jobs.md §16, §17): a match set up from the menus reaches
+// Jobs of matchmaking and the battle: a match set up from the menus reaches
 // MatchManager.StartMatch on the local host; a card dragged from the HUD deploys its squad and the battle plays by
 // itself to the match's end, with the rewards the server applies; command cards dragged from the HUD; a rally order
 // by tap; the HQ artillery of the side that holds No-Man's-Land.

@@ -1,4 +1,4 @@
-// Jobs of the app start (gaps/jobs.md §1): version check, profile load, ban screen, token renewal, static data,
+// Jobs of the app start: version check, profile load, ban screen, token renewal, static data,
 // and the request body cipher every server call rests on.
 using System.Text.Json.Nodes;
 using CharacterModule;

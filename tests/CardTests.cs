@@ -1,4 +1,4 @@
-// Jobs of the card collection and army (gaps/jobs.md §4, §5): cards and deck loaded with the profile, a new card marked
+// Jobs of the card collection and army: cards and deck loaded with the profile, a new card marked
 // seen, a deck change from the army panel, an upgrade and its result panel (and its refusal without gold), selling
 // chosen cards and all duplicates for materials, the officer menu.
 using System.Linq;

@@ -1,4 +1,4 @@
-// Jobs of the chests (gaps/jobs.md §6): a chest bought with keys opened by tapping it in the chest menu, the refusal
+// Jobs of the chests: a chest bought with keys opened by tapping it in the chest menu, the refusal
 // when the player can't pay, the free and daily chests, the daily rewards list, the company chest and the raid's chest.
 using System.Linq;
 using System.Text.Json.Nodes;

@@ -1,4 +1,4 @@
-// Jobs of the officers (gaps/jobs.md §5): choosing an officer from its info panel, the deck's cards of the old
+// Jobs of the officers: choosing an officer from its info panel, the deck's cards of the old
 // officer leaving the deck, and the refusal when no spare card could fill their place.
 using System.Linq;
 using System.Text.Json.Nodes;

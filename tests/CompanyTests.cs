@@ -1,4 +1,4 @@
-// Jobs of the company (gaps/jobs.md §8): create (and the refusal of an empty name), load at start and settings,
+// Jobs of the company: create (and the refusal of an empty name), load at start and settings,
 // search / join / leave, apply to a closed company, chat, a leader's promote and kick from the own company's info tab,
 // donations given and claimed, and a friendly challenge posted and accepted; all through the lobby's own objects.
 using System.Linq;

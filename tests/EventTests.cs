@@ -1,4 +1,4 @@
-// Jobs of the campaign, raid, live events, news, settings and rate menus (gaps/jobs.md §15, menu parts): the campaign
+// Jobs of the campaign, raid, live events, news, settings and rate menus: the campaign
 // menu and back, the raid entry paid from the lobby's live-event button, the entry the player cannot pay, a won raid
 // mission's reward claimed once, a raid battle without fuel, the weekend event's windows opened from the main menu,
 // a finished weekend operation's reward claim, the unread news and messages badge, the news tabs and an article

@@ -1,4 +1,4 @@
-// Jobs of the leaderboards (gaps/jobs.md §10): the players' top list with the player's own row, the company tab of
+// Jobs of the leaderboards: the players' top list with the player's own row, the company tab of
 // a player without a company and of a member, and a reply that comes after the window was closed.
 using System.Text.Json.Nodes;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs of the main menu and navigation (gaps/jobs.md §2): the main-menu sequence after the profile load,
+// Jobs of the main menu and navigation: the main-menu sequence after the profile load,
 // panel switching through the bottom menu, the deck guard that keeps a short deck in the army panel, and the
 // error panel's text and way back.
 using System.Linq;

@@ -1,4 +1,4 @@
-// Jobs of the daily operations (gaps/jobs.md §12): progress counted for the operations of the matching requirement,
+// Jobs of the daily operations: progress counted for the operations of the matching requirement,
 // a finished operation's panel and its claim, a claim the server refuses, and the two swaps a day.
 using System;
 using System.Linq;

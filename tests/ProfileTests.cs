@@ -1,4 +1,4 @@
-// Jobs of the player profile and name (gaps/jobs.md §3): paid name change through the profile panel's name
+// Jobs of the player profile and name: paid name change through the profile panel's name
 // button (twice in a row), the free tutorial name typed at the tutorial's name step, the bad-word filter on both
 // ways, the refusal when the player can't pay, copying the player id and the profile save.
 using UnityEngine;

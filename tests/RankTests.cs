@@ -1,4 +1,4 @@
-// Jobs of the rank (gaps/jobs.md §13): promotion checked after the profile load (panel, new rank, the keys the
+// Jobs of the rank: promotion checked after the profile load (panel, new rank, the keys the
 // server paid), the panel's close, demotion and its fail-safe, the rank list, and the level-up panel.
 using System.Linq;
 using TMPro;

@@ -1,4 +1,4 @@
-// Jobs of the shop (gaps/jobs.md §7): the offers refreshed into the shop, the day's special offer bought with keys
+// Jobs of the shop: the offers refreshed into the shop, the day's special offer bought with keys
 // (and refused when the player can't pay), a discounted card bought with gold, the season's real-money offer, which
 // the billing stand-in refuses, and the out-of-fuel panel leading to the shop's fuel.
 using System.Linq;

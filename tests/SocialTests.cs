@@ -1,4 +1,4 @@
-// Jobs of the social accounts (gaps/jobs.md §9): a web account registered through the settings' login panel is linked
+// Jobs of the social accounts: a web account registered through the settings' login panel is linked
 // to the player and, logged in on another device, restarts that device into the same player; a wrong password is
 // refused and says so. The Google Play Games button's sign-in, with no account, fails and turns automatic sign-in off.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Jobs of the lobby tutorials (gaps/jobs.md §14): the lobby step that follows the tutorial battle, its skip when the
+// Jobs of the lobby tutorials: the lobby step that follows the tutorial battle, its skip when the
 // player cannot pay the chest it teaches, and the finish that saves every tutorial flag.
 using System;
 using System.Linq;
