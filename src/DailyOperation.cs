@@ -107,8 +107,8 @@ public class DailyOperation {
     /// </summary>
     public void Init(JSONObject operationJson)
     {
-        id = operationJson.GetInt("operationId",-1);
-        if (id == -1)
+        id = operationJson.GetInt("operationId", INVALID_OPERATION_ID);
+        if (id == INVALID_OPERATION_ID)
         {
             return;
         }
