@@ -35,7 +35,7 @@ namespace CompanyModule
         /// Only used as the denominator of the member count label, e.g. 12 members shows as 12 of
         /// 50.
         /// </summary>
-        private readonly short maxMemberCount    = 50; //fixed total of members per Clan
+        private readonly short maxMemberCount    = Company.MAX_MEMBERS; //fixed total of members per Clan
 
         //new list for gameobjects
         private List<VisualMemberInfoItem> _visualItems;
