@@ -72,7 +72,7 @@ public partial class Bomb : NGNetworkBehaviour
 			val = UnityEngine.Object.Instantiate(explosionPrefab);
 			Transform transform = val.transform; 
 			transform.position = cachedTransform.position;
-			if ((UnityEngine.Object)val != (UnityEngine.Object)null)
+			if (val != null)
 			{
 				UnityEngine.Animator component = val.GetComponentInChildren<UnityEngine.Animator>();
 				if ((bool)component)

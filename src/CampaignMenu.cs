@@ -568,7 +568,7 @@ public class CampaignMenu : BaseWindow
 		{
 			TutorialManager.Instance.IsWaitingForFirstCampaignBattleRestart = false;
 		}
-		if ((UnityEngine.Object)AudioManager.instance != (UnityEngine.Object)null && StaminaManager.instance.currentStaminaAmount >= StaminaManager.instance.pveCost)
+		if (AudioManager.instance != null && StaminaManager.instance.currentStaminaAmount >= StaminaManager.instance.pveCost)
 		{
 			AudioManager.instance.StartCoroutine(AudioFadeOut.FadeOutMusic(AudioManager.instance.musicSource, 0.0f, AudioManager.instance.enterBattleSound, false));
 		}
@@ -583,10 +583,10 @@ public class CampaignMenu : BaseWindow
 		else
 		{
 			GUIManager.instance.ChangeTo(GUIManager.Panel.OutOfFuelPanel);
-			if ((UnityEngine.Object)GUIManager.instance.OutOfFuelPanel != (UnityEngine.Object)null)
+			if (GUIManager.instance.OutOfFuelPanel != null)
 			{
 				OutOfFuelPanel component = GUIManager.instance.OutOfFuelPanel.GetComponent<OutOfFuelPanel>();
-				if ((UnityEngine.Object)component != (UnityEngine.Object)null)
+				if (component != null)
 				{
 					component.SetText(ScriptLocalization.Get("MoW/OUT_OF_FUEL"));
 				}

@@ -64,7 +64,7 @@ public class SeekWithAvoidance : NGMovement
         base.OnUpdate();
         // The task fails once the result sequence runs, so units stop steering when the match is
         // ending.
-        if ((UnityEngine.Object)MatchManager.instance != (UnityEngine.Object)null && MatchManager.instance.resultSequence) {
+        if (MatchManager.instance != null && MatchManager.instance.resultSequence) {
             return TaskStatus.Failure;
         }
         // Overlap is only tested when canOverlap is false; otherwise the unit always counts as not
@@ -106,7 +106,7 @@ public class SeekWithAvoidance : NGMovement
 
             return TaskStatus.Success;
         }
-        if ((UnityEngine.Object)turretGameObject.Value != (UnityEngine.Object)null)
+        if (turretGameObject.Value != null)
         {
             RotateTurretForward();
         }
@@ -228,10 +228,10 @@ public class SeekWithAvoidance : NGMovement
 	{
 		UnityEngine.Vector3 val = targetPosition.Value;
 
-        if ((UnityEngine.Object)targetGameObject.Value != (UnityEngine.Object)null)
+        if (targetGameObject.Value != null)
 		{
 			NGNetworkBehaviour component = targetGameObject.Value.GetComponent<NGNetworkBehaviour>();
-			if ((UnityEngine.Object)(object)component != (UnityEngine.Object)null)
+			if (component != null)
 			{
 				bool flag = false;
 				// A living target closer than the minimum range is dropped, and the unit falls
@@ -282,7 +282,7 @@ public class SeekWithAvoidance : NGMovement
 	{
 		UnityEngine.Vector3 normalized = (ownCharacter.cachedTransform.position - position).normalized;
         UnityEngine.BoxCollider component = ((Component)ownCharacter).GetComponent<UnityEngine.BoxCollider>();
-		if ((UnityEngine.Object)component == (UnityEngine.Object)null)
+		if (component == null)
 		{
 			return position;
 		}
@@ -297,7 +297,7 @@ public class SeekWithAvoidance : NGMovement
 		float num = 0f;
 		UnityEngine.Vector3 position = obj.transform.position;
 		UnityEngine.Vector3 normalized = (ownCharacter.cachedTransform.position - position).normalized;
-		if ((UnityEngine.Object)ownCharacter != (UnityEngine.Object)null && (UnityEngine.Object)ownCharacter.shootAI != (UnityEngine.Object)null)
+		if (ownCharacter != null && ownCharacter.shootAI != null)
 		{
 			float attackRange = ownCharacter.shootAI.AttackRange;
 			if (attackRange < arriveDistance.Value)
@@ -339,7 +339,7 @@ public class SeekWithAvoidance : NGMovement
 		else
 		{
 			UnityEngine.AI.NavMeshAgent component2 = obj.GetComponent<NavMeshAgent>();
-			if ((UnityEngine.Object)component2 != (UnityEngine.Object)null)
+			if (component2 != null)
 			{
 				num = component2.radius;
 			}

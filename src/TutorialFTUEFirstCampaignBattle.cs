@@ -56,7 +56,7 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 		// Both HQs are still alive but the result sequence has begun before step 6, so the match
 		// ended without an HQ falling. This gets the same handling as the loss branch in
 		// WaitForClientVictory.
-		if ((Object)Building_HQ.team0 != null && (Object)Building_HQ.team1 != null && Building_HQ.team0.isAlive && Building_HQ.team1.isAlive
+		if (Building_HQ.team0 != null && Building_HQ.team1 != null && Building_HQ.team0.isAlive && Building_HQ.team1.isAlive
 			&& MatchManager.instance.resultSequence && CurrentTutorialStep < 6 && !_isCompleted)
 		{
 			_isCompleted = true;
@@ -68,16 +68,16 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 
 		// If team1's HQ is already destroyed before step 6, the remaining scripted steps are
 		// skipped and the switch goes straight to the victory check.
-		if ((Object)Building_HQ.team1 != null && !Building_HQ.team1.isAlive && CurrentTutorialStep < 6 && !_isCompleted)
+		if (Building_HQ.team1 != null && !Building_HQ.team1.isAlive && CurrentTutorialStep < 6 && !_isCompleted)
 		{
 			CurrentTutorialStep = 6;
 		}
 
 		// Before the match starts, the battle HUD content is kept hidden and no step runs.
 		// PromptToCaptureFirstNMLSection shows the HUD again later.
-		if ((Object)MatchManager.instance == null || !MatchManager.instance.matchStarted)
+		if (MatchManager.instance == null || !MatchManager.instance.matchStarted)
 		{
-			if ((Object)BattleHUD.Instance != null)
+			if (BattleHUD.Instance != null)
 			{
 				ToolKit.SetActive(BattleHUD.Instance.BattleHUDContent, false);
 			}
@@ -89,7 +89,7 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 			Initialize();
 		}
 
-		if ((Object)GUIManager.instance == null || (Object)TutorialHelper == null)
+		if (GUIManager.instance == null || TutorialHelper == null)
 		{
 			return;
 		}
@@ -178,7 +178,7 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 	/// </summary>
 	private void IntroduceNMLArea()
 	{
-		if ((Object)MatchManager.instance != null && MatchManager.instance.matchStarted)
+		if (MatchManager.instance != null && MatchManager.instance.matchStarted)
 		{
 			if (CurrentDisplayedStep < CurrentTutorialStep)
 			{
@@ -368,7 +368,7 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 		}
 
 		// Win
-		if (!Building_HQ.team1.isAlive || ((Object)MatchManager.instance != null && MatchManager.instance.resultSequence))
+		if (!Building_HQ.team1.isAlive || (MatchManager.instance != null && MatchManager.instance.resultSequence))
 		{
 			// Either team1's HQ dying or the match result sequence starting counts as a win here.
 			// Advancing moves to step 7, which ends the tutorial.
@@ -408,7 +408,7 @@ public class TutorialFTUEFirstCampaignBattle : BaseTutorial
 
 	private Vector3 GetWorldPositionOnScreen(Vector3 worldPosition)
 	{
-		if ((Object)Squad.playerInstance == null || (Object)Squad.PlayerCamera == null)
+		if (Squad.playerInstance == null || Squad.PlayerCamera == null)
 		{
 			return Vector3.zero;
 		}

@@ -142,7 +142,7 @@ public class TutorialFTUEMainMenu : BaseTutorial
 
 	private void WelcomeTheClientToMainMenu()
 	{
-		if ((UnityEngine.Object)LobbyMainMenu.instance != null)
+		if (LobbyMainMenu.instance != null)
 		{
 			if (CurrentDisplayedStep < CurrentTutorialStep)
 			{
