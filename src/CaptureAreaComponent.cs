@@ -983,7 +983,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
     {
         if (!NetworkClient.active)
         {
-            Debug.LogError((object)"RPC RpcUpdateBorderColor called on server.");
+            Debug.LogError("RPC RpcUpdateBorderColor called on server.");
         }
         else
         {
@@ -995,7 +995,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
     {
         if (!NetworkClient.active)
         {
-            Debug.LogError((object)"RPC RpcRefreshClientTeamInfo called on server.");
+            Debug.LogError("RPC RpcRefreshClientTeamInfo called on server.");
         }
         else
         {
@@ -1007,7 +1007,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
     {
         if (!NetworkServer.active)
         {
-            Debug.LogError((object)"RPC Function RpcUpdateBorderColor called on client.");
+            Debug.LogError("RPC Function RpcUpdateBorderColor called on client.");
         }
         else
         {
@@ -1026,7 +1026,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
     {
         if (!NetworkServer.active)
         {
-            Debug.LogError((object)"RPC Function RpcRefreshClientTeamInfo called on client.");
+            Debug.LogError("RPC Function RpcRefreshClientTeamInfo called on client.");
         }
         else
         {
