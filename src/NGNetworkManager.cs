@@ -602,8 +602,8 @@ public class NGNetworkManager : NetworkLobbyManager
             Debug.Log("Client dropped");
             // Match and node ids go back to 0 whenever the base reports a dropped connection,
             // whether or not the drop succeeded.
-            _currentMatchID = (ulong) 0;
-            _currentNodeID = (int) 0;
+            _currentMatchID = 0;
+            _currentNodeID = 0;
         }
 
         /// <summary>
