@@ -1036,21 +1036,19 @@ public partial class MatchManager : NGNetworkBehaviour
     internal void RequestMatchStart()
     {		
         List<NetworkPlayerData> playerData = new List<NetworkPlayerData>();
-        JSONObject jsonObject = new JSONObject();
-        JSONObject jsonObject2 = new JSONObject(JSONObject.Type.ARRAY);
+        JSONObject bundle = new JSONObject();
+        JSONObject playerIds = new JSONObject(JSONObject.Type.ARRAY);
         for (int i = 0; i < Squad.allInstances.Count; i++)
         {
             playerData.Add(NetworkPlayerHub.GetPlayerByTeam(Squad.allInstances[i].team));
             NetworkPlayerData networkPlayerData = playerData[i];
             if (!string.IsNullOrEmpty(networkPlayerData.Id))
             {
-                JSONObject jsonObject3 = jsonObject2;
-                NetworkPlayerData networkPlayerData2 = playerData[i];
-                jsonObject3.Add(networkPlayerData2.Id);
+                playerIds.Add(networkPlayerData.Id);
             }
         }
 
-        jsonObject.AddField("players", jsonObject2);
+        bundle.AddField("players", playerIds);
 
         string matchType = string.Empty;
         if (MatchManager.FriendlyPvP)
@@ -1065,10 +1063,10 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             matchType = NGNetworkManager.instance._matchCategory.ToString();
         }
-        jsonObject.AddField("matchType", matchType);
+        bundle.AddField("matchType", matchType);
 
         JSONObject body = new JSONObject();
-        body.AddField("bundle", jsonObject);
+        body.AddField("bundle", bundle);
 
         NetworkRequestManager.Instance.Request("/matchmanager/start/", body, null, delegate (string response)
         {
