@@ -1217,39 +1217,39 @@ public partial class MatchManager : NGNetworkBehaviour
             return;
         }
 
-        float num = 20f;
-        float num2 = 7.5f;
-        float num3 = -12f;
-        Vector3 vector = Vector3.zero;
-        Vector3 vector2 = Vector3.zero;
-        Vector3 vector3 = Vector3.zero;
-        Vector3 vector4 = Vector3.zero;
+        float fallbackZ = 20f;
+        float fallbackX = 7.5f;
+        float fallbackYaw = -12f;
+        Vector3 firstPosition = Vector3.zero;
+        Vector3 secondPosition = Vector3.zero;
+        Vector3 firstRotation = Vector3.zero;
+        Vector3 secondRotation = Vector3.zero;
 
         if (this.LeftNMLSpawnPoint && this.RightNMLSpawnPoint)
         {
-            vector = this.LeftNMLSpawnPoint.transform.position;
-            vector2 = this.RightNMLSpawnPoint.transform.position;
-            vector3 = this.LeftNMLSpawnPoint.transform.eulerAngles;
-            vector4 = this.RightNMLSpawnPoint.transform.eulerAngles;
+            firstPosition = this.LeftNMLSpawnPoint.transform.position;
+            secondPosition = this.RightNMLSpawnPoint.transform.position;
+            firstRotation = this.LeftNMLSpawnPoint.transform.eulerAngles;
+            secondRotation = this.RightNMLSpawnPoint.transform.eulerAngles;
         }
         else
         {
             Debug.LogError("Could not find NML Spawn Points!");
-            vector.z = num;
-            vector2.z = -num;
-            vector.x = -num2;
-            vector2.x = num2;
-            vector3.y = num3;
-            vector4.y = num3;
+            firstPosition.z = fallbackZ;
+            secondPosition.z = -fallbackZ;
+            firstPosition.x = -fallbackX;
+            secondPosition.x = fallbackX;
+            firstRotation.y = fallbackYaw;
+            secondRotation.y = fallbackYaw;
         }
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.CaptureAreaGameObject);
-        GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.CaptureAreaGameObject);
-        gameObject.transform.position = vector;
-        gameObject2.transform.position = vector2;
-        gameObject.transform.eulerAngles = vector3;
-        gameObject2.transform.eulerAngles = vector4;
-        this.FirstNoMansLandSectionArea = gameObject.GetComponent<CaptureAreaComponent>();
-        this.SecondNoMansLandSectionArea = gameObject2.GetComponent<CaptureAreaComponent>();
+        GameObject firstSection = UnityEngine.Object.Instantiate<GameObject>(this.CaptureAreaGameObject);
+        GameObject secondSection = UnityEngine.Object.Instantiate<GameObject>(this.CaptureAreaGameObject);
+        firstSection.transform.position = firstPosition;
+        secondSection.transform.position = secondPosition;
+        firstSection.transform.eulerAngles = firstRotation;
+        secondSection.transform.eulerAngles = secondRotation;
+        this.FirstNoMansLandSectionArea = firstSection.GetComponent<CaptureAreaComponent>();
+        this.SecondNoMansLandSectionArea = secondSection.GetComponent<CaptureAreaComponent>();
         this.FirstNoMansLandSectionArea.NetworkCaptureAreaIndex = 0;
         this.SecondNoMansLandSectionArea.NetworkCaptureAreaIndex = 1;
 
@@ -1259,15 +1259,15 @@ public partial class MatchManager : NGNetworkBehaviour
             SecondNoMansLandSectionArea.TutorialSetOwnershipToTeam(Squad.playerInstance.team);
         }
 
-        NetworkServer.Spawn(gameObject);
-        NetworkServer.Spawn(gameObject2);
+        NetworkServer.Spawn(firstSection);
+        NetworkServer.Spawn(secondSection);
 
         NMLOwnerIndicators = new List<GameObject>();
-        foreach (Transform child in gameObject.transform)
+        foreach (Transform child in firstSection.transform)
         {
             NMLOwnerIndicators.Add(child.gameObject);
         }
-        foreach (Transform child in gameObject2.transform)
+        foreach (Transform child in secondSection.transform)
         {
             NMLOwnerIndicators.Add(child.gameObject);
         }
