@@ -2454,11 +2454,11 @@ public partial class MatchManager : NGNetworkBehaviour
             Debug.LogError("*** MatchManager.RpcDoAfterBattle: battleData Is Null");
         }
 
-        JSONObject field = battleData.GetField("winner");
-        JSONObject field2 = battleData.GetField("loser");
-        JSONObject field3 = battleData.GetField("loserStats");
-        JSONObject field4 = battleData.GetField("winnerStats");
-        JSONObject field5 = battleData.GetField("players_stats");
+        JSONObject winnerResult = battleData.GetField("winner");
+        JSONObject loserResult = battleData.GetField("loser");
+        JSONObject loserStats = battleData.GetField("loserStats");
+        JSONObject winnerStats = battleData.GetField("winnerStats");
+        JSONObject playersStats = battleData.GetField("players_stats");
         if (battleData.HasField("eventData") && LiveEventManager.IsAlive())
         {
             LiveEventManager.Instance.OnActiveEventReceived(json);
@@ -2475,13 +2475,13 @@ public partial class MatchManager : NGNetworkBehaviour
         }
         bool isWinner = winnerInstanceId != NetworkInstanceId.Invalid && myInstanceId == winnerInstanceId;
 
-        int num = 0;
-        JSONObject myStatsFromJson = this.GetMyStatsFromJson(ProfileManager.m_PlayerId, field5, true);
-        JSONObject myStatsFromJson2 = this.GetMyStatsFromJson(ProfileManager.m_PlayerId, field5, false);
+        int winnerTeam = 0;
+        JSONObject myStatsFromJson = this.GetMyStatsFromJson(ProfileManager.m_PlayerId, playersStats, true);
+        JSONObject myStatsFromJson2 = this.GetMyStatsFromJson(ProfileManager.m_PlayerId, playersStats, false);
         bool rankedGame = (NGNetworkManager.instance._matchCategory == MatchCategory.RankedMatch || NGNetworkManager.instance._matchCategory == MatchCategory.RankedBotMatch);
         if (isWinner)
         {
-            num = Squad.playerInstance.team;
+            winnerTeam = Squad.playerInstance.team;
             if (!MatchManager.FriendlyPvP)
             {
                 if (rankedGame && !string.IsNullOrEmpty(ProfileManager.m_clanId) && CompanyModule.CompanyMenu.Instance != null && CompanyModule.CompanyMenu.Instance.CompanyInfoPanel != null)
@@ -2489,27 +2489,27 @@ public partial class MatchManager : NGNetworkBehaviour
                     CompanyMenu.Instance.CompanyInfoPanel.UpdateCompanyChestProgress();
                 }
             }
-            if (field != null && !field.IsNull)
+            if (winnerResult != null && !winnerResult.IsNull)
             {
-                ProfileManager.m_LastResultGold = field.GetInt("gold", 0);
-                ProfileManager.m_LastResultSilverKeys = field.GetInt("silver_keys", 0);
-                ProfileManager.m_LastResultGoldenKeys = field.GetInt("golden_keys", 0);
-                ProfileManager.m_LastResultXP = field.GetInt("xp", 0);
-                ProfileManager.m_LastResultMedals = field.GetInt("Medals", 0);
-                ProfileManager.m_PlayerGold += field.GetInt("gold", 0);
-                ProfileManager.m_PlayerGoldenKeys += field.GetInt("golden_keys", 0);
-                ProfileManager.m_PlayerSilverKeys += field.GetInt("silver_keys", 0);
-                ProfileManager.m_PlayerMedals += field.GetInt("Medals", 0);
-                ProfileManager.m_PlayerXP += field.GetInt("xp", 0);
-                ProfileManager.BotRank = field.GetInt("bot_rank", ProfileManager.BotRank);
-                if (field.HasField("DemotionCounter"))
+                ProfileManager.m_LastResultGold = winnerResult.GetInt("gold", 0);
+                ProfileManager.m_LastResultSilverKeys = winnerResult.GetInt("silver_keys", 0);
+                ProfileManager.m_LastResultGoldenKeys = winnerResult.GetInt("golden_keys", 0);
+                ProfileManager.m_LastResultXP = winnerResult.GetInt("xp", 0);
+                ProfileManager.m_LastResultMedals = winnerResult.GetInt("Medals", 0);
+                ProfileManager.m_PlayerGold += winnerResult.GetInt("gold", 0);
+                ProfileManager.m_PlayerGoldenKeys += winnerResult.GetInt("golden_keys", 0);
+                ProfileManager.m_PlayerSilverKeys += winnerResult.GetInt("silver_keys", 0);
+                ProfileManager.m_PlayerMedals += winnerResult.GetInt("Medals", 0);
+                ProfileManager.m_PlayerXP += winnerResult.GetInt("xp", 0);
+                ProfileManager.BotRank = winnerResult.GetInt("bot_rank", ProfileManager.BotRank);
+                if (winnerResult.HasField("DemotionCounter"))
                 {
-                    ProfileManager.m_DemotionFailSafeCounter = field.GetInt("DemotionCounter", 0);
+                    ProfileManager.m_DemotionFailSafeCounter = winnerResult.GetInt("DemotionCounter", 0);
                 }
-                if (field.HasField("campaign_progress"))
+                if (winnerResult.HasField("campaign_progress"))
                 {
                     int num2 = ProfileManager.m_CampaignProgress;
-                    ProfileManager.m_CampaignProgress = field.GetInt("campaign_progress", 0);
+                    ProfileManager.m_CampaignProgress = winnerResult.GetInt("campaign_progress", 0);
                     if (ProfileManager.m_CampaignProgress > num2)
                     {
                         ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.DISTINGUISHED, 1f);
@@ -2529,9 +2529,9 @@ public partial class MatchManager : NGNetworkBehaviour
             }
             if (myStatsFromJson)
             {
-                float @float = myStatsFromJson.GetFloat("HQ_Health", 0f);
-                float float2 = myStatsFromJson.GetFloat("HQ_Maxhealth", 0f);
-                if (@float < float2 * 0.1f)
+                float hqHealth = myStatsFromJson.GetFloat("HQ_Health", 0f);
+                float hqMaxHealth = myStatsFromJson.GetFloat("HQ_Maxhealth", 0f);
+                if (hqHealth < hqMaxHealth * 0.1f)
                 {
                     ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.CLOSE_CALL, 1f);
                 }
@@ -2541,44 +2541,44 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             if (Building_HQ.team0 && Building_HQ.team1 && Building_HQ.team0.isAlive && Building_HQ.team1.isAlive)
             {
-                num = this.NMLOwnerTeam;
+                winnerTeam = this.NMLOwnerTeam;
             }
             else if (Building_HQ.team0 && Building_HQ.team0.team != Squad.playerInstance.team)
             {
-                num = Building_HQ.team0.team;
+                winnerTeam = Building_HQ.team0.team;
             }
             else if (null == MatchManager.instance.AssassinationTarget && Building_HQ.team1 && Building_HQ.team1.team != Squad.playerInstance.team)
             {
-                num = Building_HQ.team1.team;
+                winnerTeam = Building_HQ.team1.team;
             }
             else if (MatchManager.instance.AssassinationTarget != null)
             {
                 Character component = MatchManager.instance.AssassinationTarget.GetComponent<Character>();
                 if (component != null)
                 {
-                    num = component.squad.team;
+                    winnerTeam = component.squad.team;
                 }
             }
-            if (field2 != null && !field2.IsNull)
+            if (loserResult != null && !loserResult.IsNull)
             {
-                ProfileManager.m_LastResultGold = field2.GetInt("gold", 0);
-                ProfileManager.m_LastResultSilverKeys = field2.GetInt("silver_keys", 0);
-                ProfileManager.m_LastResultGoldenKeys = field2.GetInt("golden_keys", 0);
-                ProfileManager.m_LastResultXP = field2.GetInt("xp", 0);
-                ProfileManager.m_LastResultMedals = field2.GetInt("Medals", 0);
-                ProfileManager.m_PlayerGold += field2.GetInt("gold", 0);
-                ProfileManager.m_PlayerGoldenKeys += field2.GetInt("golden_keys", 0);
-                ProfileManager.m_PlayerSilverKeys += field2.GetInt("silver_keys", 0);
-                ProfileManager.m_PlayerMedals += field2.GetInt("Medals", 0);
-                ProfileManager.m_PlayerXP += field2.GetInt("xp", 0);
-                ProfileManager.BotRank = field2.GetInt("bot_rank", ProfileManager.BotRank);
-                if (field2.HasField("DemotionCounter"))
+                ProfileManager.m_LastResultGold = loserResult.GetInt("gold", 0);
+                ProfileManager.m_LastResultSilverKeys = loserResult.GetInt("silver_keys", 0);
+                ProfileManager.m_LastResultGoldenKeys = loserResult.GetInt("golden_keys", 0);
+                ProfileManager.m_LastResultXP = loserResult.GetInt("xp", 0);
+                ProfileManager.m_LastResultMedals = loserResult.GetInt("Medals", 0);
+                ProfileManager.m_PlayerGold += loserResult.GetInt("gold", 0);
+                ProfileManager.m_PlayerGoldenKeys += loserResult.GetInt("golden_keys", 0);
+                ProfileManager.m_PlayerSilverKeys += loserResult.GetInt("silver_keys", 0);
+                ProfileManager.m_PlayerMedals += loserResult.GetInt("Medals", 0);
+                ProfileManager.m_PlayerXP += loserResult.GetInt("xp", 0);
+                ProfileManager.BotRank = loserResult.GetInt("bot_rank", ProfileManager.BotRank);
+                if (loserResult.HasField("DemotionCounter"))
                 {
-                    ProfileManager.m_DemotionFailSafeCounter = field2.GetInt("DemotionCounter", 0);
+                    ProfileManager.m_DemotionFailSafeCounter = loserResult.GetInt("DemotionCounter", 0);
                 }
-                if (field2.HasField("campaign_progress"))
+                if (loserResult.HasField("campaign_progress"))
                 {
-                    ProfileManager.m_CampaignProgress = field2.GetInt("campaign_progress", 0);
+                    ProfileManager.m_CampaignProgress = loserResult.GetInt("campaign_progress", 0);
                 }
             }
         }
@@ -2597,10 +2597,10 @@ public partial class MatchManager : NGNetworkBehaviour
                 TutorialManager.Instance.CurrentTutorial.ForceEndTutorial();
             }
             ProfileManager.m_TutorialFirstBattleCompleted = true;
-            GUIManager.instance.ShowBattleOver(num, teamName, officerType);
+            GUIManager.instance.ShowBattleOver(winnerTeam, teamName, officerType);
             return;
         }
-        GUIManager.instance.ShowBattleOver(num, teamName, officerType);
+        GUIManager.instance.ShowBattleOver(winnerTeam, teamName, officerType);
         if (!MatchManager.FriendlyPvP)
         {
             int playerRank = ProfileManager.m_PlayerRank;
@@ -2669,7 +2669,7 @@ public partial class MatchManager : NGNetworkBehaviour
                 Mmr = ProfileManager.m_PlayerMedals,
                 OpponentID = opponentId,
                 OpponentMMR = opponentMedals,
-                Outcome = (num != -1) ? ((!isWinner) ? "LOST" : "WON") : "DRAW",
+                Outcome = (winnerTeam != -1) ? ((!isWinner) ? "LOST" : "WON") : "DRAW",
                 PremiumCurrencyBalance = ProfileManager.m_PlayerGoldenKeys,
                 PremiumCurrencyEarned = ProfileManager.m_LastResultGoldenKeys,
                 Score = ProfileManager.m_LastResultMedals,
@@ -2809,14 +2809,14 @@ public partial class MatchManager : NGNetworkBehaviour
                 {
                     ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.NO_SUPPORT, 1f);
                 }
-                JSONObject field6 = myStatsFromJson.GetField("Command_Kills");
-                if (field6 != null && !field6.IsNull && field6.IsArray)
+                JSONObject commandKills = myStatsFromJson.GetField("Command_Kills");
+                if (commandKills != null && !commandKills.IsNull && commandKills.IsArray)
                 {
                     int num5 = 0;
                     Dictionary<string, float> dictionary = null;
-                    for (int i = 0; i < field6.Count; i++)
+                    for (int i = 0; i < commandKills.Count; i++)
                     {
-                        dictionary = field6[i].ToFloatDictionary();
+                        dictionary = commandKills[i].ToFloatDictionary();
                         foreach (KeyValuePair<string, float> current in dictionary)
                         {
                             int num6 = (int)current.Value;
