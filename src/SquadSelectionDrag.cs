@@ -46,8 +46,8 @@ public partial class SquadSelectionDrag : MonoBehaviour, IEndDragHandler, IPoint
             Vector3 current = this.ScrollView.content.anchoredPosition;
             Vector3 pos = Vector3.Lerp(current, this.finalPos, Time.unscaledDeltaTime * this.Speed);
 			this.ScrollView.content.anchoredPosition = pos;
-			float num = Vector3.Distance(pos, this.finalPos);
-			if (Mathf.Approximately(num, 0f) || (Time.unscaledDeltaTime > 0f && num >= Vector3.Distance(current, this.finalPos)))
+			float distanceLeft = Vector3.Distance(pos, this.finalPos);
+			if (Mathf.Approximately(distanceLeft, 0f) || (Time.unscaledDeltaTime > 0f && distanceLeft >= Vector3.Distance(current, this.finalPos)))
 			{
 				this.ScrollView.content.anchoredPosition = this.finalPos;
 				this.isMoving = false;
@@ -57,29 +57,29 @@ public partial class SquadSelectionDrag : MonoBehaviour, IEndDragHandler, IPoint
 
 	public void OnEndDrag(PointerEventData eventData)
 	{
-        Vector3 vector = this.ScrollView.content.anchoredPosition;
-		float num2 = -this.pageWidth;
-		float num3 = (float)this.currentPage * num2;
-		float num4 = (float)(this.currentPage + 1) * num2;
-		float num5 = (float)(this.currentPage - 1) * num2;
-		this.finalPos = vector;
+        Vector3 contentPosition = this.ScrollView.content.anchoredPosition;
+		float pageStep = -this.pageWidth;
+		float currentPageX = (float)this.currentPage * pageStep;
+		float nextPageX = (float)(this.currentPage + 1) * pageStep;
+		float previousPageX = (float)(this.currentPage - 1) * pageStep;
+		this.finalPos = contentPosition;
 		// Positive when the content sits left of the current page. Example: on page 0 at x = -100
 		// this gives 100, which is past snapDistance 50, so page 1 at -635 becomes the target.
-		float num6 = num3 - vector.x;
-		bool flag = Mathf.Abs(num6) > this.snapDistance;
-		if (flag && this.currentPage > 0 && num6 < 0f)
+		float offsetFromPage = currentPageX - contentPosition.x;
+		bool pastSnapDistance = Mathf.Abs(offsetFromPage) > this.snapDistance;
+		if (pastSnapDistance && this.currentPage > 0 && offsetFromPage < 0f)
 		{
 			this.currentPage--;
-			this.finalPos.x = num5;
+			this.finalPos.x = previousPageX;
 		}
-		else if (flag && this.currentPage < this.maxPage && num6 > 0f)
+		else if (pastSnapDistance && this.currentPage < this.maxPage && offsetFromPage > 0f)
 		{
 			this.currentPage++;
-			this.finalPos.x = num4;
+			this.finalPos.x = nextPageX;
 		}
 		else
 		{
-			this.finalPos.x = num3;
+			this.finalPos.x = currentPageX;
 		}
 		this.isMoving = true;
 		if (this.pageCount)
