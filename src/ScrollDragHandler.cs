@@ -172,10 +172,10 @@ public partial class ScrollDragHandler : MonoBehaviour, IEndDragHandler, IBeginD
 		this._contentElementWidth = this._gridCellSize.x;
 		// Example: cell width 700 and 3 children give a total of 2100 and a half-cell of 350, so x
 		// may range from 350 down to -1750, half a cell beyond the end cells at 0 and -1400.
-		float num = (float)this._gridElementsCount * this._contentElementWidth;
-		float num2 = this._gridCellSize.x / 2f;
-		float num3 = num - num2;
-		this._dragWidthLimits = new Vector2(num2, -num3);
+		float contentWidth = (float)this._gridElementsCount * this._contentElementWidth;
+		float halfCellWidth = this._gridCellSize.x / 2f;
+		float lastCellLimit = contentWidth - halfCellWidth;
+		this._dragWidthLimits = new Vector2(halfCellWidth, -lastCellLimit);
 		this._contentPositionValues.Clear();
 		for (int i = 0; i < this._gridElementsCount; i++)
 		{
@@ -208,19 +208,19 @@ public partial class ScrollDragHandler : MonoBehaviour, IEndDragHandler, IBeginD
 		var result = Vector3.zero;
 		// Moves at most one cell from the current selection, clamped to the first and last cell; a
 		// zero x direction keeps the current cell.
-		int num = (int)this.m_ChestType;
-		if (this._finalDragDirection.x > 0f && num > 0)
+		int cellIndex = (int)this.m_ChestType;
+		if (this._finalDragDirection.x > 0f && cellIndex > 0)
 		{
-			num--;
+			cellIndex--;
 		}
-		if (this._finalDragDirection.x < 0f && num < this._gridElementsCount - 1)
+		if (this._finalDragDirection.x < 0f && cellIndex < this._gridElementsCount - 1)
 		{
-			num++;
+			cellIndex++;
 		}
 		// Negated because the content moves left to show cells further right; y and z keep the
 		// released position.
-		result = new Vector3(-this._contentPositionValues[num], this._lastDragPosition.y, this._lastDragPosition.z);
-		this.m_ChestType = (ScrollDragHandler.ChestType)num;
+		result = new Vector3(-this._contentPositionValues[cellIndex], this._lastDragPosition.y, this._lastDragPosition.z);
+		this.m_ChestType = (ScrollDragHandler.ChestType)cellIndex;
 		this.Menu.RefreshOnDrag(this.m_ChestType);
 		return result;
 	}
