@@ -590,15 +590,15 @@ public partial class BattleResultsPanel : MonoBehaviour, IPointerDownHandler
 		{
 			return;
 		}
-		float x = LevelProgressBarWidthReference.sizeDelta.x;
-		float num = 30f;
-		float num2 = 0f;
+		float fullWidth = LevelProgressBarWidthReference.sizeDelta.x;
+		float minWidth = 30f;
+		float progress = 0f;
 		// At max level the bar is full. Example: level starts at 100 XP, next at 200, current 150
 		// gives 0.5 of the width.
-		num2 = ((_currentLevel == _maxLevel) ? 1 : Mathf.Min(1f, (float)(_currentXP - _currentLevelXP) / (float)(_nextLevelXP - _currentLevelXP)));
+		progress = ((_currentLevel == _maxLevel) ? 1 : Mathf.Min(1f, (float)(_currentXP - _currentLevelXP) / (float)(_nextLevelXP - _currentLevelXP)));
 		Vector2 sizeDelta = LevelProgressBar.sizeDelta;
 		// The bar never gets narrower than 30 units, so it stays visible at zero progress.
-		sizeDelta.x = Mathf.Max(num, x * num2);
+		sizeDelta.x = Mathf.Max(minWidth, fullWidth * progress);
 		LevelProgressBar.sizeDelta = sizeDelta;
 		if (_currentLevel < _maxLevel)
 		{
@@ -693,12 +693,12 @@ public partial class BattleResultsPanel : MonoBehaviour, IPointerDownHandler
 		{
 			return;
 		}
-		float x = RankProgressBarWidthReference.sizeDelta.x;
-		float num = 30f;
-		float num2 = 0f;
-		num2 = ((_currentMedalRank == _maxMedalRank) ? 1 : Mathf.Min(1f, (float)(_currentMedals - _currentRankMedals) / (float)(_nextRankMedals - _currentRankMedals)));
+		float fullWidth = RankProgressBarWidthReference.sizeDelta.x;
+		float minWidth = 30f;
+		float progress = 0f;
+		progress = ((_currentMedalRank == _maxMedalRank) ? 1 : Mathf.Min(1f, (float)(_currentMedals - _currentRankMedals) / (float)(_nextRankMedals - _currentRankMedals)));
 		Vector2 sizeDelta = RankProgressBar.sizeDelta;
-		sizeDelta.x = Mathf.Max(num, x * num2);
+		sizeDelta.x = Mathf.Max(minWidth, fullWidth * progress);
 		RankProgressBar.sizeDelta = sizeDelta;
 		RankProgressLabel.text = string.Format("{0}{1}", _currentMedals, (_currentMedalRank == _maxMedalRank) ? string.Empty : ("/" + _nextRankMedals));
 	}
