@@ -179,8 +179,8 @@ namespace CompanyModule
             // are kept and just hidden.
             if (h < count)
             {
-                var num = count - h;
-                for (var i = 0; i < num; i++)
+                var missingRows = count - h;
+                for (var i = 0; i < missingRows; i++)
                 {
                     var flt = Instantiate(listItemPrefab, parent.transform).GetComponent<FriendListItem>();
                     if (flt != null)
