@@ -154,32 +154,32 @@ public class CampaignMenu : BaseWindow
 
 	private bool ClientHasValidBattleDeck()
 	{
-		List<int> list = new List<int>();
+		List<int> deckPositions = new List<int>();
 		for (int i = 0; i < ProfileManager.m_playerBattleDeck.Count; i++)
 		{
 			if (ProfileManager.m_playerBattleDeck[i].BattleDeckPosition <= 3)
 			{
-				list.Add(ProfileManager.m_playerBattleDeck[i].BattleDeckPosition);
+				deckPositions.Add(ProfileManager.m_playerBattleDeck[i].BattleDeckPosition);
 			}
 		}
-		int num = 0;
-		int num2 = 0;
-		for (int j = 0; j < list.Count; j++)
+		int frontCount = 0;
+		int otherCount = 0;
+		for (int j = 0; j < deckPositions.Count; j++)
 		{
-			if (list[j] <= 3)
+			if (deckPositions[j] <= 3)
 			{
-				num++;
+				frontCount++;
 			}
 			else
 			{
-				num2++;
+				otherCount++;
 			}
 		}
-		if (num < 3)
+		if (frontCount < 3)
 		{
 			return false;
 		}
-		if (list.Count < 3)
+		if (deckPositions.Count < 3)
 		{
 			return false;
 		}
@@ -201,7 +201,7 @@ public class CampaignMenu : BaseWindow
 		}
 		// Counters are reset before counting so a repeat call from TryAgain does not double them.
 		FillLengths();
-		int num = 0;
+		int itemX = 0;
 		foreach (KeyValuePair<int, CampaignBattleData> datum in ConfigData.GetCampaignConfig().GetData())
 		{
 			// After the tutorial, battles below 1030 get no grid item, but their title and act
@@ -216,28 +216,28 @@ public class CampaignMenu : BaseWindow
 				continue;
 			}
 			// Items are laid out 190 units apart along x, in the order the config data enumerates.
-			num += 190;
-			GameObject gameObject = UnityEngine.Object.Instantiate(CampaignItemPrefab);
-			if (!gameObject)
+			itemX += 190;
+			GameObject itemObject = UnityEngine.Object.Instantiate(CampaignItemPrefab);
+			if (!itemObject)
 			{
 				break;
 			}
-			CampaignItem component = gameObject.GetComponent<CampaignItem>();
-			if ((bool)component)
+			CampaignItem campaignItem = itemObject.GetComponent<CampaignItem>();
+			if ((bool)campaignItem)
 			{
-				component.SetData(datum.Value);
+				campaignItem.SetData(datum.Value);
 				// A battle is locked when its id is past the next battle to play; only that next
 				// battle starts selected.
-				component.SetLocked(nextBattle != null && nextBattle.BattleIndex < datum.Key);
-				component.SetSelected(nextBattle == null || nextBattle.BattleIndex == datum.Key);
-				component.m_BattleButton = m_BattleButton;
-				component.m_BattleButtonImage = m_BattleButtonImage;
-				component.BattleColor = component.m_BattleButtonImage.color;
-				component.ScrollView = ScrollView;
-				Transform transform = gameObject.transform;
-				transform.SetParent(m_CampaignGrid);
-				transform.localScale = Vector3.one;
-				transform.localPosition = new Vector3(num, -300f, 0f);
+				campaignItem.SetLocked(nextBattle != null && nextBattle.BattleIndex < datum.Key);
+				campaignItem.SetSelected(nextBattle == null || nextBattle.BattleIndex == datum.Key);
+				campaignItem.m_BattleButton = m_BattleButton;
+				campaignItem.m_BattleButtonImage = m_BattleButtonImage;
+				campaignItem.BattleColor = campaignItem.m_BattleButtonImage.color;
+				campaignItem.ScrollView = ScrollView;
+				Transform itemTransform = itemObject.transform;
+				itemTransform.SetParent(m_CampaignGrid);
+				itemTransform.localScale = Vector3.one;
+				itemTransform.localPosition = new Vector3(itemX, -300f, 0f);
 				GetLengths(datum.Value);
 			}
 		}
@@ -295,7 +295,7 @@ public class CampaignMenu : BaseWindow
 		{
 			CheckItemId = CampaignItem.m_SelectedItem.m_BattleId;
 			int actFromTitle = GetActFromTitle(CampaignItem.m_SelectedItem.m_Data.BattleTitleData);
-			int num;
+			int winGold;
 			if (Act != null)
 			{
 				Act.text = string.Format(ScriptLocalization.Get("MoW/ACT_1PARM"), actFromTitle);
@@ -333,14 +333,14 @@ public class CampaignMenu : BaseWindow
             }
             else
 			{
-				num = CampaignItem.m_SelectedItem.m_Data.WinGold;
+				winGold = CampaignItem.m_SelectedItem.m_Data.WinGold;
 				int winSilverKeys = CampaignItem.m_SelectedItem.m_Data.WinSilverKeys;
 				int winGoldenKeys = CampaignItem.m_SelectedItem.m_Data.WinGoldenKeys;
-				ToolKit.SetActive(Gold, num > 0);
+				ToolKit.SetActive(Gold, winGold > 0);
 				ToolKit.SetActive(SilverKeys, winSilverKeys > 0);
 				ToolKit.SetActive(GoldenKeys, winGoldenKeys > 0);
-				ToolKit.SetActive(NoReward, num + winSilverKeys + winGoldenKeys == 0);
-                if(GoldReward != null) { GoldReward.text = num.ToString(); }
+				ToolKit.SetActive(NoReward, winGold + winSilverKeys + winGoldenKeys == 0);
+                if(GoldReward != null) { GoldReward.text = winGold.ToString(); }
                 if(SilverKeyReward != null) { SilverKeyReward.text = winSilverKeys.ToString(); }
                 if(GoldKeyReward != null) { GoldKeyReward.text = winGoldenKeys.ToString(); }
             }
@@ -371,21 +371,21 @@ public class CampaignMenu : BaseWindow
 		}
 		foreach (Transform item in m_CampaignGrid)
 		{
-			CampaignItem component = item.GetComponent<CampaignItem>();
-			if ((bool)component)
+			CampaignItem campaignItem = item.GetComponent<CampaignItem>();
+			if ((bool)campaignItem)
 			{
-				component.SetLocked(nextBattle != null && nextBattle.BattleIndex < component.m_BattleId);
-				component.SetSelected(nextBattle == null || nextBattle.BattleIndex == component.m_BattleId);
+				campaignItem.SetLocked(nextBattle != null && nextBattle.BattleIndex < campaignItem.m_BattleId);
+				campaignItem.SetSelected(nextBattle == null || nextBattle.BattleIndex == campaignItem.m_BattleId);
 				item.gameObject.SetActive(true);
 				// During the tutorial only battles 1000 to 1020 are shown; afterwards those three
 				// are hidden.
 				if (!ProfileManager.m_TutorialCompleted)
 				{
-					ToolKit.SetActive(item.gameObject, component.m_BattleId >= 1000 && component.m_BattleId <= 1020);
+					ToolKit.SetActive(item.gameObject, campaignItem.m_BattleId >= 1000 && campaignItem.m_BattleId <= 1020);
 				}
 				else
 				{
-					item.gameObject.SetActive(component.m_BattleId != 1000 && component.m_BattleId != 1010 && component.m_BattleId != 1020);
+					item.gameObject.SetActive(campaignItem.m_BattleId != 1000 && campaignItem.m_BattleId != 1010 && campaignItem.m_BattleId != 1020);
 				}
 			}
 		}
@@ -395,20 +395,20 @@ public class CampaignMenu : BaseWindow
 	{
 		// A selected id past the last battle of act MaxAct shows "BONUS" instead of a count.
 		int totalActLength = GetTotalActLength(MaxAct);
-		int num = 1000 + (totalActLength * 10 - 10);
-		if (id > num)
+		int lastBattleId = 1000 + (totalActLength * 10 - 10);
+		if (id > lastBattleId)
 		{
 			return "BONUS";
 		}
-		int totalActLength2 = GetTotalActLength(act);
-		int num2 = 1000 + (totalActLength2 * 10 - 10);
+		int lengthThroughAct = GetTotalActLength(act);
+		int actEndId = 1000 + (lengthThroughAct * 10 - 10);
 		// Battle ids step by 10 from 1000, so (act end id - id) / 10 is how many battles of the
 		// act remain after this one. With acts of 5 and 4 battles, act 2 ends at 1000 + (9*10 -
 		// 10) = 1080; id 1060 gives 2 remaining, so "2/4".
-		float num3 = (float)(num2 - id) / 10f;
-		int num4 = (int)((float)_lengths[act - 1] - num3);
-		int num5 = _lengths[act - 1];
-		return num4 + "/" + num5;
+		float remaining = (float)(actEndId - id) / 10f;
+		int reached = (int)((float)_lengths[act - 1] - remaining);
+		int actLength = _lengths[act - 1];
+		return reached + "/" + actLength;
 	}
 
 	/// <summary>
@@ -447,12 +447,12 @@ public class CampaignMenu : BaseWindow
 
 	private int GetTotalActLength(int act)
 	{
-		int num = 0;
+		int total = 0;
 		for (int i = 0; i < act; i++)
 		{
-			num += _lengths[i];
+			total += _lengths[i];
 		}
-		return num;
+		return total;
 	}
 
 	private int GetPercentage(int id, int act)
@@ -460,32 +460,32 @@ public class CampaignMenu : BaseWindow
 		// Same id arithmetic as SetDivider. Act 1 of 5 battles ends at 1040; progress 1020 leaves
 		// 2 of 5 remaining, giving (1 - 2/5) * 100 = 60. The result is clamped to 0..100.
 		int totalActLength = GetTotalActLength(act);
-		int num = 1000 + (totalActLength * 10 - 10);
-		float num2 = (float)(num - id) / 10f;
-		float num3 = (1f - num2 / (float)_lengths[act - 1]) * 100f;
-		if (num3 > 100f)
+		int actEndId = 1000 + (totalActLength * 10 - 10);
+		float remaining = (float)(actEndId - id) / 10f;
+		float percentage = (1f - remaining / (float)_lengths[act - 1]) * 100f;
+		if (percentage > 100f)
 		{
 			return 100;
 		}
-		if (num3 < 0f)
+		if (percentage < 0f)
 		{
 			return 0;
 		}
-		return (int)num3;
+		return (int)percentage;
 	}
 
 	private int GetPerfentageFromAct(int act)
 	{
 		int totalActLength = GetTotalActLength(act);
-		int num = 1000 + (totalActLength * 10 - 10);
+		int actEndId = 1000 + (totalActLength * 10 - 10);
 		int campaignProgress = ProfileManager.m_CampaignProgress;
 		// The first id of the act is its end id minus (length - 1) * 10, so the test is against
 		// one step before that first id; lower progress reads as 0 percent.
-		if (num - totalActLength * 10 > campaignProgress)
+		if (actEndId - totalActLength * 10 > campaignProgress)
 		{
 			return 0;
 		}
-		if (campaignProgress > num)
+		if (campaignProgress > actEndId)
 		{
 			return 100;
 		}
@@ -585,10 +585,10 @@ public class CampaignMenu : BaseWindow
 			GUIManager.instance.ChangeTo(GUIManager.Panel.OutOfFuelPanel);
 			if (GUIManager.instance.OutOfFuelPanel != null)
 			{
-				OutOfFuelPanel component = GUIManager.instance.OutOfFuelPanel.GetComponent<OutOfFuelPanel>();
-				if (component != null)
+				OutOfFuelPanel outOfFuelPanel = GUIManager.instance.OutOfFuelPanel.GetComponent<OutOfFuelPanel>();
+				if (outOfFuelPanel != null)
 				{
-					component.SetText(ScriptLocalization.Get("MoW/OUT_OF_FUEL"));
+					outOfFuelPanel.SetText(ScriptLocalization.Get("MoW/OUT_OF_FUEL"));
 				}
 			}
 			return;
