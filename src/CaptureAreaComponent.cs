@@ -1055,8 +1055,8 @@ public class CaptureAreaComponent : NGNetworkBehaviour
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool flag;
-        bool flag2 = base.OnSerialize(writer, forceAll);
+        bool maskWritten;
+        bool baseResult = base.OnSerialize(writer, forceAll);
         // A full state writes every field with no mask, in the same order as the initialState
         // branch of OnDeserialize.
         if (forceAll)
@@ -1074,116 +1074,116 @@ public class CaptureAreaComponent : NGNetworkBehaviour
             writer.Write(this.m_totalCaptureAmount);
             return true;
         }
-        flag = false;
+        maskWritten = false;
         // The dirty mask is written once, just before the first changed field. Fields follow in
         // ascending bit order, which must stay identical to the read order in OnDeserialize or
         // every later field is misread.
         if ((this.syncVarDirtyBits & 1U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(this.m_capturerPowerStep);
         }
         if ((this.syncVarDirtyBits & 2U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)this.m_amountCaptured);
         }
         if ((this.syncVarDirtyBits & 4U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)this.CaptureAreaIndex);
         }
         if ((this.syncVarDirtyBits & 8U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)this.m_currentTeamOwner);
         }
         if ((this.syncVarDirtyBits & 16U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)this.m_dominatingTeam);
         }
         if ((this.syncVarDirtyBits & 32U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(this._isContested);
         }
         if ((this.syncVarDirtyBits & 64U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)this.m_previousTeamOwner);
         }
         if ((this.syncVarDirtyBits & 128U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(this.m_startLockdownTime);
         }
         if ((this.syncVarDirtyBits & 256U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(this.m_timeElapsedSinceStart);
         }
         if ((this.syncVarDirtyBits & 512U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(this.m_isOnLockdown);
         }
         if ((this.syncVarDirtyBits & 1024U) != 0U)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(this.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(this.m_totalCaptureAmount);
         }
         // When nothing is dirty the mask is still written, as zero, because the reader always
         // consumes one mask value.
-        if (!flag)
+        if (!maskWritten)
         {
             writer.WritePackedUInt32(this.syncVarDirtyBits);
         }
-        return flag || flag2;
+        return maskWritten || baseResult;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
@@ -1208,50 +1208,50 @@ public class CaptureAreaComponent : NGNetworkBehaviour
         }
         else
         {
-            int num = (int)reader.ReadPackedUInt32();
-            if ((num & 1) != 0)
+            int dirtyMask = (int)reader.ReadPackedUInt32();
+            if ((dirtyMask & 1) != 0)
             {
                 this.m_capturerPowerStep = reader.ReadSingle();
             }
-            if ((num & 2) != 0)
+            if ((dirtyMask & 2) != 0)
             {
                 this.m_amountCaptured = (int)reader.ReadPackedUInt32();
             }
-            if ((num & 4) != 0)
+            if ((dirtyMask & 4) != 0)
             {
                 this.CaptureAreaIndex = (int)reader.ReadPackedUInt32();
             }
-            if ((num & 8) != 0)
+            if ((dirtyMask & 8) != 0)
             {
                 // Owner changes from the delta path go through the hook, which stores the value
                 // only when it differs from the current one.
                 this.OnOwnerChanged((int)reader.ReadPackedUInt32());
             }
-            if ((num & 16) != 0)
+            if ((dirtyMask & 16) != 0)
             {
                 this.m_dominatingTeam = (int)reader.ReadPackedUInt32();
             }
-            if ((num & 32) != 0)
+            if ((dirtyMask & 32) != 0)
             {
                 this._isContested = reader.ReadBoolean();
             }
-            if ((num & 64) != 0)
+            if ((dirtyMask & 64) != 0)
             {
                 this.OnPreviousOwnerChanged((int)reader.ReadPackedUInt32());
             }
-            if ((num & 128) != 0)
+            if ((dirtyMask & 128) != 0)
             {
                 this.m_startLockdownTime = reader.ReadSingle();
             }
-            if ((num & 256) != 0)
+            if ((dirtyMask & 256) != 0)
             {
                 this.m_timeElapsedSinceStart = reader.ReadSingle();
             }
-            if ((num & 512) != 0)
+            if ((dirtyMask & 512) != 0)
             {
                 this.m_isOnLockdown = reader.ReadBoolean();
             }
-            if ((num & 1024) != 0)
+            if ((dirtyMask & 1024) != 0)
             {
                 this.m_totalCaptureAmount = reader.ReadSingle();
             }
