@@ -1741,8 +1741,8 @@ public class ShootAI : NGNetworkBehaviour
     /// </summary>
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool flag;
-        bool flag2 = base.OnSerialize(writer, forceAll);
+        bool maskWritten;
+        bool baseResult = base.OnSerialize(writer, forceAll);
         if (forceAll)
         {
             writer.Write(m_ignoreTarget);
@@ -1751,48 +1751,48 @@ public class ShootAI : NGNetworkBehaviour
             writer.Write(_isBarraging);
             return true;
         }
-        flag = false;
+        maskWritten = false;
         if ((syncVarDirtyBits & 1u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(m_ignoreTarget);
         }
         if ((syncVarDirtyBits & 2u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(ExtraDamagePerShot);
         }
         if ((syncVarDirtyBits & 4u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(ExtraDamageProgress);
         }
         if ((syncVarDirtyBits & 8u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(_isBarraging);
         }
-        if (!flag)
+        if (!maskWritten)
         {
             writer.WritePackedUInt32(syncVarDirtyBits);
         }
-        return flag || flag2;
+        return maskWritten || baseResult;
     }
 
     /// <summary>
@@ -1810,20 +1810,20 @@ public class ShootAI : NGNetworkBehaviour
             _isBarraging = reader.ReadBoolean();
             return;
         }
-        int num = (int)reader.ReadPackedUInt32();
-        if ((num & 1) != 0)
+        int dirtyMask = (int)reader.ReadPackedUInt32();
+        if ((dirtyMask & 1) != 0)
         {
             m_ignoreTarget = reader.ReadBoolean();
         }
-        if ((num & 2) != 0)
+        if ((dirtyMask & 2) != 0)
         {
             ExtraDamagePerShot = reader.ReadSingle();
         }
-        if ((num & 4) != 0)
+        if ((dirtyMask & 4) != 0)
         {
             ExtraDamageProgress = reader.ReadSingle();
         }
-        if ((num & 8) != 0)
+        if ((dirtyMask & 8) != 0)
         {
             _isBarraging = reader.ReadBoolean();
         }
