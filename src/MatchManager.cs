@@ -600,7 +600,7 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             return -1;
         }
-        Character character = (object)behaviourIHealth as Character;
+        Character character = behaviourIHealth as Character;
         if (character == null)
         {
             return -1;
@@ -622,9 +622,9 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             return -1;
         }
-        float num = Vector3.Distance(pos, MatchManager.instance.FirstNMLSectionPosition);
-        float num2 = Vector3.Distance(pos, MatchManager.instance.SecondNMLSectionPosition);
-        if (num < num2)
+        float firstDistance = Vector3.Distance(pos, MatchManager.instance.FirstNMLSectionPosition);
+        float secondDistance = Vector3.Distance(pos, MatchManager.instance.SecondNMLSectionPosition);
+        if (firstDistance < secondDistance)
         {
             return 1;
         }
@@ -1080,14 +1080,14 @@ public partial class MatchManager : NGNetworkBehaviour
     [ClientRpc]
     public void RpcSendAnalyticEvents(MatchAnalyticsData requiredData)
     {
-        int num = (Squad.playerInstance != null) ? Squad.playerInstance.team : 0;
-        string arg = (num == 0) ? requiredData.Team_1_Id : requiredData.Team_0_Id;
-        int playerMedals = (num == 0) ? requiredData.Team_1_Medals : requiredData.Team_0_Medals;
+        int ownTeam = (Squad.playerInstance != null) ? Squad.playerInstance.team : 0;
+        string opponentId = (ownTeam == 0) ? requiredData.Team_1_Id : requiredData.Team_0_Id;
+        int opponentMedals = (ownTeam == 0) ? requiredData.Team_1_Medals : requiredData.Team_0_Medals;
         if (MatchManager.FriendlyPvP)
         {
-            this.SendFriendlyMatchAnalyticsEvent(arg);
+            this.SendFriendlyMatchAnalyticsEvent(opponentId);
         }
-        this.SendStartMatchAnalyticEvents(ProfileManager.m_PlayerId, arg, ProfileManager.m_PlayerMedals, playerMedals);
+        this.SendStartMatchAnalyticEvents(ProfileManager.m_PlayerId, opponentId, ProfileManager.m_PlayerMedals, opponentMedals);
     }
 
     private void SendStartMatchAnalyticEvents(string playerId, string opponentId, int playerMedals, int opponentMedals)
@@ -1147,14 +1147,14 @@ public partial class MatchManager : NGNetworkBehaviour
 
     private bool AssassinationTargetWasDestroyed(IHealth unit)
     {
-        Character character = (object)unit as Character;
+        Character character = unit as Character;
         return !(character == null) && character.isBoss;
     }
 
     private bool HQWasDestroyed(IHealth unit)
     {
-        Building_HQ building_HQ = (object)unit as Building_HQ;
-        return !(building_HQ == null);
+        Building_HQ hq = unit as Building_HQ;
+        return !(hq == null);
     }
 
     private void PlayVictorySound()
@@ -1453,9 +1453,9 @@ public partial class MatchManager : NGNetworkBehaviour
         }
 
         BuildingModule.BuildingStat buildingStats = hqActivator.BuildingStats;
-        float num = (buildingStats == null) ? 2f : buildingStats.ArtilleryLoadingTime;
+        float loadingTime = (buildingStats == null) ? 2f : buildingStats.ArtilleryLoadingTime;
         this._damageHQInterval = Time.realtimeSinceStartup - this._intervalStartTime;
-        if (this._damageHQInterval < num && !ignorePause)
+        if (this._damageHQInterval < loadingTime && !ignorePause)
         {
             return;
         }
@@ -1490,9 +1490,9 @@ public partial class MatchManager : NGNetworkBehaviour
         }
 
 
-        float num = Vector3.Distance(Building_HQ.team0.cachedTransform.position, pos);
-        float num2 = Vector3.Distance(Building_HQ.team1.cachedTransform.position, pos);
-        if (num < num2)
+        float team0Distance = Vector3.Distance(Building_HQ.team0.cachedTransform.position, pos);
+        float team1Distance = Vector3.Distance(Building_HQ.team1.cachedTransform.position, pos);
+        if (team0Distance < team1Distance)
         {
             Building_HQ.team0.TakeDamage((float)Building_HQ.team1.BuildingStats.ArtilleryDamage, null);
         }
