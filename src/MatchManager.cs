@@ -1685,8 +1685,8 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             return;
         }
-        NGNetworkBehaviour component = obj.GetComponent<NGNetworkBehaviour>();
-        if (component == null)
+        NGNetworkBehaviour targetBehaviour = obj.GetComponent<NGNetworkBehaviour>();
+        if (targetBehaviour == null)
         {
             return;
         }
@@ -1697,10 +1697,10 @@ public partial class MatchManager : NGNetworkBehaviour
     [ClientRpc]
     internal void RpcSetAssassinationTarget(GameObject obj)
     {
-        NGNetworkBehaviour component = obj.GetComponent<NGNetworkBehaviour>();
-        if (component != null)
+        NGNetworkBehaviour targetBehaviour = obj.GetComponent<NGNetworkBehaviour>();
+        if (targetBehaviour != null)
         {
-            this.AssassinationTarget = component;
+            this.AssassinationTarget = targetBehaviour;
         }
     }
 
@@ -1863,9 +1863,9 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             return 1f;
         }
-        float num = SupplyDepot_Building.SupplyDepotStats.RateOfFire;
-        float num2 = 1f + (float)SupplyDepot_Building.ActiveSupplyDepots / num;
-        return num2;
+        float rateOfFire = SupplyDepot_Building.SupplyDepotStats.RateOfFire;
+        float gainRate = 1f + (float)SupplyDepot_Building.ActiveSupplyDepots / rateOfFire;
+        return gainRate;
     }
 
     public void SpawnBotAt(int playerIndex, CharacterManager.SquadTypes squadType, int rank, int level, Vector3 position)
@@ -1892,41 +1892,41 @@ public partial class MatchManager : NGNetworkBehaviour
         }
         const bool IS_BOT = true;
 
-        Quaternion identity = (position.x <= 0f) ? Quaternion.Euler(0f, 90f, 0f) : Quaternion.Euler(0f, -90f, 0f);
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)NGNetworkManager.instance.playerPrefab, position, identity);
-        gameObject.name = "BossSquad_" + bossType;
-        gameObject.AddComponent<BotAI>();
+        Quaternion rotation = (position.x <= 0f) ? Quaternion.Euler(0f, 90f, 0f) : Quaternion.Euler(0f, -90f, 0f);
+        GameObject squadObject = (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)NGNetworkManager.instance.playerPrefab, position, rotation);
+        squadObject.name = "BossSquad_" + bossType;
+        squadObject.AddComponent<BotAI>();
 
-        NetworkIdentity component = gameObject.GetComponent<NetworkIdentity>();
-        component.localPlayerAuthority = false;
+        NetworkIdentity networkIdentity = squadObject.GetComponent<NetworkIdentity>();
+        networkIdentity.localPlayerAuthority = false;
 
-        Squad component2 = gameObject.GetComponent<Squad>();
-        component2.NetworkplayerIndex = playerIndex;
-        component2.Network_team = playerIndex;
-        component2.NetworkisBot = IS_BOT;
-        component2.NetworkisBoss = true;
-        component2.NetworkType = bossType;
-        component2.NetworkRank = rank;
-        component2.NetworkLevel = level;
-        component2.WantedSpawnWaypointPosition = this.GetBotSquadWaypointPosition(position.z, true);
+        Squad squad = squadObject.GetComponent<Squad>();
+        squad.NetworkplayerIndex = playerIndex;
+        squad.Network_team = playerIndex;
+        squad.NetworkisBot = IS_BOT;
+        squad.NetworkisBoss = true;
+        squad.NetworkType = bossType;
+        squad.NetworkRank = rank;
+        squad.NetworkLevel = level;
+        squad.WantedSpawnWaypointPosition = this.GetBotSquadWaypointPosition(position.z, true);
 
         UnityEngine.AI.NavMeshHit navMeshHit;
-        if (UnityEngine.AI.NavMesh.SamplePosition(component2.WantedSpawnWaypointPosition, out navMeshHit, 50f, -1))
+        if (UnityEngine.AI.NavMesh.SamplePosition(squad.WantedSpawnWaypointPosition, out navMeshHit, 50f, -1))
         {
-            component2.WantedSpawnWaypointPosition = navMeshHit.position;
+            squad.WantedSpawnWaypointPosition = navMeshHit.position;
         }
 
         if (IS_BOT)
         {
-            NetworkServer.Spawn(gameObject);
+            NetworkServer.Spawn(squadObject);
         }
         else
         {
-            NetworkServer.SpawnWithClientAuthority(gameObject, base.connectionToServer);
+            NetworkServer.SpawnWithClientAuthority(squadObject, base.connectionToServer);
         }
 
-        component2.CallCmdTeamChange(playerIndex);
-        component2.CallCmdIndexChange(playerIndex);
+        squad.CallCmdTeamChange(playerIndex);
+        squad.CallCmdIndexChange(playerIndex);
         
     }
 
@@ -1949,41 +1949,41 @@ public partial class MatchManager : NGNetworkBehaviour
 
 
 
-		Quaternion identity = (position.x <= 0f) ? Quaternion.Euler(0f, 90f, 0f) : Quaternion.Euler(0f, -90f, 0f);
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)NGNetworkManager.instance.playerPrefab, position, identity);
-		gameObject.name = "BotSquad_" + squadType;
-        gameObject.AddComponent<BotAI>();
+		Quaternion rotation = (position.x <= 0f) ? Quaternion.Euler(0f, 90f, 0f) : Quaternion.Euler(0f, -90f, 0f);
+		GameObject squadObject = (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)NGNetworkManager.instance.playerPrefab, position, rotation);
+		squadObject.name = "BotSquad_" + squadType;
+        squadObject.AddComponent<BotAI>();
 
-		NetworkIdentity component = gameObject.GetComponent<NetworkIdentity>();
-		component.localPlayerAuthority = false;
+		NetworkIdentity networkIdentity = squadObject.GetComponent<NetworkIdentity>();
+		networkIdentity.localPlayerAuthority = false;
 
-		Squad component2 = gameObject.GetComponent<Squad>();
-		component2.NetworkplayerIndex = playerIndex;
-		component2.Network_team = playerIndex;
-		component2.NetworkisBot = IS_BOT;
+		Squad squad = squadObject.GetComponent<Squad>();
+		squad.NetworkplayerIndex = playerIndex;
+		squad.Network_team = playerIndex;
+		squad.NetworkisBot = IS_BOT;
 
-        component2.NetworkType = squadType;
-		component2.NetworkRank = rank;
-		component2.NetworkLevel = level;
-        component2.WantedSpawnWaypointPosition = this.GetBotSquadWaypointPosition(position.z);
+        squad.NetworkType = squadType;
+		squad.NetworkRank = rank;
+		squad.NetworkLevel = level;
+        squad.WantedSpawnWaypointPosition = this.GetBotSquadWaypointPosition(position.z);
 
         UnityEngine.AI.NavMeshHit navMeshHit;
-        if (UnityEngine.AI.NavMesh.SamplePosition(component2.WantedSpawnWaypointPosition, out navMeshHit, 50f, -1))
+        if (UnityEngine.AI.NavMesh.SamplePosition(squad.WantedSpawnWaypointPosition, out navMeshHit, 50f, -1))
         {
-            component2.WantedSpawnWaypointPosition = navMeshHit.position;
+            squad.WantedSpawnWaypointPosition = navMeshHit.position;
         }
 
         if (IS_BOT)
         {
-            NetworkServer.Spawn(gameObject);
+            NetworkServer.Spawn(squadObject);
         }
         else
         {
-            NetworkServer.SpawnWithClientAuthority(gameObject, base.connectionToServer);
+            NetworkServer.SpawnWithClientAuthority(squadObject, base.connectionToServer);
         }
 
-        component2.CallCmdTeamChange(playerIndex);
-		component2.CallCmdIndexChange(playerIndex);
+        squad.CallCmdTeamChange(playerIndex);
+		squad.CallCmdIndexChange(playerIndex);
 
         if (MatchManager.instance && MatchManager.instance.hasAuthority)
         {
@@ -2023,25 +2023,25 @@ public partial class MatchManager : NGNetworkBehaviour
 
 
 
-		Quaternion identity = (position.x <= 0f) ? Quaternion.Euler(0f, 90f, 0f) : Quaternion.Euler(0f, -90f, 0f);
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)NGNetworkManager.instance.playerPrefab, position, identity);
-		gameObject.name = "BotCommand_" + (int)commandType;
+		Quaternion rotation = (position.x <= 0f) ? Quaternion.Euler(0f, 90f, 0f) : Quaternion.Euler(0f, -90f, 0f);
+		GameObject squadObject = (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)NGNetworkManager.instance.playerPrefab, position, rotation);
+		squadObject.name = "BotCommand_" + (int)commandType;
 
-		NetworkIdentity component = gameObject.GetComponent<NetworkIdentity>();
-		component.localPlayerAuthority = false;
+		NetworkIdentity networkIdentity = squadObject.GetComponent<NetworkIdentity>();
+		networkIdentity.localPlayerAuthority = false;
 
-		Squad component2 = gameObject.GetComponent<Squad>();
-		component2.NetworkCommandType = commandType;
-		component2.NetworkRank = CommandManager.GetRank(commandType);
-		component2.NetworkLevel = level;
-		component2.NetworkplayerIndex = playerIndex;
-		component2.Network_team = playerIndex;
-		component2.NetworkisBot = true;
+		Squad squad = squadObject.GetComponent<Squad>();
+		squad.NetworkCommandType = commandType;
+		squad.NetworkRank = CommandManager.GetRank(commandType);
+		squad.NetworkLevel = level;
+		squad.NetworkplayerIndex = playerIndex;
+		squad.Network_team = playerIndex;
+		squad.NetworkisBot = true;
 
-		NetworkServer.Spawn(gameObject);
+		NetworkServer.Spawn(squadObject);
 
-		component2.CallCmdTeamChange(playerIndex);
-		component2.CallCmdIndexChange(playerIndex);
+		squad.CallCmdTeamChange(playerIndex);
+		squad.CallCmdIndexChange(playerIndex);
 	}
 
 	[Server]
@@ -2056,13 +2056,13 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             return Building_HQ.team0 != null ? Building_HQ.team0.cachedTransform.position : Vector3.zero;
         }
-		Vector3 a = new Vector3(0f, 0f, UnityEngine.Random.value * 5f + spawnPosZ);
+		Vector3 waypoint = new Vector3(0f, 0f, UnityEngine.Random.value * 5f + spawnPosZ);
 		UnityEngine.AI.NavMeshHit navMeshHit;
-		if (UnityEngine.AI.NavMesh.SamplePosition(a, out navMeshHit, 50f, -1))
+		if (UnityEngine.AI.NavMesh.SamplePosition(waypoint, out navMeshHit, 50f, -1))
 		{
-			a = navMeshHit.position;
+			waypoint = navMeshHit.position;
 		}
-		return a;
+		return waypoint;
 	}
 
 	private Transform GetStartPosition()
