@@ -2863,43 +2863,43 @@ public partial class MatchManager : NGNetworkBehaviour
         {
             if (Building_HQ.team0 != null && !Building_HQ.team0.isAlive)
             {
-                Character component = (this.AssassinationTarget != null) ? this.AssassinationTarget.GetComponent<Character>() : null;
-                if (component != null)
+                Character targetCharacter = (this.AssassinationTarget != null) ? this.AssassinationTarget.GetComponent<Character>() : null;
+                if (targetCharacter != null)
                 {
-                    return NetworkPlayerHub.GetPlayerByTeam(component.squad.team);
+                    return NetworkPlayerHub.GetPlayerByTeam(targetCharacter.squad.team);
                 }
             }
 
-            IHealth assassinationTarget = (object)AssassinationTarget as IHealth;
+            IHealth assassinationTarget = AssassinationTarget as IHealth;
             if(assassinationTarget == null)
             {
-                Character component = (this.AssassinationTarget != null) ? this.AssassinationTarget.GetComponent<Character>() : null;
-                if (component)
+                Character targetCharacter = (this.AssassinationTarget != null) ? this.AssassinationTarget.GetComponent<Character>() : null;
+                if (targetCharacter)
                 {
-                    return NetworkPlayerHub.GetOpponentByTeam(component.squad.team);
+                    return NetworkPlayerHub.GetOpponentByTeam(targetCharacter.squad.team);
                 }
                 return default(NetworkPlayerData);
             }
 
             if (assassinationTarget.isAlive)
             {
-                Squad component = this.AssassinationTarget.GetComponent<Squad>();
-                if (component)
+                Squad targetSquad = this.AssassinationTarget.GetComponent<Squad>();
+                if (targetSquad)
                 {
-                    return NetworkPlayerHub.GetPlayerByTeam(component.team);
+                    return NetworkPlayerHub.GetPlayerByTeam(targetSquad.team);
                 }
             }
             else
             {
-                Character component = this.AssassinationTarget.GetComponent<Character>();
-                if (component != null)
+                Character targetCharacter = this.AssassinationTarget.GetComponent<Character>();
+                if (targetCharacter != null)
                 {
-                    return NetworkPlayerHub.GetOpponentByTeam(component.squad.team);
+                    return NetworkPlayerHub.GetOpponentByTeam(targetCharacter.squad.team);
                 }
-                Squad component2 = this.AssassinationTarget.GetComponent<Squad>();
-                if (component2 != null)
+                Squad targetSquad = this.AssassinationTarget.GetComponent<Squad>();
+                if (targetSquad != null)
                 {
-                    return NetworkPlayerHub.GetOpponentByTeam(component2.team);
+                    return NetworkPlayerHub.GetOpponentByTeam(targetSquad.team);
                 }
             }
         }
