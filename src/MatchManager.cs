@@ -2937,13 +2937,13 @@ public partial class MatchManager : NGNetworkBehaviour
 
         this.sendingMatchResult = true;
 
-        JSONObject jsonObject = new JSONObject();
+        JSONObject bundle = new JSONObject();
         NetworkPlayerData WinnerData = GetWinningPlayer();
         List<NetworkPlayerData> players = NetworkPlayerHub.GetPlayers;
 
         if (WinnerData.NetIdentity != null)
         {
-            jsonObject.AddField("winner", WinnerData.Id);
+            bundle.AddField("winner", WinnerData.Id);
         }
         else
         {
@@ -2968,17 +2968,17 @@ public partial class MatchManager : NGNetworkBehaviour
             }
             if (allHqsAlive)
             {
-                jsonObject.AddField("winner", "TIE");
+                bundle.AddField("winner", "TIE");
             }
             else if (botAmount > 0)
             {
-                jsonObject.AddField("winner", BotAI.BotName());
+                bundle.AddField("winner", BotAI.BotName());
             }
         }
 
         if (NGNetworkManager.instance._matchCategory == MatchCategory.CampaignMatch)
         {
-            jsonObject.AddField("battle_index", m_CampaignBattleData.BattleIndex);
+            bundle.AddField("battle_index", m_CampaignBattleData.BattleIndex);
         }
 
         float sessionLength = this.battleLength - (float)this.totalTimeLeft;
@@ -2987,80 +2987,68 @@ public partial class MatchManager : NGNetworkBehaviour
             NetworkPlayerData netPlayer = players[i];
             if (netPlayer.NetIdentity != null)
             {
-                NetworkPlayerData playerDataByTeam = players[i];
-                Building_HQ team = Building_HQ.GetTeam(playerDataByTeam.Team);
+                Building_HQ team = Building_HQ.GetTeam(netPlayer.Team);
                 if (team != null)
                 {
-                    NetworkPlayerData netPlayerForDicData = players[i];
-                    this.AddSessionStat(netPlayerForDicData.NetIdentity.netId, "HQ_Health", team.health);
-                    NetworkPlayerData netPlayerForDicData2 = players[i];
-                    this.AddSessionStat(netPlayerForDicData2.NetIdentity.netId, "HQ_Maxhealth", (float)team.maxHealth);
+                    this.AddSessionStat(netPlayer.NetIdentity.netId, "HQ_Health", team.health);
+                    this.AddSessionStat(netPlayer.NetIdentity.netId, "HQ_Maxhealth", (float)team.maxHealth);
                 }
                 else
                 {
-                    Character component = AssassinationTarget.GetComponent<Character>();
-                    NetworkPlayerData netPlayerForDicData = players[i];
-                    this.AddSessionStat(netPlayerForDicData.NetIdentity.netId, "ASSASANATION_HEALTH", component.health);
-                    NetworkPlayerData netPlayerForDicData2 = players[i];
-                    this.AddSessionStat(netPlayerForDicData2.NetIdentity.netId, "ASSASANATION_MAX_HEALTH", component.maxHealth);
+                    Character targetCharacter = AssassinationTarget.GetComponent<Character>();
+                    this.AddSessionStat(netPlayer.NetIdentity.netId, "ASSASANATION_HEALTH", targetCharacter.health);
+                    this.AddSessionStat(netPlayer.NetIdentity.netId, "ASSASANATION_MAX_HEALTH", targetCharacter.maxHealth);
                 }
-                NetworkPlayerData netPlayerForDicData3 = players[i];
-                this.AddSessionStat(netPlayerForDicData3.NetIdentity.netId, "Timeleft", totalTimeLeft);
-                NetworkPlayerData netPlayerForDicData4 = players[i];
-                this.AddSessionStat(netPlayerForDicData4.NetIdentity.netId, "Session_Length", sessionLength);
+                this.AddSessionStat(netPlayer.NetIdentity.netId, "Timeleft", totalTimeLeft);
+                this.AddSessionStat(netPlayer.NetIdentity.netId, "Session_Length", sessionLength);
             }
         }
 
-        JSONObject jsonObject2 = new JSONObject(JSONObject.Type.ARRAY);
+        JSONObject playersStats = new JSONObject(JSONObject.Type.ARRAY);
         for (int j = 0; j < players.Count; j++)
         {
-            NetworkPlayerData netIdentity = players[j];
-            if (netIdentity.NetIdentity == null)
+            NetworkPlayerData player = players[j];
+            if (player.NetIdentity == null)
             {
                 continue;
             }
 
-            NetworkPlayerData networkPlayerData = players[j];
-            if (networkPlayerData.NetIdentity != null)
+            if (player.NetIdentity != null)
             {
-                JSONObject jsonObject4 = new JSONObject(JSONObject.Type.OBJECT);
-                JSONObject jsonObject5 = new JSONObject(JSONObject.Type.ARRAY);
+                JSONObject playerStats = new JSONObject(JSONObject.Type.OBJECT);
+                JSONObject commandKills = new JSONObject(JSONObject.Type.ARRAY);
                 Dictionary<string, float> sessionStats;
-                NetworkPlayerData netIdentity2 = players[j];
-                sessionStats = this.GetSessionStats(netIdentity2.NetIdentity.netId);
+                sessionStats = this.GetSessionStats(player.NetIdentity.netId);
                 if (sessionStats == null)
                 {
                     continue;
                 }
 
-                JSONObject jsonObject6 = jsonObject4;
-                string name = "player_id";
-                NetworkPlayerData networkPlayerData2 = players[j];
-                jsonObject6.AddField(name, networkPlayerData2.Id);
-                foreach (KeyValuePair<string, float> current in sessionStats)
+                playerStats.AddField("player_id", player.Id);
+                foreach (KeyValuePair<string, float> sessionStat in sessionStats)
                 {
-                    if (current.Key.Contains("Command_Kill_Count"))
+                    if (sessionStat.Key.Contains("Command_Kill_Count"))
                     {
-                        JSONObject jsonObject7 = new JSONObject();
-                        string name2 = current.Key.Replace("Command_Kill_Count", string.Empty);
-                        jsonObject7.AddField(name2, current.Value);
-                        jsonObject5.Add(jsonObject7);
+                        JSONObject commandKill = new JSONObject();
+                        string commandName = sessionStat.Key.Replace("Command_Kill_Count", string.Empty);
+                        commandKill.AddField(commandName, sessionStat.Value);
+                        commandKills.Add(commandKill);
                     }
                     else
                     {
-                        jsonObject4.AddField(current.Key, current.Value);
+                        playerStats.AddField(sessionStat.Key, sessionStat.Value);
                     }
                 }
-                if (jsonObject5.Count > 0)
+                if (commandKills.Count > 0)
                 {
-                    jsonObject4.AddField("Command_Kills", jsonObject5);
+                    playerStats.AddField("Command_Kills", commandKills);
                 }
-                jsonObject2.Add(jsonObject4);
+                playersStats.Add(playerStats);
             }
         }
-        jsonObject.AddField("players_stats", jsonObject2);
+        bundle.AddField("players_stats", playersStats);
         JSONObject body = new JSONObject();
-        body.AddField("bundle", jsonObject);
+        body.AddField("bundle", bundle);
 
         RequiredMatchAnalyticsData.Team_0_HQHealth = Mathf.FloorToInt((Building_HQ.team0 != null) ? Building_HQ.team0.health : 0f);
         RequiredMatchAnalyticsData.Team_1_HQHealth = Mathf.FloorToInt((Building_HQ.team1 != null) ? Building_HQ.team1.health : 0f);
