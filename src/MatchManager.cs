@@ -4050,201 +4050,201 @@ public partial class MatchManager : NGNetworkBehaviour
             writer.WritePackedUInt32((uint)Team1Officer);
             return true;
         }
-        bool flag = false;
+        bool maskWritten = false;
         if ((base.syncVarDirtyBits & 1u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(HQDestroyed);
         }
         if ((base.syncVarDirtyBits & 2u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(TimeRunOut);
         }
         if ((base.syncVarDirtyBits & 4u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(OpponentDisconnected);
         }
         if ((base.syncVarDirtyBits & 8u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(matchStarting);
         }
         if ((base.syncVarDirtyBits & 16u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)playerAmount);
         }
         if ((base.syncVarDirtyBits & 32u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)botAmount);
         }
         if ((base.syncVarDirtyBits & 64u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(matchStarted);
         }
         if ((base.syncVarDirtyBits & 128u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)totalTimeLeft);
         }
         if ((base.syncVarDirtyBits & 256u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(_resultSequence);
         }
         if ((base.syncVarDirtyBits & 512u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)team0score);
         }
         if ((base.syncVarDirtyBits & 1024u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)team1score);
         }
         if ((base.syncVarDirtyBits & 2048u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(team0manpower);
         }
         if ((base.syncVarDirtyBits & 4096u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(team1manpower);
         }
         if ((base.syncVarDirtyBits & 8192u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(team0commandPoints);
         }
         if ((base.syncVarDirtyBits & 16384u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(team1commandPoints);
         }
         if ((base.syncVarDirtyBits & 32768u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(team0name);
         }
         if ((base.syncVarDirtyBits & 65536u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.Write(team1name);
         }
         if ((base.syncVarDirtyBits & 131072u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)team0xp);
         }
         if ((base.syncVarDirtyBits & 262144u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)team1xp);
         }
         if ((base.syncVarDirtyBits & 524288u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)Team0Officer);
         }
         if ((base.syncVarDirtyBits & 1048576u) != 0u)
         {
-            if (!flag)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                maskWritten = true;
             }
             writer.WritePackedUInt32((uint)Team1Officer);
         }
-        if (!flag)
+        if (!maskWritten)
         {
             writer.WritePackedUInt32(base.syncVarDirtyBits);
         }
-        return flag | result;
+        return maskWritten | result;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
@@ -4275,88 +4275,88 @@ public partial class MatchManager : NGNetworkBehaviour
             Team1Officer = (int)reader.ReadPackedUInt32();
             return;
         }
-        int num = (int)reader.ReadPackedUInt32();
-        if ((num & 1) != 0)
+        int dirtyMask = (int)reader.ReadPackedUInt32();
+        if ((dirtyMask & 1) != 0)
         {
             HQDestroyed = reader.ReadBoolean();
         }
-        if ((num & 2) != 0)
+        if ((dirtyMask & 2) != 0)
         {
             TimeRunOut = reader.ReadBoolean();
         }
-        if ((num & 4) != 0)
+        if ((dirtyMask & 4) != 0)
         {
             OpponentDisconnected = reader.ReadBoolean();
         }
-        if ((num & 8) != 0)
+        if ((dirtyMask & 8) != 0)
         {
             OnMatchStarting(reader.ReadBoolean());
         }
-        if ((num & 16) != 0)
+        if ((dirtyMask & 16) != 0)
         {
             playerAmount = (int)reader.ReadPackedUInt32();
         }
-        if ((num & 32) != 0)
+        if ((dirtyMask & 32) != 0)
         {
             botAmount = (int)reader.ReadPackedUInt32();
         }
-        if ((num & 64) != 0)
+        if ((dirtyMask & 64) != 0)
         {
             matchStarted = reader.ReadBoolean();
         }
-        if ((num & 128) != 0)
+        if ((dirtyMask & 128) != 0)
         {
             totalTimeLeft = (int)reader.ReadPackedUInt32();
         }
-        if ((num & 256) != 0)
+        if ((dirtyMask & 256) != 0)
         {
             _resultSequence = reader.ReadBoolean();
         }
-        if ((num & 512) != 0)
+        if ((dirtyMask & 512) != 0)
         {
             team0score = (int)reader.ReadPackedUInt32();
         }
-        if ((num & 1024) != 0)
+        if ((dirtyMask & 1024) != 0)
         {
             team1score = (int)reader.ReadPackedUInt32();
         }
-        if ((num & 2048) != 0)
+        if ((dirtyMask & 2048) != 0)
         {
             OnTeam0ManPower(reader.ReadSingle());
         }
-        if ((num & 4096) != 0)
+        if ((dirtyMask & 4096) != 0)
         {
             OnTeam1ManPower(reader.ReadSingle());
         }
-        if ((num & 8192) != 0)
+        if ((dirtyMask & 8192) != 0)
         {
             OnTeam0CommandPointsChange(reader.ReadSingle());
         }
-        if ((num & 16384) != 0)
+        if ((dirtyMask & 16384) != 0)
         {
             OnTeam1CommandPointsChange(reader.ReadSingle());
         }
-        if ((num & 32768) != 0)
+        if ((dirtyMask & 32768) != 0)
         {
             Name0Changed(reader.ReadString());
         }
-        if ((num & 65536) != 0)
+        if ((dirtyMask & 65536) != 0)
         {
             Name1Changed(reader.ReadString());
         }
-        if ((num & 131072) != 0)
+        if ((dirtyMask & 131072) != 0)
         {
             XP0Changed((int)reader.ReadPackedUInt32());
         }
-        if ((num & 262144) != 0)
+        if ((dirtyMask & 262144) != 0)
         {
             XP1Changed((int)reader.ReadPackedUInt32());
         }
-        if ((num & 524288) != 0)
+        if ((dirtyMask & 524288) != 0)
         {
             Team0OfficerChanged((int)reader.ReadPackedUInt32());
         }
-        if ((num & 1048576) != 0)
+        if ((dirtyMask & 1048576) != 0)
         {
             Team1OfficerChanged((int)reader.ReadPackedUInt32());
         }
