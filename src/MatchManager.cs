@@ -717,23 +717,23 @@ public partial class MatchManager : NGNetworkBehaviour
         }
 
         float z = waypointPos.z;
-        Vector3 a = Vector3.zero;
+        Vector3 spawnPosition = Vector3.zero;
         if (team == 0 && this.Team0UnitSpawnPoint != null)
         {
-            Vector3 position = this.Team0UnitSpawnPoint.transform.position;
-            a = new Vector3(position.x, position.y, z);
+            Vector3 team0Position = this.Team0UnitSpawnPoint.transform.position;
+            spawnPosition = new Vector3(team0Position.x, team0Position.y, z);
         }
         else
         {
-            Vector3 position2 = this.Team1UnitSpawnPoint.transform.position;
-            a = new Vector3(position2.x, position2.y, z);
+            Vector3 team1Position = this.Team1UnitSpawnPoint.transform.position;
+            spawnPosition = new Vector3(team1Position.x, team1Position.y, z);
         }
         UnityEngine.AI.NavMeshHit navMeshHit;
-        if (UnityEngine.AI.NavMesh.SamplePosition(a, out navMeshHit, 50f, -1))
+        if (UnityEngine.AI.NavMesh.SamplePosition(spawnPosition, out navMeshHit, 50f, -1))
         {
-            a = navMeshHit.position;
+            spawnPosition = navMeshHit.position;
         }
-        return a;
+        return spawnPosition;
     }
 
     [Server]
@@ -750,21 +750,21 @@ public partial class MatchManager : NGNetworkBehaviour
             return Vector3.zero;
         }
         Vector3 position = this.Team1UnitSpawnPoint.transform.position;
-        Vector3 a = new Vector3(position.x, position.y, 0f);
+        Vector3 spawnPosition = new Vector3(position.x, position.y, 0f);
         if (mustSpawnToHQ)
         {
-            a.z = ((Building_HQ.team1 != null) ? Building_HQ.team1.cachedTransform.position.z : 0f);
+            spawnPosition.z = ((Building_HQ.team1 != null) ? Building_HQ.team1.cachedTransform.position.z : 0f);
         }
         else
         {
-            a.z = (UnityEngine.Random.value - 0.5f) * 60f;
+            spawnPosition.z = (UnityEngine.Random.value - 0.5f) * 60f;
         }
         UnityEngine.AI.NavMeshHit navMeshHit;
-        if (UnityEngine.AI.NavMesh.SamplePosition(a, out navMeshHit, 50f, -1))
+        if (UnityEngine.AI.NavMesh.SamplePosition(spawnPosition, out navMeshHit, 50f, -1))
         {
-            a = navMeshHit.position;
+            spawnPosition = navMeshHit.position;
         }
-        return a;
+        return spawnPosition;
     }
 
 	internal void SetSessionStat(NetworkInstanceId team, string statName, float value)
