@@ -41,18 +41,18 @@ public class SeekWithAvoidance : NGMovement
     public override void OnStart()
     {
         base.OnStart();
-        UnityEngine.Vector3 val = default(UnityEngine.Vector3);
+        UnityEngine.Vector3 seekVelocity = default(UnityEngine.Vector3);
         // Any path left from an earlier task is cleared first, so the first steering step starts
         // from the unit's own velocity instead of a stale route.
-        if (((UnityEngine.Behaviour)(object)navMeshAgent).enabled)
+        if (navMeshAgent.enabled)
         {
-            val = UnityEngine.Vector3.zero;
+            seekVelocity = UnityEngine.Vector3.zero;
             if (navMeshAgent.hasPath)
             {
                 navMeshAgent.ResetPath();
             }
-            val = SeekTarget();
-            velocity.Value = val;
+            seekVelocity = SeekTarget();
+            velocity.Value = seekVelocity;
         }
         // Example: aimingTime 0.5 gives a rate of 2 per second; aimingTime 0 is clamped to 0.05,
         // giving 20, which avoids dividing by zero.
@@ -152,8 +152,8 @@ public class SeekWithAvoidance : NGMovement
 		UnityEngine.Vector3 targetPosition = GetTargetPosition();
 		// Distance is measured on the ground plane only, so height differences do not stop
 		// arrival.
-		float num = ToolKit.Distance2D(transform.position, targetPosition);
-		return num <= arriveDistance.Value;
+		float distance = ToolKit.Distance2D(transform.position, targetPosition);
+		return distance <= arriveDistance.Value;
 	}
 
     private void ArrivedAtRallyPoint()
@@ -226,29 +226,29 @@ public class SeekWithAvoidance : NGMovement
 
 	private UnityEngine.Vector3 GetTargetPosition()
 	{
-		UnityEngine.Vector3 val = targetPosition.Value;
+		UnityEngine.Vector3 seekPosition = targetPosition.Value;
 
         if (targetGameObject.Value != null)
 		{
-			NGNetworkBehaviour component = targetGameObject.Value.GetComponent<NGNetworkBehaviour>();
-			if (component != null)
+			NGNetworkBehaviour networkBehaviour = targetGameObject.Value.GetComponent<NGNetworkBehaviour>();
+			if (networkBehaviour != null)
 			{
-				bool flag = false;
+				bool tooClose = false;
 				// A living target closer than the minimum range is dropped, and the unit falls
 				// back to targetPosition.
 				if (ownCharacter.CharacterLevelStat != null && ownCharacter.CharacterLevelStat.MinimumRange > 0f)
 				{
-					float num = Vector3.Distance(ownCharacter.cachedTransform.position, targetGameObject.Value.transform.position);
-					if (num < ownCharacter.CharacterLevelStat.MinimumRange)
+					float distance = Vector3.Distance(ownCharacter.cachedTransform.position, targetGameObject.Value.transform.position);
+					if (distance < ownCharacter.CharacterLevelStat.MinimumRange)
 					{
-						flag = true;
+						tooClose = true;
 					}
 				}
 
-				IHealth health = component as IHealth;
-				if (health != null && health.isAlive && !flag)
+				IHealth health = networkBehaviour as IHealth;
+				if (health != null && health.isAlive && !tooClose)
 				{
-					val = GetClosestPositionRelativeToTarget(targetGameObject.Value);
+					seekPosition = GetClosestPositionRelativeToTarget(targetGameObject.Value);
 				}
 				else
 				{
@@ -261,42 +261,42 @@ public class SeekWithAvoidance : NGMovement
 			{
 				// Objects without NGNetworkBehaviour are approached to a point set back from them
 				// by the arrive distance, minus any shortfall in attack range.
-				val = GetArriveDistancePosition(targetGameObject.Value);
+				seekPosition = GetArriveDistancePosition(targetGameObject.Value);
 			}
 		}
 		UnityEngine.AI.NavMeshHit navMeshHit;
 		// Melee units snap to the nearest NavMesh point within the arrive distance so they can
 		// reach it; when no point is found, the raw position is kept.
-		if (ownCharacter.IsMelee && UnityEngine.AI.NavMesh.SamplePosition(val, out navMeshHit, arriveDistance.Value, -1))
+		if (ownCharacter.IsMelee && UnityEngine.AI.NavMesh.SamplePosition(seekPosition, out navMeshHit, arriveDistance.Value, -1))
 		{
-			val = navMeshHit.position;
+			seekPosition = navMeshHit.position;
 		}
 		if (ownCharacter.IsVehicle)
 		{
-			val = GetVehicleArriveDistancePosition(val);
+			seekPosition = GetVehicleArriveDistancePosition(seekPosition);
 		}
-		return val;
+		return seekPosition;
 	}
 
 	private UnityEngine.Vector3 GetVehicleArriveDistancePosition(UnityEngine.Vector3 position)
 	{
-		UnityEngine.Vector3 normalized = (ownCharacter.cachedTransform.position - position).normalized;
-        UnityEngine.BoxCollider component = ((Component)ownCharacter).GetComponent<UnityEngine.BoxCollider>();
-		if (component == null)
+		UnityEngine.Vector3 awayFromTarget = (ownCharacter.cachedTransform.position - position).normalized;
+        UnityEngine.BoxCollider boxCollider = ownCharacter.GetComponent<UnityEngine.BoxCollider>();
+		if (boxCollider == null)
 		{
 			return position;
 		}
 		// Vehicles stop short by half their box's half-length plus 1. Example: extents.z 4 stops
 		// them 3 units back.
-		float num = component.bounds.extents.z / 2f + 1f;
-		return position + normalized * num;
+		float stopDistance = boxCollider.bounds.extents.z / 2f + 1f;
+		return position + awayFromTarget * stopDistance;
 	}
 
 	private UnityEngine.Vector3 GetArriveDistancePosition(GameObject obj)
 	{
-		float num = 0f;
+		float rangeShortfall = 0f;
 		UnityEngine.Vector3 position = obj.transform.position;
-		UnityEngine.Vector3 normalized = (ownCharacter.cachedTransform.position - position).normalized;
+		UnityEngine.Vector3 awayFromTarget = (ownCharacter.cachedTransform.position - position).normalized;
 		if (ownCharacter != null && ownCharacter.shootAI != null)
 		{
 			float attackRange = ownCharacter.shootAI.AttackRange;
@@ -304,23 +304,23 @@ public class SeekWithAvoidance : NGMovement
 			{
 				// Example: arriveDistance 10 and attackRange 6 give an offset of 4, so the point
 				// lies 6 units from the object, inside attack range.
-				num = arriveDistance.Value - attackRange;
+				rangeShortfall = arriveDistance.Value - attackRange;
 			}
 		}
-		position += (normalized = normalized * (arriveDistance.Value - num));
+		position += awayFromTarget * (arriveDistance.Value - rangeShortfall);
 		return position;
 	}
 
 	private UnityEngine.Vector3 GetClosestPositionRelativeToTarget(GameObject obj)
 	{
 		UnityEngine.Vector3 position = obj.transform.position;
-		UnityEngine.Vector3 normalized = (ownCharacter.cachedTransform.position - position).normalized;
-		float objectRadius = GetObjectRadius(obj);
-		float objectRadius2 = GetObjectRadius(ownCharacter.gameObject);
+		UnityEngine.Vector3 awayFromTarget = (ownCharacter.cachedTransform.position - position).normalized;
+		float targetRadius = GetObjectRadius(obj);
+		float ownRadius = GetObjectRadius(ownCharacter.gameObject);
 		// The point sits where the two colliders' edges touch. Example: radii 0.5 and 1 give 1.5
 		// from the target centre.
-		float num = objectRadius + objectRadius2;
-		position += normalized * num;
+		float touchDistance = targetRadius + ownRadius;
+		position += awayFromTarget * touchDistance;
 		return position;
 	}
 
@@ -329,61 +329,58 @@ public class SeekWithAvoidance : NGMovement
 	/// </summary>
 	private float GetObjectRadius(GameObject obj)
 	{
-		float num = 0f;
-		UnityEngine.Collider component = obj.GetComponent<UnityEngine.Collider>();
-		if (component is CapsuleCollider)
+		float radius = 0f;
+		UnityEngine.Collider objectCollider = obj.GetComponent<UnityEngine.Collider>();
+		if (objectCollider is CapsuleCollider)
 		{
-			CapsuleCollider capsuleCollider = component as CapsuleCollider;
-			num = capsuleCollider.radius;
+			CapsuleCollider capsuleCollider = objectCollider as CapsuleCollider;
+			radius = capsuleCollider.radius;
 		}
 		else
 		{
-			UnityEngine.AI.NavMeshAgent component2 = obj.GetComponent<NavMeshAgent>();
-			if (component2 != null)
+			UnityEngine.AI.NavMeshAgent agent = obj.GetComponent<NavMeshAgent>();
+			if (agent != null)
 			{
-				num = component2.radius;
+				radius = agent.radius;
 			}
 		}
-		return num;
+		return radius;
 	}
 
 	protected virtual UnityEngine.Vector3 SeekTarget()
 	{
 		UnityEngine.Vector3 targetPosition = GetTargetPosition();
-		UnityEngine.Vector3 a = Seek(targetPosition);
+		UnityEngine.Vector3 seekForce = Seek(targetPosition);
 		UnityEngine.Vector3 separation = CalculateSeparation();
-		UnityEngine.Vector3 a2 = Steer(targetPosition);
+		UnityEngine.Vector3 steerForce = Steer(targetPosition);
 		// Seek and steer are capped at speed together before separation is added, so separation
 		// can still push the unit aside at full speed.
-		UnityEngine.Vector3 force = (a + a2).Limit(speed.Value);
+		UnityEngine.Vector3 force = (seekForce + steerForce).Limit(speed.Value);
 		ApplyForce(force);
 		ApplyForce(separation);
-		UnityEngine.Vector3 vector = navMeshAgent.velocity;
-		vector += acceleration;
+		UnityEngine.Vector3 newVelocity = navMeshAgent.velocity;
+		newVelocity += acceleration;
 		// The sum is capped at speed again, and the destination is just one velocity step ahead,
 		// so the agent follows the steering and not a long path.
-		vector = vector.Limit(speed.Value);
-		SetDestination(transform.position + vector);
+		newVelocity = newVelocity.Limit(speed.Value);
+		SetDestination(transform.position + newVelocity);
 		ResetForce();
-		return vector;
+		return newVelocity;
 	}
 
 	private UnityEngine.Vector3 FindNoMansLandTargetPosition(UnityEngine.Vector3 oldTargetPosition)
 	{
-		float num = 100f;
-		ITeam component = ownCharacter;
+		float maxDistance = 100f;
 		for (int i = 0; i < Character.allInstances.Count; i++)
 		{
 			Character character = Character.allInstances[i];
-			ITeam component2 = character;
-			IHealth component3 = character;
-			if (character != null && component2.team != component.team && component3.isAlive)
+			if (character != null && character.team != ownCharacter.team && character.isAlive)
 			{
 				if (!character.IsInsideNML)
 				{
 					continue;
 				}
-				if (UnityEngine.Vector3.Distance(ownCharacter.cachedTransform.position, character.cachedTransform.position) < num)
+				if (UnityEngine.Vector3.Distance(ownCharacter.cachedTransform.position, character.cachedTransform.position) < maxDistance)
 				{
 					oldTargetPosition = character.cachedTransform.position;
 				}
