@@ -483,102 +483,102 @@ public partial class Squad
 			writer.Write(_wantedSpawnWaypointPosition);
 			return true;
 		}
-		bool flag = false;
+		bool maskWritten = false;
 		if ((base.syncVarDirtyBits & 1u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write(isAuthorSquad);
 		}
 		if ((base.syncVarDirtyBits & 2u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write(isBot);
 		}
 		if ((base.syncVarDirtyBits & 4u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write(isReinforcements);
 		}
 		if ((base.syncVarDirtyBits & 8u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write(isBoss);
 		}
 		if ((base.syncVarDirtyBits & 16u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write((int)Type);
 		}
 		if ((base.syncVarDirtyBits & 32u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write((int)CommandType);
 		}
 		if ((base.syncVarDirtyBits & 64u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.WritePackedUInt32((uint)Rank);
 		}
 		if ((base.syncVarDirtyBits & 128u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.WritePackedUInt32((uint)Level);
 		}
 		if ((base.syncVarDirtyBits & 256u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.WritePackedUInt32((uint)BuildingId);
 		}
 		if ((base.syncVarDirtyBits & 512u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.WritePackedUInt32((uint)PlayerRank);
 		}
 		if ((base.syncVarDirtyBits & 1024u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write(HasSquadLinked);
 		}
 		if ((base.syncVarDirtyBits & 2048u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write((int)ShowOffAchievementID_String);
 		}
 		if ((base.syncVarDirtyBits & 4096u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.WritePackedUInt32((uint)ShowOffAchievementStep);
 		}
 		if ((base.syncVarDirtyBits & 8192u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write(playerName);
 		}
 		if ((base.syncVarDirtyBits & 16384u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.WritePackedUInt32((uint)playerXP);
 		}
 		if ((base.syncVarDirtyBits & 32768u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.WritePackedUInt32((uint)playerIndex);
 		}
 		if ((base.syncVarDirtyBits & 65536u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.WritePackedUInt32((uint)_team);
 		}
 		if ((base.syncVarDirtyBits & 131072u) != 0u)
 		{
-			if (!flag) { writer.WritePackedUInt32(base.syncVarDirtyBits); flag = true; }
+			if (!maskWritten) { writer.WritePackedUInt32(base.syncVarDirtyBits); maskWritten = true; }
 			writer.Write(_wantedSpawnWaypointPosition);
 		}
-		if (!flag)
+		if (!maskWritten)
 		{
 			writer.WritePackedUInt32(base.syncVarDirtyBits);
 		}
-		return flag | result;
+		return maskWritten | result;
 	}
 
 	public override void OnDeserialize(NetworkReader reader, bool initialState)
@@ -606,24 +606,24 @@ public partial class Squad
 			_wantedSpawnWaypointPosition = reader.ReadVector3();
 			return;
 		}
-		int num = (int)reader.ReadPackedUInt32();
-		if ((num & 1) != 0) isAuthorSquad = reader.ReadBoolean();
-		if ((num & 2) != 0) isBot = reader.ReadBoolean();
-		if ((num & 4) != 0) isReinforcements = reader.ReadBoolean();
-		if ((num & 8) != 0) isBoss = reader.ReadBoolean();
-		if ((num & 16) != 0) Type = (CharacterModule.CharacterManager.SquadTypes)reader.ReadInt32();
-		if ((num & 32) != 0) CommandType = (CommandModule.CommandManager.CommandTypes)reader.ReadInt32();
-		if ((num & 64) != 0) Rank = (int)reader.ReadPackedUInt32();
-		if ((num & 128) != 0) Level = (int)reader.ReadPackedUInt32();
-		if ((num & 256) != 0) BuildingId = (int)reader.ReadPackedUInt32();
-		if ((num & 512) != 0) PlayerRank = (int)reader.ReadPackedUInt32();
-		if ((num & 1024) != 0) HasSquadLinked = reader.ReadBoolean();
-		if ((num & 2048) != 0) ShowOffAchievementID_String = (ProfileManager.ACHIEVEMENT_ID)reader.ReadInt32();
-		if ((num & 4096) != 0) ShowOffAchievementStep = (int)reader.ReadPackedUInt32();
-		if ((num & 8192) != 0) OnNameChanged(reader.ReadString());
-		if ((num & 16384) != 0) OnXPChanged((int)reader.ReadPackedUInt32());
-		if ((num & 32768) != 0) OnIndexChanged((int)reader.ReadPackedUInt32());
-		if ((num & 65536) != 0) OnTeamChanged((int)reader.ReadPackedUInt32());
-		if ((num & 131072) != 0) _wantedSpawnWaypointPosition = reader.ReadVector3();
+		int dirtyMask = (int)reader.ReadPackedUInt32();
+		if ((dirtyMask & 1) != 0) isAuthorSquad = reader.ReadBoolean();
+		if ((dirtyMask & 2) != 0) isBot = reader.ReadBoolean();
+		if ((dirtyMask & 4) != 0) isReinforcements = reader.ReadBoolean();
+		if ((dirtyMask & 8) != 0) isBoss = reader.ReadBoolean();
+		if ((dirtyMask & 16) != 0) Type = (CharacterModule.CharacterManager.SquadTypes)reader.ReadInt32();
+		if ((dirtyMask & 32) != 0) CommandType = (CommandModule.CommandManager.CommandTypes)reader.ReadInt32();
+		if ((dirtyMask & 64) != 0) Rank = (int)reader.ReadPackedUInt32();
+		if ((dirtyMask & 128) != 0) Level = (int)reader.ReadPackedUInt32();
+		if ((dirtyMask & 256) != 0) BuildingId = (int)reader.ReadPackedUInt32();
+		if ((dirtyMask & 512) != 0) PlayerRank = (int)reader.ReadPackedUInt32();
+		if ((dirtyMask & 1024) != 0) HasSquadLinked = reader.ReadBoolean();
+		if ((dirtyMask & 2048) != 0) ShowOffAchievementID_String = (ProfileManager.ACHIEVEMENT_ID)reader.ReadInt32();
+		if ((dirtyMask & 4096) != 0) ShowOffAchievementStep = (int)reader.ReadPackedUInt32();
+		if ((dirtyMask & 8192) != 0) OnNameChanged(reader.ReadString());
+		if ((dirtyMask & 16384) != 0) OnXPChanged((int)reader.ReadPackedUInt32());
+		if ((dirtyMask & 32768) != 0) OnIndexChanged((int)reader.ReadPackedUInt32());
+		if ((dirtyMask & 65536) != 0) OnTeamChanged((int)reader.ReadPackedUInt32());
+		if ((dirtyMask & 131072) != 0) _wantedSpawnWaypointPosition = reader.ReadVector3();
 	}
 }
