@@ -99,7 +99,7 @@ public static int GetRank(CommandTypes type)
     // GetUnitRankSprite.
     if (_commandStats == null) { return 1; }    
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return 1; }
     return stat.Rank;
 }
@@ -111,7 +111,7 @@ public static int GetUnlockLevel(CommandTypes type)
 {
     if (_commandStats == null) { return 1; }
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return 1; }
     return stat.UnlockLevel;
 }
@@ -156,7 +156,7 @@ internal static Officer.OfficerType GetPreconditionOfficer(CommandTypes type)
 {   
     if (_commandStats == null) { return Officer.OfficerType.NONE; }    
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return Officer.OfficerType.NONE; }
     return stat.PreconditionOfficer;
 }
@@ -168,7 +168,7 @@ internal static bool IsBuilding(CommandTypes type)
 {
     if (_commandStats == null) { return false; }
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return false; }
     // This reads the raw "is_building" field of the top-level entry, not the inherited IsBuilding
     // property of a level entry.
@@ -191,7 +191,7 @@ internal static bool IsWholeMapAllowed(CommandTypes type)
 {
     if (_commandStats == null) { return false; }    
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return false; }
     return stat.GetBool("whole_map_allowed", false);
 }
@@ -203,7 +203,7 @@ internal static string GetName(CommandTypes type)
 {
     if (_commandStats == null) { return string.Empty; }    
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return string.Empty; }
     return stat.Name;
 }
@@ -214,7 +214,7 @@ internal static string GetDescription(CommandTypes type)
 {
     if (_commandStats == null) { return string.Empty; }    
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return string.Empty; }
     return stat.Description;
 }
@@ -226,7 +226,7 @@ internal static int  GetDeployCost(CommandTypes type)
     // An unknown command costs 1 here, while a parsed stat with no "deploy_cost" field gets -1.
     if (_commandStats == null) { return 1; }    
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return 1; }
     return stat.DeployCost;
 }
@@ -234,7 +234,7 @@ internal static CharacterManager.SquadTypes GetReinforcementUnitType(CommandType
 {
     if (_commandStats == null) { return CharacterManager.SquadTypes.NONE; }    
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return CharacterManager.SquadTypes.NONE; }
     // Only the top-level entry is read, so a level entry's "reinforcements_type" has no effect
     // here.
@@ -249,7 +249,7 @@ public static Sprite GetUnitRankSprite(CommandTypes type)
     // Unlike the other lookups there is no null check on the list before Find.
     Sprite s = null;
     CommandStat stat = null;
-    stat = _commandStats.Find(obj => obj.CommandType == type);
+    stat = _commandStats.Find(commandStat => commandStat.CommandType == type);
     if (stat == null) { return null; }
     switch (stat.Rank)
     {
