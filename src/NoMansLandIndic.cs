@@ -54,7 +54,7 @@ public class NoMansLandIndic : MonoBehaviour
 	private void FirstNMLSectionCaptureIndicatorUpdate()
 	{
 		bool firstNMLSectionIsContested = MatchManager.instance.FirstNMLSectionIsContested;
-		float num = MatchManager.instance.FirstNMLSectionTotalCaptureAmount;
+		float firstNMLSectionTotalCaptureAmount = MatchManager.instance.FirstNMLSectionTotalCaptureAmount;
 		int firstNMLSectionCurrentOwnerTeam = MatchManager.instance.FirstNMLSectionCurrentOwnerTeam;
 		int firstNMLSectionDominatingTeam = MatchManager.instance.FirstNMLSectionDominatingTeam;
 		// With a TeamImage the indicator works as an ownership icon and never fades the bars; the
@@ -91,7 +91,7 @@ public class NoMansLandIndic : MonoBehaviour
 					BackBar.CrossFadeAlpha(0f, 0f, ignoreTimeScale: true);
 				}
 			}
-			else if (num < 1f)
+			else if (firstNMLSectionTotalCaptureAmount < 1f)
 			{
 				if ((bool)FillBar)
 				{
@@ -105,7 +105,7 @@ public class NoMansLandIndic : MonoBehaviour
 			// A full bar (1 or more) fades out over one second of scaled time, so a paused game
 			// holds the fade. This runs after the contested check, so a contested, full section
 			// starts that fade as well.
-			if (num >= 1f)
+			if (firstNMLSectionTotalCaptureAmount >= 1f)
 			{
 				if ((bool)FillBar)
 				{
@@ -121,7 +121,7 @@ public class NoMansLandIndic : MonoBehaviour
 		// lower-priority colour from overwriting a higher one.
 		if ((bool)FillBar)
 		{
-			FillBar.fillAmount = num;
+			FillBar.fillAmount = firstNMLSectionTotalCaptureAmount;
 			if (firstNMLSectionCurrentOwnerTeam != -1)
 			{
 				FillBar.color = MatchManager.GetTeamColor(firstNMLSectionCurrentOwnerTeam);
@@ -142,7 +142,7 @@ public class NoMansLandIndic : MonoBehaviour
 	private void SecondNMLSectionCaptureIndicatorUpdate()
 	{
 		bool secondNMLSectionIsContested = MatchManager.instance.SecondNMLSectionIsContested;
-		float num = MatchManager.instance.SecondNMLSectionTotalCaptureAmount;
+		float secondNMLSectionTotalCaptureAmount = MatchManager.instance.SecondNMLSectionTotalCaptureAmount;
 		int secondNMLSectionCurrentOwnerTeam = MatchManager.instance.SecondNMLSectionCurrentOwnerTeam;
 		int secondNMLSectionDominatingTeam = MatchManager.instance.SecondNMLSectionDominatingTeam;
 		if ((bool)TeamImage)
@@ -174,7 +174,7 @@ public class NoMansLandIndic : MonoBehaviour
 					BackBar.CrossFadeAlpha(0f, 0f, ignoreTimeScale: true);
 				}
 			}
-			else if (num < 1f)
+			else if (secondNMLSectionTotalCaptureAmount < 1f)
 			{
 				if ((bool)FillBar)
 				{
@@ -185,7 +185,7 @@ public class NoMansLandIndic : MonoBehaviour
 					BackBar.CrossFadeAlpha(1f, 0f, ignoreTimeScale: true);
 				}
 			}
-			if (num >= 1f)
+			if (secondNMLSectionTotalCaptureAmount >= 1f)
 			{
 				if ((bool)FillBar)
 				{
@@ -199,7 +199,7 @@ public class NoMansLandIndic : MonoBehaviour
 		}
 		if ((bool)FillBar)
 		{
-			FillBar.fillAmount = num;
+			FillBar.fillAmount = secondNMLSectionTotalCaptureAmount;
 			if (secondNMLSectionCurrentOwnerTeam != -1)
 			{
 				FillBar.color = MatchManager.GetTeamColor(secondNMLSectionCurrentOwnerTeam);
