@@ -68,30 +68,29 @@ public partial class Bomb : NGNetworkBehaviour
 		}
 		hasExploded = true;
 		if ((bool)explosionPrefab) {
-			GameObject val = null;
-			val = UnityEngine.Object.Instantiate(explosionPrefab);
-			Transform transform = val.transform; 
-			transform.position = cachedTransform.position;
-			if (val != null)
+			GameObject explosion = null;
+			explosion = UnityEngine.Object.Instantiate(explosionPrefab);
+			explosion.transform.position = cachedTransform.position;
+			if (explosion != null)
 			{
-				UnityEngine.Animator component = val.GetComponentInChildren<UnityEngine.Animator>();
-				if ((bool)component)
+				UnityEngine.Animator animator = explosion.GetComponentInChildren<UnityEngine.Animator>();
+				if ((bool)animator)
 				{
-					((UnityEngine.Behaviour)(object)component).enabled = true;
+					animator.enabled = true;
 				}
 			}
-			UnityEngine.ParticleSystem component2 = val.GetComponent<UnityEngine.ParticleSystem>();
-			if ((bool)component2)
+			UnityEngine.ParticleSystem particles = explosion.GetComponent<UnityEngine.ParticleSystem>();
+			if ((bool)particles)
 			{
 				// Play is called only when playOnAwake is off, so the effect never starts twice.
-				if (!component2.main.playOnAwake)
+				if (!particles.main.playOnAwake)
 				{
-					component2.Play();
+					particles.Play();
 				}
 			}
 			// The effect object is always destroyed after VFXLifeTime seconds, whether or not its
 			// animation has finished.
-			UnityEngine.Object.Destroy(val, VFXLifeTime);
+			UnityEngine.Object.Destroy(explosion, VFXLifeTime);
 		}
 		if ((bool)AudioManager.instance && explosionSounds != null && explosionSounds.Length != 0)
 		{
@@ -134,8 +133,8 @@ public partial class Bomb : NGNetworkBehaviour
 	public override bool OnSerialize(NetworkWriter writer, bool forceAll)
 	{
 		bool result = default(bool);
-	    bool flag = base.OnSerialize(writer, forceAll);
-	    return result | flag;
+	    bool baseResult = base.OnSerialize(writer, forceAll);
+	    return result | baseResult;
 	}
 
 	public override void OnDeserialize(NetworkReader reader, bool initialState)
