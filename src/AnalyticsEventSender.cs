@@ -587,17 +587,16 @@ public class AnalyticsEventSender
 	/// </summary>
 	public static void CardSpawned(bool player)
 	{
-		int num;
+		int slot;
 		if (player)
 		{
-			num = 0;
+			slot = 0;
 		}
 		else
 		{
-			num = 1;
+			slot = 1;
 		}
-		int num2 = num;
-		_cardsSpawned[num2]++;
+		_cardsSpawned[slot]++;
 	}
 
 	/// <summary>
@@ -863,14 +862,14 @@ public class AnalyticsEventSender
 		// already recorded.
 		if (!string.IsNullOrEmpty(packageName))
 		{
-			string empty = string.Empty;
+			string adjustToken = string.Empty;
 			if (AdjustIAPTokens.ContainsKey(packageName))
 			{
-				empty = AdjustIAPTokens[packageName];
+				adjustToken = AdjustIAPTokens[packageName];
 			}
-			if (empty != string.Empty)
+			if (adjustToken != string.Empty)
 			{
-				AdjustEvent adjustEvent = new AdjustEvent(empty);
+				AdjustEvent adjustEvent = new AdjustEvent(adjustToken);
 				// Revenue and the transaction ID are attached only when a real-currency cost is
 				// given. Purchases paid in virtual currency reach Adjust as a plain event with no
 				// revenue. The transaction ID is set only inside this branch, so an ID passed
@@ -911,28 +910,28 @@ public class AnalyticsEventSender
 		{
 			DDNA.Instance.RecordEvent(gameEvent);
 		}
-		string empty = string.Empty;
+		string adjustToken = string.Empty;
 		// Only these four step/substep pairs send an Adjust event. Any other step is recorded in
 		// deltaDNA alone.
 		if (tutorialStepNumber == 13 && tutorialSubstepNumber == 0)
 		{
-			empty = "fzdpev";
+			adjustToken = "fzdpev";
 		}
 		else if (tutorialStepNumber == 18 && tutorialSubstepNumber == 7)
 		{
-			empty = "bt8dpw";
+			adjustToken = "bt8dpw";
 		}
 		else if (tutorialStepNumber == 18 && tutorialSubstepNumber == 13)
 		{
-			empty = "bu267k";
+			adjustToken = "bu267k";
 		}
 		else if (tutorialStepNumber == 23 && tutorialSubstepNumber == 0)
 		{
-			empty = "fvqmka";
+			adjustToken = "fvqmka";
 		}
-		if (empty != string.Empty)
+		if (adjustToken != string.Empty)
 		{
-			AdjustEvent adjustEvent = new AdjustEvent(empty);
+			AdjustEvent adjustEvent = new AdjustEvent(adjustToken);
 			Adjust.trackEvent(adjustEvent);
 		}
 	}
@@ -947,32 +946,32 @@ public class AnalyticsEventSender
 		{
 			DDNA.Instance.RecordEvent(gameEvent);
 		}
-		string empty = string.Empty;
+		string adjustToken = string.Empty;
 		// The rarity comparison is exact and case-sensitive. A lowercase rarity or any other value
 		// sends no Adjust event, and a null rarity also matches none of them.
 		if (eventData.CardRarity == "COMMON")
 		{
-			empty = "h5j4mw";
+			adjustToken = "h5j4mw";
 		}
 		else if (eventData.CardRarity == "UNCOMMON")
 		{
-			empty = "kl7hxs";
+			adjustToken = "kl7hxs";
 		}
 		else if (eventData.CardRarity == "RARE")
 		{
-			empty = "lm8a47";
+			adjustToken = "lm8a47";
 		}
 		else if (eventData.CardRarity == "EPIC")
 		{
-			empty = "6eq5gq";
+			adjustToken = "6eq5gq";
 		}
 		else if (eventData.CardRarity == "LEGENDARY")
 		{
-			empty = "ankfve";
+			adjustToken = "ankfve";
 		}
-		if (empty != string.Empty)
+		if (adjustToken != string.Empty)
 		{
-			AdjustEvent adjustEvent = new AdjustEvent(empty);
+			AdjustEvent adjustEvent = new AdjustEvent(adjustToken);
 			Adjust.trackEvent(adjustEvent);
 		}
 	}
@@ -1021,27 +1020,27 @@ public class AnalyticsEventSender
 		{
 			DDNA.Instance.RecordEvent(gameEvent);
 		}
-		string empty = string.Empty;
+		string adjustToken = string.Empty;
 		// Only levels 5, 10, 15 and 20 send an Adjust milestone event.
 		if (level == 5)
 		{
-			empty = "9x5nrz";
+			adjustToken = "9x5nrz";
 		}
 		else if (level == 10)
 		{
-			empty = "1uqrbh";
+			adjustToken = "1uqrbh";
 		}
 		else if (level == 15)
 		{
-			empty = "r7w9qd";
+			adjustToken = "r7w9qd";
 		}
 		else if (level == 20)
 		{
-			empty = "rel84e";
+			adjustToken = "rel84e";
 		}
-		if (empty != string.Empty)
+		if (adjustToken != string.Empty)
 		{
-			AdjustEvent adjustEvent = new AdjustEvent(empty);
+			AdjustEvent adjustEvent = new AdjustEvent(adjustToken);
 			Adjust.trackEvent(adjustEvent);
 		}
 	}
@@ -1052,33 +1051,33 @@ public class AnalyticsEventSender
 	/// </summary>
 	public static void SendChestTypeOpenedEvent(InGameCurrency chestCurrency)
 	{
-		string text = string.Empty;
+		string adjustToken = string.Empty;
 		// NONE marks that no Tellevik action applies, and is checked below before anything is sent.
 		Tellevik.ACTION action = Tellevik.ACTION.NONE;
 		if (chestCurrency == InGameCurrency.DAILY)
 		{
-			text = "5s2fro";
+			adjustToken = "5s2fro";
 			action = Tellevik.ACTION.DAILY_CHEST_OPEN;
 		}
 		else if (chestCurrency == InGameCurrency.FREE)
 		{
-			text = "u9sw9l";
+			adjustToken = "u9sw9l";
 			action = Tellevik.ACTION.FREE_SUPPLY_CHEST_OPEN;
 		}
 		else if (chestCurrency == InGameCurrency.SILVER_KEYS)
 		{
-			text = "hhq4nu";
+			adjustToken = "hhq4nu";
 			action = Tellevik.ACTION.BASIC_SUPPLY_CHEST_OPEN;
 		}
 		else if (chestCurrency == InGameCurrency.GOLDEN_KEYS)
 		{
-			text = "xe8x9p";
+			adjustToken = "xe8x9p";
 			action = Tellevik.ACTION.ELITE_SUPPLY_CHEST_OPEN;
 		}
 
-        if (text != string.Empty)
+        if (adjustToken != string.Empty)
 		{
-			AdjustEvent adjustEvent = new AdjustEvent(text);
+			AdjustEvent adjustEvent = new AdjustEvent(adjustToken);
 			Adjust.trackEvent(adjustEvent);
 		}
 		if (action != Tellevik.ACTION.NONE)
