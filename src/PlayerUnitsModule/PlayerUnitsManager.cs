@@ -45,14 +45,14 @@ namespace PlayerUnitsModule
 
 		internal static void OnPlayerUnitUpgradeLoaded(string data)
 		{
-			JSONObject obj = String.IsNullOrEmpty(data) ? null : new JSONObject(data, -2, false, false);
+			JSONObject response = String.IsNullOrEmpty(data) ? null : new JSONObject(data, -2, false, false);
 
 			// A "msg" field marks a failed upgrade; listeners are still told which card it was.
-			if (obj != null && !obj.HasField("msg"))
+			if (response != null && !response.HasField("msg"))
 			{
-				ProfileManager.m_PlayerGold = obj.GetInt("gold", ProfileManager.m_PlayerGold);
+				ProfileManager.m_PlayerGold = response.GetInt("gold", ProfileManager.m_PlayerGold);
 
-				JSONObject cards = obj.GetField("cards");
+				JSONObject cards = response.GetField("cards");
 				if (cards != null && cards.isContainer)
 					LoadPlayerUnitsFromJSON(cards);
 			}
@@ -75,9 +75,9 @@ namespace PlayerUnitsModule
 		{
 			if (String.IsNullOrEmpty(data)) return;
 
-			JSONObject obj = new JSONObject(data, -2, false, false);
-			LoadPlayerUnitsFromJSON(obj);
-			PlayerCommandsManager.LoadPlayerCommandsFromJSON(obj);
+			JSONObject cards = new JSONObject(data, -2, false, false);
+			LoadPlayerUnitsFromJSON(cards);
+			PlayerCommandsManager.LoadPlayerCommandsFromJSON(cards);
 		}
 
 		/// <summary>
