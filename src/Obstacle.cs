@@ -12,10 +12,10 @@ public class Obstacle : NGBehaviour
 	{
 		if (this.obstacleCollider == null)
 		{
-			NavMeshObstacle componentInChildren = base.GetComponentInChildren<NavMeshObstacle>();
-			if (componentInChildren)
+			NavMeshObstacle navMeshObstacle = base.GetComponentInChildren<NavMeshObstacle>();
+			if (navMeshObstacle)
 			{
-				this.obstacleCollider = componentInChildren.GetComponent<BoxCollider>();
+				this.obstacleCollider = navMeshObstacle.GetComponent<BoxCollider>();
 			}
 		}
 	}
@@ -30,8 +30,8 @@ public class Obstacle : NGBehaviour
 		CoverPoint result = null;
 		// The strict comparison keeps the earliest of equal distances, in the order up, down,
 		// left, right; unassigned sides are skipped.
-		float num = !opposite ? float.MaxValue : float.MinValue;
-		foreach (CoverPoint coverPoint2 in new CoverPoint[]
+		float bestDistance = !opposite ? float.MaxValue : float.MinValue;
+		foreach (CoverPoint candidate in new CoverPoint[]
 		{
             this.coverPointsUp,
             this.coverPointsDown,
@@ -39,13 +39,13 @@ public class Obstacle : NGBehaviour
             this.coverPointsRight
 		})
 		{
-			if (!(coverPoint2 == null))
+			if (candidate != null)
 			{
-				float num2 = ToolKit.Distance2D(worldPosition, coverPoint2.cachedTransform.position);
-				if (!opposite ? (num2 < num) : (num2 > num))
+				float distance = ToolKit.Distance2D(worldPosition, candidate.cachedTransform.position);
+				if (!opposite ? (distance < bestDistance) : (distance > bestDistance))
 				{
-					result = coverPoint2;
-					num = num2;
+					result = candidate;
+					bestDistance = distance;
 				}
 			}
 		}
