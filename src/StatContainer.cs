@@ -46,17 +46,17 @@ public partial class StatContainer : MonoBehaviour
         stat.ToValue = toValue;
         stat.MultiplierValue = multiplierValue;
 
-        var component = newStat.GetComponent<CardInfoStatComponent>();
-        if (component == null)
+        var statComponent = newStat.GetComponent<CardInfoStatComponent>();
+        if (statComponent == null)
         {
             // A prefab without CardInfoStatComponent is destroyed and the stat is not recorded.
             Destroy(newStat);
             return;
         }
 
-        stat.Sprite = component.Sprite;
-        stat.CurrentLabel = component.CurrentLabel;
-        stat.UpgradeLabel = component.UpgradeLabel;
+        stat.Sprite = statComponent.Sprite;
+        stat.CurrentLabel = statComponent.CurrentLabel;
+        stat.UpgradeLabel = statComponent.UpgradeLabel;
 
         SetStatSprite(stat.Sprite, stat.Type);
         SetCurrentLabel(stat);
