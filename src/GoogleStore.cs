@@ -247,14 +247,14 @@ public class GoogleStore : BaseStore
 	protected int GetIntFromString( string description )
 	{
 		string numbers = string.Empty;
-		int num = 0;
+		int parsed = 0;
 		foreach ( char c in description )
 		{
 			if ( char.IsDigit( c ) )
 				numbers += c;
 		}
-		int.TryParse( numbers, out num );
-		return num;
+		int.TryParse( numbers, out parsed );
+		return parsed;
 		
 	}
 	
