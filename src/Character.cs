@@ -309,10 +309,10 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 		InterfaceInstances.teamInstances.Remove(this);
 		for (int i = 0; i < 2; i++)
 		{
-			List<IHealth> list = TeamHealthList(i);
-			if (list != null)
+			List<IHealth> teamList = TeamHealthList(i);
+			if (teamList != null)
 			{
-				list.Remove(this);
+				teamList.Remove(this);
 			}
 		}
 		if (_squad != null)
@@ -347,8 +347,8 @@ public class Character : NGNetworkBehaviour, IHealth, ITeam, IWeapon
 	/// </summary>
 	private static List<IHealth> TeamHealthList(int team)
 	{
-		SharedHealthList list = GlobalVariables.Instance.GetVariable("HealthList_Team" + team) as SharedHealthList;
-		return list != null ? list.Value : null;
+		SharedHealthList sharedList = GlobalVariables.Instance.GetVariable("HealthList_Team" + team) as SharedHealthList;
+		return sharedList != null ? sharedList.Value : null;
 	}
 
 	#endregion
