@@ -57,10 +57,10 @@ public class AvoidHeavyVehicles : NGMovement
             snapAngle = angle_deg < 180f ? -90 : 90;
         }
 
-        var vector = SnapTo(boatPosition, snapAngle);
-        vector.Normalize();
+        var avoidDirection = SnapTo(boatPosition, snapAngle);
+        avoidDirection.Normalize();
         
-        velocity.Value = vector * speed.Value;
+        velocity.Value = avoidDirection * speed.Value;
         // rotate towards the movement direction
         if (navMeshAgent.velocity.magnitude > 0.1f) {
             var targetRotation = navMeshAgent.velocity;
