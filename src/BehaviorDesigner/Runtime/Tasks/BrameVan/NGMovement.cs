@@ -278,8 +278,8 @@ namespace BehaviorDesigner.Runtime.Tasks.BrameVan
                 {
                     // Corner 0 is the agent's own position, so corner 1 is the next turn on the
                     // path.
-                    Vector3 temp = navMeshAgent.path.corners[1];
-                    steering = temp - transform.position;
+                    Vector3 nextCorner = navMeshAgent.path.corners[1];
+                    steering = nextCorner - transform.position;
                     steering.Normalize();
                     // Steering is kept at a quarter of speed so it bends the seek direction
                     // without taking it over.
