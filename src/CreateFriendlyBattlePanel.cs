@@ -64,8 +64,8 @@ public class CreateFriendlyBattlePanel : BaseWindow
 
 	public void OnCharLimitValueChanged()
 	{
-		string text = string.Format("{0}/140", _messageInputField.text.Length);
-		_charLimitText.text = text;
+		string counterText = string.Format("{0}/140", _messageInputField.text.Length);
+		_charLimitText.text = counterText;
 	}
 
 	public void OnCancelClick()
