@@ -12,29 +12,29 @@ public class OfficerDescription : MonoBehaviour
 {
 	private void OnEnable()
 	{
-		string text = string.Empty;
+		string perkPercent = string.Empty;
 		switch (this.type)
 		{
 		case OfficerType.JACK_MAVERICK:
 		{
 			// Example: a factor of 1.25 gives (1.25 - 1) * 100 = 25, formatted with the current
 			// culture.
-			double num = System.Math.Round((OfficerManager.OfficerBattlePerks[this.type].InfantryDamageInrcease - 1.0) * 100.0, 2);
-			text = num.ToString();
+			double damagePercent = System.Math.Round((OfficerManager.OfficerBattlePerks[this.type].InfantryDamageInrcease - 1.0) * 100.0, 2);
+			perkPercent = damagePercent.ToString();
 			if (LocalizationManager.IsRight2Left)
 			{
-				text = LocalizationManager.ReverseText(text);
+				perkPercent = LocalizationManager.ReverseText(perkPercent);
 			}
-			this.Label.text = string.Format(ScriptLocalization.Get("MoW/MAVERICK_DESC"), text);
+			this.Label.text = string.Format(ScriptLocalization.Get("MoW/MAVERICK_DESC"), perkPercent);
 			break;
 		}
 		case OfficerType.TINCAN:
-			text = System.Math.Round((OfficerManager.OfficerBattlePerks[this.type].VehicleHealthIncrease - 1.0) * 100.0, 2).ToString();
+			perkPercent = System.Math.Round((OfficerManager.OfficerBattlePerks[this.type].VehicleHealthIncrease - 1.0) * 100.0, 2).ToString();
 			if (LocalizationManager.IsRight2Left)
 			{
-				text = LocalizationManager.ReverseText(text);
+				perkPercent = LocalizationManager.ReverseText(perkPercent);
 			}
-			this.Label.text = string.Format(ScriptLocalization.Get("MoW/TINCAN_DESC"), text);
+			this.Label.text = string.Format(ScriptLocalization.Get("MoW/TINCAN_DESC"), perkPercent);
 			break;
 		case OfficerType.KRUGER:
 			this.Label.text = string.Format(ScriptLocalization.Get("MoW/KRUGER_DESC"), new object[0]);
