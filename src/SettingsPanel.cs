@@ -135,9 +135,9 @@ using Prime31;
 	/// empty, so only an explicit "cancel" suppresses both dialogs.
 	/// </summary>
 	private void OnInviteSent(string str) {
-		JSONObject obj = new JSONObject(str);
-		int didComplete = obj.GetInt("didComplete", 0);
-		string completionGesture = obj.GetString("completionGesture", string.Empty);
+		JSONObject shareResult = new JSONObject(str);
+		int didComplete = shareResult.GetInt("didComplete", 0);
+		string completionGesture = shareResult.GetString("completionGesture", string.Empty);
 		if(didComplete == 1 && completionGesture != "cancel")
 		{
 			GUIManager.instance.dialog.Show(string.Empty, "Invitation(s) sent!",
