@@ -2477,7 +2477,7 @@ public partial class MatchManager : NGNetworkBehaviour
 
         int winnerTeam = 0;
         JSONObject myStatsFromJson = this.GetMyStatsFromJson(ProfileManager.m_PlayerId, playersStats, true);
-        JSONObject myStatsFromJson2 = this.GetMyStatsFromJson(ProfileManager.m_PlayerId, playersStats, false);
+        JSONObject opponentStatsFromJson = this.GetMyStatsFromJson(ProfileManager.m_PlayerId, playersStats, false);
         bool rankedGame = (NGNetworkManager.instance._matchCategory == MatchCategory.RankedMatch || NGNetworkManager.instance._matchCategory == MatchCategory.RankedBotMatch);
         if (isWinner)
         {
@@ -2508,9 +2508,9 @@ public partial class MatchManager : NGNetworkBehaviour
                 }
                 if (winnerResult.HasField("campaign_progress"))
                 {
-                    int num2 = ProfileManager.m_CampaignProgress;
+                    int previousCampaignProgress = ProfileManager.m_CampaignProgress;
                     ProfileManager.m_CampaignProgress = winnerResult.GetInt("campaign_progress", 0);
-                    if (ProfileManager.m_CampaignProgress > num2)
+                    if (ProfileManager.m_CampaignProgress > previousCampaignProgress)
                     {
                         ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.DISTINGUISHED, 1f);
                         if (!ProfileManager.m_TutorialCompleted)
@@ -2553,10 +2553,10 @@ public partial class MatchManager : NGNetworkBehaviour
             }
             else if (MatchManager.instance.AssassinationTarget != null)
             {
-                Character component = MatchManager.instance.AssassinationTarget.GetComponent<Character>();
-                if (component != null)
+                Character targetCharacter = MatchManager.instance.AssassinationTarget.GetComponent<Character>();
+                if (targetCharacter != null)
                 {
-                    winnerTeam = component.squad.team;
+                    winnerTeam = targetCharacter.squad.team;
                 }
             }
             if (loserResult != null && !loserResult.IsNull)
@@ -2617,11 +2617,11 @@ public partial class MatchManager : NGNetworkBehaviour
             string orderId = (NGNetworkManager.instance._matchCategory != MatchCategory.CampaignMatch) ? "Match reward" : "Campaign reward";
             AnalyticsEventSender.SendIAPEvent(orderId, "TRADE", string.Empty, string.Empty, new IAPProductCurrency("GRIND", "Gold", ProfileManager.m_LastResultGold, 0.0), new IAPProductCurrency("PREMIUM", "Gold key", ProfileManager.m_LastResultGoldenKeys, 0.0), new IAPProductCurrency("PREMIUM_GRIND", "Silver key", ProfileManager.m_LastResultSilverKeys, 0.0), null, null, null, null, null, null, null);
             string matchId = requiredData.MatchId;
-            bool flag = false;
+            bool firstCampaignPlay = false;
             string missionId = "PVP";
             if (MatchManager.m_CampaignBattleData != null)
             {
-                flag = (PlayerPrefs.HasKey("Campaign" + MatchManager.m_CampaignBattleData.BattleIndex) == false);
+                firstCampaignPlay = (PlayerPrefs.HasKey("Campaign" + MatchManager.m_CampaignBattleData.BattleIndex) == false);
                 missionId = "Campaign_" + MatchManager.m_CampaignBattleData.BattleIndex.ToString("000000");
             }
             int playerIndex = Squad.playerInstance.team;
@@ -2687,7 +2687,7 @@ public partial class MatchManager : NGNetworkBehaviour
                 TimeRemaining = requiredData.MatchTimeRemaining
             };
             AnalyticsEventSender.SendBattleEndEvent(evParams);
-            if (flag)
+            if (firstCampaignPlay)
             {
                 PlayerPrefs.SetInt("Campaign" + MatchManager.m_CampaignBattleData.BattleIndex, 1);
             }            
@@ -2729,28 +2729,28 @@ public partial class MatchManager : NGNetworkBehaviour
                 }
             }
         }
-        JSONObject jsonObject = new JSONObject();
+        JSONObject operationData = new JSONObject();
         if (MatchManager.m_CampaignBattleData != null && NGNetworkManager.instance._matchCategory == MatchCategory.CampaignMatch)
         {
-            jsonObject.AddField("MATCH_TYPE", MatchCategory.CampaignMatch.ToString());
+            operationData.AddField("MATCH_TYPE", MatchCategory.CampaignMatch.ToString());
         }
         else if ((NGNetworkManager.instance._matchCategory == MatchCategory.RankedBotMatch || NGNetworkManager.instance._matchCategory == MatchCategory.RankedMatch))
         {
-            jsonObject.AddField("MATCH_TYPE", MatchCategory.RankedMatch.ToString());
+            operationData.AddField("MATCH_TYPE", MatchCategory.RankedMatch.ToString());
         }
-        jsonObject.AddField("OFFICER_TYPE", ProfileManager.PlayersActiveOfficer.ToString());
-        ProfileManager.Instance.UpdateDailyOperations(RequirementType.PLAY_BATTLE, jsonObject);
+        operationData.AddField("OFFICER_TYPE", ProfileManager.PlayersActiveOfficer.ToString());
+        ProfileManager.Instance.UpdateDailyOperations(RequirementType.PLAY_BATTLE, operationData);
         if (isWinner && myStatsFromJson)
         {
-            ProfileManager.Instance.UpdateDailyOperations(RequirementType.WIN, jsonObject);
-            EventManager.Instance.UpdateLiveEventOperations(RequirementType.WIN, jsonObject);
+            ProfileManager.Instance.UpdateDailyOperations(RequirementType.WIN, operationData);
+            EventManager.Instance.UpdateLiveEventOperations(RequirementType.WIN, operationData);
             if (rankedGame)
             {
-                float num3;
+                float statValue;
                 if (myStatsFromJson.HasField("Session_Length"))
                 {
-                    num3 = myStatsFromJson.GetFloat("Session_Length", 0f);
-                    if (num3 < 45f)
+                    statValue = myStatsFromJson.GetFloat("Session_Length", 0f);
+                    if (statValue < 45f)
                     {
                         ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.TOO_EASY, 1f);
                     }
@@ -2758,23 +2758,23 @@ public partial class MatchManager : NGNetworkBehaviour
                 if (myStatsFromJson.HasField("Timeleft"))
                 {
                     TimeSpan timeSpan = TimeSpan.FromSeconds((double)myStatsFromJson.GetFloat("Timeleft", 0f));
-                    float num4 = 100f;
+                    float opponentHQHealth = 100f;
                     if (!AssassinationTarget)
                     {
-                        if (myStatsFromJson2 != null)
+                        if (opponentStatsFromJson != null)
                         {
-                            num4 = myStatsFromJson2.GetFloat("HQ_Health", 0f);
+                            opponentHQHealth = opponentStatsFromJson.GetFloat("HQ_Health", 0f);
                         }
                         else
                         {
                             Building_HQ opponent = Building_HQ.GetOpponent(Squad.playerInstance.team);
                             if (opponent)
                             {
-                                num4 = (float)opponent.health;
+                                opponentHQHealth = (float)opponent.health;
                             }
                         }
                     }
-                    if (timeSpan.Minutes <= 0 && timeSpan.Seconds < 15 && num4 <= 0f)
+                    if (timeSpan.Minutes <= 0 && timeSpan.Seconds < 15 && opponentHQHealth <= 0f)
                     {
                         ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.NICK_OF_TIME, 1f);
                         if (SocialManager.Instance.IsSocialAuthenticated)
@@ -2787,8 +2787,8 @@ public partial class MatchManager : NGNetworkBehaviour
                 }
                 if (myStatsFromJson.HasField("Spawn_Command"))
                 {
-                    num3 = myStatsFromJson.GetFloat("Spawn_Command", 0f);
-                    if (num3 < 8f)
+                    statValue = myStatsFromJson.GetFloat("Spawn_Command", 0f);
+                    if (statValue < 8f)
                     {
                         ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.FRUGAL, 1f);
                     }
@@ -2799,8 +2799,8 @@ public partial class MatchManager : NGNetworkBehaviour
                 }
                 if (myStatsFromJson.HasField("Spawn_Command"))
                 {
-                    num3 = myStatsFromJson.GetFloat("Spawn_Command", 0f);
-                    if (num3 == 0)
+                    statValue = myStatsFromJson.GetFloat("Spawn_Command", 0f);
+                    if (statValue == 0)
                     {
                         ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.NO_SUPPORT, 1f);
                     }
@@ -2812,21 +2812,21 @@ public partial class MatchManager : NGNetworkBehaviour
                 JSONObject commandKills = myStatsFromJson.GetField("Command_Kills");
                 if (commandKills != null && !commandKills.IsNull && commandKills.IsArray)
                 {
-                    int num5 = 0;
+                    int mostKills = 0;
                     Dictionary<string, float> dictionary = null;
                     for (int i = 0; i < commandKills.Count; i++)
                     {
                         dictionary = commandKills[i].ToFloatDictionary();
                         foreach (KeyValuePair<string, float> current in dictionary)
                         {
-                            int num6 = (int)current.Value;
-                            if (num6 > num5)
+                            int kills = (int)current.Value;
+                            if (kills > mostKills)
                             {
-                                num5 = num6;
+                                mostKills = kills;
                             }
                         }
                     }
-                    if (num5 >= 6)
+                    if (mostKills >= 6)
                     {
                         ProfileManager.Instance.UpdateAchievementProgress(ProfileManager.ACHIEVEMENT_ID.MASSACRE, 1f);
                     }
