@@ -176,9 +176,9 @@ public class HQArtilleryPlatform : NGNetworkBehaviour
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool flag1 = false;
-        bool flag2 = base.OnSerialize(writer, forceAll);
-        return (flag1 || flag2);
+        bool result = false;
+        bool baseResult = base.OnSerialize(writer, forceAll);
+        return (result || baseResult);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
