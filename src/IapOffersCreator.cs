@@ -91,10 +91,21 @@ public partial class IapOffersCreator : MonoBehaviour {
 		items_created = true;
 	}
 
+    /// <summary>
+    /// The plates' parent: the ScrollRect content when there is one, where CreatePlates puts them.
+    /// </summary>
+    Transform DiscountsContainer
+    {
+        get
+        {
+            ScrollRect scRect = DiscountsPanel.GetComponent<ScrollRect>();
+            return (scRect != null && scRect.content != null) ? scRect.content : DiscountsPanel.transform;
+        }
+    }
+
     public void Reset()
     {
-        ScrollRect scRect = DiscountsPanel.GetComponent<ScrollRect>();
-        Transform tContainer = (scRect != null && scRect.content != null) ? scRect.content : DiscountsPanel.transform;
+        Transform tContainer = DiscountsContainer;
         int amount = tContainer.childCount;
 
         // Stops at index 1, so child 0 survives here. ClearDiscounts, called by Populate, removes
@@ -204,8 +215,7 @@ public partial class IapOffersCreator : MonoBehaviour {
 
         if (DiscountsPanel)
         {
-            ScrollRect scRect = DiscountsPanel.GetComponent<ScrollRect>();
-            Transform tContainer = (scRect != null && scRect.content != null) ? scRect.content : DiscountsPanel.transform;
+            Transform tContainer = DiscountsContainer;
             int amount = tContainer.childCount;
 
             // Iterates backwards, so removing children does not change the indexes still to be
