@@ -642,7 +642,7 @@ public class AnalyticsEventSender
 
     public static void SendFriendlyMatchSearchedEvent(FriendlyMatchSearchedParameters friendlyMatchSearchedParams)
     {
-        GameEvent gameEvent = new GameEvent("friendlymatchStarted");
+        GameEvent gameEvent = new GameEvent("friendlymatchSearched");
         gameEvent.AddParam("currentOfficer", friendlyMatchSearchedParams.CurrentOfficer).AddParam("currentOfficerLevel", friendlyMatchSearchedParams.CurrentOfficerLevel).AddParam("companyID", friendlyMatchSearchedParams.CompanyId);
 
         if (DDNA.Instance.HasStarted)
