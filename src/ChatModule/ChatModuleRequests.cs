@@ -272,9 +272,6 @@ namespace ChatModule
 
                 for (int i = 0; i < assetObjects.Count; ++i)
                 {
-                    // Each id is added twice, so n assets produce 2n entries. For example, ids A
-                    // and B send [A, A, B, B].
-                    jsonIds.Add(assetObjects[i].Id);
                     jsonIds.Add(assetObjects[i].Id);
                 }
             }
