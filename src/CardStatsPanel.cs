@@ -236,8 +236,7 @@ public class CardStatsPanel : BaseWindow {
                 int cloneNextLevel = _nextCommandStat.GetInt("reinforcements_level", _nextCommandStat.Level);
 
                 // This overwrites _currentUnitStat on a command card, which later makes Refresh
-                // pick the unit description and the unit deploy cost branch, and makes
-                // UpgradeClick check _playerUnit first.
+                // pick the unit description, and makes UpgradeClick check _playerUnit first.
                 _currentUnitStat = CharacterManager.GetCharacterStats(cloneType, cloneLevel);
                 _nextUnitStat = CharacterManager.GetCharacterStats(cloneType, cloneNextLevel);
             }
@@ -900,7 +899,7 @@ public class CardStatsPanel : BaseWindow {
 
         if (deployCost != null) {
             if (_currentUnitStat != null || _currentCommandStat != null) {
-                deployCost.text = _currentUnitStat == null ? _currentCommandStat.DeployCost.ToString() : CharacterManager.GetDeployCost(_unitType).ToString();
+                deployCost.text = _currentCommandStat != null ? _currentCommandStat.DeployCost.ToString() : CharacterManager.GetDeployCost(_unitType).ToString();
             }
         }
 

@@ -110,6 +110,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ReinforcementCardShowsItsSquadsStatsAndItsOwnCommandCost()
+        {
+            OpenArmy(p => Add(p, "COMMAND_PARATROOPERS"));
+            Object.FindObjectsOfType<CardCollectionItem>().First(i => i.CurrentPlayerCommand != null && i.CurrentPlayerCommand.Type == CommandModule.CommandManager.CommandTypes.COMMAND_PARATROOPERS).OnInfoClicked();
+            var stats = GUIManager.instance.cardStatsPanel.GetComponent<CardStatsPanel>();
+            Assert.NotEmpty(stats.statsGrid.GetComponentsInChildren<StatsLabel>());   // the paratroopers' stats
+            Assert.Equal("4", stats.deployCost.text);   // the command points it costs (data: 4)
+            AssertNoException();
+        }
+
+        [Fact]
         public void UpgradeIsRefusedWhenThePlayerCannotPay()
         {
             OpenArmy(p => { ((JsonObject)p["_cards"][0])["amount"] = 3; p["gold"] = 5; });
