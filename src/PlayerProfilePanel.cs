@@ -98,12 +98,11 @@ public partial class PlayerProfilePanel : BaseWindow
 
             if (this.RequiredXPLabel != null)
             {
-                // The first figure is the span between this rank and the next minus what is still
-                // needed, so it shows progress inside the rank: a span of 500 with 120 still
-                // needed shows "380 / 500xp". The remaining amount comes from the local player's
-                // data even on a friend's profile.
+                // The first figure is the span between this rank and the next minus what the friend
+                // still needs, so it shows progress inside the rank: a span of 500 with 120 still
+                // needed shows "380 / 500xp".
                 this.RequiredXPLabel.text = string.Format("{0} / {1}xp",
-                        ProfileManager.GetExperienceRequiredBetweenRanks(PlayerRank, PlayerRank + 1) - ProfileManager.GetPlayerNextRankLevelExperienceRequired(),
+                        ProfileManager.GetExperienceRequiredBetweenRanks(PlayerRank, PlayerRank + 1) - Math.Max(0, ProfileManager.GetXPForRank(PlayerRank + 1) - this.currentFriendInfo.XP),
                         ProfileManager.GetExperienceRequiredBetweenRanks(PlayerRank, PlayerRank + 1)
                         );
 
@@ -131,6 +130,10 @@ public partial class PlayerProfilePanel : BaseWindow
                 // blank.
                 this.CardsFoundLabel.text = string.Empty;
             }
+
+            // So is the battle deck, so the deck slots are hidden.
+            ToolKit.SetActive(this.UnitSlots, false);
+            ToolKit.SetActive(this.CommandSlots, false);
 
             BuildingModule.BuildingStat HQStat = BuildingModule.BuildingManager.GetBuildingStats("Building_HQ", PlayerRank);
 
@@ -293,8 +296,9 @@ public partial class PlayerProfilePanel : BaseWindow
 
     void SetActiveDeck()
     {
-        // The active deck is filled only for the local player, so a friend's profile keeps
-        // whatever portraits the slots last held.
+        // The active deck is filled only for the local player; a friend's profile hides the slots.
+        ToolKit.SetActive(this.UnitSlots, true);
+        ToolKit.SetActive(this.CommandSlots, true);
         this.PopulatePlayersBattleUnitSlots();
 
         this.PopulatePlayersBattleCommandSlots();
