@@ -509,13 +509,12 @@ public class TargetValidator
         if (character == null)
             return false;
 
-        // Bosses are accepted before the alive and vehicle checks, so a dead boss or any boss type
-        // still passes.
-        if (character.isBoss)
-            return true;
-
         if (character.isAlive == false)
             return false;
+
+        // Bosses are accepted before the vehicle checks, so a living boss of any type passes.
+        if (character.isBoss)
+            return true;
 
         switch (validTargetType)
         {
