@@ -779,11 +779,10 @@ public class LobbyMainMenu : BaseWindow, IPointerDownHandler
             if (tutorialBar != null && TutorialManager.Instance.CurrentTutorial == null)
             {
                 var maxValue = 4;
-                // The expression gives (m_CampaignProgress - 1020) % -10 plus 1, floored at zero,
-                // shown out of 4. C# remainder takes the sign of the dividend, so the negative
-                // divisor acts like 10. Progress 1000 gives -20 % -10 = 0, plus 1, so 1. Progress
-                // 1010 gives 0 + 1 = 1 as well. Values above 1020 can pass 4.
-                var currentValue = Mathf.Max(0, ((ProfileManager.m_CampaignProgress - 1020) % -10) + 1);
+                // One step per tutorial battle won, shown out of 4: up to progress 1000 the bar
+                // holds 1, 1010 gives 2 and 1020 gives 3, the bar the first act's tutorial fills
+                // from; later progress shows it full.
+                var currentValue = Mathf.Clamp(((ProfileManager.m_CampaignProgress - 1000) / 10) + 1, 1, maxValue);
 
                 tutorialBar.SetProgressBarValues(currentValue, maxValue);
             }
