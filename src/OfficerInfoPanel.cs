@@ -59,13 +59,13 @@ public partial class OfficerInfoPanel : MonoBehaviour
         if (!CanPlayerChangeOfficer())
             return; // Player cannot proceed
 
-        // The loading screen stays up until OnOfficerChanged hides it. If the server reply is null
-        // or empty, OnChangeOfficerResponse returns without raising the event and the screen stays
-        // up.
+        // The loading screen stays up until OnOfficerChanged hides it, or until
+        // OnChangeOfficerResponse hides it on an empty reply.
         GUIManager.instance.ShowDialog(GUIManager.Dialog.LoadingScreen, true);
 
         // Subscribes just before the request and unsubscribes in the handler, so each change runs
-        // the handler once. A second tap before the reply adds a second subscription.
+        // the handler once; a subscription left by an unanswered attempt is dropped first.
+        OfficerManager.OnOfficerChanged -= OnOfficerChanged;
         OfficerManager.OnOfficerChanged += OnOfficerChanged;
         OfficerManager.ChangeOfficer(CurrentOfficerTypeInfo);
     }

@@ -47,6 +47,16 @@ namespace Tests
         }
 
         [Fact]
+        public void OfficerChangeWithAnEmptyReplyTakesTheLoadingScreenDown()
+        {
+            BootUnderKruger(spare: true);
+            Harness.Answer("POST", "/player/updateOfficer/{x}", r => { r.Image = System.Array.Empty<byte>(); return null; });   // an empty body
+            Choose(OfficerType.TINCAN);
+            Served("POST /player/updateOfficer/");
+            Until(() => !GUIManager.instance.loadingScreen.activeSelf, what: "the loading screen taken down");
+        }
+
+        [Fact]
         public void OfficerChangeIsRefusedWhenNoSpareCardCouldFillTheDeck()
         {
             BootUnderKruger(spare: false);

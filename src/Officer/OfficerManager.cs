@@ -74,7 +74,10 @@ namespace Officer
         internal static void OnChangeOfficerResponse(string data)
         {
             if (string.IsNullOrEmpty(data))
+            {
+                GUIManager.instance.HideLoadingScreen();
                 return;
+            }
 
             PlayerUnitsModule.PlayerUnitsManager.OnPlayerBattleDeckLoaded(data);
             PlayerUnitsModule.PlayerUnitsManager.RemoveInvalidUnitsFromBattleDeck();
