@@ -353,8 +353,7 @@ public partial class CampaignItem : MonoBehaviour
 		ToolKit.SetActive (m_TitleLine, isTitle);
 		ToolKit.SetActive (m_TitleLabel, isTitle);
 		if (m_TitleLabel != null && isTitle) {
-			// The title label shows m_BattleTitle, not the txt that decides whether it is visible.
-			m_TitleLabel.text = m_BattleTitle;
+			m_TitleLabel.text = txt;
 		}
 	}
 
