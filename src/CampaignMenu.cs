@@ -412,7 +412,7 @@ public class CampaignMenu : BaseWindow
 	}
 
 	/// <summary>
-	/// Titles matching no act fall back to act 4, as does "Occupied".
+	/// Titles matching no named act belong to act 5, as GetLengths counts them.
 	/// </summary>
 	private int GetActFromTitle(string battle)
 	{
@@ -432,7 +432,7 @@ public class CampaignMenu : BaseWindow
 		{
 			return 4;
 		}
-		return 4;
+		return 5;
 	}
 
 	private string GetActTitle(int act)
