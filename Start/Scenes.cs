@@ -198,6 +198,7 @@ namespace Start
 			settings.settingsWindows = Off(settings.transform, "Settings", typeof(SettingsPanel));
 			settings.settingsWindows.GetComponent<SettingsPanel>().buttonGooglePlayGames = Add(settings.settingsWindows.transform, "GooglePlayGames", typeof(GooglePlayGamesButton));
 			settings.loginFailedLabel = Off(settings.transform, "LoginFailed", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+			settings.loading = Off(settings.transform, "Loading");   // the loading icon, hidden until a request is sent
 			gm.armyPanel = Off(ui, "Army", typeof(CardCollectionMenu));
 			var scroll = Child<ScrollRect>(gm.armyPanel.transform, "Scroll");
 			scroll.content = (RectTransform)Add(scroll.transform, "Content").transform;

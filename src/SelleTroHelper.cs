@@ -27,7 +27,6 @@ public partial class SelleTroHelper : MonoBehaviour
 
     public void Login()
     {
-        ShowLoadingIcon(true);
         if (SocialManager.Instance.IsSelleTroAuthenticated) return;
         // Either a username or an email is enough to identify the account, but a password is
         // required; all three values are sent, so the unused one goes as an empty string.
@@ -35,6 +34,7 @@ public partial class SelleTroHelper : MonoBehaviour
         {
             if (!String.IsNullOrEmpty(inputPassword.text))
             {
+                ShowLoadingIcon(true);
                 Dictionary<string, string> data = new Dictionary<string, string>();
                 data.Add("username", inputUsername.text);
                 data.Add("password", inputPassword.text);
@@ -46,8 +46,8 @@ public partial class SelleTroHelper : MonoBehaviour
 
     public void Logout()
     {
-        ShowLoadingIcon(true);
         if (!SocialManager.Instance.IsSelleTroAuthenticated) return;
+        ShowLoadingIcon(true);
         SocialManager.Instance.LogoutFromAllAccounts(true);
     }
 
@@ -92,10 +92,10 @@ public partial class SelleTroHelper : MonoBehaviour
         }
         else
         {
-            ShowLoadingIcon(true);
             if (SocialManager.Instance.IsSelleTroAuthenticated) return;
             // Unlike Login, registration needs all three fields filled in.
             if (String.IsNullOrEmpty(inputUsername.text) || String.IsNullOrEmpty(inputPassword.text) || String.IsNullOrEmpty(inputEmail.text)) return;
+            ShowLoadingIcon(true);
             SocialManager.Instance.SelleTroRegister(inputUsername.text, inputPassword.text, inputEmail.text);
         }
     }

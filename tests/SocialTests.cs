@@ -72,6 +72,22 @@ namespace Tests
         }
 
         [Fact]
+        public void LoginPanelWithAFieldLeftEmptySendsNothingAndShowsNoLoading()
+        {
+            Boot();
+            var panel = LoginPanel();
+            panel.inputUsername.text = "sergeant-" + Device;
+            panel.Login();   // no password
+            Assert.False(panel.loading.activeSelf);
+            panel.Register();   // shows the email field
+            panel.inputPassword.text = "secret";
+            panel.Register();   // no email
+            Assert.False(panel.loading.activeSelf);
+            Frames(10);
+            lock (Harness.Served) Assert.DoesNotContain(Harness.Served, s => s.Request.StartsWith("POST /Authentication/"));
+        }
+
+        [Fact]
         public void GooglePlayGamesButtonSignInWithoutAnAccountTurnsAutomaticSignInOff()
         {
             Boot();
